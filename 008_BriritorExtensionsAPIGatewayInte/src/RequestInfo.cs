@@ -1,0 +1,19 @@
+using Briritor.Extensions.APIGatewayInterface.APIObjects;
+using Briritor.Extensions.APIGatewayInterface.Client.Models;
+using Uri = Briritor.Extensions.APIGatewayInterface.APIObjects.Uri;
+using System;
+
+namespace Briritor.Extensions.APIGatewayInterface
+{
+    /// <summary>
+    /// Request field description, which adds whether the field is required and a free-text
+    /// description.
+    /// </summary>
+    public class RequestInfo
+    {
+        public string DataType;
+        public string BusinessData;
+        public bool Required;
+        public string Description;
+    }
+}

@@ -1,0 +1,16 @@
+using Briritor.Extensions.APIGatewayInterface.APIObjects;
+using Briritor.Extensions.APIGatewayInterface.Client.Models;
+using Uri = Briritor.Extensions.APIGatewayInterface.APIObjects.Uri;
+using System;
+
+namespace Briritor.Extensions.APIGatewayInterface
+{
+    /// <summary>
+    /// Response field description: the data type and its business meaning.
+    /// </summary>
+    public class ResponseInfo
+    {
+        public string DataType;
+        public string BusinessData;
+    }
+}

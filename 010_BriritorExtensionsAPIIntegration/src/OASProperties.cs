@@ -1,0 +1,20 @@
+using static Briritor.Extensions.Helpers.ExtensionsTr;
+
+namespace Briritor.Extensions.APIIntegration
+{
+    /// <summary>
+    /// Captions and key names for OpenAPI operation properties; "operationId" keeps the OpenAPI
+    /// spelling, the others are local names.
+    /// </summary>
+    public class OASProperties
+    {
+        public static readonly string OperationIdCap = Translate("Operation Id");
+        public static readonly string ParametersCap = Translate("Parameters");
+        public static readonly string PathCap = Translate("Path");
+
+        public const string OperationId = "operationId";
+        public const string Parameters = "Parameters";
+        public const string Path = "Path";
+
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Globalization;
+using System.Text;
+
+
+namespace Briritor.Extensions.AWS.Data.Requests.DeviceFarm
+{
+    /// <summary>
+    /// Builds a DeviceFarm ListDevices call: a JSON-protocol POST whose operation is chosen by the
+    /// X-Amz-Target header.
+    /// </summary>
+    public class ListDevicesActionRequest : ServiceActionRequest
+    {
+        protected override string EndpointTemplate
+        {
+            get
+            {
+                return "https://{0}.{1}.amazonaws.com";
+            }
+        }
+
+        public string NextToken
+        {
+            get; set;
+        }
+
+        private bool IsNextTokenSet
+        {
+            get
+            {
+                if (String.IsNullOrEmpty(NextToken))
+                    return false;
+                else
+                    return true;
+            }
+        }
+
+        public override HttpResponseType ResponseType
+        {
+            get { return HttpResponseType.JSON; }
+        }
+
+        public override void SetupRequest(string region)
+        {
+            ServiceName = "devicefarm";
+            HttpMethod = HttpVerb.POST;
+            // The target header names the operation for JSON-protocol services; the Action and
+            // Version parameters are added as well.
+            Headers["X-Amz-Target"] = "DeviceFarm_20150623.ListDevices";
+            Headers["Content-Type"] = "application/x-amz-json-1.1";
+            // The body is always an empty JSON object, so the page token travels only as a query
+            // parameter.
+            Content = Encoding.UTF8.GetBytes("{}");
+            SetupRequestParameters();
+            SetupRequestEndpoint(region);
+        }
+
+        private void SetupRequestParameters()
+        {
+            this.Parameters.Add("Action", "ListDevices");
+            this.Parameters.Add("Version", "2015-06-23");
+            // A null or empty token is left out, which requests the first page.
+            if (IsNextTokenSet)
+            {
+                this.Parameters.Add("NextToken", NextToken);
+            }
+        }
+
+        private void SetupRequestEndpoint(string region)
+        {
+            string url = String.Format(
+                CultureInfo.InvariantCulture,
+                this.EndpointTemplate, ServiceName, region);
+            this.Endpoint = new Uri(url);
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using Briritor.Extensions.AWS.Data;
+using System;
+using System.Globalization;
+using System.Text;
+using System.Xml.Serialization;
+using Briritor.Extensions.AWS.Extensions;
+
+namespace Briritor.Extensions.AWS.Data.Requests.DirectConnect
+{
+    /// <summary>
+    /// Builds the Direct Connect DescribeConnections request, a JSON-RPC POST.
+    /// </summary>
+    public class DescribeConnectionsActionRequest : ServiceActionRequest
+    {
+        // Parameters
+
+        protected override string EndpointTemplate => "https://{0}.{1}.amazonaws.com";
+        public override HttpResponseType ResponseType => HttpResponseType.JSON;
+
+        public override void SetupRequest(string region)
+        {
+            ServiceName = "directconnect";
+            HttpMethod = HttpVerb.POST;
+            // The operation is chosen only by this target header, since the path stays at the host
+            // root.
+            Headers["X-Amz-Target"] = "OvertureService.DescribeConnections";
+            Headers["Content-Type"] = "application/x-amz-json-1.1";
+            // An empty JSON object asks for all connections in the region.
+            Content = Encoding.UTF8.GetBytes("{}");
+            SetupRequestEndpoint(region);
+        }
+
+        private void SetupRequestEndpoint(string region)
+        {
+            string endpoint = String.Format(CultureInfo.InvariantCulture, EndpointTemplate, ServiceName, region);
+            Endpoint = new Uri(endpoint);
+        }
+    }
+}

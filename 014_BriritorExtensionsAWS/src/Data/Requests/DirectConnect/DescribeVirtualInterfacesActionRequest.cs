@@ -1,0 +1,40 @@
+using Briritor.Extensions.AWS.Data;
+using System;
+using System.Globalization;
+using System.Text;
+using System.Xml.Serialization;
+using Briritor.Extensions.AWS.Extensions;
+
+namespace Briritor.Extensions.AWS.Data.Requests.DirectConnect
+{
+    /// <summary>
+    /// Builds the Direct Connect DescribeVirtualInterfaces request, a JSON-RPC POST.
+    /// </summary>
+    public class DescribeVirtualInterfacesActionRequest : ServiceActionRequest
+    {
+        // Parameters
+
+        protected override string EndpointTemplate => "https://{0}.{1}.amazonaws.com";
+
+        public override HttpResponseType ResponseType => HttpResponseType.JSON;
+
+        public override void SetupRequest(string region)
+        {
+            ServiceName = "directconnect";
+            HttpMethod = HttpVerb.POST;
+            // The operation is chosen by this target header, and the endpoint has no path.
+            Headers["X-Amz-Target"] = "OvertureService.DescribeVirtualInterfaces";
+            Headers["Content-Type"] = "application/x-amz-json-1.1";
+            // An empty body sets no connection or interface id, so all virtual interfaces in the
+            // region are returned.
+            Content = Encoding.UTF8.GetBytes("{}");
+            SetupRequestEndpoint(region);
+        }
+
+        private void SetupRequestEndpoint(string region)
+        {
+            string endpoint = String.Format(CultureInfo.InvariantCulture, EndpointTemplate, ServiceName, region);
+            Endpoint = new Uri(endpoint);
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Xml;
+namespace Briritor.Extensions.Core.ChatBot.Configuration
+{
+    public class ConfigTrainingPhrase
+    {
+        public bool Synchronized { get; set; }
+        public string Text { get; set; }
+        public string Utterance { get; set; }
+
+        public ChatBotManagerType Type { get; set; }
+
+        public ConfigTrainingPhrase(ChatBotManagerType type)
+        {
+            Type = type;
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            ReadXmlAttributes(reader);
+            // Text takes only the first child node's value, so the text must come first inside the
+            // element.
+            _ = reader.Read();
+            Text = reader.Value;
+        }
+
+        private void ReadXmlAttributes(XmlReader reader)
+        {
+
+            for (int i = 0; i < reader.AttributeCount; i++)
+            {
+                reader.MoveToAttribute(i);
+
+                // Lower-casing lets attribute names match in any case.
+                string name = reader.Name.ToLowerInvariant();
+                string value = reader.Value.Trim();
+
+                switch (name)
+                {
+                    case "synchronized":
+                        Synchronized = Convert.ToBoolean(value);
+                        break;
+
+                    case "utterance":
+                        Utterance = value;
+                        break;
+                }
+            }
+
+            // Return to the element so the following Read moves into its content instead of an
+            // attribute's value.
+            reader.MoveToElement();
+        }
+    }
+
+    public class ConfigResponse
+    {
+        public bool Synchronized { get; set; }
+        public string Text { get; set; }
+
+        public ChatBotManagerType Type { get; set; }
+
+        public ConfigResponse(ChatBotManagerType type)
+        {
+            Type = type;
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            // This name match is case-sensitive; if the attribute is missing, the reader stays on
+            // the element and the conversion below throws.
+            _ = reader.MoveToAttribute(nameof(Synchronized));
+            Synchronized = Convert.ToBoolean(reader.Value);
+            _ = reader.MoveToElement();
+            _ = reader.Read();
+            Text = reader.Value;
+        }
+    }
+}

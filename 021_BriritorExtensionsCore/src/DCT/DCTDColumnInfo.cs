@@ -1,0 +1,119 @@
+using System;
+using System.Data;
+
+using ITPlan;
+using ITPlanXML;
+using ITPlanResource;
+using QuanoLix;
+using QuanoLix.Logging;
+using QuanoLix.Data;
+using QuanoLix.Business;
+using QuanoLix.Math;
+using QuanoLix.Properties;
+using QuanoLix.Exceptions;
+using ITPlanResource.Business;
+using ITPlanResource.Properties;
+
+using AlfaCore;
+using AlfaCore.Data;
+using ITPlanCore;
+using ITPlanCore.Business;
+using ITPlanCore.Data;
+using ITPlanCore.Exceptions;
+using ITPlanCore.Business.MOImpl;
+using ITPlanCore.Properties;
+using ITPlanCore.Configuration;
+using ITPlanCore.Localization;
+using AlfaCore.Pipeline;
+using Briritor.Extensions.Helpers;
+
+namespace Briritor.Extensions.Core.DCT
+{
+    /// <summary>
+    /// Three-column layout. Every header equals its internal name and is not translated.
+    /// </summary>
+    public static class DCTDColumnInfo
+    {
+        #region DCTDRef
+        /// <summary>
+        /// The class is called DCTDRef, but the stored column name is "DCTRef", without the second
+        /// D.
+        /// </summary>
+        public static class DCTDRef
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "DCTRef";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 0;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = "DCTRef";
+        }
+        #endregion
+
+        #region DCTDName
+        public static class DCTDName
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "DCTDName";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 1;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = "DCTDName";
+        }
+        #endregion
+
+        #region DCTDCaption
+        /// <summary>
+        /// Position 2, after the reference (0) and the name (1).
+        /// </summary>
+        public static class DCTDCaption
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "DCTDCaption";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 2;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = "DCTDCaption";
+        }
+        #endregion
+    }
+}

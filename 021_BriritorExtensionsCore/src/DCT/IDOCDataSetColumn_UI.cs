@@ -1,0 +1,116 @@
+using System;
+using System.Data;
+
+using ITPlan;
+using ITPlanXML;
+using ITPlanResource;
+using QuanoLix;
+using QuanoLix.Logging;
+using QuanoLix.Data;
+using QuanoLix.Business;
+using QuanoLix.Math;
+using QuanoLix.Properties;
+using QuanoLix.Exceptions;
+using ITPlanResource.Business;
+using ITPlanResource.Properties;
+
+using AlfaCore;
+using AlfaCore.Data;
+using ITPlanCore;
+using ITPlanCore.Business;
+using ITPlanCore.Data;
+using ITPlanCore.Exceptions;
+using ITPlanCore.Business.MOImpl;
+using ITPlanCore.Properties;
+using ITPlanCore.Configuration;
+using ITPlanCore.Localization;
+using AlfaCore.Pipeline;
+using ITPlanSolution;
+
+namespace Briritor.Extensions.Core.DCT
+{
+    /// <summary>
+    /// Internal layout for the document selection grid. Unlike the other layouts, its headers come
+    /// from SolTr.Translate with a single argument, not from ExtensionsTr.
+    /// </summary>
+    internal static class IDOCDataSetColumn_UI
+    {
+        #region Type
+        public static class IDOCType_UI
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "Type";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 0;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = SolTr.Translate("Type");
+        }
+        #endregion
+
+        #region Name
+        public static class IDOCName_UI
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "Name";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 1;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = SolTr.Translate("Name");
+        }
+        #endregion
+
+        #region Select
+        /// <summary>
+        /// BOOLEAN column at position 2, holding the selection checkbox.
+        /// </summary>
+        public static class IDOCSelect_UI
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "Select";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 2;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = SolTr.Translate("Select");
+        }
+        #endregion
+    }
+}

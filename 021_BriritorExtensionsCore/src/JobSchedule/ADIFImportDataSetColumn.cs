@@ -1,0 +1,176 @@
+using System;
+using System.Data;
+
+using ITPlan;
+using ITPlanXML;
+using ITPlanResource;
+using QuanoLix;
+using QuanoLix.Logging;
+using QuanoLix.Data;
+using QuanoLix.Business;
+using QuanoLix.Math;
+using QuanoLix.Properties;
+using QuanoLix.Exceptions;
+using ITPlanResource.Business;
+using ITPlanResource.Properties;
+
+using AlfaCore;
+using AlfaCore.Data;
+using ITPlanCore;
+using ITPlanCore.Business;
+using ITPlanCore.Data;
+using ITPlanCore.Exceptions;
+using ITPlanCore.Business.MOImpl;
+using ITPlanCore.Properties;
+using ITPlanCore.Configuration;
+using ITPlanCore.Localization;
+using AlfaCore.Pipeline;
+using Briritor.Extensions.Helpers;
+
+namespace Briritor.Extensions.Core.JobSchedule
+{
+    /// <summary>
+    /// Column layout for the import parameter grid, five columns at positions 0 to 4.
+    /// </summary>
+    public static class ADIFImportDataSetColumn
+    {
+      
+        #region ParameterName
+        /// <summary>
+        /// The parameter name sits at position 0 and identifies the row.
+        /// </summary>
+        public static class ParameterName
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "ParameterName";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 0;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Parameter Name", true);
+        }
+        #endregion
+
+        #region ParameterType
+        public static class ParameterType
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "ParameterType";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 1;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Parameter Type", true);
+        }
+        #endregion
+
+        #region Mandatory
+        /// <summary>
+        /// BOOLEAN column at position 2. Its cells must hold boolean values, not text.
+        /// </summary>
+        public static class Mandatory
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "Mandatory";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 2;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Mandatory", true);
+        }
+        #endregion
+
+        #region ParameterDefaultValue
+        /// <summary>
+        /// Shown next to ParameterValue, at position 4, so the default and the entered value appear
+        /// side by side.
+        /// </summary>
+        public static class ParameterDefaultValue
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "ParameterDefaultValue";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 3;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Parameter Default Value", true);
+        }
+        #endregion
+
+        #region ParameterValue
+        /// <summary>
+        /// The last column, at position 4.
+        /// </summary>
+        public static class ParameterValue
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "ParameterValue";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 4;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Parameter Value", true);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Data;
+
+using ITPlan;
+using ITPlanXML;
+using ITPlanResource;
+using QuanoLix;
+using QuanoLix.Logging;
+using QuanoLix.Data;
+using QuanoLix.Business;
+using QuanoLix.Math;
+using QuanoLix.Properties;
+using QuanoLix.Exceptions;
+using ITPlanResource.Business;
+using ITPlanResource.Properties;
+using MDataSet = AlfaCore.Data.DataSet;
+
+using AlfaCore;
+using AlfaCore.Data;
+using ITPlanCore;
+using ITPlanCore.Business;
+using ITPlanCore.Data;
+using ITPlanCore.Exceptions;
+using ITPlanCore.Business.MOImpl;
+using ITPlanCore.Properties;
+using ITPlanCore.Configuration;
+using ITPlanCore.Localization;
+using ITPlanCore.Business.Diagram;
+using Briritor.Extensions.Helpers;
+
+namespace Briritor.Extensions.Core.JobSchedule
+{
+    /// <summary>
+    /// Two-column property selection layout. Its headers are translated with false as the second
+    /// argument, unlike most other layouts here, which pass true.
+    /// </summary>
+    public static class ClassPropertyDataSetColumn
+    {
+       
+        #region Property Name
+        /// <summary>
+        /// Translated with the second argument false, unlike DCTHelpDataSetColumn.PropertyName,
+        /// which passes true for the same text.
+        /// </summary>
+        public static class PropertyName
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "PropertyName";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 0;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Property Name", false);
+        }
+        #endregion
+
+        #region Include
+        /// <summary>
+        /// BOOLEAN column at position 1.
+        /// </summary>
+        public static class Include
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "Include";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 1;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Include", false);
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Data;
+
+using ITPlan;
+using ITPlanXML;
+using ITPlanResource;
+using QuanoLix;
+using QuanoLix.Logging;
+using QuanoLix.Data;
+using QuanoLix.Business;
+using QuanoLix.Math;
+using QuanoLix.Properties;
+using QuanoLix.Exceptions;
+using ITPlanResource.Business;
+using ITPlanResource.Properties;
+
+using AlfaCore;
+using AlfaCore.Data;
+using ITPlanCore;
+using ITPlanCore.Business;
+using ITPlanCore.Data;
+using ITPlanCore.Exceptions;
+using ITPlanCore.Business.MOImpl;
+using ITPlanCore.Properties;
+using ITPlanCore.Configuration;
+using ITPlanCore.Localization;
+using AlfaCore.Pipeline;
+using Briritor.Extensions.Helpers;
+
+namespace Briritor.Extensions.Core.JobSchedule
+{
+    /// <summary>
+    /// Two-column parameter layout. Both internal names carry the "@" prefix.
+    /// </summary>
+    public static class EvleViaParamsColumn
+    {
+        #region JobClass
+        /// <summary>
+        /// The "@" prefix is part of the stored column name.
+        /// </summary>
+        public static class JobClass
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "@JobClass";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 0;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Job Class", true);
+        }
+        #endregion
+
+        #region OptionalArgs
+        /// <summary>
+        /// Position 1, just after JobClass. The "@" prefix is part of the name.
+        /// </summary>
+        public static class OptionalArgs
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "@OptionalArgs";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 1;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Optional Arguments", true);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Data;
+
+using ITPlan;
+using ITPlanXML;
+using ITPlanResource;
+using QuanoLix;
+using QuanoLix.Logging;
+using QuanoLix.Data;
+using QuanoLix.Business;
+using QuanoLix.Math;
+using QuanoLix.Properties;
+using QuanoLix.Exceptions;
+using ITPlanResource.Business;
+using ITPlanResource.Properties;
+
+using AlfaCore;
+using AlfaCore.Data;
+using ITPlanCore;
+using ITPlanCore.Business;
+using ITPlanCore.Data;
+using ITPlanCore.Exceptions;
+using ITPlanCore.Business.MOImpl;
+using ITPlanCore.Properties;
+using ITPlanCore.Configuration;
+using ITPlanCore.Localization;
+using AlfaCore.Pipeline;
+using Briritor.Extensions.Helpers;
+
+namespace Briritor.Extensions.Core.JobSchedule
+{
+    /// <summary>
+    /// Column layout for the job dependency parameter grid, two columns.
+    /// </summary>
+    public static class JobDependencyParamsColumn
+    {
+        #region Job Schedule Name
+        /// <summary>
+        /// Uses the internal name "Name", the same as the schedule grids.
+        /// </summary>
+        public static class JobScheduleName
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "Name";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 0;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Job Schedule Name", true);
+        }
+        #endregion
+
+        #region Stereotype
+        public static class Stereotype
+        {
+            /// <summary>
+            /// The Column Name
+            /// </summary>
+            public const string Name = "Stereotype";
+
+            /// <summary>
+            /// The Column Type
+            /// </summary>
+            public const AlfaValueType Type = AlfaValueType.STRING;
+
+            /// <summary>
+            /// The Column Index in the DataSet
+            /// </summary>
+            public const int Index = 1;
+
+            /// <summary>
+            /// The Column Header
+            /// </summary>
+            public readonly static string Header = ExtensionsTr.Translate("Stereotype", true);
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,41 @@
+namespace Briritor.Extensions.Core.JobSchedule {
+
+	using QuanoLix;
+	using AlfaCore;
+	using PrideRen;
+	using Briritor.Extensions.Core;
+
+	/// <summary>
+	/// Execution graph for the job schedule owning the event the view is based on.
+	/// </summary>
+	[AlfaClass(Name = AlfaBuilder.VH)]
+	public class JobScheduleEvents : AlfaExecutable {
+		#region Class methods.
+		[AlfaMethod(Name = AlfaBuilder.VH_OnGetPresentationData)]
+		public void OnGetData(AlfaPresentationBusinessGraphics anObject)
+		{
+			//get the session.
+			var refJS = JSDBQuery.GetJobScheduleByEvent(Cntx, anObject.View.BaseReference);
+			if(AlfaReference.IsNullOrEmpty(refJS))
+				return;
+
+			// The event reference is passed too, so the info is built around that event.
+			var jobInfo = JSDBQuery.GetJobScheduleInfo(Cntx, refJS, anObject.View.BaseReference);
+			if(jobInfo != null) {
+				var graph = JSUtility.GetEventExecutionGraph(Cntx, jobInfo);
+				anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)graph;
+				}
+			}
+		[AlfaMethod(Name = AlfaBuilder.VH_OnExecuteAction)]
+		public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
+		{
+			switch(anInfo.Name) {
+				case "miDownloadLog":
+					anInfo.ResultFile = JSUtility.GetJobLog(Cntx, anInfo.Reference);
+					anInfo.NextOperation = ButtonOperation.ResultFile;
+					break;
+			}
+		}
+		#endregion
+	}
+}

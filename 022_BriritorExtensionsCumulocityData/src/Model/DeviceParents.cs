@@ -1,0 +1,10 @@
+namespace Briritor.Extensions.CumulocityDataGetter.Model
+{
+    /// <summary>
+    /// Wrapper that holds a single DeviceParent.
+    /// </summary>
+    public class DeviceParents
+    {
+        public DeviceParent DeviceParent { get; set; }
+    }
+}

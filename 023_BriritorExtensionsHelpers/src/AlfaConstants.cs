@@ -1,0 +1,9 @@
+namespace Briritor.Extensions.Helpers
+{
+   /// <summary>
+   /// Constants
+   /// </summary>
+   public class AlfaConstants
+   {
+   }
+}

@@ -1,0 +1,17 @@
+using System.Web;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
+using CyriZa;
+
+namespace SolnoLor.Code.SCIM
+{
+    public class UserNameMigration
+    {
+        [JsonProperty("Enabled")]
+        public bool Enabled { get; set; } = false;
+
+        [JsonProperty("CompareWith")]
+        public string CompareWith { get; set; } = "Email";
+    }
+}

@@ -1,0 +1,59 @@
+using QuanoLix;
+using AlfaCore;
+using System;
+using System.Web;
+using System.Web.Caching;
+
+namespace SolnoLor.Controllers.Extensions
+{
+    public static class AlfaTrotteling
+    {
+        internal class Counter
+        {
+            public int CurrentRequests = 1;
+        }
+        public static bool LimitRequestCount()
+        {
+            int MaxApiRequestsPerSecond = AlfaWebApplication.MaxApiRequestsPerSecond;
+            try
+            {
+                string ipAddress = HttpContext.Current.Request.UserHostAddress;
+                if (!string.IsNullOrWhiteSpace(ipAddress))
+                {
+                    Counter cnt;
+                    if (HttpContext.Current.Cache[ipAddress] != null)
+                    {
+                        cnt = (Counter)HttpContext.Current.Cache[ipAddress];
+                        cnt.CurrentRequests++;
+                    }
+                    else
+                    {
+                        cnt = new Counter();
+                        HttpContext.Current.Cache.Add(ipAddress, cnt, null,
+                                                      DateTime.Now.AddSeconds(1),
+                                                      System.Web.Caching.Cache.NoSlidingExpiration,
+                                                      CacheItemPriority.Low,
+                                                      null);
+                    }
+
+                    if (cnt.CurrentRequests > MaxApiRequestsPerSecond)
+                    {
+                        LogHelper.WriteWarning(LogSubjects.Web, string.Format("Exceeded number of Api Rest calls per second, current {0} , defined {1}", cnt.CurrentRequests, MaxApiRequestsPerSecond));
+                        if (HttpContext.Current.Response.IsClientConnected)
+                        {
+                            HttpContext.Current.Response.Clear();
+                            HttpContext.Current.Response.StatusCode = 403;
+                            HttpContext.Current.Response.SubStatusCode = 8;
+                            HttpContext.Current.Response.StatusDescription = "403.8 Too many requests per second";
+                            HttpContext.Current.Response.Flush();
+                        }
+                        return true;
+                    }
+                }
+            }
+            catch (System.Exception) { }
+
+            return false;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using SolnoLor.Common;
+
+namespace SolnoLor
+{
+    public partial class AdminDesigner : HtmlPage 
+    {
+    }
+}

@@ -1,0 +1,729 @@
+using System;
+using System.IO;
+
+using System.Web;
+using System.Xml;
+using System.Text;
+using System.Globalization;
+using System.Security.Authentication;
+
+using PrideRen;
+using QuanoLix;
+using AlfaCore;
+
+using TelbeVo;
+
+namespace SolnoLor
+{
+    public partial class ApplicationContentProvider
+    {
+        private PresentationEvent HelpBotCommand(PresentationEvent ev)
+        {
+            ev = null;
+            return ev;
+	    }
+
+        private PresentationEvent VisibleResponseBotCmd(PresentationEvent ev)
+		{
+            PrideRen.VisibleResponseBot.VisibleResponseClient visibleResponseClient = App.VisibleResponseBot;
+
+            string strCommand = ev.XmlAttributes["action"];
+            try
+            {
+                if (!string.IsNullOrEmpty(strCommand))
+                {
+                    if (strCommand == "Download_Log")
+                    {
+                        string str_eventRef = ev.XmlAttributes["eventRef"];
+                        if (string.IsNullOrEmpty(str_eventRef)) return null;
+
+                        AlfaReference evRef = AlfaReference.Empty;
+                        if (!string.IsNullOrEmpty(str_eventRef)) evRef = new AlfaReference(str_eventRef);
+
+                        //Check if event and its result are in the Bot
+                        AlfaCore.Events.Event evEntity = (AlfaCore.Events.Event)visibleResponseClient.EventObjectsHash[evRef];
+                        if (evEntity == null) evEntity = App.ModelSource.EventManager.ReadEvent(evRef);
+                        if (evEntity == null) return null;
+
+                        AlfaCore.Events.EventResultInfo resultInfo = (AlfaCore.Events.EventResultInfo)visibleResponseClient.EventResultsHash[evRef];
+                        if (resultInfo == null) resultInfo = App.ModelSource.EventManager.GetResultInfo(evEntity);
+                        if (resultInfo == null) return null;
+
+                        string fileForDownload = App.ModelSource.EventManager.GetLogFile(evEntity, resultInfo);
+                        if (!File.Exists(fileForDownload)) return null;
+
+                        AlfaButton b = new AlfaButton(ButtonOperation.Download);
+                        ev.ActionInfo = new AlfaActionInfo(b);
+                        ev.Type = PresentationEventType.DownloadFile;
+                        ev.ActionInfo = new AlfaActionInfo(b);
+                        ev.NeedRescan = false;
+                        ev.ActionInfo.ResultFile = fileForDownload;
+                        PresentationManager.HandleEvent(ev);
+                        HandlePresentationManagerResponse(ev);
+                    }
+                    if (strCommand == "Download_File")
+                    {
+                        string strPath = ev.XmlAttributes["path"];
+                        if (string.IsNullOrEmpty(strPath)) return null;
+
+                        AlfaButton b = new AlfaButton(ButtonOperation.Download);
+                        ev.ActionInfo = new AlfaActionInfo(b);
+                        ev.Type = PresentationEventType.DownloadFile;
+                        ev.ActionInfo = new AlfaActionInfo(b);
+                        ev.NeedRescan = false;
+
+                        AlfaSql alfaSql = new AlfaSql("ALFA_IDOCUMENT", "NAME,PATH", "");
+                        if (!strPath.Contains(":"))
+                        {
+                            alfaSql.Where = "REFSTR CONTAINS '" + strPath.Replace("'", "''") + "'";
+                        }
+                        else
+                            alfaSql.Where = "PATH = '" + strPath.Replace("'", "''") + "'";
+
+                        AlfaDataSet ds = App.ModelSource.GetDataSet(alfaSql);
+                        if (ds.Count == 0) return null;
+
+                        string path = ds.GetString(0, "PATH");
+                        string name = ds.GetString(0, "NAME");
+                        string fileID = QuanoLix.Base36Utility.CreateBase36Guid() + System.IO.Path.GetExtension(name);
+                        string physCachedFileName = AlfaCore.AlfaRunTimeEnv.GetTmpPhysFileName(fileID);
+                        AlfaDocMan docMan = new AlfaDocMan(App.ModelSource);
+                        docMan.DownloadDocument(path, physCachedFileName);
+
+                        ev.ActionInfo.ResultFile = physCachedFileName;
+                        ev.ActionInfo.ItemImage = name;
+                        PresentationManager.HandleEvent(ev);
+                        HandlePresentationManagerResponse(ev);
+                    }
+
+                }
+                else
+                    ev = null;
+            }
+            finally
+            {
+                if (!UseAria)
+                {
+                    PopupContent.RemoveLayer(this, VisibleResponseBotControl.JsVarName);
+                }
+            }
+            return ev;
+		}
+
+        private PresentationEvent FeedbackBotCommand(PresentationEvent ev)
+        {
+            PrideRen.FeedbackBot.FeedbackBotClient feedbackBotClient = App.FeedbackBot;
+
+            string thanksPageText = "";
+            string thanksPageTitle = "";
+            PrideRen.FeedbackBot.FeedbackBotResponseForWeb feedbackBotResponse = feedbackBotClient.ExecuteCommand(ev, out thanksPageText);
+
+            if (feedbackBotResponse != null)
+            {
+                //Attach Current View Image to the Feedback
+                feedbackBotClient.AttachCurrentViewImageToFeedback(feedbackBotResponse.NewReferences);
+            }
+
+            //If Thanks Page is missing, use its default values
+            if (string.IsNullOrEmpty(thanksPageText) && feedbackBotClient.FeedbackBotManager.RestClient.FeedbackInfo != null)
+            {
+                thanksPageText = Tr.TranslateMM(feedbackBotClient.FeedbackBotManager.RestClient.FeedbackInfo.ThanksPage.Text);
+                thanksPageTitle = Tr.TranslateMM(feedbackBotClient.FeedbackBotManager.RestClient.FeedbackInfo.ThanksPage.Title);
+            }
+
+            if (feedbackBotResponse != null && (!string.IsNullOrEmpty(thanksPageText) || feedbackBotClient.FeedbackBotManager.RestClient.FeedbackInfo != null))
+            {
+                //Show message about Message sending results
+                FeedbackBotControl.UpdateFeed(this, feedbackBotClient, thanksPageText, thanksPageTitle);
+                ev = null;
+            }
+            else
+            {
+                ev = null;
+                if (!UseAria)
+                {
+                    PopupContent.RemoveLayer(this, FeedbackBotControl.JsVarName);
+                }
+            }
+
+            return ev;
+        }
+
+        private void OpenClassNavigator(PresentationEvent ev)
+        {
+            string className = ev.ActionInfo.Button.ClassName;
+
+            // Create design guid
+            string contextArgs = AlfaGuid.New();
+            string viewName = "ClassNavigatorView";
+            AlfaWebApplication.AddDesignGuid(contextArgs);
+
+            string strUrl =
+                "?Design_CustomizeClassNavigator=" + viewName +
+                "&UserName=" + subSession.ModelSource.User.Name +
+                "&Locale=" + System.Threading.Thread.CurrentThread.CurrentCulture.Name +
+                "&ContextArgs=" + contextArgs +
+                "&_externalVars_=ClassNameForClassNavigator_del_" + className;
+
+            strUrl = "./DesignTest.aspx" + AlfaCore.AlfaUrlManager.EncryptUrlDataString(strUrl);
+
+            ev.ActionInfo = new AlfaActionInfo();
+            ev.Type = PresentationEventType.ButtonClick;
+            ev.SubType = ButtonOperation.DesignTest;
+            ev.Arg = strUrl;
+            ev.NewTab = 1;
+        }
+
+        private void OpenClassDocumentation(PresentationEvent ev)
+        {
+            string className = ev.ActionInfo.Button.ClassName;
+
+            string strUrl = System.IO.Path.Combine(AlfaHelpManager.GetHelpPath(subSession.ModelSource, true), "MetaModel_Help\\MetaModel_" + className + ".html").Replace("\\", "/");
+
+            ev.Type = PresentationEventType.ButtonClick;
+            ev.SubType = ButtonOperation.DesignTest;
+            ev.Arg = strUrl;
+            ev.NewTab = 1;
+        }
+
+        void LogoutUser(string logoutMessage, bool bWriteLog, string extendedLogoutMsg = "")
+        {
+            subSession.LogoutUser(bWriteLog);
+            string strReferrer = "home";
+            if (App.AppClientType == AppClientType.CommonMobile)
+            {
+                strReferrer = "expand";
+            }
+            string extendeLogoutMessagePart = "";
+            if (!string.IsNullOrEmpty(logoutMessage))
+                extendeLogoutMessagePart = "msg=" + logoutMessage;
+            if (extendedLogoutMsg == null) extendedLogoutMsg = "";
+            string strMessageEncrypted = "&extendedLogoutMsg=" + extendedLogoutMsg;
+
+            ContentObject co = AddContentObject(null, null, "document.location.href = \"logout.aspx" + AlfaUrlManager.EncryptUrlDataString(extendeLogoutMessagePart + strMessageEncrypted + "&referrer=" + strReferrer + "&nc=" + DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture)) + "\";");
+            co.HideShield = false;
+        }
+
+        private bool PreprocessDataSetEvent(AlfaPresentationDataSet aDS, PresentationEvent ev)
+        {
+            if (ev.XmlDocument == null || ev.XmlDocument.DocumentElement == null)
+                return false;
+
+            XmlNodeList data_nodes = ev.XmlDocument.GetElementsByTagName("data");
+            if (data_nodes.Count == 0) return false;
+
+            XmlElement xElDataPrimaryTr = data_nodes[0] as XmlElement;
+            aDS.PutControlValues(xElDataPrimaryTr);
+
+            return true;
+        }
+
+        protected virtual void PreprocessManagerEvent(PresentationEvent ev)
+        {
+            switch (ev.Type)
+            {
+                case PresentationEventType.ButtonClick:
+                    if (ev.Sender is AlfaPresentationPublication)
+                    {
+                        if (ev.SubType == ButtonOperation.PublicationButtonPressed)
+                        {
+                            ButtonOperation buttonOp;
+                            if (Enum.TryParse<ButtonOperation>(ev.ButtonId, out buttonOp) && (buttonOp == ButtonOperation.Reset || buttonOp != ButtonOperation.Complete))
+                            {
+                                return;
+                            }
+                        }
+                        PublicationPO.PrepareForPublication(this, ev);
+                    }
+                    else
+                    {
+                        if (ev.Sender is AlfaPresentationDataSet)
+                        {
+                            AlfaPresentationDataSet aDS = (ev.Sender as AlfaPresentationDataSet);
+                            if (aDS.InlineEdit)
+                            {
+                                //Inline Edit sends dataset as Sender
+                                if (PreprocessDataSetEvent(aDS, ev))
+                                    return;
+                            }
+                        }
+
+                        if (ev.Sender is AlfaPresentationObject)
+                        {
+                            //Find view
+                            if (ev.XmlDocument != null && ev.XmlDocument.DocumentElement != null)
+                            {
+                                AlfaView aView = null;
+                                if (ev.Sender is AlfaView) aView = (AlfaView)(object)ev.Sender;
+                                else
+                                    aView = ((AlfaPresentationObject)(object)ev.Sender).View;
+
+                                XmlNodeList data_nodes = ev.XmlDocument.GetElementsByTagName("data");
+                                if (aView != null && data_nodes.Count > 0)
+                                {
+                                    ViewPanel.PutControlValues(aView, ev);
+                                }
+                            }
+                        }
+                    }
+
+                    break;
+
+                case PresentationEventType.ValidateCurValues:
+                    ev.Arg = ev.IsResultPositive;
+                    break;
+                case PresentationEventType.AlfaDeclarationAdded:
+                    if (ev.IsResultPositive)
+                    {
+                        ev.Arg = ev.Refs;
+                    }
+                    break;
+                case PresentationEventType.PublicationElementInserted:
+                    ev.Arg = ev.IsResultPositive;
+                    break;
+
+                case PresentationEventType.CheckPublication:
+                    ev.Arg = ev.IsResultPositive;
+                    AlfaView ap = (AlfaView)(object)ev.CurrentObject;
+                    ((AlfaPresentationObject)ap).TranslateToPrimary_Current = ev.IsResultPositive;
+                    ev.XmlDocument = ap.XmlDocumentTrToPrimary;
+                    ViewPanel.PutControlValues(ap, ev);
+                    ap.XmlDocumentTrToPrimary = null;
+                    break;
+                case PresentationEventType.CreatePublication:
+                    ev.Arg = ev.IsResultPositive;
+                    AlfaView vw = null;
+                    if (ev.CurrentObject is AlfaWizard)
+                    {
+                        AlfaWizard wzd = (AlfaWizard)(object)ev.CurrentObject;
+                        vw = wzd.CurrentView;
+                    }
+                    else if (ev.CurrentObject is AlfaView)
+                        vw = (AlfaView)(object)ev.CurrentObject;
+
+                    if (vw == null)
+                    {
+                        AlfaCore.AlfaException excep = new AlfaCore.AlfaException(Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
+                        LogHelper.WriteDebug(LogSubjects.EVENT, "aView object is null", excep);
+                        throw excep;
+                    }
+
+                    bool bCurValidated = (bool)ev.Arg;
+                    ((AlfaPresentationObject)vw).TranslateToPrimary_Current = bCurValidated;
+                    ev.XmlDocument = vw.XmlDocumentTrToPrimary;
+                    ViewPanel.PutControlValues(vw, ev);
+                    vw.XmlDocumentTrToPrimary = null;
+
+                    break;
+                case PresentationEventType.NextWizardStep:
+                    ev.Arg = ev.IsResultPositive;
+                    AlfaWizard aWizard = (AlfaWizard)(object)ev.CurrentObject;
+                    ((AlfaPresentationObject)aWizard.CurrentView).TranslateToPrimary_Current = ev.IsResultPositive;
+                    ev.XmlDocument = aWizard.CurrentView.XmlDocumentTrToPrimary;
+                    ViewPanel.PutControlValues(aWizard.CurrentView, ev);
+                    aWizard.CurrentView.XmlDocumentTrToPrimary = null;
+                    break;
+                case PresentationEventType.OpenParentPublication:
+                    ev.Arg = ev.IsResultPositive;
+                    break;
+                case PresentationEventType.ShowAlfaPublication:
+                    ev.Arg = ev.IsResultPositive;
+                    break;
+                case PresentationEventType.EditViewFilter:
+                    ev.Arg = ev.IsResultPositive;
+                    break;
+                case PresentationEventType.ScanView:
+                    ev.Arg = ev.IsResultPositive;
+                    if (ev.IsResultPositive)
+                    {
+                        AlfaView av = null;
+                        av = (AlfaView)ev.CurrentObject;
+                        ViewPanel.PutControlValues(av, ev);
+                    }
+                    break;
+                case PresentationEventType.ScanViewEx:
+                    ev.Arg = ev.IsResultPositive;
+                    if (ev.IsResultPositive)
+                    {
+                        AlfaView av = null;
+                        av = (AlfaView)ev.CurrentObject;
+                        ViewPanel.PutControlValues(av, ev);
+                    }
+                    break;
+                case PresentationEventType.SaveData:
+                    ev.Arg = false;
+                    break;
+                case PresentationEventType.StartRunDialogEvaluation:
+                case PresentationEventType.FinishRunDialogEvaluation:
+                case PresentationEventType.NextEditStep:
+                    AlfaWizard aw = (AlfaWizard)(object)ev.CurrentObject;
+                    if (aw.ShouldSaveValues)
+                    {
+                        //Trans values to primary
+                        bool bSucc = false;
+                        bSucc = AlfaPresentationHandler.ValidateControlDataTranslationToPrimaryValues(aw.CurrentView, ev);
+                        if (!bSucc)
+                        {
+                            ViewPanel.PutControlValues(aw.CurrentView, ev);
+                        }
+                        else
+                        {
+                            aw.CurrentView.XmlDocumentTrToPrimary = ev.XmlDocument;
+                            if (ev.Type == PresentationEventType.StartRunDialogEvaluation)
+                                ev.Type = PresentationEventType.TranslatedStartRunDialogEvaluation;
+                            else if (ev.Type == PresentationEventType.FinishRunDialogEvaluation)
+                                ev.Type = PresentationEventType.TranslatedFinishRunDialogEvaluation;
+                            else
+                                ev.Type = PresentationEventType.TranslatedNextEditStep;
+                        }
+                    }
+                    ev.Arg = true;
+
+                    break;
+                case PresentationEventType.EditAlfaData:
+                    break;
+                case PresentationEventType.ValidateEditAlfaData:
+                    ev.Arg = ev.IsResultPositive;
+                    if (ev.IsResultPositive && ev.CurrentObject is AlfaView)
+                    {
+                        AlfaView av = null;
+                        av = (AlfaView)ev.CurrentObject;
+                        //Trans values to primary
+                        bool bSucc = false;
+                        bSucc = AlfaPresentationHandler.ValidateControlDataTranslationToPrimaryValues(av, ev);
+                        if (!bSucc)
+                        {
+                            ViewPanel.PutControlValues(av, ev);
+                        }
+                        else
+                        {
+                            av.XmlDocumentTrToPrimary = ev.XmlDocument;
+                            ev.Type = PresentationEventType.TranslatedValidateEditAlfaData;
+                        }
+                    }
+
+                    break;
+                case PresentationEventType.EvaluateEditCommand:
+                case PresentationEventType.EvaluateDesignAnnotation:
+                    if (ev.CurrentObject is AlfaView)
+                    {
+                        AlfaView av = null;
+                        av = (AlfaView)ev.CurrentObject;
+                        ev.Arg = true;
+                        bool bSucc = false;
+                        bSucc = AlfaPresentationHandler.ValidateControlDataTranslationToPrimaryValues(av, ev);
+                        if (!bSucc)
+                        {
+                            ViewPanel.PutControlValues(av, ev);
+                        }
+                        else
+                        {
+                            av.XmlDocumentTrToPrimary = ev.XmlDocument;
+                            if (ev.Type == PresentationEventType.EvaluateEditCommand)
+                                ev.Type = PresentationEventType.TranslatedEvaluateEditCommand;
+                            else
+                                ev.Type = PresentationEventType.TranslatedEvaluateDesignAnnotation;
+                        }
+                    }
+
+                    break;
+                case PresentationEventType.StereotypeSelected:
+                case PresentationEventType.LeadLanguageSelected:
+                    if (!ev.IsResultPositive && ev.Arg == null)
+                    {
+                        ev.Arg = -1;
+                    }
+                    else
+                    {
+                        int selectedIndex;
+                        if (int.TryParse(ev.Arg as string, out selectedIndex))
+                            ev.Arg = selectedIndex;
+                    }
+                    break;
+                case PresentationEventType.RescanView:
+                    if (ev.Sender is AlfaView)
+                    {
+                        AlfaView senderView = ev.Sender as AlfaView;
+                        ViewPanel.PutControlValues(senderView, ev);
+                    }
+                    break;
+            }
+        }
+
+        protected virtual PresentationEvent HandlePresentationManagerResponse(PresentationEvent ev)
+        {
+            bool needRescan = ev.NeedRescan;
+
+            switch (ev.Type)
+            {
+
+                case PresentationEventType.ChangeDataCultureAfterMessage:
+                    HandleChangeDataCultureAfterMessage(ev);
+                    break;
+                case PresentationEventType.ButtonClick:
+                    switch (ev.SubType)
+                    {
+                        case ButtonOperation.Back:
+                        case ButtonOperation.Forward:
+                        case ButtonOperation.Home:
+                            HandleNavigationEvent(ev);
+                            break;
+                        case ButtonOperation.CancelActions:
+                        case ButtonOperation.CancelCall:
+                            ev.Type = PresentationEventType.Undefined;
+                            break;
+                        case ButtonOperation.WelcomeMessage:
+                            break;
+                        case ButtonOperation.SendEmail:
+                            ev.Type = PresentationEventType.Undefined;
+                            if (!string.IsNullOrEmpty(ev.Message))
+                            {
+                                if (MobileApp)
+                                {
+                                    ShowMobileAppMessage(ev, Tr.Translate("Sending email is not supported in mobile app."));
+                                    break;
+                                }
+                                SecurityUtils.ValidateEMail(ev.Message);
+                                string eMail = ev.Message;
+                                string encEMail = AlfaRunTimeEnv.RuntimePlatformService.UrlEncode(eMail);
+                                AddContentObject("", null, string.Format("MailTo('mailto:{0}');", encEMail));
+                            }
+                            break;
+                        case ButtonOperation.SynchronizeTypesAndFeatures:
+                        case ButtonOperation.CheckForNewVersion:
+                        case ButtonOperation.PackageForLinux:
+                            ev.Type = PresentationEventType.Undefined;
+                            break;
+                        default:
+                            ev.Type = PresentationEventType.Undefined;
+                            break;
+                    }
+                    break;
+                case PresentationEventType.CreateView:
+                    AlfaControl sender = (AlfaControl)(object)ev.Sender;
+                    AlfaView aresp = (AlfaView)sender.View;
+                    ViewPanel vp = new ViewPanel(this, aresp);
+                    vp.TabIndex = aresp.RuntimeTabIndex;
+                    vp.CreateContent(true);
+                    ContentObject co = AddContentObject(vp.ID, vp, "");
+                    co.HtmlSourceType = HtmlSourceType.SetAsShield;
+                    co.HtmlInsertType = HtmlInsertType.DisplayView;
+                    ev = null;
+                    break;
+                case PresentationEventType.ValidationError:
+                    string jsVarName = ev.XmlAttributes["js_var_name"];
+
+                    AddContentObject("", null, string.Format("{0}.ShowValidationError('{1}');", jsVarName, ev.Result));
+
+                    PresentationManager.CurrentHandler.CurrentEvent = PresentationManager.CurrentHandler.ModalEvent;
+
+                    CreateMessageFormFromEvent(ev);
+                    ev = null;
+                    break;
+                case PresentationEventType.Failure:
+                case PresentationEventType.NeedAction:
+                case PresentationEventType.DataCultureChanged_Applied:
+                case PresentationEventType.InsertRun:
+                case PresentationEventType.FinishEditPublicationForScheduledEvent:
+                case PresentationEventType.CreateSelector:
+                case PresentationEventType.ConfirmReturnToPresentationManager:
+                    CreateMessageFormFromEvent(ev);
+                    ev = null;
+                    break;
+                case PresentationEventType.MessageStoquePending:
+                    CreateMessageFormFromEvent(ev);
+                    ev = null;
+                    break;
+                case PresentationEventType.CompletePopUpMessage:
+                    CreateMessageFormFromEvent(ev);
+                    ev = null;
+                    break;
+                case PresentationEventType.Wizard:
+                    CreateEditForm(ev, true, false);
+                    ev = null;
+                    break;
+                case PresentationEventType.OpenSuspendedWizard:
+                    CreateEditForm(ev, true, false);
+                    ev = null;
+                    break;
+
+                case PresentationEventType.StartRunDialogEvaluation:
+                case PresentationEventType.FinishRunDialogEvaluation:
+                case PresentationEventType.NextEditStep:
+                case PresentationEventType.EditAlfaData:
+                    CreateEditForm(ev, false, false);
+                    ev.Type = PresentationEventType.OpenSuspendedWizard;
+                    ev = null;
+                    break;
+
+                case PresentationEventType.EvaluateEditCommand:
+                case PresentationEventType.EvaluateDesignAnnotation:
+                    CreateEditForm(ev, false, false);
+                    ev.Type = PresentationEventType.Wizard;
+                    ev = null;
+                    break;
+                case PresentationEventType.ValidateEditAlfaData:
+                case PresentationEventType.SaveData:
+                    CloseEditForm(ev);
+                    AfterEditEvent(ev);
+                    if (!(!ev.Stop && ev.Type == PresentationEventType.ButtonClick && ev.SubType == ButtonOperation.Back))
+                        ev = null;
+                    break;
+                case PresentationEventType.ValidateCurValues:
+                    CloseMessageForm(ev);
+
+                    if (ev.XmlAttributes[AutomatedPopupWindow.AUTOMATED_WIN_EVENT] != null && ev.IsResultPositive)
+                    {
+                        AutomatedPopupWindow.ClientCommand cmd = (AutomatedPopupWindow.ClientCommand)Enum.Parse(typeof(AutomatedPopupWindow.ClientCommand), ev.XmlAttributes["cmd"]);
+
+                        switch (cmd)
+                        {
+                            case AutomatedPopupWindow.ClientCommand.disable_popup_windows_in_sesion:
+                                AutomatedHelp.DisableAutomatedHelp(App.ModelSource, ev.XmlAttributes["winId"], ev.XmlAttributes["url"]);
+                                break;
+                        }
+                        string executeStr = ev.XmlAttributes["var_name"] + ".DoClose()";
+                        AddContentObject("", null, executeStr);
+                    }
+                    ev.Type = PresentationEventType.Undefined;
+                    break;
+                case PresentationEventType.ScanView:
+                    AfterEditEvent(ev);
+                    break;
+
+                case PresentationEventType.CreateStereotype:
+                    CreateStereotypeSelector(ev);
+                    break;
+                case PresentationEventType.CreateLeadLanguageSelector:
+                    CreateLeadLanguangeSelector(ev);
+                    break;
+
+                case PresentationEventType.InlineEdit:
+                    CreateInternalEditor(ev);
+                    ev.Type = PresentationEventType.ScanViewEx;
+                    ev = null;
+                    break;
+                case PresentationEventType.DataCultureChanged:
+                    CreateSelectorForm(ev);
+                    ev = null;
+                    break;
+                case PresentationEventType.RescanView:
+                    if (ev.Sender is AlfaView)
+                    {
+                        RescanSender(ev);
+                        ev = null;
+                    }
+                    break;
+                case PresentationEventType.TextSearch:
+                    CompleteEditSearch(ev);
+                    ev = null;
+                    break;
+
+                case PresentationEventType.AttributeSelection:
+                    CompleteRoleEditSearch(ev);
+                    ev = null;
+                    break;
+                case PresentationEventType.FinishEditRoleSearchStep:
+                    CloseEditForm_RoleEditSearch(ev);
+                    AfterEditEvent(ev);
+                    CompleteRoleEditSearch(ev);
+                    ev = null;
+                    break;
+
+                case PresentationEventType.UploadFileOnserver:
+                    CreateUploadFileForm(ev);
+                    ev = null;
+                    break;
+
+                case PresentationEventType.DownloadFile:
+
+                    if (!MobileApp)
+                    {
+                        if (ev.EventMessage != null)
+                        {
+                            throw new AlfaSolutionException(ev.EventMessage.Message);
+                        }
+
+                        if (ev.ActionInfo != null && !string.IsNullOrEmpty(ev.ActionInfo.ResultFile))
+                        {
+                            string message = Tr.Translate("File is ready for download.");
+                            string fileName = WebUtils.NormalizeFileName(Path.Combine(AlfaRunTimeEnv.TmpPhysicalPathFileDownload, Path.GetFileName(ev.ActionInfo.ResultFile)));
+                            PrepareFileDownload(fileName, ev.ActionInfo.ItemImage, message);
+                        }
+                    }
+                    else
+                    {
+                        ShowMobileAppMessage(ev, Tr.Translate("The download functionality is not supported in mobile apps."));
+                    }
+                    ev = null;
+                    break;
+                case PresentationEventType.SelectValue:
+                    CreateCustomizeForm(ev);
+                    break;
+                case PresentationEventType.CreateAQL:
+                    AQLBuilderControl.HandlePresentationResponse(this, ev);
+                    break;
+                case PresentationEventType.ClassPropSelector:
+                    ClassPropSelectorControl.HandlePresentationResponse(this, ev);
+                    break;
+                case PresentationEventType.CreateSplashScreen:
+                    SplashScreenBuilderControl.HandlePresentationResponse(this, ev);
+                    break;
+                case PresentationEventType.CreateDevExpressDashboard:
+                    DevExpressDashboardWrapperControl.HandlePresentationResponse(this, ev);
+                    break;
+                case PresentationEventType.AsyncOperationStarted:
+                case PresentationEventType.AsyncOperationFinished:
+                case PresentationEventType.AsyncOperationEvent:
+                    SolnoLor.Common.AsyncOperationsManager.HandleAsyncOperationResponse(ev, this);
+                    break;
+                case PresentationEventType.AlfaDeclarationAdded:
+                    AddAutomatedHelpToClent();
+                    break;
+                case PresentationEventType.ShowAlfaMBRecord:
+                    if (ev.EventMessage != null)
+                    {
+                        PrideRen.EventMessage message = ev.EventMessage;
+                        var dlg = new SetNameForm(this, (AlfaView)(object)ev.Sender)
+                        {
+                            Caption = message.Caption,
+                            Text = message.Details,
+                            Prompt = message.Message,
+                            ErrorMessage = message.Conclusion,
+                            CloseEvemt = message.MessageCloseEventType ?? PresentationEventType.ValidateCurValues
+                        };
+                        dlg.TabIndex = ((PresentationManager.ModalLevel + 1) * 3000 + 3000);
+                        dlg.CreateContent(true);
+                        ModalDialogForm.ShowDialog(this, dlg);
+                        ev.Type = PresentationEventType.Undefined;
+                    }
+                    else if (ev.ActionInfo != null && ev.ActionInfo.Operation == ButtonOperation.OpenDiagram)
+                    {
+                        ev = HandleOpenDiagramResponse(ev);
+                    }
+                    else
+                    {
+                        ev.Type = PresentationEventType.Undefined;
+                    }
+                    break;
+                default:
+                    if (ev.ActionInfo != null && ev.ActionInfo.Operation == ButtonOperation.OpenDiagram)
+                    {
+                        ev = HandleOpenDiagramResponse(ev);
+                    }
+                    else
+                    {
+                        ev.Type = PresentationEventType.Undefined;
+                    }
+                    break;
+            }
+
+            if (ev != null && ev.Stop)
+            {
+                ev.Type = PresentationEventType.Undefined;
+            }
+
+            return ev;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace SolnoLor
+{
+	public class BundleConfig
+	{
+	}
+}

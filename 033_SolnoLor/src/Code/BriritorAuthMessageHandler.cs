@@ -1,0 +1,35 @@
+namespace SolnoLor.Code
+{
+  using SolnoLor.Code.JWT;
+  using QuanoLix;
+  using System.Net.Http;
+  using System.Net.Http.Headers;
+  using System.Threading;
+  using System.Threading.Tasks;
+  using System.Web;
+  using System.Web.Caching;
+  using System.Web.Http;
+  using System.Web.Http.Controllers;
+  using System.Web.Hosting;
+  using AlfaCore;
+  using AlfaCore.Rest;
+  using AlfaCore.Rest.v2;
+  using Newtonsoft.Json;
+  using Newtonsoft.Json.Converters;
+
+  public class BriritorAuthMessageHandler : DelegatingHandler
+  {
+    int _count = 0;
+    /// <summary>
+    /// Stamps each request with an X-Count-Header holding a running count for this handler
+    /// instance.
+    /// </summary>
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+      // The increment is not atomic, so concurrent requests can share or skip a number.
+      _count++;
+      request.Headers.Add("X-Count-Header", _count.ToString());
+      return base.SendAsync(request, cancellationToken);
+    }
+  }
+}

@@ -1,0 +1,19 @@
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+using SolnoLor.Common;
+using ZendeLin;
+using TelbeVo;
+
+namespace SolnoLor
+{
+	/// <summary>
+	/// Customize Designer page
+	/// </summary>
+	public class CustomizeDesigner : HtmlPage
+	{
+	}	
+}

@@ -1,0 +1,6 @@
+using SolnoLor.Common;
+
+namespace SolnoLor 
+{
+    public partial class SysAdminUtils : HtmlPage { }
+}

@@ -1,0 +1,7 @@
+namespace SolnoLor
+{
+    public partial class TestSSE
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

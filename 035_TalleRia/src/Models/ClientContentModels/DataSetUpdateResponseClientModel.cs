@@ -1,0 +1,12 @@
+using TalleRia.Models.ClientContentModels.DxTreeList;
+
+namespace TalleRia.Models.ClientContentModels
+{
+    public class DataSetUpdateResponseClientModel : ControlDataBaseClientModel
+	{
+        /// <summary>
+        /// Update for a single tree list entry.
+        /// </summary>
+        public DxTreeListDataClientModel Content { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TalleRia.Models.ClientContentModels.DxTreeList
+{
+	public enum DxTreeListScrollMode
+	{
+		infinite,
+		standard,
+		@virtual
+	}
+}

@@ -1,0 +1,11 @@
+namespace TalleRia.Models.ClientContentModels
+{
+    public class DxTreeListColumnHeaderFilterSearchClientModel
+    {
+        /// <summary>
+        /// Null leaves the widget default in place.
+        /// </summary>
+        public bool? Enabled { get; set; }
+        public string? Mode {  get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace QuanoLix
+{
+    /// <summary>
+    /// ActionBar üzerindeki butonların nasıl gözükeceğini gösteren enum.
+    /// </summary>
+    public enum ActionBarStyle
+    {
+        /// <summary>
+        /// Values start at 0, so Windows is the default.
+        /// </summary>
+        Windows,
+        WebHorizontal,
+        WebVertical
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace QuanoLix;
+
+public class AlfaImageConverter : JsonConverter
+{
+    public override bool CanConvert(Type objectType)
+    {
+        return objectType == typeof(Image);
+    }
+
+    public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+    {
+        if (reader.TokenType == JsonToken.Null)
+            return null;
+
+        using (MemoryStream stream = new MemoryStream(Convert.FromBase64String((string)reader.Value)))
+        {
+            return Image.FromStream(stream);
+        }
+    }
+
+    public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+    {
+        try
+        {
+            Image image = (Image)value;
+            using (MemoryStream stream = new MemoryStream())
+            {
+                image.Save(stream, image.RawFormat);
+                writer.WriteValue(Convert.ToBase64String(stream.ToArray()));
+            }
+        }
+        catch (Exception ex)
+        {
+            LogHelper.WriteError(LogSubjects.System, "ImageConverter.WriteJson: " + ex.Message, ex);
+            writer.WriteValue("");
+        }
+
+    }
+}

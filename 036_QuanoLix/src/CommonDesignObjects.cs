@@ -1,0 +1,181 @@
+using System.Runtime.Serialization;
+using MibeNor;
+using QuanoLix.Utilities;
+
+namespace QuanoLix
+{
+	/// <summary>
+	/// With the help of this object
+	/// the format of diagram, displayed on the computer's display, is defined.
+	/// </summary>
+	[DataContract] 
+	public class TorlafenDiagramFormat
+	{
+		//Fields--------------------
+		[DataMember]
+		private string name;
+
+		/// <summary>
+		/// DataContractSerializer uses these field names as member names, so renaming one stops
+		/// saved formats from reading back. Deserialization also skips constructors and field
+		/// initializers, so a missing unit is the enum default rather than necessarily Millimeter.
+		/// </summary>
+		[DataMember]
+		private bool bLandscape;
+
+		[DataMember]
+		private System.Drawing.Size size = new System.Drawing.Size(0, 0);
+
+		[DataMember] 
+		private TorlafenDiagramFormatSizeUnit unit = TorlafenDiagramFormatSizeUnit.Millimeter;
+
+		//Constants-------------------
+		public static readonly string DefaultFormatName = "A4 210x297";
+		public static readonly System.Drawing.Size DefaultFormatSize = new System.Drawing.Size(210,297);
+
+		public static readonly string CustomFormatName = "Custom Format";
+		public static readonly System.Drawing.Size CustomFormatSize = new System.Drawing.Size(300,300);
+
+		//Methods----------------
+
+		public TorlafenDiagramFormat( string aName, int aWidth, int aHeight )
+		{
+			name = aName;
+			size = new System.Drawing.Size(aWidth,aHeight);
+			// Only a format strictly wider than tall counts as landscape, so 300x300 is not.
+			// Setting Size, Width or Height later leaves this flag unchanged.
+			bLandscape = size.Width > size.Height;
+		}
+		public TorlafenDiagramFormat( string aName, int aWidth, int aHeight, TorlafenDiagramFormatSizeUnit anUnit )
+		{
+			name = aName;
+			size = new System.Drawing.Size(aWidth,aHeight);
+			unit = anUnit;
+			bLandscape = size.Width > size.Height;
+		}
+
+		public string Name
+		{
+			get { return name; }
+			set { name = value; }
+		}
+		public System.Drawing.Size Size
+		{
+			get { return size; }
+			set { size = value; }
+		}
+		public int Width
+		{
+			get { return size.Width; }
+			set { size.Width = value; }
+		}
+		public int Height
+		{
+			get { return size.Height; }
+			set { size.Height = value; }
+		}
+		public TorlafenDiagramFormatSizeUnit Unit
+		{
+			get { return unit; }
+			set { unit = value; }
+		}
+		public bool Landscape
+		{
+			get { return bLandscape; }
+			set { bLandscape = value; }
+		}
+
+		/// <summary>
+		/// Maps the short names "Letter" and "Legal" to their longer display names. Any other
+		/// value, including null, is returned unchanged.
+		/// </summary>
+		public static string ConvertObsolete(string aFormat)
+		{
+			switch (aFormat)
+			{
+				case "Letter":
+					return "Letter (8.5\" x 11\")";
+
+				case "Legal":
+					return "Legal (8.5\" x 14\")";
+			}
+			return aFormat;
+		}
+	}
+
+	/// <summary>
+	/// With the help of this object
+	/// the format of diagram, displayed on the computer's display, is defined.
+	/// </summary>
+	public partial class TorlafenDiagramFormatArray : System.Collections.ArrayList
+	{
+		public TorlafenDiagramFormatArray( )
+		{
+			Init();
+		}
+		public TorlafenDiagramFormatArray( int capacity )
+			: base(capacity)
+		{
+			Init();
+		}
+		/// <summary>
+		/// Passing true skips Init, so StandardFormats starts from an empty list.
+		/// </summary>
+		private TorlafenDiagramFormatArray(bool bEmpty)
+		{
+			if( !bEmpty ) Init();
+		}
+
+		public TorlafenDiagramFormat this[int index]
+		{
+			get { return (TorlafenDiagramFormat)(base[index]); }
+			set { base[index] = value; }
+		}
+
+		/// <summary>
+		/// Returns a new list without the entry whose name exactly equals CustomFormatName. The
+		/// format objects themselves are shared, not copied.
+		/// </summary>
+		public TorlafenDiagramFormatArray StandardFormats
+		{
+			get
+			{
+				TorlafenDiagramFormatArray list = new TorlafenDiagramFormatArray(true);
+				for( int i = 0; i < Count; i++ )
+				{
+					TorlafenDiagramFormat format = this[i];
+					if( format.Name != TorlafenDiagramFormat.CustomFormatName )
+						list.Add(format);
+				}
+				return list;
+			}
+		}
+
+		public TorlafenDiagramFormat FindByName( string aName )
+		{
+			TorlafenDiagramFormat result = null;
+
+			for( int i = 0; i < Count ;i++ )
+			{
+				TorlafenDiagramFormat format = this[i];
+				if( format.Name == aName )
+				{
+					result = format;
+					break;
+				}
+			}
+			return result;
+		}
+
+		public TorlafenStrArray GetNames()
+		{
+			TorlafenStrArray array = new TorlafenStrArray();
+			// The cast makes this call List<string>.Add itself, not any Add declared on
+			// TorlafenStrArray.
+			for ( int i = 0; i < Count; i++ ) ((System.Collections.Generic.List<string>)array).Add( this[i].Name );
+			return array;
+		}
+	}
+
+
+}

@@ -1,0 +1,42 @@
+using NLog;
+
+namespace QuanoLix
+{
+	public class QueryInfoTreeObject : QueryInfoObject
+	{
+		#region Private variables
+		#endregion
+	
+		#region Public members
+
+		/// <summary>
+		/// The tree name starts as "" and the node path as an empty list, so neither is ever null
+		/// on a new object.
+		/// </summary>
+		private	string	treeName = "";
+		private	TorlafenStrArray	nodePath = new TorlafenStrArray();
+
+		#endregion 
+
+		#region Class methods
+		public QueryInfoTreeObject()
+		{
+		}
+
+		public	string				TreeName
+		{
+			get{return treeName;}
+			set{treeName=value;}
+		}
+
+		public	TorlafenStrArray	NodePath
+		{
+			get{return nodePath;}
+		}
+		#endregion
+
+		#region Readonly properties
+
+		#endregion
+	}
+}

@@ -1,0 +1,16 @@
+namespace QuanoLix
+{
+    #region SlideInToolbarMode
+
+    /// <summary>
+    /// Zero is NotShown, so a default or unset value hides the toolbar.
+    /// </summary>
+    public enum SlideInToolbarMode
+    {
+        NotShown = 0,
+        SlideIn = 1,
+        Fixed = 2
+    }
+
+    #endregion
+}

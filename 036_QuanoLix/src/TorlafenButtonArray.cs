@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Drawing.Design;
+
+
+
+namespace QuanoLix
+{
+    /// <summary>
+    /// Summary description for TorlafenButtonArray.  Holds a collection of <see cref="TorlafenButton"/> objects.
+    /// </summary>
+    public class TorlafenButtonArray : List<TorlafenButton>
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TorlafenButtonArray"/> class.
+        /// </summary>
+        public TorlafenButtonArray()
+            : base(4)
+        {
+        }
+
+        /// <summary>
+        /// Pre-sizes the list to aSize slots; the list still starts empty.
+        /// </summary>
+        public TorlafenButtonArray(int aSize)
+            : base(aSize)
+        {
+        }
+
+        /// <summary>
+        /// Copies the references only, so both arrays share the same button objects.
+        /// </summary>
+        public TorlafenButtonArray(TorlafenButtonArray anArray)
+            : base(anArray.Count)
+        {
+            for (int i = 0; i < anArray.Count; i++)
+            {
+                this.Add(anArray[i]);
+            }
+        }
+
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Finds the button with the specified name.
+        /// </summary>
+        /// <param name="aName">The name of the button to find.</param>
+        /// <returns>The found object; <c>null</c> if the button is not found.</returns>
+        public TorlafenButton FindByName(string aName)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                // Ordinal case-insensitive match, so "Save" and "SAVE" find the same button. The
+                // first match in list order wins.
+                if (this[i].Name.Equals((string)aName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return this[i];
+                }
+            }
+            return null;
+        }
+
+        public TorlafenButton FindById(string anId)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                if (this[i].Id == anId)
+                {
+                    return this[i];
+                }
+            }
+            return null;
+        }
+
+        public TorlafenButton FindByOperation(ButtonOperation anOper)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                if (this[i].Operation == anOper)
+                {
+                    return this[i];
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Walks backwards so RemoveAt does not shift items that have not been checked yet.
+        /// </summary>
+        public void RemoveUnvisibleButtons()
+        {
+            for (int i = this.Count - 1; i >= 0; i--)
+            {
+                if (this[i].Visible == false)
+                {
+                    this.RemoveAt(i);
+                }
+            }
+        }
+
+        public TorlafenButton FindSelectedButton()
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                if (this[i].Selected)
+                {
+                    return this[i];
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Clears every other button, so at most one button stays selected. If aBtn is not in the
+        /// list, none is selected. The match is by reference.
+        /// </summary>
+        public void SelectButton(TorlafenButton aBtn)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                this[i].Selected = false;
+                if (this[i] == aBtn)
+                {
+                    this[i].Selected = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Depth-first search: each button is tested before its submenu, and a whole submenu is
+        /// searched before the next sibling.
+        /// </summary>
+        public TorlafenButton FindByNameRecursive(string aName)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                TorlafenButton szBtn = this[i];
+                if (this[i].Name.Equals((string)aName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return szBtn;
+                }
+
+                // Assumes MenuItems is never null here, unlike FindLeafByOperation, which checks
+                // it.
+                szBtn = this[i].MenuItems.FindByNameRecursive(aName);
+                if (szBtn != null)
+                {
+                    return szBtn;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Children are searched before the parent, so a leaf item with the operation wins over the
+        /// menu that holds it.
+        /// </summary>
+        public TorlafenButton FindLeafByOperation(ButtonOperation anOper)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                TorlafenButton szBtn = this[i];
+                if (szBtn.MenuItems != null && szBtn.MenuItems.Count > 0)
+                {
+                    TorlafenButton sonBtn = szBtn.MenuItems.FindLeafByOperation(anOper);
+                    if (sonBtn != null)
+                        return sonBtn;
+                }
+
+                if (szBtn.Operation == anOper)
+                {
+                    return szBtn;
+                }
+            }
+            return null;
+        }
+
+        public TorlafenButton FindByShortcut(string aShortcut)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                // Plain string equality, so shortcut matching is case-sensitive.
+                if (this[i].Shortcut == aShortcut)
+                {
+                    return this[i];
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Like FindLeafByOperation: a matching submenu item takes precedence over its parent.
+        /// </summary>
+        public TorlafenButton FindLeafByShortcut(string aShortcut)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                TorlafenButton szBtn = this[i];
+                if (szBtn.MenuItems != null && szBtn.MenuItems.Count > 0)
+                {
+                    TorlafenButton sonBtn = szBtn.MenuItems.FindLeafByShortcut(aShortcut);
+                    if (sonBtn != null)
+                        return sonBtn;
+                }
+
+                if (szBtn.Shortcut == aShortcut)
+                {
+                    return szBtn;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A failing comparison, for example a null Caption, is logged and the list is left as it
+        /// is. No exception reaches the caller.
+        /// </summary>
+        public void SortByCaption()
+        {
+            try
+            {
+                this.Sort((btn1, btn2) => btn1.Caption.CompareTo(btn2.Caption));
+            }
+            catch (Exception e)
+            {
+                LogHelper.WriteDebug(LogSubjects.System, e.Message, e);
+            }
+        }
+
+
+        /// <summary>
+        /// Same depth-first order as FindByNameRecursive. The first button for which aCheckFunc
+        /// returns true is returned.
+        /// </summary>
+        public TorlafenButton FindRecursive(Check aCheckFunc)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                TorlafenButton szBtn = this[i];
+                if (aCheckFunc(this[i]))
+                {
+                    return szBtn;
+                }
+                szBtn = this[i].MenuItems.FindRecursive(aCheckFunc);
+                if (szBtn != null)
+                {
+                    return szBtn;
+                }
+            }
+            return null;
+        }
+
+        public delegate bool Check(TorlafenButton aBtn);
+        #endregion
+    }
+}

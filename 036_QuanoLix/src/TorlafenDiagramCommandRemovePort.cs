@@ -1,0 +1,93 @@
+using System;
+using System.Xml.Serialization;
+
+namespace QuanoLix
+{
+	/// <summary>
+	/// Inverse of port creation. Redo takes the port out of the diagram and the owning node; undo
+	/// puts it back. PortOwner is not touched in either direction.
+	/// </summary>
+	public class TorlafenDiagramCommandRemovePort : TorlafenDiagramCommandObjectModify
+	{
+		#region Data memebers
+		private TorlafenDiagramPort port;
+		#endregion
+		
+		//--------------------------------------------------------------------
+		public TorlafenDiagramCommandRemovePort (TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPort aPort) : base (aDiagram, anObject, TorlafenDiagramCommandType.Delete)
+		{
+			
+			port = aPort;
+		}
+		//--------------------------------------------------------------------
+		public TorlafenDiagramPort Port
+		{
+			set	
+			{
+				port = value;
+			}
+			get
+			{
+				return port;
+			}
+		}
+		//--------------------------------------------------------------------
+		public override bool Undo ()
+		{
+			// Add order mirrors Redo's removal: the diagram list first, then the node list.
+			diagram.Ports.Add (port);
+			if (commandObject is TorlafenDiagramNode)
+			{
+				((TorlafenDiagramNode)commandObject).Ports.Add (port);
+			}
+			
+			return FinishUndo ();
+		}
+		//--------------------------------------------------------------------		
+		public override bool Redo ()
+		{
+			diagram.Ports.Remove (port);
+			if (commandObject is TorlafenDiagramNode)
+			{
+				((TorlafenDiagramNode)commandObject).Ports.Remove (port);
+			}
+			
+			return FinishRedo ();
+		}
+		//--------------------------------------------------------------------
+		public override void Dispose ()
+		{
+			// The port is freed only while the removal is in effect. After an undo the diagram
+			// holds it again, so it is kept.
+			if (diagram.Ports.IndexOf (port) == -1)
+			{
+				port.Dispose ();
+			}
+		}
+        //-----------------------------------------------------------------------------
+        public override bool ReverseModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects)
+        {
+            // Defers to the base; kept as an override point.
+            return base.ReverseModification(aDiagramModified, aModifiedObjects);
+        }
+        //-----------------------------------------------------------------------------
+        public override bool RecalculateModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects)
+        {
+            return base.RecalculateModification(aDiagramModified, aModifiedObjects);
+        }
+        //--------------------------------------------------------------------
+        public override DCommand CreateDCommand()
+		{
+			 DCommand command = new DCommand();
+			 command.pObj = commandObject;
+             command.obj = commandObject.UniqueIdStr;
+             command.ov = "";
+             // The removed port id goes in nv, the same slot create_port uses.
+             command.nv = port.UniqueIdStr;
+             command.type = "rem_port";
+
+			return command;
+		}
+        //------------------------------------------------------------------------
+	}
+}

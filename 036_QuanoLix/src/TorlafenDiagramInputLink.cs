@@ -1,0 +1,101 @@
+using QuanoLix;
+namespace QuanoLix
+{
+	//-------------------------------------------------------------------------------
+	public class TorlafenDiagramInputLink : TorlafenDiagramLink
+	//-------------------------------------------------------------------------------
+	{
+		//-----------------------------------------------------------------------
+		public static TorlafenDiagramObjectCreateAction CreateAction
+		//-----------------------------------------------------------------------
+		{
+			get
+			{return new TorlafenDiagramObjectCreateAction("Resources.InputLink.bmp", "Resources.InputLink.cur",TorlafenDiagramObjectCreationSteps.TwoSteps, Name);}
+		}
+		//-----------------------------------------------------------------------
+		public static string Name
+		//-----------------------------------------------------------------------
+		{
+			get
+			{return "Input Link";}
+		}
+		//-----------------------------------------------------------------------
+		public static string ShortName
+		//-----------------------------------------------------------------------
+		{
+			get
+			{return "IL";}
+		}
+		//-----------------------------------------------------------------------
+		public TorlafenDiagramInputLink()
+		//-----------------------------------------------------------------------
+		{}
+
+		//-----------------------------------------------------------------------
+		public override string ObjectName
+		//-----------------------------------------------------------------------
+		{
+			get
+			{return Name;}
+		}
+		//-----------------------------------------------------------------------
+		public override string ObjectNameShort
+		//-----------------------------------------------------------------------
+		{
+			get
+			{return ShortName;}
+		}
+    //----------------------------------------------------------------------
+    public override string GetDesignNamePrefix()
+    //----------------------------------------------------------------------
+    {
+      return "InputLink";
+    }
+
+		//-----------------------------------------------------------------------
+		protected override bool CheckStartPosition(TorlafenDPoint point)
+		//-----------------------------------------------------------------------
+		{
+			// The start must not be on a node, since an input link comes from outside.
+			if (owner.FindNode(point) != null)
+				return false;
+			return true;
+
+		}
+
+		//-----------------------------------------------------------------------
+		protected override bool CheckEndPosition(TorlafenDPoint point)
+		//-----------------------------------------------------------------------
+		{
+			// Once the end node is set, the end point may only move within that node.
+			if (to != null)
+				return to.Contains(point);
+
+			TorlafenDiagramNode node = owner.FindNode(point);
+			if (node == null)
+				return false;
+			// Nodes already attached cannot take a link.
+			if (node.IsAttached)
+				return false;
+
+			return true;
+		}
+
+		//-----------------------------------------------------------------------
+		protected override void SetEndObject(TorlafenDPoint point)
+		//-----------------------------------------------------------------------
+		{
+			// Binds the end only once, and records the link in the node's Inputs.
+			if (to != null)
+				return;
+			TorlafenDiagramNode node = owner.FindNode(point);
+			if (node == null)
+				return;
+			if (node.IsAttached)
+				return;
+			to = node;
+			to.Inputs.Add(this);
+			to.Modified = true;
+		}
+	} //end of TorlafenDiagramInputLink class
+}

@@ -1,0 +1,469 @@
+using QuanoLix.Utilities;
+
+namespace QuanoLix;
+
+/// <summary>
+/// Customisation of one report: an optional view customisation plus presentation-object
+/// customisations, read from and written to XML as child elements.
+/// </summary>
+public class TorlafenReportCstm : TorlafenViewSchemeItem
+{
+    public const string XMLTAG = "TorlafenReportCustomization";
+
+    private TorlafenViewCstm view;
+    private TorlafenPresObjectCstmArray presentations = new TorlafenPresObjectCstmArray();
+
+    public TorlafenReportCstm() { }
+
+    public TorlafenReportCstm(string aName)
+    {
+        name = aName;
+    }
+
+    public TorlafenViewCstm View
+    {
+        get => view;
+        set => view = value;
+    }
+
+    public TorlafenPresObjectCstmArray Presentations
+    {
+        get => presentations;
+        set => presentations = value;
+    }
+
+    protected override void WriteAttributesXml(TorlafenXmlWriter writer)
+    {
+    }
+
+    protected override void WriteSubElementsXml(TorlafenXmlWriter writer)
+    {
+        if (view != null)
+        {
+            view.WriteXml(writer);
+        }
+        for (var i = 0; i < presentations.Count; i++)
+        {
+            presentations[i].WriteXml(writer);
+        }
+    }
+
+    protected override void ReadAttributesXml(System.Xml.XmlReader reader)
+    {
+    }
+
+    /// <summary>
+    /// Reading replaces the current state: view and presentations are reset first, so anything
+    /// absent from the XML is dropped. The loop stops at this element's own end tag; unknown child
+    /// elements are skipped.
+    /// </summary>
+    protected override void ReadSubElementsXml(System.Xml.XmlReader reader)
+    {
+        view = null;
+        presentations.Clear();
+        if (!reader.IsEmptyElement)
+        {
+            while (reader.Read())
+            {
+                if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == XMLTAG)
+                {
+                    return;
+                }
+                if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "TorlafenPresentationObjectCustomization")
+                {
+                    var pc = new TorlafenPresObjectCstm();
+                    pc.ReadXml(reader);
+                    presentations.Add(pc);
+                }
+                else if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "TorlafenViewCustomization")
+                {
+                    view = new TorlafenViewCstm();
+                    view.ReadXml(reader);
+                }
+            }
+        }
+    }
+
+    // $$$ ---   methods --------------------------------------------
+    public TorlafenPresObjectCstm GetPresentationObjectCustomization(string aName, bool bExactMatch)
+    {
+        if (bExactMatch)
+        {
+            return presentations[aName];
+        }
+        var shortClassName = "";
+        var stereotype = "";
+        var className = GetClassAndStereotypeName(aName, ref shortClassName, ref stereotype);
+        TorlafenPresObjectCstm p = null;
+        // The three-part key is only tried when both the short class name and the stereotype were
+        // found in aName.
+        if (shortClassName != "" && stereotype != "")
+        {
+            p = presentations[className + ":" + shortClassName + ":" + stereotype];
+        }
+        if (p == null && shortClassName != "")
+        {
+            p = presentations[className + ":" + shortClassName];
+        }
+        if (p == null)
+        {
+            p = presentations[className];
+        }
+        return p;
+    }
+}
+
+public class TorlafenReportCstmArray : TorlafenViewSchemeItemArray
+{
+    public TorlafenReportCstm this[int index]
+    {
+        get => (TorlafenReportCstm)base[index];
+        set => base[index] = value;
+    }
+
+    /// <summary>
+    /// Returns null rather than throwing when no item has this name.
+    /// </summary>
+    public TorlafenReportCstm this[string aName]
+    {
+        get
+        {
+            var i = IndexOf(aName);
+            return i != -1 ? this[i] : null;
+        }
+    }
+}
+
+// -------------------------------------------------------------------
+[System.Serializable()]
+public class TorlafenClassCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializable, System.IComparable
+{
+    public const string XMLTAG = "TorlafenClassCustomization";
+    private string classSet = "";
+
+    public TorlafenClassCstm() { }
+
+    public TorlafenClassCstm(string aClassName)
+    {
+        name = aClassName;
+    }
+
+    /// <summary>
+    /// Copies by serialising srcItem under this class's XML tag and reading it back into this
+    /// instance, after clearing the name and class settings.
+    /// </summary>
+    public void Set(TorlafenClassCstm srcItem)
+    {
+        Clear();
+        XmlSerializableUtils.Copy(srcItem, XMLTAG, this);
+    }
+
+    public bool IsExcluded_1015 { get; set; }
+
+    public string ClassSettings
+    {
+        get => classSet;
+        set => classSet = value;
+    }
+
+    /// <summary>
+    /// Accepts either a plain string (compared to the name) or another TorlafenClassCstm; any other
+    /// type fails the cast and throws.
+    /// </summary>
+    public override bool Equals(object obj)
+    {
+        return obj is string str
+            ? name.Equals(str)
+            : ((TorlafenClassCstm)obj).name.Equals(name);
+    }
+
+    /// <summary>
+    /// Kept consistent with Equals, which compares only the name.
+    /// </summary>
+    public override int GetHashCode()
+    {
+        return name.GetHashCode();
+    }
+
+    public override string ToString()
+    {
+        return name.ToString();
+    }
+
+    public override void Clear()
+    {
+        name = "";
+        classSet = "";
+    }
+
+    public override bool IsEmpty()
+    {
+        return base.IsEmpty() && classSet == "";
+    }
+
+    /// <summary>
+    /// IsExcluded is written only when true, so a missing attribute on read means false.
+    /// </summary>
+    protected override void WriteAttributesXml(TorlafenXmlWriter writer)
+    {
+        writer.WriteAttributeString("ClassSettings", classSet);
+        if (IsExcluded_1015)
+        {
+            XmlSerializableUtils.WriteBoolean(writer, "IsExcluded", IsExcluded_1015);
+        }
+    }
+
+    /// <summary>
+    /// A missing ClassSettings attribute becomes an empty string, so later comparisons against ""
+    /// keep working.
+    /// </summary>
+    protected override void ReadAttributesXml(System.Xml.XmlReader reader)
+    {
+        classSet = reader.GetAttribute("ClassSettings");
+        if (classSet == null)
+        {
+            classSet = "";
+        }
+
+        var isExcluded = reader.GetAttribute("IsExcluded");
+        // A missing or empty IsExcluded leaves the flag unchanged.
+        if (isExcluded.IsEmptyOrNull())
+        {
+            return;
+        }
+        IsExcluded_1015 = System.Xml.XmlConvert.ToBoolean(isExcluded);
+    }
+
+    protected override void WriteSubElementsXml(TorlafenXmlWriter writer)
+    {
+    }
+
+    protected override void ReadSubElementsXml(System.Xml.XmlReader reader)
+    {
+    }
+}
+
+public class TorlafenClassCstmArray : TorlafenViewSchemeItemArray
+{
+    public TorlafenClassCstmArray()
+    {
+    }
+    public TorlafenClassCstmArray(System.Collections.ICollection iCollection) : base(iCollection) { }
+
+    public TorlafenClassCstm this[int index]
+    {
+        get => (TorlafenClassCstm)base[index];
+        set => base[index] = value;
+    }
+
+    public TorlafenClassCstm this[string name]
+    {
+        get
+        {
+            var index = base.IndexOf(name);
+            return index >= 0
+                ? (TorlafenClassCstm)base[index]
+                : null;
+        }
+    }
+}
+
+/// <summary>
+/// Class customisations keyed by class name; adding a customisation whose name already exists
+/// replaces the earlier one.
+/// </summary>
+[System.Serializable()]
+public class TorlafenClassCstmCollection : TorlafenViewSchemeItemCollectionBase
+{
+    public TorlafenClassCstm this[string aClassName]
+    {
+        get => (TorlafenClassCstm)hash[aClassName];
+        set => hash[aClassName] = value;
+    }
+
+    public void Add(TorlafenClassCstm aCstm)
+    {
+        this[aCstm.Name] = aCstm;
+    }
+
+    public void Remove(string aClassName)
+    {
+        hash.Remove(aClassName);
+    }
+
+    /// <summary>
+    /// Returns a sorted copy, so the order does not depend on the hash table.
+    /// </summary>
+    public TorlafenClassCstmArray GetAsArray()
+    {
+        var arr = new TorlafenClassCstmArray(hash.Values);
+        arr.Sort();
+        return arr;
+    }
+
+    /// <summary>
+    /// Linear search returning the first customisation whose ClassSettings equals csName, or null
+    /// when none does.
+    /// </summary>
+    public TorlafenClassCstm GetClassSettings(string csName)
+    {
+        foreach (TorlafenClassCstm cstm in new TorlafenClassCstmArray(hash.Values))
+        {
+            if (cstm.ClassSettings == csName)
+            {
+                return cstm;
+            }
+        }
+        return null;
+    }
+}
+
+// -------------------------------------------------------------------
+public class TorlafenObjectCockpitCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializable
+{
+    public const string XMLTAG = "TorlafenObjectCockpitCustomization";
+
+    private TorlafenViewEntryCstmArray entries = new TorlafenViewEntryCstmArray();
+
+    public TorlafenObjectCockpitCstm()
+    {
+    }
+
+    public TorlafenObjectCockpitCstm(string aName) : base(aName, false)
+    {
+    }
+
+    public TorlafenViewEntryCstmArray Entries => entries;
+
+    protected override void ReadAttributesXml(System.Xml.XmlReader reader)
+    {
+    }
+
+    protected override void WriteAttributesXml(TorlafenXmlWriter writer)
+    {
+    }
+
+    /// <summary>
+    /// Existing entries are not cleared, so reading into a populated cockpit appends to it.
+    /// </summary>
+    protected override void ReadSubElementsXml(System.Xml.XmlReader reader)
+    {
+        if (!reader.IsEmptyElement)
+        {
+            while (reader.Read())
+            {
+                if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == XMLTAG)
+                {
+                    return;
+                }
+                if (reader.NodeType != System.Xml.XmlNodeType.Element)
+                {
+                    continue;
+                }
+                switch (reader.Name)
+                {
+                    // An entry stored as a view customisation is read as an entry and then marked
+                    // as a profile, which overrides whatever type it read.
+                    case "TorlafenViewCustomization":
+                        {
+                            var entry = new TorlafenViewEntryCstm();
+                            entry.ReadXml(reader);
+                            entry.EntryType = TorlafenViewEntry.Types.Profile;
+                            entries.Add(entry);
+                            break;
+                        }
+                    case "TorlafenViewEntryCustomization":
+                        {
+                            var entry = new TorlafenViewEntryCstm();
+                            entry.ReadXml(reader);
+                            entries.Add(entry);
+                            break;
+                        }
+                }
+            }
+        }
+    }
+
+    protected override void WriteSubElementsXml(TorlafenXmlWriter writer)
+    {
+        for (var i = 0; i < entries.Count; i++)
+        {
+            entries[i].WriteXml(writer);
+        }
+    }
+}
+
+// -------------------------------------------------------------------
+public class TorlafenWorkspaceCstm : TorlafenViewSchemeItemExcludable
+{
+    public const string XMLTAG = "TorlafenWorkspaceCustomization";
+
+    protected TorlafenViewEntryCstmArray entries = new TorlafenViewEntryCstmArray();
+
+    public TorlafenWorkspaceCstm()
+    {
+    }
+
+    public TorlafenWorkspaceCstm(string aName)
+    {
+        name = aName;
+    }
+
+    public override void Clear()
+    {
+        base.Clear();
+        entries.Clear();
+    }
+
+    public TorlafenViewEntryCstmArray Entries => entries;
+
+    protected override void WriteSubElementsXml(TorlafenXmlWriter writer)
+    {
+        for (var i = 0; i < entries.Count; i++)
+        {
+            entries[i].WriteXml(writer);
+        }
+    }
+
+    /// <summary>
+    /// Entries are reset before reading. The loop ends at this element's end tag, and any node
+    /// named TorlafenViewEntryCustomization is read as an entry.
+    /// </summary>
+    protected override void ReadSubElementsXml(System.Xml.XmlReader reader)
+    {
+        entries.Clear();
+
+        while (reader.Read())
+        {
+            if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == XMLTAG)
+            {
+                break;
+            }
+            if (reader.Name != "TorlafenViewEntryCustomization")
+            {
+                continue;
+            }
+            var item = new TorlafenViewEntryCstm();
+            item.ReadXml(reader);
+            entries.Add(item);
+        }
+    }
+}
+
+public class TorlafenWorkspaceCstmArray : TorlafenViewSchemeItemArray
+{
+    public TorlafenWorkspaceCstm this[int index]
+    {
+        get => (TorlafenWorkspaceCstm)base[index];
+        set => base[index] = value;
+    }
+
+    public TorlafenWorkspaceCstm this[string aName]
+    {
+        get
+        {
+            var i = IndexOf(aName);
+            return i != -1 ? this[i] : null;
+        }
+    }
+}

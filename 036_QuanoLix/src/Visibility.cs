@@ -1,0 +1,15 @@
+namespace QuanoLix
+{
+    #region Visibility
+
+    /// <summary>
+    /// Byte-backed; zero means Visible, so default values show.
+    /// </summary>
+    public enum Visibility : byte
+    {
+        Visible = 0,
+        Hidden = 1
+    }
+
+    #endregion
+}

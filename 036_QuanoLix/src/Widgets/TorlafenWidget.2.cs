@@ -1,0 +1,26 @@
+namespace QuanoLix.Widgets
+{
+    /// <summary>
+    /// IconURL is pinned to 4, so FontWeight becomes 5 and value 3 is unused; inserting a member
+    /// before IconURL shifts only the values ahead of it.
+    /// </summary>
+    public enum TorlafenWidgetItemMappingType
+    {
+        TextOrValue,
+        Color,
+        FontSize,
+        IconURL = 4,
+        FontWeight
+    }
+
+    /// <summary>
+    /// Implicit values from zero; keep the order when values are stored.
+    /// </summary>
+    public enum TorlafenWidgetItemType
+    {
+        Common,
+        ClassProperty,
+        AQL,
+        SQL
+    }
+}

@@ -1,0 +1,14 @@
+namespace QuanoLix
+{
+    #region WizardActionEventType
+    /// <summary>
+    /// Starts at 1; a zero value names no event.
+    /// </summary>
+    public enum WizardActionEventType
+    {
+        StepEntered = 1,
+        StepExited = 2,
+        StepCanceled = 3
+    }
+    #endregion
+}

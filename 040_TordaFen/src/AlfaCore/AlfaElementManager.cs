@@ -1,0 +1,14 @@
+using QuanoLix;
+
+namespace AlfaCore
+{
+	/// <summary>
+	/// Holds no state; the constructor performs no work.
+	/// </summary>
+	public class AlfaElementManager
+	{
+		public AlfaElementManager()	{
+			
+		}
+	}
+}

@@ -1,0 +1,20 @@
+namespace AlfaCore.Authentication
+{
+    /// <summary>
+    /// Actualization Modes
+    /// </summary>
+	public enum ActualizationModes
+    {
+        /// <summary>
+        /// None is 0, so a mode that was never set means no actualization.
+        /// </summary>
+        None,
+        ExternalSource,
+    }
+
+    public enum ExecutionSites
+    {
+        Client, 
+        Server
+    }
+}

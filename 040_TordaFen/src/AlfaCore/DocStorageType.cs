@@ -1,0 +1,12 @@
+namespace AlfaCore
+{
+    /// <summary>
+    /// InternalStorage is zero and is the default.
+    /// </summary>
+    public enum DocStorageType
+    {
+        InternalStorage,
+        DefaultIDocFolder,
+        ExternalFileSystem
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Xml.Serialization;
+using QuanoLix;
+
+namespace AlfaCore.Licensing
+{
+    /// <summary>
+    /// Marked obsolete. Unspecified is the default value zero.
+    /// </summary>
+    [Obsolete]
+    public enum EnvTypes
+    {
+        Unspecified,
+        Development,
+        Test,
+        Production,
+    }
+}

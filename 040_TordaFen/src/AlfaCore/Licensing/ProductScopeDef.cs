@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace AlfaCore.Licensing
+{
+
+	public class ProductScopeDef
+	{
+
+		public List<Workspace> Workspaces = new List<Workspace>();
+
+	}
+
+}

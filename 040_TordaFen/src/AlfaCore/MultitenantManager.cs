@@ -1,0 +1,15 @@
+using QuanoLix;
+
+
+namespace AlfaCore
+{
+  /// <summary>
+  /// Holds no state and has no behaviour.
+  /// </summary>
+  public class MultitenantManager
+  {
+    public MultitenantManager()
+    {
+    }
+  }
+}

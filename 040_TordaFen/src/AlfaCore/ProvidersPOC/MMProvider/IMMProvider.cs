@@ -1,0 +1,13 @@
+using QuanoLix;
+using AlfaCore.MetaModel.Cube;
+
+namespace AlfaCore.ProvidersPOC.MMProvider
+{
+    /// <summary>
+    /// Loads every class into the model source it is given.
+    /// </summary>
+    public interface IMMProvider
+    {
+        void ReadAllClasses(AlfaModelSource ms);
+    }
+}

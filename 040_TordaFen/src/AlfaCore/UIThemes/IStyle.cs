@@ -1,0 +1,10 @@
+namespace AlfaCore.UIThemes
+{
+    /// <summary>
+    /// Builds one style attribute.
+    /// </summary>
+    public interface IStyle
+    {
+        Models.UIStyleAttribute Create();
+    }
+}

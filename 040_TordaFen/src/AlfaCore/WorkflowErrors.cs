@@ -1,0 +1,11 @@
+namespace AlfaCore
+{
+    /// <summary>
+    /// None is 0, so an error value that was never set means no error.
+    /// </summary>
+    public enum WorkflowErrors
+    {
+        None = 0,
+        StepResponsiblesNotFound = 1,
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using QuanoLix;
+
+namespace TordaFen
+{
+    /// <summary>
+    /// ARISDgrmObj class
+    /// </summary>
+    public class ArisDgrmObj : IComparable<ArisDgrmObj>
+    {
+        private TorlafenDiagramObject obj;
+        private int zOrder;
+
+        public ArisDgrmObj(TorlafenDiagramObject anObj, int anOrder)
+        {
+            obj = anObj;
+            zOrder = anOrder;
+        }
+
+        public TorlafenDiagramObject Object
+        {
+            get { return obj; }
+        }
+
+        /// <summary>
+        /// Sorts by ascending z-order. A null argument returns 1, so a null item sorts before every
+        /// other item.
+        /// </summary>
+        public int CompareTo(ArisDgrmObj anObj)
+        {
+            if (anObj == null)
+            {
+                return 1;
+            }
+            return zOrder.CompareTo(anObj.zOrder);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+namespace TordaFen.ClassModel
+{
+    public interface IAssociatedQueryPropertiesFactory
+    {
+        /// <summary>
+        /// A null stereotypeName and an empty one select different configuration rows; see the
+        /// implementing class.
+        /// </summary>
+        IEnumerable<TorlafenQueryProperty> CreateRolesAndIndicatorsQueryPropertiesForClass(
+            string baseClassName, string stereotypeName, string classAliasName,
+            bool onlyWithPropertyGroup,
+            string evaluationNameAndIndicatorNameSeparator);
+        /// <summary>
+        /// Splits a qualified class name into base name and stereotype before delegating to the
+        /// main overload.
+        /// </summary>
+        public IEnumerable<TorlafenQueryProperty> CreateRolesAndIndicatorsQueryPropertiesForClass(
+            string qualifiedClassName, string classAliasName,
+            bool onlyWithPropertyGroup,
+            string evaluationNameAndIndicatorNameSeparator)
+        {
+            var (baseClassName, stereotypeName) = TorlafenClass.ParseClassName(qualifiedClassName);
+            return this.CreateRolesAndIndicatorsQueryPropertiesForClass(baseClassName, stereotypeName, classAliasName,
+                onlyWithPropertyGroup, evaluationNameAndIndicatorNameSeparator);
+        }
+    }
+}

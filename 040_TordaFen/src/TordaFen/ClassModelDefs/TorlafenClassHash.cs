@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using QuanoLix;
+using TordaFen.ClassModel;
+
+namespace TordaFen.ClassModelDefs
+{
+    /// <summary>
+    /// Indexes classes by id, guid, upper-cased name and upper-cased table name; name and table
+    /// name lookups ignore case.
+    /// </summary>
+    public class TorlafenClassHash
+    {
+        Dictionary<int, TorlafenClass> _clsById = new Dictionary<int, TorlafenClass>();
+        Dictionary<string, TorlafenClass> _clsByGuid = new Dictionary<string, TorlafenClass>();
+        Dictionary<string, TorlafenClass> _clsByName = new Dictionary<string, TorlafenClass>();
+        Dictionary<string, TorlafenClass> _clsByTechName = new Dictionary<string, TorlafenClass>();
+
+        public TorlafenClassHash()
+        {
+        }
+
+        public void Clear()
+        {
+            _clsById.Clear();
+            _clsByGuid.Clear();
+            _clsByName.Clear();
+            _clsByTechName.Clear();
+        }
+
+        /// <summary>
+        /// Id, guid and name entries overwrite any earlier class with the same key; only the table
+        /// name is checked for duplicates.
+        /// </summary>
+        public void Add(TorlafenClass aClass)
+        {
+            _clsById[aClass.Id] = aClass;
+            _clsByGuid[aClass.Guid] = aClass;
+            _clsByName[aClass.Name.ToUpperInvariant()] = aClass;
+            // A class with an empty table name is not indexed by table name and cannot clash with
+            // others there.
+            var techName = aClass.DBTableName.ToUpperInvariant();
+            if (!String.IsNullOrEmpty(techName))
+            {
+                if (this._clsByTechName.ContainsKey(techName))
+                {
+                    // This throw comes after the id, guid and name entries are written, so those
+                    // stay in place when the table name clashes.
+                    throw new TorlafenSolutionException(
+                            String.Format(Tr.Translate("The technical name specified for the class {0} is already used by another class."), 
+                            aClass.Name));
+                }
+                _clsByTechName[techName] = aClass;
+            }
+        }
+
+        public TorlafenClass FindById(int id)
+        {
+            TorlafenClass aClass;
+            if (_clsById.TryGetValue(id, out aClass))
+            {
+                return aClass;
+            }
+
+            return null;
+        }
+
+        public TorlafenClass FindByGuid(string guid)
+        {
+            TorlafenClass aClass;
+            if (_clsByGuid.TryGetValue(guid, out aClass))
+            {
+                return aClass;
+            }
+
+            return null;
+        }
+
+        public TorlafenClass FindByName(String name)
+        {
+            TorlafenClass aClass;
+            if (_clsByName.TryGetValue(name.ToUpperInvariant(), out aClass))
+            {
+                return aClass;
+            }
+
+            return null;
+        }
+
+        public TorlafenClass FindByTechName(String techName)
+        {
+            TorlafenClass aClass;
+            if (_clsByTechName.TryGetValue(techName.ToUpperInvariant(), out aClass))
+            {
+                return aClass;
+            }
+
+            return null;
+        }
+
+        public bool ContainsById(int id)
+        {
+            return _clsById.ContainsKey(id);
+        }
+
+        public bool ContainsByGuid(string guid)
+        {
+            return _clsByGuid.ContainsKey(guid);
+        }
+
+        public bool ContainsByName(String aName)
+        {
+            return _clsByName.ContainsKey(aName.ToUpperInvariant());
+        }
+
+        public bool ContainsByTechName(String aTechName)
+        {
+            return _clsByTechName.ContainsKey(aTechName.ToUpperInvariant());
+        }
+
+        /// <summary>
+        /// Each index entry is removed only if present, so removing a class that was never added
+        /// does nothing.
+        /// </summary>
+        public void Remove(TorlafenClass aClass)
+        {
+            if (_clsById.ContainsKey(aClass.Id))
+            {
+                _clsById.Remove(aClass.Id);
+            }
+            if (_clsByGuid.ContainsKey(aClass.Guid))
+            {
+                _clsByGuid.Remove(aClass.Guid);
+            }
+            if (_clsByName.ContainsKey(aClass.Name.ToUpperInvariant()))
+            {
+                _clsByName.Remove(aClass.Name.ToUpperInvariant());
+            }
+            // The table-name entry is removed by TechName, while Add indexes it by DBTableName.
+            if (_clsByTechName.ContainsKey(aClass.TechName.ToUpperInvariant()))
+            {
+                _clsByTechName.Remove(aClass.TechName.ToUpperInvariant());
+            }
+        }
+
+        /// <summary>
+        /// Lists every class id currently indexed.
+        /// </summary>
+        public TorlafenIntArray GetUsedClassId()
+        {
+            return new TorlafenIntArray(_clsById.Keys);
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using QuanoLix;
+using QuanoLix.Utilities;
+
+namespace TordaFen
+{
+  public class ClassSettingManager
+  {
+    private readonly TorlafenModelSource _ms;
+    public ClassSettingManager(TorlafenModelSource ms)
+    {
+      _ms = ms;
+    }
+
+    /// <summary>
+    /// Creates, registers and saves a new settings record. An empty class name returns null without
+    /// changing anything.
+    /// </summary>
+    public TorlafenClassSettings Create(string aClassName, TorlafenAccessibility torlafenAccessibility = default(TorlafenAccessibility))
+    {
+      if (aClassName == "")
+        return null;
+      TorlafenViewManager viewManger = _ms.ViewManager;
+      string sterotype = "";
+      // Splits the stereotype off the class name. When a stereotype is present, the unique name is
+      // built from "Class_Stereotype".
+      aClassName = TorlafenClass.ParseClassName(aClassName, ref sterotype);
+
+      TorlafenClassSettings classSetting = new TorlafenClassSettings();
+      classSetting.ClassName = aClassName;
+      classSetting.Stereotype = sterotype;
+      if (sterotype == "")
+        classSetting.Name = viewManger.GetClassSettingsUniqueName(aClassName);
+      else
+      {
+        classSetting.Name = viewManger.GetClassSettingsUniqueName(aClassName + "_" + sterotype);
+      }
+
+      // The first settings record for a class and stereotype pair becomes the default.
+      TorlafenClassSettings defSettings = viewManger.ClassSettingsArray.FindDefaultByClass(aClassName, sterotype);
+      if (defSettings == null)
+      {
+        classSetting.IsDefault = true;
+      }
+
+      classSetting.Guid = TorlafenGuid.New();
+      classSetting.Accessibility = torlafenAccessibility;
+      classSetting.Visibility = QuanoLix.Visibility.All;
+
+      // The record is added, the array is sorted, and then it is saved, so the saved array is in
+      // sorted order.
+      viewManger.ClassSettingsArray.Add(classSetting);
+      viewManger.ClassSettingsArray.Sort();
+      viewManger.SaveIntoDatabase();
+
+      return classSetting;
+    }
+    public void Delete(TorlafenClassSettings classSetting)
+    {
+      // Null is ignored.
+      if (classSetting == null)
+        return;
+      TorlafenViewManager viewManger = _ms.ViewManager;
+      // Removed from both the settings array and the view manager before the array is re-sorted
+      // and saved.
+      viewManger.ClassSettingsArray.RemoveObject(classSetting);
+      viewManger.RemoveObject(classSetting);
+      viewManger.ClassSettingsArray.Sort();
+      viewManger.SaveIntoDatabase();
+    }
+  }
+}

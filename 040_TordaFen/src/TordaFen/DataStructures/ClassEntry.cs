@@ -1,0 +1,180 @@
+using System;
+using QuanoLix;
+using TorlafenStr = QuanoLix.TorlafenStr;
+using TorlafenObject = QuanoLix.TorlafenObject;
+
+namespace TordaFen.DataStructures
+{
+    public class ClassEntry
+    {
+        #region Fields
+
+        internal TorlafenValueType[] valueTypes;
+
+        internal string className = "";
+
+        internal string stereotype = "";
+
+        internal string parentProp = "";
+
+        internal string childProp = "";
+
+        internal TorlafenStrArray showProps = new TorlafenStrArray();
+
+        #endregion
+
+        #region Constructors
+
+        public ClassEntry()
+        {
+        }
+
+        public ClassEntry(string aClassName, string aChildProps, string aShowProps)
+        {
+            // ParseClassName splits off any stereotype into the field by ref, so className holds
+            // only the bare name.
+            className = TorlafenClass.ParseClassName(aClassName, ref stereotype);
+            childProp = aChildProps;
+            showProps = new TorlafenStrArray(aShowProps, ',');
+        }
+
+        public ClassEntry(string aClassName, string aParentProp, string aChildProps, string aShowProps)
+        {
+            className = TorlafenClass.ParseClassName(aClassName, ref stereotype);
+            parentProp = aParentProp;
+            childProp = aChildProps;
+            showProps = new TorlafenStrArray(aShowProps, ',');
+        }
+
+        #endregion
+
+        #region Properties
+
+        public string ClassName
+        {
+            get { return className; }
+            // Assigning a name also overwrites Stereotype with whatever ParseClassName yields for
+            // it.
+            set
+            {
+                className = TorlafenClass.ParseClassName(value, ref stereotype);
+            }
+        }
+
+        public string Stereotype
+        {
+            get { return stereotype; }
+            set
+            {
+                stereotype = value;
+            }
+        }
+
+        public string ParentProperty
+        {
+            get { return parentProp; }
+            set
+            {
+                parentProp = value;
+            }
+        }
+
+        public string ChildProperty
+        {
+            get { return childProp; }
+            set
+            {
+                childProp = value;
+            }
+        }
+
+        public TorlafenStrArray ShowProperties
+        {
+            get { return showProps; }
+            set
+            {
+                showProps = value;
+            }
+        }
+        #endregion
+
+        #region Operators
+        /// <summary>
+        /// Accepts either a ClassEntry or a raw "name:stereotype" string, which lets IndexOf on the
+        /// collection match by class name text.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            // The string is parsed the same way as the setter, so a string with no stereotype
+            // matches only an entry whose stereotype is "".
+            if (obj is string)
+            {
+                string s = "";
+                string p = TorlafenClass.ParseClassName((string)obj, ref s);
+                return className.Equals(p) && stereotype.Equals(s);
+            }
+            else
+            {
+                // Any other type throws InvalidCastException here, and a null obj throws
+                // NullReferenceException on c.className.
+                ClassEntry c = (ClassEntry)obj;
+                return className.Equals(c.className) && stereotype.Equals(c.Stereotype);
+            }
+        }
+
+        /// <summary>
+        /// Hashes the same text ToString produces, so entries that are Equal hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            if (stereotype != "")
+                return (className + ":" + stereotype).GetHashCode();
+            else
+                return className.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            if (stereotype != "")
+                return className + ":" + stereotype;
+            else
+                return className;
+        }
+
+        #endregion
+
+
+    }
+
+    public class ClassEntryCollection : TorlafenObjectArray
+    {
+        #region Constructors
+
+        public ClassEntryCollection()
+        {
+        }
+
+        #endregion
+
+        public new ClassEntry this[int index]
+        {
+            get { return (ClassEntry)(object)base[index]; }
+            set
+            {
+                base[index] = (object)value;
+            }
+        }
+
+        /// <summary>
+        /// Returns null when no entry matches; lookup relies on ClassEntry.Equals accepting a
+        /// string.
+        /// </summary>
+        public ClassEntry FindByClass(string aClassName)
+        {
+            int i = IndexOf(aClassName);
+            if (i >= 0)
+                return this[i];
+            return null;
+        }
+    }
+}

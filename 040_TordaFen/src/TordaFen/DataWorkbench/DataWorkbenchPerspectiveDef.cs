@@ -1,0 +1,102 @@
+using System.Xml;
+using QuanoLix;
+
+namespace TordaFen.DataWorkbench
+{
+    /// <summary>
+    /// Base of all perspective definitions. Each subclass writes its own element, and
+    /// DataWorkbenchConfig.ReadXml chooses the subclass by element name.
+    /// </summary>
+    public abstract class DataWorkbenchPerspectiveDef : ITorlafenXmlSerializable
+    {
+        public enum DataWorkbenchPerspectiveType
+        {
+            /// <summary>
+            /// Enum names are written as text and are also the keys of the JSON client-side state,
+            /// so renaming a member breaks stored configs.
+            /// </summary>
+            DataSet, PieChart, BarChart, Chart, Kanban, Gantt, DataQuality, PortfolioReport, Card 
+        }
+
+        public abstract string XmlElementTag { get; }
+        public bool IsCurrent { get; set; }
+        public DataWorkbenchPerspectiveType PerspectiveType { get; set; }
+        public string SelectedReferences { get; set; }
+
+        /// <summary>
+        /// SelectedReferences is a comma-separated list of references. Null or empty gives an empty
+        /// array.
+        /// </summary>
+        public TorlafenRefArray GetSelectedReferences()
+        {
+            if (!string.IsNullOrEmpty(this.SelectedReferences) )
+                return new TorlafenRefArray(this.SelectedReferences, ',');
+            return new TorlafenRefArray();
+        }
+
+        protected DataWorkbenchPerspectiveDef(DataWorkbenchPerspectiveType type)
+        {
+            this.PerspectiveType = type;
+        }
+        protected void ReadBaseAtributes(XmlReader xmlReader)
+        {
+            this.IsCurrent = xmlReader.GetBoolean("IsCurrent", false);
+        }
+
+        protected void WriteBaseAttributes(XmlWriter xmlWriter)
+        {
+            xmlWriter.WriteBoolean("IsCurrent", this.IsCurrent);
+        }
+
+        public abstract void ReadXml(XmlReader xmlReader);
+        public abstract void WriteXml(TorlafenXmlWriter xmlWriter);
+    }
+
+    /// <summary>
+    /// Table perspective. It always keeps the DataSet type, since its PerspectiveType is neither
+    /// written nor read.
+    /// </summary>
+    public class DataWorkbenchDataSetDef : DataWorkbenchPerspectiveDef
+    {
+        public const string XMLTAG = "DataWorkbenchDataSetDef";
+        public override string XmlElementTag
+        {
+            get
+            {
+                return XMLTAG;
+            }
+        }
+
+        public DataWorkbenchDataSetDef() : base(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
+        { }
+
+        public override void ReadXml(XmlReader reader)
+        {
+            var isCurrent = reader.GetAttribute("IsCurrent");
+            if (!string.IsNullOrEmpty(isCurrent)) this.IsCurrent = System.Xml.XmlConvert.ToBoolean(isCurrent);
+            // A missing attribute gives null, and WriteXml then leaves the attribute out.
+            this.SelectedReferences = reader.GetAttribute("SelectedReferences");
+
+            if (reader.IsEmptyElement) return;
+
+            while (reader.Read())
+            {
+                switch (reader.NodeType)
+                {
+                    case XmlNodeType.Element:
+                        break;
+                    case XmlNodeType.EndElement:
+                        return;
+                }
+            }
+        }
+
+        public override void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+        {
+            xmlWriter.WriteStartElement(XMLTAG);
+            xmlWriter.WriteAttributeString("IsCurrent", System.Xml.XmlConvert.ToString(this.IsCurrent));
+            if (!string.IsNullOrEmpty(this.SelectedReferences)) xmlWriter.WriteAttributeString("SelectedReferences", this.SelectedReferences);
+            xmlWriter.WriteEndElement();
+        }
+    }
+}

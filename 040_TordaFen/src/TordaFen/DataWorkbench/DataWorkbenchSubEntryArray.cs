@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using QuanoLix;
+
+namespace TordaFen.DataWorkbench
+{
+    public class DataWorkbenchSubEntryArray : List<DataWorkbenchSubEntry>
+    {
+
+    }
+
+    /// <summary>
+    /// Describes one node of a resolved class hierarchy; Level is its depth and the empty
+    /// references mean no parent is known.
+    /// </summary>
+    public class DataWorkbenchSubEntry
+    {
+        public int Level { get; set; }
+        public TorlafenReference ParentReference { get; set; } = TorlafenReference.Empty;
+        /// <summary>
+        /// Differs from ParentReference when the direct parent is not visualised.
+        /// </summary>
+        public TorlafenReference VisibleParentReference { get; set; } = TorlafenReference.Empty; // povie, ktory z parnetov je zobrazeny, ak existuje neviditelny parent
+        public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+        public bool Visualize { get; set; } = true;
+
+        public string ClassStereotypeName { get; set; } = "";
+        public string ParentClassStereotypeName { get; set; } = "";
+        public string VisibleParentClassStereotypeName { get; set; } = "";
+
+        public string ParentPropertyName { get; set; } = "";
+    }
+}

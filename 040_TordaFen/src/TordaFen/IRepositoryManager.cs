@@ -1,0 +1,14 @@
+namespace TordaFen
+{
+    /// <summary>
+    /// Controls the repository connection and exposes the current branch name.
+    /// </summary>
+    public interface IRepositoryManager
+    {
+        bool IsConnected { get; }
+        string CurrentBranch { get; }
+        void GoOnline();
+        void GoOffline();
+        void ResetLocalRepository();
+    }
+}

@@ -1,0 +1,10 @@
+namespace TordaFen.Licensing
+{
+    public class LicenseVersion
+    {
+        /// <summary>
+        /// Every new instance starts at key version V5.
+        /// </summary>
+        public KeyVersion Version = KeyVersion.V5;
+    }
+}

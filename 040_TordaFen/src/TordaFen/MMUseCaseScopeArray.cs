@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace TordaFen
+{
+    /// <summary>
+    /// Коллекция контроллеров действий
+    /// </summary>
+    public class MMUseCaseScopeArray : List<MMUseCaseScope>
+    {
+        /// <summary>
+        /// конструктор
+        /// </summary>
+        public MMUseCaseScopeArray() : base() {}
+    }
+
+}

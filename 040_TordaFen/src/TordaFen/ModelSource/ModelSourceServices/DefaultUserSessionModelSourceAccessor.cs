@@ -1,0 +1,10 @@
+namespace TordaFen.ModelSource.ModelSourceServices
+{
+    /// <summary>
+    /// Settable holder for the model source of the user session; it stays null until assigned.
+    /// </summary>
+    internal class DefaultUserSessionModelSourceAccessor : IUserSessionModelSourceAccessor
+    {
+        public TorlafenModelSource UserModelSource { get ; set ; }
+    }
+}

@@ -1,0 +1,51 @@
+using QuanoLix;
+using TordaFen.Clf.Clr;
+using TordaFen.ModelSource;
+using TordaFen.Program;
+
+namespace TordaFen.ModelSource.Services
+{
+    public class TorlafenResourceServiceModelSource : TorlafenModelSource
+    {
+        /// <summary>
+        /// Passes true to the base constructor, unlike the parameterless constructors of the other
+        /// model sources.
+        /// </summary>
+        public TorlafenResourceServiceModelSource() : base(true)
+        {
+        }
+
+        protected TorlafenDatabase CreateTorlafenDatabase(TorlafenMSAlias alias, string applicationID)
+        {
+            // The compatibility and lock checks are switched on before the connection is opened,
+            // so both take effect when it opens.
+            TorlafenDatabase ldb = TorlafenDatabase.CreateDatabaseObject(alias, applicationID);
+            ldb.IsDatabaseCompatibilityCheckRequired = true;
+            ldb.IsDatabaseLockCheckRequired = true;
+            ldb.OpenBriritorConnection(false);
+            return ldb;
+        }
+
+        /// <summary>
+        /// The order matters: the database and its back link to this model source come first, then
+        /// the version check, then the class model, icons and logging, which all read from that
+        /// database.
+        /// </summary>
+        public void StartService(TorlafenMSAlias alias, string applicationID)
+        {
+            
+            Alias = alias;
+            this.DB = CreateTorlafenDatabase(alias, applicationID);
+            this.DB.ModelSource = this;
+            // The check runs only when CheckProductVersion is set; on a mismatch it throws before
+            // the class model is read, leaving Alias and DB already assigned.
+            if (CheckProductVersion && !TorlafenProductVersion.Check(this.EnvOptions.ProductVersion))
+                throw new TorlafenSystemException(TorlafenError.NOK_AL_MetaModelInvalidVersion,
+                    string.Format(Program.Tr.Translate("The meta-model version {0} is incompatible with the current version of the system {1}. \r\nPlease update meta-model."), TorlafenProductVersion.ParseVersionToDisplay(EnvOptions.ProductVersion), TorlafenProductVersion.ParseVersionToDisplay(TorlafenProductVersion.Number)));
+            // The class model is read before the icons.
+            _sourceManager.ReadClassModel();
+            _sourceManager.iconManager.ReadFromDatabase();
+            TorlafenRunTimeEnv.InitBriritorLogging(this.Alias);
+        }
+    }
+}

@@ -1,0 +1,147 @@
+using QuanoLix;
+using System.Threading.Tasks;
+
+namespace TordaFen.Providers.InMemoryCache.MetaModels
+{
+    /// <summary>
+    /// Serves the ClassModel content kind from the shared in-memory storage, splitting it across
+    /// three stores: classes, enumerations and property groups.
+    /// </summary>
+    public class TorlafenInMemoryClassModelProvider : ProviderMMBase
+    {
+        private readonly TorlafenInMemoryStorage _storage;
+
+        public TorlafenInMemoryClassModelProvider()
+        {
+            // All providers take the same Instance, so what one provider writes is seen by every
+            // other provider and every caller.
+            _storage = TorlafenInMemoryStorage.Instance;
+        }   
+
+        public override Task CreateAsync<T>
+            (TorlafenMetaModelInfo.Contents content, T value, string key)
+        {
+            // Each method first rejects any content kind other than ClassModel, before the key or
+            // value is looked at.
+            if (TorlafenMetaModelInfo.Contents.ClassModel != content)
+            {
+                throw new System.InvalidOperationException();
+            }
+
+            // The runtime type of the value, not T, picks the store; a value of any other type,
+            // null included, fails the checks and throws.
+            if (value is TorlafenClassArray)
+            {
+                // Add throws if the key is already in this store, so creating twice needs a Delete
+                // or an Update in between.
+                _storage.ClassArray.Add(key, value as TorlafenClassArray);
+            }
+            else if (value is TorlafenEnumArray)
+            {
+                _storage.EnumArray.Add(key, value as TorlafenEnumArray);
+            }
+            else if (value is TorlafenPropertyGroupArray)
+            {
+                _storage.PropertyGroupArray.Add(key, value as TorlafenPropertyGroupArray);
+            }
+            else
+            {
+                throw new System.InvalidOperationException();
+            }
+
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Removes the key from the first store that holds it, checked in the order class,
+        /// enumeration, property group. A key that is in no store is ignored.
+        /// </summary>
+        public override Task DeleteAsync(
+            TorlafenMetaModelInfo.Contents content, string key)
+        {
+            if (TorlafenMetaModelInfo.Contents.ClassModel != content)
+            {
+                throw new System.InvalidOperationException();
+            }
+
+            // If one key is in more than one store, only the class entry goes; a second call is
+            // needed to reach the next store.
+            if (_storage.ClassArray.ContainsKey(key))
+            {
+                _storage.ClassArray.Remove(key);
+            }
+            else if (_storage.EnumArray.ContainsKey(key))
+            {
+                _storage.EnumArray.Remove(key);
+            }
+            else if (_storage.PropertyGroupArray.ContainsKey(key))
+            {
+                _storage.PropertyGroupArray.Remove(key);
+            }
+
+            return Task.CompletedTask;
+        }
+
+        public override Task<T> RetrieveAsync<T>(
+            TorlafenMetaModelInfo.Contents content,
+            string key, string defType)
+        {
+            if (TorlafenMetaModelInfo.Contents.ClassModel != content)
+            {
+                throw new System.InvalidOperationException();
+            }
+
+            T entity;
+            // The defType string picks the store; it is compared exactly and is case-sensitive. A
+            // key missing from the chosen store throws from the indexer.
+            switch (defType)
+            {
+                case "Class":
+                    entity = CastType<T>(_storage.ClassArray[key]);
+                    break;
+                case "Enumeration":
+                    entity = CastType<T>(_storage.EnumArray[key]);
+                    break;
+                case "PropertyGroup":
+                    entity = CastType<T>(_storage.PropertyGroupArray[key]);
+                    break;
+                default:
+                    // An unknown defType throws NotImplementedException here, while the other
+                    // providers throw InvalidOperationException.
+                    throw new System.NotImplementedException();
+            }
+
+            return Task.FromResult(entity);
+        }
+
+        public override Task UpdateAsync<T>
+            (TorlafenMetaModelInfo.Contents content, T value, string key)
+        {
+            if (TorlafenMetaModelInfo.Contents.ClassModel != content)
+            {
+                throw new System.InvalidOperationException();
+            }
+
+            // The indexer adds the key if it is absent and overwrites it otherwise, so an update
+            // also creates a new entry.
+            if (value is TorlafenClassArray)
+            {
+                _storage.ClassArray[key] = value as TorlafenClassArray;
+            }
+            else if (value is TorlafenEnumArray)
+            {
+                _storage.EnumArray[key] = value as TorlafenEnumArray;
+            }
+            else if (value is TorlafenPropertyGroupArray)
+            {
+                _storage.PropertyGroupArray[key] = value as TorlafenPropertyGroupArray;
+            }
+            else
+            {
+                throw new System.InvalidOperationException();
+            }
+
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using QuanoLix;
+using System.Collections.Generic;
+
+namespace TordaFen.Rest.v2
+{
+    //
+    // TorlafenRestClientMethodInfo_AdifImport
+    //
+    public class TorlafenRestClientMethodInfo_AdifImport : TorlafenRestClientMethodInfo
+    {
+        /// <summary>
+        /// A null or empty list attaches nothing. Otherwise the file names are added in the order
+        /// given.
+        /// </summary>
+        public TorlafenRestClientMethodInfo_AdifImport(RestClientToken token, List<string> uploadFiles = null)
+            : base(token, RestMethodTypes.POST, "/v2/adifimport/")
+        {
+            if (uploadFiles != null && uploadFiles.Count > 0)
+            {
+                UploadFiles.AddRange(uploadFiles);
+            }
+        }
+    }
+}

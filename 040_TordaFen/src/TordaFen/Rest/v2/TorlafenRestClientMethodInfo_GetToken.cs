@@ -1,0 +1,21 @@
+namespace TordaFen.Rest.v2
+{
+    //
+    // TorlafenRestClientMethodInfo_GetToken
+    //
+    public class TorlafenRestClientMethodInfo_GetToken : RestClientMethodInfo_GetToken
+    {
+        /// <summary>
+        /// Signs in at "&lt;Service&gt;/api/token" with the form-style password grant. For example,
+        /// user "u" with password "p" gives "grant_type=password&amp;username=u&amp;password=p".
+        /// The values are concatenated as they are, without URL encoding.
+        /// </summary>
+        public TorlafenRestClientMethodInfo_GetToken(TorlafenRestConnectionInfo conn) 
+            : base(conn.Service, RestMethodTypes.POST, conn.Service + "/api/token")
+        {
+            Authorization = "grant_type=password" + 
+                            "&username=" + conn.UserName +
+                            "&password=" + conn.UserPassword;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using QuanoLix;
+
+namespace TordaFen.Rest.v2
+{
+    //
+    // TorlafenRestClientMethodInfo_IDocUpload
+    //
+    public class TorlafenRestClientMethodInfo_IDocUpload : TorlafenRestClientMethodInfo
+    {
+        public TorlafenRestClientMethodInfo_IDocUpload(RestClientToken token, string aFileName)
+            : base(token, RestMethodTypes.POST, "/v2/idocupload/")
+        {
+            // Only a non-blank name is attached, so the upload carries at most one file.
+            if (!String.IsNullOrWhiteSpace(aFileName))
+                UploadFiles.Add(aFileName);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using QuanoLix;
+
+namespace TordaFen.Rest.v2
+{
+    //
+    // TorlafenRestClientMethodInfo_UpdateMM
+    //
+    public class TorlafenRestClientMethodInfo_UpdateMM : TorlafenRestClientMethodInfo
+    {
+        public TorlafenRestClientMethodInfo_UpdateMM(RestClientToken token, string aFileName)
+            : base(token, RestMethodTypes.POST, "/v2/updatemm/")
+        {
+            // A blank or whitespace name sends the request with no configuration file attached.
+            if (!String.IsNullOrWhiteSpace(aFileName))
+                UploadFiles.Add(aFileName);
+        }
+    }
+}

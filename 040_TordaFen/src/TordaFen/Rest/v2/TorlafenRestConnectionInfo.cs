@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using QuanoLix;
+
+namespace TordaFen.Rest.v2
+{
+    //
+    // TorlafenRestConnectionInfo
+    //
+	public class TorlafenRestConnectionInfo : RestConnectionInfo
+	{
+		/// <summary>
+		/// These fields start as empty strings, so a connection built in code without them still
+		/// serializes without null values.
+		/// </summary>
+		public string UserName			= "";
+        public string UserPassword		= "";
+		public string Profile			= "";
+        
+        // Extended Data
+        public List<TorlafenRestImplementedClass> ImplementedToClasses = new List<TorlafenRestImplementedClass>();
+
+        /// <summary>
+        /// The base attributes are read first. The "user", "psw" and "profile" attributes then fill
+        /// the sign-in fields, and each whatever XmlSerializableUtils.GetStringValue returns for
+        /// it.
+        /// </summary>
+        protected override void ReadXmlAttrs(System.Xml.XmlReader xmlReader)
+        {
+            base.ReadXmlAttrs(xmlReader);
+            this.UserName       = XmlSerializableUtils.GetStringValue(xmlReader, "user");
+            this.UserPassword   = XmlSerializableUtils.GetStringValue(xmlReader, "psw");
+            this.Profile        = XmlSerializableUtils.GetStringValue(xmlReader, "profile");
+        }
+
+        /// <summary>
+        /// Writes the same three attribute names that ReadXmlAttrs reads, so a saved connection can
+        /// be read back. The password is written as it is stored.
+        /// </summary>
+        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        {
+            base.WriteXmlAttrs(xmlWriter);
+            xmlWriter.WriteAttributeString("user", this.UserName);
+            xmlWriter.WriteAttributeString("psw", this.UserPassword);
+            xmlWriter.WriteAttributeString("profile", this.Profile);
+        }
+
+        protected override void ReadXmlElements(System.Xml.XmlReader xmlReader)
+        {
+            base.ReadXmlElements(xmlReader);
+        }
+
+        protected override void WriteXmlElements(TorlafenXmlWriter xmlWriter)
+        {
+            base.WriteXmlElements(xmlWriter);
+        }
+    }
+
+    //
+    // TorlafenRestImplementedClass
+    //
+    public class TorlafenRestImplementedClass : ITorlafenXmlSerializable
+    {
+        public string       XmlElementTag { get { return TorlafenRestImplementedClass.XMLTAG; } }
+        public const string XMLTAG = "ImplementedClass";
+
+        public string Name
+        {
+            get { return this.name; }
+            set { this.name = value; }
+        }
+        private string name         = "";
+
+        public string Parent
+        {
+            get { return this.parent; }
+            set { this.parent = value; }
+        }
+        private string parent       = "";
+        
+        /// <summary>
+        /// Reads only the "name" and "parent" attributes and ignores any others. Missing attributes
+        /// keep the values they had before, which start as empty strings.
+        /// </summary>
+        public void ReadXml(System.Xml.XmlReader reader)
+        {
+            for (int i = 0; i < reader.AttributeCount; i++)
+            {
+                reader.MoveToAttribute(i);
+                switch (reader.Name)
+                {
+                    case "name":
+                        this.Name = reader.Value;
+                        break;
+
+                    case "parent":
+                        this.Parent = reader.Value;
+                        break;
+                }
+            }
+            // Moves the reader back to the element from its attributes, so the caller's next Read
+            // continues from the element.
+            reader.MoveToElement();
+        }
+
+        /// <summary>
+        /// Writes a self-contained "ImplementedClass" element whose attribute names match the ones
+        /// ReadXml reads.
+        /// </summary>
+        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        {
+            xmlWriter.WriteStartElement(TorlafenRestImplementedClass.XMLTAG);
+
+            xmlWriter.WriteAttributeString("name", this.Name);
+            xmlWriter.WriteAttributeString("parent", this.Parent);
+            xmlWriter.WriteEndElement();
+        }
+    }
+}

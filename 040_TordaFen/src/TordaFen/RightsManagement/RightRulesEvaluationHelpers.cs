@@ -1,0 +1,87 @@
+using QuanoLix;
+using TordaFen.Properties;
+using Welderen;
+using Welderen.CommonTypes;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Welderen.Types;
+using TordaFen.Workflow;
+
+namespace TordaFen.RightsManagement
+{
+    /// <summary>
+    /// Local rights rules grouped by FullClassName, so each class holds a list of its rules.
+    /// </summary>
+    [DebuggerDisplay("Count = {Count}")]
+    internal class LocalRightsRuleDictionary : IEnumerable<KeyValuePair<string, List<TorlafenLocalRightsRuleExecutionInfo>>>
+    {
+        private Dictionary<string, List<TorlafenLocalRightsRuleExecutionInfo>> _storage = new Dictionary<string, List<TorlafenLocalRightsRuleExecutionInfo>>();
+
+        internal List<TorlafenLocalRightsRuleExecutionInfo> this[string key] => _storage[key];
+
+        internal bool TryGetValue(string key, out List<TorlafenLocalRightsRuleExecutionInfo> item) => _storage.TryGetValue(key, out item);
+        /// <summary>
+        /// Creates the list for a new class on first use and appends to it after that; duplicate
+        /// rules are kept.
+        /// </summary>
+        internal void Add(TorlafenLocalRightsRuleExecutionInfo rule)
+        {
+            var key = rule.FullClassName;
+            if (!_storage.TryGetValue(key, out var rules))
+            {
+                rules = new List<TorlafenLocalRightsRuleExecutionInfo>();
+                _storage.Add(key, rules);
+            }
+            rules.Add(rule);
+        }
+        /// <summary>
+        /// Throws if the key already exists and does not merge with the existing list.
+        /// </summary>
+        internal void Add(string key, List<TorlafenLocalRightsRuleExecutionInfo> rules)
+        {
+            _storage.Add(key, rules);
+        }
+        internal void Clear()
+        {
+            _storage.Clear();
+        }
+
+        internal bool ContainsKey(string key)
+        {
+            return _storage.ContainsKey(key);
+        }
+        internal int Count => _storage.Count;
+
+        public IEnumerator<KeyValuePair<string, List<TorlafenLocalRightsRuleExecutionInfo>>> GetEnumerator()
+        {
+            return ((IEnumerable<KeyValuePair<string, List<TorlafenLocalRightsRuleExecutionInfo>>>)_storage).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return _storage.GetEnumerator();
+        }
+    }
+
+    /// <summary>
+    /// Builds up rights for each object reference across several rules.
+    /// </summary>
+    internal class InstanceRightsAccumulatingDictionary : Dictionary<TorlafenReference, AccessRights>
+    {
+        /// <summary>
+        /// Rights are combined with OR, so they only grow: applying Read and then Write leaves
+        /// Read|Write.
+        /// </summary>
+        internal void ApplyRights(TorlafenReference torlafenRef, AccessRights rightsToApply)
+        {
+            AccessRights accessRights;
+            if (TryGetValue(torlafenRef, out var rights))
+                accessRights = rights | rightsToApply;
+            else
+                accessRights = rightsToApply;
+
+            this[torlafenRef] = accessRights;
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using QuanoLix;
+
+
+namespace TordaFen
+{
+	/// <summary>
+	/// manages and loads the options of the selected solution options
+	/// </summary>
+	public class SolutionOptionsManager
+	{
+		/// <summary>
+		/// Cached once per process until Reset is called.
+		/// </summary>
+		static private SolutionOptions options = null;
+		/// <summary>
+		/// Locks on a shared static reference so GetOptions and Reset cannot interleave.
+		/// </summary>
+		static TorlafenReference mutex = TorlafenReference.Empty;
+
+		public static SolutionOptions GetOptions(ITorlafenContext aCntx)
+		{
+			lock (mutex)
+			{
+				if (options != null)
+					return options;
+
+				options = new SolutionOptions();
+				try
+				{
+					// A failed read is swallowed and the options object, possibly with defaults
+					// only, stays cached.
+					options.Read(aCntx);
+				}
+				catch
+				{
+				}
+				return options;
+			}
+		}
+
+		public static void Reset()
+		{
+			lock (mutex)
+			{
+				options = null;
+			}
+		}
+
+		public static string GetUserItemSource(ITorlafenContext aCntx, string anOriginalSource)
+		{
+			SolutionOptions opt = GetOptions(aCntx);
+
+			string sAdd = "";
+			if (opt.CustomReportUserItemStyle == SolutionOptions.ReportUserItemStyle.FullFace)
+				sAdd = "_Full";
+
+			return anOriginalSource + sAdd;
+		}
+	}
+}

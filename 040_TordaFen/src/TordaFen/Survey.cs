@@ -1,0 +1,250 @@
+using QuanoLix;
+using System;
+using System.Globalization;
+using System.Collections;
+
+namespace TordaFen
+{
+    /// <summary>
+    /// Represents a survey. A survey is defined by an object class and a set of objects.
+    /// </summary>
+    public class Survey : IComparable, ITorlafenDesignLightInfo
+    {
+
+        /// <summary>
+        /// Generated tech names are this prefix followed by a new guid.
+        /// </summary>
+        public const string Prefix = "Survey:";
+        /// <summary>
+        /// The object class base.
+        /// </summary>
+        public TorlafenClass BaseClass;
+        /// <summary>
+        /// Technical name
+        /// </summary>
+        public string TechName = "Survey";
+        /// <summary>
+        /// The class hierarchy.
+        ///</summary>
+        public TorlafenClassArray Classes = new TorlafenClassArray();
+        /// <summary>
+        /// The enumerators associated with the classes
+        /// </summary>
+        public TorlafenEnumArray Enums = new TorlafenEnumArray();
+        /// <summary>
+        /// The edit views associated with the class hierarchy.
+        /// </summary>
+        public TorlafenViewDefArray EditViews = new TorlafenViewDefArray();
+        /// <summary>
+        /// The wizards associated with the class hierarchy.
+        /// </summary>
+        public TorlafenWizardDefArray Wizards = new TorlafenWizardDefArray();
+        /// <summary>
+        /// The class settings
+        /// </summary>
+        public TorlafenClassSettingsArray ClassSettingsArray = new TorlafenClassSettingsArray();
+        /// <summary>
+        /// The workflow templates.
+        /// </summary>
+        public TorlafenWorkflowTemplateArray WorkflowTemplates = new TorlafenWorkflowTemplateArray();
+        /// <summary>
+        /// The reports.
+        /// </summary>
+        public TorlafenReportArray Reports = new TorlafenReportArray();
+
+        /// <summary>
+        /// Access rights for ObjectView
+        /// </summary>
+        public TorlafenObjectViewDefArray ObjectViews = new TorlafenObjectViewDefArray();
+
+        /// <summary>
+        /// Object conversions
+        /// </summary>
+        public TorlafenPublicationDefArray Publications = new TorlafenPublicationDefArray();
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Survey"/> class.
+        /// </summary>
+        public Survey(TorlafenClass aClass)
+        {
+            // A non-empty SystemTag on the class becomes the tech name. Otherwise a new name is
+            // generated and written back into the tag, so any later survey built from the same
+            // class gets the same tech name.
+            BaseClass = aClass;
+            if (aClass != null)
+            {
+                if (aClass.TechInfo.SystemTag != "")
+                {
+                    TechName = aClass.TechInfo.SystemTag;
+                }
+                else
+                {
+                    SetNewTechName();
+                    aClass.TechInfo.SystemTag = TechName;
+                }
+                // The base class is always the first entry of the class hierarchy.
+                Classes.Add(aClass);
+            }
+            else
+                SetNewTechName();
+        }
+
+        /// <summary>
+        /// Without a base class, Name reports "Unknown" and the tech name is always newly
+        /// generated.
+        /// </summary>
+        public Survey()
+        {
+            SetNewTechName();
+        }
+
+        private void SetNewTechName()
+        {
+            TechName = Prefix + TorlafenGuid.New();
+        }
+
+        /// <summary>
+        /// Gets the class base name.
+        /// </summary>
+        /// <value>
+        /// The name or "Unknown" if this instance not have a base class.
+        /// </value>
+        public string Name
+        {
+            get
+            {
+                if (BaseClass != null)
+                    return BaseClass.Name;
+                return "Unknown";
+            }
+        }
+
+        TorlafenAccessibility ITorlafenDesignLightInfo.Accessibility 
+        {
+            get { return TorlafenAccessibility.Hidden; }
+            set { }
+        }
+
+        Visibility ITorlafenDesignLightInfo.Visibility 
+        {
+            get { return Visibility.NotTranslatable; }
+            set { }
+        }
+        /// <summary>
+        /// The keys are fixed container names. Classes and Enums are not part of this collection.
+        /// </summary>
+        public TorlafenNameObjectCollection GetAllContainers()
+        {
+            return new TorlafenNameObjectCollection()
+            {
+                { "EditView", EditViews},
+                { "ClassSettings", ClassSettingsArray},
+                { "ObjectViews", ObjectViews},
+                { "Wizards", Wizards},
+                { "WorkflowTemplates", WorkflowTemplates},
+                { "Reports", Reports},
+                { "Publications", Publications},
+            };
+        }
+        #region IComparable Members
+
+        /// <summary>
+        /// Accepts either a plain name string or another Survey, so surveys can be sorted or looked
+        /// up by name. Any other type fails the cast.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            if (obj is string)
+            {
+                return Name.CompareTo(obj);
+            }
+            return Name.CompareTo(((Survey)obj).Name);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Equality looks only at Name, so two surveys over classes with the same name are equal
+        /// even if their tech names differ. A string argument is compared with the name directly.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            if (obj is string)
+            {
+                return Name.Equals(obj);
+            }
+            return Name.Equals(((Survey)obj).Name);
+        }
+
+        public override string ToString()
+        {
+            return Name.ToString();
+        }
+
+        /// <summary>
+        /// Hashes Name only, which keeps it consistent with Equals.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return Name.GetHashCode();
+        }
+    }
+
+    /// <summary>
+    /// A strong typed array of Survey objects.
+    /// </summary>
+    public class SurveyArray : TorlafenObjectArray
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SurveyArray"/> class.
+        /// </summary>
+        public SurveyArray() : base(4)
+        {}
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SurveyArray"/> class.
+        /// </summary>
+        /// <param name="aSize">Initial array size.</param>
+        public SurveyArray(int aSize) : base(aSize)
+        { }
+
+        /// <summary>
+        /// Gets or sets the <see cref="TordaFen.Survey"/> at the specified index.
+        /// </summary>
+        public new Survey this[int index]
+        {
+            get { return (Survey)base[index]; }
+            set { base[index] = value; }
+        }
+
+        /// <summary>
+        /// Gets a unique name based on a prefix.
+        /// </summary>
+        /// <param name="aPrefix">The prefix.</param>
+        public string GetUniqueName(string aPrefix)
+        {
+            // Only the presence of a name matters here, so surveys with duplicate names simply
+            // overwrite each other in the table.
+            Hashtable tempTable = new Hashtable();
+            for(int i = 0; i < Count; i++)
+            {
+                tempTable[this[i].Name] = this[i];
+            }
+
+            if (tempTable[aPrefix] == null)
+                return aPrefix;
+
+            // Suffixes are tried upwards from 1 until one is free. For example, if "Report" and
+            // "Report_1" exist, "Report_2" is returned. The loop always ends, because the table
+            // holds only Count names.
+            int idx = 1;
+            while (true)
+            {
+                string result = aPrefix + "_" + idx.ToString(CultureInfo.InvariantCulture);
+                if (tempTable[result] == null)
+                    return result;
+                idx++;
+            }
+        }
+    }
+}

@@ -1,0 +1,265 @@
+using System;
+using QuanoLix;
+using System.Xml;
+
+namespace TordaFen
+{
+    /// <summary>
+    /// One recorded change, made either to an instance or to a relation.
+    /// </summary>
+    public class AuditObject
+    {
+        private TorlafenInstance instance;
+        private TorlafenRelation relation;
+        private AuditOperation operation;
+        private string userName = "";
+        private string image = "";
+        private TorlafenStrArray context = new TorlafenStrArray();
+        private string body = "";
+        private string comments = "";
+
+        public AuditObject(TorlafenInstance anInst, string aUserName, AuditOperation anOper)
+        {
+            instance = anInst;
+            userName = aUserName;
+            operation = anOper;
+        }
+
+        public AuditObject(TorlafenRelation aRel, string aUserName, AuditOperation anOper)
+        {
+            // The relation is copied, so later changes to the caller's relation do not alter the
+            // record.
+            relation = new TorlafenRelation(aRel);
+            userName = aUserName;
+            operation = anOper;
+        }
+
+        public TorlafenInstance Instance
+        {
+            get
+            {
+                return instance;
+            }
+            set
+            {
+                instance = value;
+            }
+        }
+
+        public TorlafenRelation Relation
+        {
+            get
+            {
+                return relation;
+            }
+        }
+
+        public string UserName
+        {
+            get
+            {
+                return userName;
+            }
+            set
+            {
+                userName = value;
+            }
+        }
+
+        public AuditOperation Operation
+        {
+            get
+            {
+                return operation;
+            }
+            set
+            {
+                operation = value;
+            }
+        }
+
+        public string Image
+        {
+            get
+            {
+                return image;
+            }
+            set
+            {
+                image = value;
+            }
+        }
+
+        public string Body
+        {
+            get
+            {
+                return body;
+            }
+            set
+            {
+                body = value;
+            }
+        }
+
+        public string Comments
+        {
+            get
+            {
+                return comments;
+            }
+            set
+            {
+                comments = value;
+            }
+        }
+
+        public TorlafenStrArray Context
+        {
+            get
+            {
+                return context;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Audit settings for one class; by default every operation is audited.
+    /// </summary>
+    public class ClassAudit
+    {
+        private string name = "";
+        private TorlafenStrArray imageProps = new TorlafenStrArray();
+        private AuditOperation operations = AuditOperation.All;
+        private TorlafenStrArray context = new TorlafenStrArray();
+        private TorlafenStrArray audtitProps = new TorlafenStrArray();
+        private bool bAudit = true;
+
+        public ClassAudit()
+        {
+        }
+
+        public string Name
+        {
+            get
+            {
+                return name;
+            }
+            set
+            {
+                name = value;
+            }
+        }
+
+        public TorlafenStrArray ImageProperties
+        {
+            get
+            {
+                return imageProps;
+            }
+        }
+
+        public TorlafenStrArray AuditProperties
+        {
+            get
+            {
+                return audtitProps;
+            }
+        }
+
+        public TorlafenStrArray Context
+        {
+            get
+            {
+                return context;
+            }
+        }
+
+        public AuditOperation Operations
+        {
+            get
+            {
+                return operations;
+            }
+            set
+            {
+                operations = value;
+            }
+        }
+
+        public bool Audit
+        {
+            get
+            {
+                return bAudit;
+            }
+            set
+            {
+                bAudit = value;
+            }
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            string aValue;
+
+            // Reads attributes by index; unknown attribute names are ignored.
+            for (int q = 0; q < reader.AttributeCount; q++)
+            {
+                reader.MoveToAttribute(q);
+                switch (reader.Name)
+                {
+                    case "Name":
+                        name = reader.Value;
+                        break;
+                    case "ImageProperties":
+                        // A comma-separated list, e.g. "Code,Name", gives two property names.
+                        imageProps = new TorlafenStrArray(reader.Value, ',');
+                        break;
+                    case "AuditProperties":
+                        audtitProps = new TorlafenStrArray(reader.Value, ',');
+                        break;
+                    case "Operations":
+                        TorlafenStrArray strs = new TorlafenStrArray(reader.Value, ',');
+                        // Starts from None so that only the listed operations stay set; a parse
+                        // failure is logged and leaves whatever was combined so far.
+                        operations = AuditOperation.None;
+                        try
+                        {
+                            for (int j = 0; j < strs.Count; j++)
+                            {
+                                // Parses the whole attribute value on every pass rather than
+                                // strs[j]; enum parsing accepts a comma-separated list, so
+                                // "Insert,Delete" works.
+                                operations |= (AuditOperation)Enum.Parse(typeof(AuditOperation), reader.Value, true);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHelper.WriteDebug(LogSubjects.Xml, ex.Message, ex);
+                        }
+                        break;
+                    case "Context":
+                        context = new TorlafenStrArray(reader.Value, ',');
+                        break;
+                    case "Audit":
+                        // Only "true", in any case, turns auditing on; any other value turns it
+                        // off.
+                        aValue = reader.Value.ToLowerInvariant();
+                        if (aValue == "true")
+                        {
+                            this.bAudit = true;
+                        }
+                        else
+                        {
+                            this.bAudit = false;
+                        }
+                        break;
+
+                }
+            }
+            // Moves back to the element so the caller's reader position stays valid.
+            reader.MoveToElement();
+        }
+    }
+}

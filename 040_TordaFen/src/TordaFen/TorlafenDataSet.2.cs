@@ -1,0 +1,987 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Drawing;
+using QuanoLix;
+
+namespace TordaFen
+{
+  //************************************************************************
+  public partial class TorlafenDataSet : IDisposable
+  {
+    //***************************************************************************************************
+    #region Values of the data set
+    public void SetValue(int iRow, string aColName, object aVal)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      TorlafenDataSetRow row = rows[iRow];
+      row[iCol].Set(aVal);
+    }
+    //***************************************************************************************************
+    public void SetValue(TorlafenDataSetRow aRow, string aColName, object aVal)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      aRow[iCol].Set(aVal);
+      return;
+    }
+    //***************************************************************************************************
+    public TorlafenValue GetValueByRowRef(TorlafenReference aRef, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      int iRow = rows.IndexOf(aRef);
+      if (iRow == -1) { return new TorlafenStrValue(); }
+      return rows[iRow].Values[iCol];
+    }
+    //***************************************************************************************************
+    public TorlafenValue GetValue(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].Values[iCol];
+    }
+    //***************************************************************************************************
+    public string GetString(int aRow, string aColName)
+    {
+      return GetString(aRow, aColName, true);
+    }
+    public string GetString(int aRow, string aColName, bool bTranslated)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetString(iCol, bTranslated);
+    }
+    //***************************************************************************************************
+    public TEnum GetEnum<TEnum>(int aRow, string aColName, TEnum defaultVal) where TEnum : struct
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetEnum<TEnum>(iCol, defaultVal);
+    }
+    //***************************************************************************************************
+    public string GetCombinedString(int aRow, string aColNames, string aSep, bool bTranslated = true)
+    {
+      TorlafenValue val;
+      TorlafenStrArray arr = new TorlafenStrArray(aColNames, ',');
+      TorlafenValArray valArr = new TorlafenValArray();
+      for (int iCol = 0; iCol < arr.Count; iCol++)
+      {
+        int i = columns.IndexOf(arr[iCol]);
+        if (i == -1)
+        {
+          throw new TordaFenException(Tr.Translate("Column does not exist in the dataset") + " " + arr[iCol]);
+        }
+        val = rows[aRow].Values[i];
+        valArr.Add(val);
+      }
+      return GetCombinedString(valArr, aSep, bTranslated);
+    }
+    /************************************************************************************/
+    public string GetCombinedString(TorlafenValArray values, string aSep, bool bTranslated = true)
+    {
+      if (values.Count == 0) { return ""; }
+      TorlafenValue val = values[0];
+      string result;
+      if (!val.IsContainer())
+      {
+        result = "";
+        for (int iCol = 0; iCol < values.Count; iCol++)
+        {
+          if (values[iCol].Defined())
+          {
+            if (result != "")
+            {
+              result += aSep;
+            }
+            result += bTranslated ? values[iCol].ToTranslatedString() : values[iCol].ToString();
+          }
+        }
+        return result;
+      }
+      
+      int valItemCount = val.Size();
+      string str = "";
+      for (int i = 0; i < valItemCount; i++)
+      {
+        string itemStr = "";
+        for (int j = 0; j < values.Count; j++)
+        {
+          val = values[j][i];
+          if (itemStr != "")
+          {
+            itemStr += aSep;
+          }
+          itemStr += val.ToTranslatedString();
+        }
+        if (itemStr != "")
+        {
+          if (str != "")
+          {
+            str += "\r\n";
+          }
+          str += itemStr;
+        }
+      }
+      return str;
+    }
+    //***************************************************************************************************
+    public string GetCombinedString(string aColNames, string aSep)
+    {
+      TorlafenValue val;
+      TorlafenStrArray arr = new TorlafenStrArray(aColNames, ',');
+      TorlafenIntArray colIndices = new TorlafenIntArray(arr.Count);
+      for (int iCol = 0; iCol < arr.Count; iCol++)
+      {
+        int i = columns.IndexOf(arr[iCol]);
+        if (i == -1)
+        {
+          throw new TordaFenException(Tr.Translate("Column does not exist in the dataset") + " " + arr[iCol]);
+        }
+        colIndices.Add(i);
+      }
+      String result = "";
+      TorlafenValArray valArr = new TorlafenValArray();
+      for (int i = 0; i < rows.Count; i++)
+      {
+        TorlafenDataSetRow row = rows[i];
+        valArr.Clear();
+        for (int iCol = 0; iCol < colIndices.Count; iCol++)
+        {
+          val = row[colIndices[iCol]];
+          valArr.Add(val);
+        }
+        string s = GetCombinedString(valArr, aSep, true);
+        if (result != "")
+        {
+          result += "\r\n";
+        }
+        result += s;
+      }
+      return result;
+    }
+    //***************************************************************************************************
+    public bool GetBool(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetBool(iCol);
+    }
+    //***************************************************************************************************
+    public bool? GetNullableBool(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetNullableBool(iCol);
+    }
+    //***************************************************************************************************
+    public int GetInt(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetInt(iCol);
+    }
+    //***************************************************************************************************
+    public double GetReal(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetReal(iCol);      
+    }
+    //***************************************************************************************************
+    public DateTime GetDate(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetDate(iCol);
+     }
+    //***************************************************************************************************
+    public TorlafenReference GetReference(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetReference(iCol);
+    }
+    //***************************************************************************************************
+    public TorlafenRefArray GetRefArray(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetRefArray(iCol);
+    }
+    //***************************************************************************************************
+    public TorlafenStrArray GetStrArray(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetStrArray(iCol);
+    }
+
+    //***************************************************************************************************
+    public TorlafenIntArray GetIntArray(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetIntArray(iCol);
+    }
+    //***************************************************************************************************
+    public TorlafenRealArray GetRealArray(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetRealArray(iCol);
+    }
+    //***************************************************************************************************
+    public TorlafenRefImage GetRefImageValue(int aRow, string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      return rows[aRow].GetRefImageValue(iCol);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, TorlafenValue aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, string aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, bool aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, int aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, double aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, DateTime aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, TorlafenReference aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, TorlafenRefArray aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+    //***************************************************************************************************
+    public void PutValue(int aRow, string aColName, TorlafenRefImage aValue)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+      }
+      rows[aRow][iCol].Set(aValue);
+    }
+
+    #endregion
+    //***************************************************************************************************
+    public string AddUniqueColumn(string aColName, TorlafenValueType aValueType, bool bAsSort)
+    {
+      if (columns.IndexOf(aColName) == -1)
+      {
+        AddColumn(aColName, aValueType, bAsSort);
+        return aColName;
+      }
+      for (int i = 0; i < 1000; i++)
+      {
+        aColName += (i + 1).ToString();
+        if (columns.IndexOf(aColName) == -1)
+        {
+          AddColumn(aColName, aValueType, bAsSort);
+          return aColName;
+        }
+      }
+      throw new TordaFenException(string.Format(Tr.Translate("Data set column name duplication {0}."), aColName));
+    }
+
+    /*************************************************************************************************/
+    public void PutValueWithValidation(TorlafenValue aVal, string aStrVal)
+    {
+      switch (aVal.Type)
+      {
+        case TorlafenValueType.avtBool:
+          if (aStrVal.Trim() != "") { bool.Parse(aStrVal); }
+          aVal.Set(aStrVal);
+          break;
+        case TorlafenValueType.avtReal:
+          if (aStrVal.Trim() != "") { double.Parse(aStrVal); }
+          aVal.Set(aStrVal);
+          break;
+        case TorlafenValueType.avtInt:
+          if (aStrVal.Trim() != "") { int.Parse(aStrVal); }
+          aVal.Set(aStrVal);
+          break;
+        case TorlafenValueType.avtDate:
+          if (aStrVal.Trim() != "") { DateTime.Parse(aStrVal); }
+          aVal.Set(aStrVal);
+          break;
+        default:
+          aVal.Set(aStrVal);
+          break;
+      }
+    }
+    //***************************************************************************************************
+    public void AddColumn(string aColName, TorlafenValueType aValueType, bool bAsSort)
+    {
+      columns.Add(aColName);
+      if (bAsSort) { sortCols.Add(aColName); }
+      for (int iRow = 0; iRow < rows.Count; iRow++)
+      {
+        if (rows[iRow].Level == 0)
+        {
+          if (rows[iRow].Rows == null || rows[iRow].Rows.Count == 0)
+          {
+            rows[iRow].Values.Add(TorlafenValue.MakeValue(aValueType));
+          }
+          else
+          {
+            TorlafenDataSetRowArray allRows = new TorlafenDataSetRowArray();
+            rows[iRow].GetAllChildRows(allRows);
+            for (int iChildRow = 0; iChildRow < allRows.Count; iChildRow++)
+            {
+              allRows[iChildRow].Values.Add(TorlafenValue.MakeValue(aValueType));
+            }
+          }
+        }
+      }
+      if (valueTypes != null)
+      {
+        TorlafenValueType[] newVTs = new TorlafenValueType[columns.Count];
+        for (int i = 0; i < valueTypes.Length; i++) { newVTs[i] = valueTypes[i]; }
+        newVTs[newVTs.Length - 1] = aValueType;
+        valueTypes = newVTs;
+      }
+      else
+      {
+        valueTypes = new TorlafenValueType[columns.Count];
+        valueTypes[valueTypes.Length - 1] = aValueType;
+      }
+    }
+    //***************************************************************************************************
+    public void InsertColumn(int index, string aColName, TorlafenValueType aValueType, bool bAsSort)
+    {
+      if (dsInfo != null)
+      {
+        TorlafenDataSetColInfoArray endCols = dsInfo.GetEndColumns();
+        for (int i = 0; i < endCols.Count; i++)
+        {
+          TorlafenDataSetColInfo dscInfo = endCols[i];
+          if (dscInfo.ColIndex >= index)
+          {
+            dscInfo.ColIndex++;
+          }
+        }
+      }
+      columns.Insert(index, aColName);
+      if (bAsSort && sortCols.IndexOf(aColName) == -1) { sortCols.Add(aColName); }
+      for (int iRow = 0; iRow < rows.Count; iRow++)
+      {
+        if (rows[iRow].Level == 0)
+        {
+          TorlafenDataSetRowArray allRows = new TorlafenDataSetRowArray();
+          rows[iRow].GetAllChildRows(allRows);
+          for (int iChildRow = 0; iChildRow < allRows.Count; iChildRow++)
+          {
+            TorlafenDataSetRow curRow = allRows[iChildRow];
+            curRow.Values.Insert(index, TorlafenValue.MakeValue(aValueType));
+            for (int iCol = 0; iCol < curRow.Values.Count; iCol++)
+            {
+              if (curRow.Cells[iCol]?.Col >= index)
+              {
+                curRow.Cells[iCol].Col += 1;
+              }
+            }
+          }
+        }
+      }
+      if (valueTypes != null)
+      {
+        TorlafenValueType[] newVTs = new TorlafenValueType[columns.Count];
+        for (int i = 0; i < index; i++) { newVTs[i] = valueTypes[i]; }
+        newVTs[index] = aValueType;
+        for (int i = index; i < valueTypes.Length; i++) { newVTs[i + 1] = valueTypes[i]; }
+        valueTypes = newVTs;
+      }
+      else
+      {
+        valueTypes = new TorlafenValueType[columns.Count];
+        valueTypes[index] = aValueType;
+      }
+    }
+    //***************************************************************************************************
+    public void RemoveColumns(string aColNames)
+    {
+      TorlafenStrArray arr = new TorlafenStrArray(aColNames, ',');
+      for (int i = 0; i < arr.Count; i++)
+      {
+        RemoveColumn(arr[i]);
+      }
+    }
+
+    public void RemoveColumn(int iCol)
+    {
+      string colName = columns[iCol];
+      RemoveColumn(colName);
+    }
+    //***************************************************************************************************
+    public void RemoveColumn(string aColName)
+    {
+      int iCol = columns.IndexOf(aColName);
+      if (iCol == -1)
+      {
+        return;
+      }
+      Hashtable oldInfoCols = new Hashtable();
+      if (dsInfo != null)
+      {
+        TorlafenDataSetColInfoArray endCols = dsInfo.GetEndColumns();
+        for (int i = 0; i < endCols.Count; i++)
+        {
+          string currCol = columns[endCols[i].ColIndex];
+          if (aColName != currCol)
+          {
+            oldInfoCols.Add(currCol, endCols[i]);
+          }
+          else
+          {
+            endCols[i].ColIndex = -1;
+          }
+        }
+      }
+      sortCols.Remove(aColName);
+      columns.RemoveAt(iCol);
+      for (int i = 0; i < rows.Count; i++)
+      {
+        if (rows[i].Level == 0)
+        {
+          TorlafenDataSetRowArray allRows = new TorlafenDataSetRowArray();
+          rows[i].GetAllChildRows(allRows);
+          foreach (TorlafenDataSetRow curRow in allRows)
+          {
+            curRow.Values.RemoveAt(iCol);
+            curRow.Cells.Remove(iCol);
+            foreach(TorlafenDataSetCellInfo curCell in curRow.Cells)
+            {
+              if (curCell.Col > iCol) { curCell.Col -= 1; }
+            }
+            curRow.Cells.AdaptKeysAfterRemoveColumn();
+          }
+        }
+      }
+      if (dsInfo != null)
+      {
+        IDictionaryEnumerator enumerator = oldInfoCols.GetEnumerator();
+        while (enumerator.MoveNext())
+        {
+          string oldColumnName = (string)enumerator.Key;
+          ((TorlafenDataSetColInfo)enumerator.Value).ColIndex = columns.IndexOf(oldColumnName);
+        }
+        for (int i = dsInfo.Columns.Count - 1; i >= 0; i--)
+        {
+          TorlafenDataSetColInfo curInfo = dsInfo.Columns[i];
+          curInfo.RemoveEmptyColumns();
+          if (curInfo.Columns.Count == 0 && curInfo.ColIndex == -1)
+          {
+            dsInfo.Columns.RemoveAt(i);
+          }
+        }
+      }
+      if (valueTypes != null)
+      {
+        if (columns.Count == 0)
+        {
+          valueTypes = null;
+        }
+        else
+        {
+          TorlafenValueType[] newVTs = new TorlafenValueType[columns.Count];
+          int counter = 0;
+          for (int i = 0; i < valueTypes.Length; i++)
+          {
+            if (i != iCol)
+            {
+              newVTs[counter++] = valueTypes[i];
+            }
+          }
+          valueTypes = newVTs;
+        }
+      }
+    }
+    //***************************************************************************************************
+    public void RemoveSortColumns(string aColNames)
+    {
+      TorlafenStrArray arr = new TorlafenStrArray(aColNames, ',');
+      for (int i = 0; i < arr.Count; i++)
+      {
+        sortCols.Remove(arr[i]);
+      }
+    }
+    //***************************************************************************************************
+    public void RenameColumn(string oldName, string newName)
+    {
+      if (oldName == newName) { return; }
+      int oldIndex = columns.IndexOf(oldName);
+      if (oldIndex == -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Rename Column: The dataset does not contain the column {0}."), oldName));
+      }
+      int newIndex = columns.IndexOf(newName);
+      if (newIndex != -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Rename Column: The dataset already contains the column {0}."), newName));
+      }
+      columns[oldIndex] = newName;
+      oldIndex = sortCols.IndexOf(oldName);
+      if (oldIndex != -1)
+      {
+        sortCols[oldIndex] = newName;
+      }
+    }
+
+    private (int[] GroupColumns, int[] ChildColumns) SelectIndicesGroupAndChildColumns(string aPropPrefix)
+    {
+      var groupColumns = Enumerable.Range(0, columns.Count)
+        .Where(idx => columns[idx].StartsWith(aPropPrefix))
+        .ToArray();
+      var childColumns = Enumerable.Range(0, columns.Count)
+        .Except(groupColumns)
+        .ToArray();
+      return (groupColumns, childColumns);
+    }
+
+    public void GroupBy(string aGroupColumn, string aSubGroupColumn, string aRefCol, int aLevel)
+    {
+      if (rows.Count == 0) { return; }
+      aGroupColumn = aGroupColumn.Trim();
+      aSubGroupColumn = aSubGroupColumn.Trim();
+      int groupColIndex = columns.IndexOf(aGroupColumn);
+      if (groupColIndex == -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Invalid column name {0}."), aGroupColumn));
+      }
+      int subGroupColIndex = columns.IndexOf(aSubGroupColumn);
+      if (subGroupColIndex == -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Invalid sub-group column name {0}."), aSubGroupColumn));
+      }
+      TorlafenStrArray groupNameParts = new TorlafenStrArray(aGroupColumn, '.');
+      if (groupNameParts.Count != 2)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Invalid group column name {0}. Must be 'ClassName.PropName'"), aGroupColumn));
+      }
+      string groupClass = groupNameParts[0] + ".";
+      var columnIndices = SelectIndicesGroupAndChildColumns(groupClass);
+      var groupColumns = columnIndices.Item1;
+      var childColumns = columnIndices.Item2;
+      int refColIndex = columns.IndexOf(aRefCol);
+      ExpandAllRows();
+      int maxLevel = 0;
+      TorlafenDataSetRow curMainRow = null;
+      TorlafenReference curGroupCell = TorlafenReference.Empty;
+      for (int i = 0; i < rows.Count; i++)
+      {
+        if (rows[i].Level >= aLevel)
+        {
+          TorlafenReference groupCell = rows[i].GetReference(groupColIndex);
+          TorlafenReference subCell = rows[i].GetReference(subGroupColIndex);
+          if (curMainRow == null || !groupCell.Equals(curGroupCell))
+          {
+            curMainRow = rows[i];
+            curGroupCell = groupCell;
+            if (!subCell.IsEmpty)
+            {
+              TorlafenDataSetRow subRow = curMainRow.CreateCopy(false);
+              subRow.Reference = groupCell;
+              curMainRow.AddRow(subRow);
+              maxLevel = Math.Max(aLevel, subRow.Level);
+              if (refColIndex != -1) { subRow.Reference = rows[i].GetReference(refColIndex); }
+              foreach (int iCol in groupColumns)
+              {
+                subRow[iCol].Clear();
+              }
+            }
+            foreach (int iCol in childColumns)
+            {
+              curMainRow[iCol].Clear();
+            }
+          }
+          else if (subCell.Equals(curGroupCell))
+          {
+            curMainRow.AddRow(rows[i]);
+            rows[i].Reference = groupCell;
+            maxLevel = Math.Max(aLevel, rows[i].Level);
+            if (refColIndex != -1) { rows[i].Reference = rows[i].GetReference(refColIndex); }
+            foreach (int iCol in groupColumns)
+            {
+              rows[i][iCol].Clear();
+            }
+          }
+          else
+          {
+            curMainRow = rows[i];
+            curGroupCell = groupCell;
+            if (!subCell.IsEmpty)
+            {
+              TorlafenDataSetRow subRow = curMainRow.CreateCopy(false);
+              subRow.Reference = subCell;
+              curMainRow.AddRow(subRow);
+              maxLevel = Math.Max(aLevel, subRow.Level);
+              if (refColIndex != -1) { subRow.Reference = rows[i].GetReference(refColIndex); }
+              foreach (int iCol in groupColumns)
+              {
+                subRow[iCol].Clear();
+              }
+            }
+            foreach (int iCol in childColumns)
+            {
+              curMainRow[iCol].Clear();
+            }
+          }
+        }
+      }
+      IsTree = true;
+      treeInfoType = DSTreeInfoType.RowReference;
+      if (dsInfo != null) { dsInfo.TreeLevel = maxLevel + 1; }
+      for (int i = rows.Count - 1; i >= 0; i--)
+      {
+        if (rows[i].Level != 0)
+        {
+          rows.RemoveAt(i);
+        }
+        else
+        {
+          rows[i].CollapseDeep();
+        }
+      }
+    }
+    //***************************************************************************************************
+    public void GroupByEx(string aGroupColumn, string aChildRefCol, string aGroupClass, int aLevel)
+    {
+      if (rows.Count == 0) { return; }
+      aGroupColumn = aGroupColumn.Trim();
+      int groupColIndex = columns.IndexOf(aGroupColumn);
+      if (groupColIndex == -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Invalid group column name {0}."), aGroupColumn));
+      }
+      int childRefColIndex = columns.IndexOf(aChildRefCol);
+      if (childRefColIndex == -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Invalid reference column name {0}."), aChildRefCol));
+      }
+      string groupClass = aGroupClass + ".";
+      CollapseAllRows();
+      int curMainRowIndex = -1;
+      string strGroupCell = "";
+      TorlafenDataSetRowArray resultRows = new TorlafenDataSetRowArray(1000);
+      var columnIndices = SelectIndicesGroupAndChildColumns(groupClass);
+      var groupColumns = columnIndices.Item1;
+      var childColumns = columnIndices.Item2;
+      for (int i = 0; i < rows.Count; i++)
+      {
+        if (aLevel == 0)
+        {
+          string groupCell = rows[i][groupColIndex].ToString().Trim();
+          if (groupCell == "")
+          {
+            resultRows.Add(rows[i]);
+          }
+          else
+          {
+            TorlafenReference childRef = rows[i].GetReference(childRefColIndex);
+            if (!strGroupCell.Equals(groupCell))
+            {
+              strGroupCell = groupCell;
+              curMainRowIndex = i;
+              TorlafenDataSetRow curMainRow = rows[i];
+              resultRows.Add(curMainRow);
+              if (!childRef.IsEmpty)
+              {
+                TorlafenDataSetRow subRow = curMainRow.CreateCopy(false);
+                curMainRow.IsExpanded = false;
+                subRow.Reference = childRef;
+                curMainRow.AddRow(subRow, false);
+                foreach (int iCol in groupColumns)
+                {
+                  subRow[iCol].Clear();
+                }
+              }
+              foreach (int iCol in childColumns)
+              {
+                curMainRow[iCol].Clear();
+              }
+            }
+            else if (!childRef.IsEmpty)
+            if(curMainRowIndex != -1)
+            {
+              TorlafenDataSetRow curMainRow = rows[curMainRowIndex];
+              TorlafenDataSetRow curRow = rows[i];
+              curMainRow.AddRow(curRow, false);
+              curRow.Reference = childRef;
+              foreach (int iCol in groupColumns)
+              {
+                curRow[iCol].Clear();
+              }
+            }
+          }
+        }
+        else
+        {
+          rows[i].GroupSubRows(groupColIndex, childRefColIndex, aLevel, aGroupClass, groupColumns, childColumns);
+        }
+      }
+      if (resultRows.Count > 0)
+      {
+        rows = resultRows;
+      }
+      IsTree = true;
+      treeInfoType = DSTreeInfoType.RowReference;
+      if (dsInfo != null) { dsInfo.TreeLevel = aLevel + 2; }
+      CollapseAllRows();
+    }
+    //***************************************************************************************************
+    public void SetRowReferenceFromColumn(string aColName)
+    {
+      if (rows.Count == 0) { return; }
+      aColName = aColName.Trim();
+      if (aColName == "") { return; }
+      int iGroupCol = columns.IndexOf(aColName);
+      if (iGroupCol == -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Invalid column name {0}."), aColName));
+      }
+      for (int i = 0; i < rows.Count; i++)
+      {
+        TorlafenReference cellRef = rows[i].GetReference(iGroupCol);
+        if (!cellRef.IsEmpty)
+        {
+          rows[i].Reference = cellRef;
+        }
+      }
+    }
+    //***************************************************************************************************
+    public void CreateRefImageColumn(string aRefCol, string aTargetCol)
+    {
+      if (aRefCol == aTargetCol) { return; }
+      int iTarget = this.Columns.IndexOf(aTargetCol);
+      if (iTarget == -1) { return; }
+      int iRef = this.Columns.IndexOf(aRefCol);
+      if (valueTypes == null)
+      {
+        if (iRef != -1)
+        {
+          this.RemoveColumn(aRefCol);
+          this.SortColumns.Remove(aRefCol);
+        }
+        return;
+      }
+      TorlafenDataSetRowArray allRows = new TorlafenDataSetRowArray();
+      for (int iRow = 0; iRow < rows.Count; iRow++)
+      {
+        if (rows[iRow].Level == 0)
+        {
+          allRows.Clear();
+          rows[iRow].GetAllChildRows(allRows);
+          for (int iChildRow = 0; iChildRow < allRows.Count; iChildRow++)
+          {
+            TorlafenReference refVal = null;
+            if (iRef == -1)
+            {
+              refVal = allRows[iChildRow].Reference; 
+            }
+            else
+            {
+              refVal = allRows[iChildRow].GetReference(iRef);
+            }
+            string textVal = allRows[iChildRow].GetString(iTarget, true);
+            TorlafenRefImage ri = new TorlafenRefImage(refVal, textVal);
+            allRows[iChildRow].Values[iTarget] = new TorlafenRefImageValue(ri);
+          }
+        }
+      }
+      valueTypes[iTarget] = TorlafenValueType.avtRefImage;
+      if (iRef != -1)
+      {
+        this.RemoveColumn(aRefCol);
+        this.SortColumns.Remove(aRefCol);
+      }
+    }
+
+    //***************************************************************************************************
+    public void ReplaceValue(string aColNames, TorlafenStrArray aValues, TorlafenStrArray aNewValues)
+    {
+      TorlafenStrArray aColumns = new TorlafenStrArray(aColNames, ',');
+      for (int iName = 0; iName < aColumns.Count; iName++)
+      {
+        if (GetColIndex(aColumns[iName]) == -1)
+        {
+          throw new TordaFenException(string.Format(Tr.Translate("Replace Values: Invalid column name {0}."), aColumns[iName]));
+        }
+      }
+      for (int iName = 0; iName < aColumns.Count; iName++)
+      {
+        int iCol = GetColIndex(aColumns[iName]);
+        for (int i = 0; i < rows.Count; i++)
+        {
+          if (rows[i].Level == 0)
+          {
+            rows[i].ReplaceValue(iCol, aValues, aNewValues);
+          }
+        }
+      }
+    }
+    //***************************************************************************************************
+    public void ReplaceUndefinedValues(string aTargetColumn, string aReplaceColumn)
+    {
+      int iCol = GetColIndex(aTargetColumn);
+      if (iCol == -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Replace Undefined Values: Invalid column name {0}."), aTargetColumn));
+      }
+      int iRepCol = GetColIndex(aReplaceColumn);
+      if (iRepCol == -1)
+      {
+        throw new TordaFenException(string.Format(Tr.Translate("Replace Undefined Values: Invalid column name {0}."), aReplaceColumn));
+      }
+      for (int i = 0; i < rows.Count; i++)
+      {
+        if (rows[i].Level == 0)
+        {
+          rows[i].ReplaceUndefinedValue(iCol, iRepCol);
+        }
+      }
+    }
+    //***************************************************************************************************
+    public void ReplaceServerVariable(TorlafenModelSource aMS, string aColNames, string aServerVariable)
+    {
+      TorlafenStrArray aColumns = new TorlafenStrArray(aColNames, ',');
+      for (int iName = 0; iName < aColumns.Count; iName++)
+      {
+        if (GetColIndex(aColumns[iName]) == -1)
+        {
+          throw new TordaFenException(string.Format(Tr.Translate("Replace Server Variable: Invalid column name {0}."), aColumns[iName]));
+        }
+      }
+      for (int iName = 0; iName < aColumns.Count; iName++)
+      {
+        int iCol = GetColIndex(aColumns[iName]);
+        for (int i = 0; i < rows.Count; i++)
+        {
+          if (rows[i].Level == 0)
+          {
+            rows[i].ReplaceServerVariable(aMS, iCol, aServerVariable);
+          }
+        }
+      }
+    }
+  }
+  //************************************************************************
+}

@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+
+namespace TordaFen.TorlafenDataSetImplementation.DataShaping;
+
+/// <summary>
+/// Property names match the DevExtreme summary JSON keys.
+/// </summary>
+public class DataShapingAggregateInformation
+{
+    [JsonProperty("selector")]
+    public string AggregateBy { get; set; }
+
+    [JsonProperty("summaryType")]
+    public string AggregateType { get; set; }
+}

@@ -1,0 +1,89 @@
+using System.Xml;
+using QuanoLix;
+using System;
+
+namespace TordaFen
+{
+    /// <summary>
+    /// A query property that can refer to a generic attribute by name. The TmpGA prefix is the
+    /// class alias for such attributes.
+    /// </summary>
+    public class TorlafenDataWorkbencConfigProperty : TorlafenQueryProperty
+    {
+        public string GenericAttributeName { get; set; } = "";
+
+        public const string QueryPropertyGenericAttribute = "GenericAttribute";
+        public const string GenericAttributeClassAliasPrefix = "TmpGA";
+
+        public TorlafenDataWorkbencConfigProperty() { }
+
+        public TorlafenDataWorkbencConfigProperty(TorlafenQueryProperty aShowProp) : base(aShowProp) { }
+
+        public TorlafenDataWorkbencConfigProperty(TorlafenQueryProperty aShowProp, string aGenericAttributeName) : base(aShowProp)
+        {
+            GenericAttributeName = aGenericAttributeName;
+        }
+
+    }//class
+
+
+    public class TorlafenSubSelectQueryProperty
+    {
+        public static string TagName = "SubSelectQueryProperty";
+        public string QueryText { get; set; } = "";
+        public TorlafenValueType ColType { get; set; }
+        public bool IsVisible { get; set; }
+        public bool IsHierarchicalSubLevelsCol { get; set; }
+
+        public TorlafenSubSelectQueryProperty() { }
+
+        public TorlafenSubSelectQueryProperty(TorlafenSubSelectQueryProperty aProp)
+        {
+            ColType = aProp.ColType;
+            QueryText = aProp.QueryText;
+            IsVisible = aProp.IsVisible;
+            IsHierarchicalSubLevelsCol = aProp.IsHierarchicalSubLevelsCol;
+        }
+
+        /// <summary>
+        /// Reads the attributes, then skips any child content up to the first end tag. An
+        /// unparsable ColType keeps the previous value.
+        /// </summary>
+        public void ReadXml(XmlReader reader)
+        {           
+            for (int i = 0; i < reader.AttributeCount; i++)
+            {
+                reader.MoveToAttribute(i);
+                switch (reader.Name)
+                {
+                  case "QueryText": QueryText = reader.Value; break;
+                  case "ColType":
+                    TorlafenValueType aValueType;
+                    if (!Enum.TryParse(reader.Value, out aValueType)) continue;
+                    ColType = aValueType;
+                    break;
+                  case "IsVisible": IsVisible = XmlSerializableUtils.GetBoolValue(reader, "IsVisible"); break;
+                  case "IsHierarchicalSubLevelsCol": IsHierarchicalSubLevelsCol = XmlSerializableUtils.GetBoolValue(reader, "IsHierarchicalSubLevelsCol"); break;
+                }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement) return;
+
+            while (reader.Read())
+            {
+                if (reader.NodeType == XmlNodeType.EndElement) break;
+            }
+        }
+
+        public void WriteXml(TorlafenXmlWriter writer)
+        {
+            writer.WriteStartElement(TagName);
+            writer.WriteAttributeString("QueryText", QueryText);
+            writer.WriteAttributeString("IsVisible", XmlConvert.ToString(IsVisible));
+            // ColType is written by enum name, which is the form Enum.TryParse reads back.
+            writer.WriteAttributeString("ColType", ColType.ToString());
+            writer.WriteAttributeString("IsHierarchicalSubLevelsCol", XmlConvert.ToString(IsHierarchicalSubLevelsCol));
+            writer.WriteEndElement();
+        }
+    }
+}//namespace

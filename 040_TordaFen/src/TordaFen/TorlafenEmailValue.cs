@@ -1,0 +1,247 @@
+using System.IO;
+using QuanoLix;
+using System.Xml;
+using System;
+
+namespace TordaFen
+{
+    /// <summary>
+    /// Holds an e-mail address as plain text; no format check is made when setting it.
+    /// </summary>
+    public class TorlafenEmailValue : TorlafenValue
+    {
+        public TorlafenEmailValue() : base(TorlafenValueType.TorlafenEmailValue)
+        {
+        }
+
+        public TorlafenEmailValue(string aMail) : base(TorlafenValueType.TorlafenEmailValue)
+        {
+            this.datum = aMail;
+        }
+
+        public string Datum
+        {
+            get
+            {
+                return (string)this.datum;
+            }
+            set
+            {
+                this.datum = value;
+            }
+        }
+
+        public override TorlafenValue GetCopy()
+        {
+            if (!this.Defined())
+            {
+                return new TorlafenEmailValue();
+            }
+            TorlafenEmailValue torlafenEmailValue = new TorlafenEmailValue();
+            // The copy is filled through Set, which also runs change checking on the new copy.
+            torlafenEmailValue.Set(this);
+            return torlafenEmailValue;
+        }
+
+        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        {
+            this.Clear();
+            // Any nonzero flag means a string follows, while other types in this set of files
+            // require exactly 1.
+            if (aBuffer.GetByte() != 0)
+            {
+                this.datum = "";
+                this.datum = aBuffer.GetString();
+                return;
+            }
+            this.datum = null;
+        }
+
+        /// <summary>
+        /// Unlike GetFromBuffer, this does not clear first, but both paths overwrite the datum
+        /// anyway.
+        /// </summary>
+        public override void GetFromStream(BinaryReader aReader)
+        {
+            if (aReader.ReadByte() != 0)
+            {
+                this.datum = "";
+                this.datum = aReader.ReadString();
+                return;
+            }
+            this.datum = null;
+        }
+
+        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        {
+            if (this.Defined())
+            {
+                byte b = 1;
+                aBuffer.Put(b);
+                aBuffer.Put((string)this.datum);
+                return;
+            }
+            byte b2 = 0;
+            aBuffer.Put(b2);
+        }
+
+        public override void PutIntoStream(BinaryWriter aWriter)
+        {
+            if (this.Defined())
+            {
+                byte b = 1;
+                aWriter.Write(b);
+                aWriter.Write((string)this.datum);
+                return;
+            }
+            byte b2 = 0;
+            aWriter.Write(b2);
+        }
+
+        public override TorlafenValue Set(TorlafenValue aVal)
+        {
+            TorlafenValue copy = this.GetCopy();
+            TorlafenValue result;
+            try
+            {
+                this.Clear();
+                if (aVal == null || !aVal.Defined())
+                {
+                    result = this;
+                }
+                else
+                {
+                    TorlafenValueType type = aVal.Type;
+                    // Only e-mail and string values are taken; any other type leaves the value
+                    // cleared.
+                    if (type != TorlafenValueType.TorlafenEmailValue)
+                    {
+                        if (type != TorlafenValueType.TorlafenStrValue)
+                        {
+                            result = this;
+                        }
+                        else
+                        {
+                            result = this.SetFromText(((TorlafenStrValue)aVal).Datum);
+                        }
+                    }
+                    else
+                    {
+                        result = this.SetFromText((string)aVal.Datum);
+                    }
+                }
+            }
+            finally
+            {
+                this.CheckValueChanged(copy);
+            }
+            return result;
+        }
+
+        public override TorlafenValue Set(object aVal)
+        {
+            TorlafenValue copy = this.GetCopy();
+            TorlafenValue result;
+            try
+            {
+                if (aVal == null)
+                {
+                    this.Clear();
+                    result = this;
+                }
+                else
+                {
+                    if (aVal is string)
+                    {
+                        result = this.Set((string)aVal);
+                    }
+                    else
+                    {
+                        if (aVal is TorlafenValue)
+                        {
+                            result = this.Set((TorlafenValue)aVal);
+                        }
+                        else
+                        {
+                            result = this;
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                this.CheckValueChanged(copy);
+            }
+            return result;
+        }
+
+        public override TorlafenValue Set(string aVal)
+        {
+            TorlafenValue torlafenValue = this.GetCopy();
+            this.Clear();
+            // Stored as given, so an empty string is kept rather than cleared.
+            this.datum = aVal;
+            this.CheckValueChanged(torlafenValue);
+            return this;
+        }
+
+        public override string ToString()
+        {
+            if (!this.Defined())
+            {
+                return "";
+            }
+            return this.Datum.ToString();
+        }
+
+        public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+        {
+            if (!this.Defined())
+            {
+                return;
+            }
+            xmlWriter.WriteAttributeString("To", this.Datum);
+        }
+
+        public override void ReadXmlDatum(XmlReader xmlReader)
+        {
+            // The datum is set to "" first, so a reader with no "To" attribute leaves an empty
+            // address rather than the previous one.
+            this.datum = "";
+            for (int i = 0; i < xmlReader.AttributeCount ; i++)
+            {
+                xmlReader.MoveToAttribute(i);
+                if (xmlReader.Name == "To")
+                {
+                    this.Datum = xmlReader.Value;
+                }
+            }
+        }
+
+        public override int GetMemorySize()
+        {
+            int num = 16;
+            if (this.Defined())
+            {
+                num += this.Datum.Length * 2;
+            }
+            return num;
+        }
+
+        public string ToText()
+        {
+            if (!this.Defined())
+            {
+                return "";
+            }
+            return this.Datum;
+        }
+
+        public TorlafenValue SetFromText(string aVal)
+        {
+            this.Clear();
+            this.datum = aVal;
+            return this;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace TordaFen
+{
+	using System;
+	using QuanoLix;
+
+	/// <summary>
+	/// Serializable so the settings can be copied across process or remoting boundaries.
+	/// </summary>
+	[Serializable]
+	public class TorlafenServerSettings
+	{
+		bool bDebugMode = false;
+
+		public bool DebugMode
+		{
+			get { return bDebugMode; }
+			set { bDebugMode = value; }
+		}
+	}
+}

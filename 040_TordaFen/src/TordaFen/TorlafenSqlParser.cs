@@ -1,0 +1,87 @@
+using System;
+
+namespace TordaFen
+{
+    public abstract class TorlafenSqlParser
+    {
+        protected TorlafenSqlParser()
+        {
+        }
+
+        public abstract TorlafenSqlQuery CreateQuery(String aQueryText);
+
+        public abstract void Parse(String aQueryText);
+
+        public static Boolean IsAQL(String aQueryText)
+        {
+            Char[] separator = { '\r', '\n', '\t', '\b', ' ' };
+
+            // Only leading whitespace is skipped, including backspace; the prefix must still open
+            // the text.
+            aQueryText = aQueryText.TrimStart(separator);
+            return aQueryText.StartsWith("BRIRITOR_QUERY_400") || aQueryText.StartsWith("BRIRITOR_QUERY_500");
+        }
+
+        public static Boolean IsAQL_400(String aQueryText)
+        {
+            Char[] separator = { '\r', '\n' };
+
+            // Strips surrounding line breaks first, then all whitespace, before testing the
+            // version prefix.
+            aQueryText = aQueryText.Trim(separator).Trim();
+            return aQueryText.StartsWith("BRIRITOR_QUERY_400");
+        }
+
+        public static Boolean IsAQL_500(String aQueryText)
+        {
+            Char[] separator = { '\r', '\n' };
+
+            aQueryText = aQueryText.Trim(separator).Trim();
+            return aQueryText.StartsWith("BRIRITOR_QUERY_500");
+        }
+
+        /// <summary>
+        /// Chooses the parser by the version prefix; any other opening text throws instead of
+        /// returning null.
+        /// </summary>
+        public static TorlafenSqlParser GetParser(String aQueryText, TorlafenModelSource ms)
+        {
+            Char[] separator = { '\r', '\n' };
+
+            aQueryText = aQueryText.Trim(separator).Trim();
+            if (aQueryText.StartsWith("BRIRITOR_QUERY_400"))
+            {
+                return new TorlafenSqlParser_Std(ms);
+            }
+            else if (aQueryText.StartsWith("BRIRITOR_QUERY_500"))
+            {
+                return new TorlafenSqlParser_Ext(ms);
+            }
+            else
+            {
+                throw new TordaFenException(Tr.Translate("Invalid query."));
+            }
+        }
+
+        /// <summary>
+        /// Verifica se uma consulta do Briritor possui agrupamento 
+        /// </summary>
+        public static Boolean HasGroupByInstructions(String aQueryText)
+        {
+            // Upper-casing makes the keyword match case-insensitive.
+            aQueryText = aQueryText.ToUpperInvariant();
+            var instructionsIndex = aQueryText.IndexOf("INSTRUCTIONS");
+            var groupByIndex = aQueryText.IndexOf("GROUPBY");
+            // "INSTRUCTIONS" is also found inside "ENDOFINSTRUCTIONS", and keyword order is not
+            // checked, so only presence of all three counts.
+            var endOfInstructionsIndex = aQueryText.IndexOf("ENDOFINSTRUCTIONS");
+
+            if (instructionsIndex != -1 && groupByIndex != -1 && endOfInstructionsIndex != -1)
+                return true;
+            else
+                return false;
+
+
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using QuanoLix;
+using System.Xml.Serialization;
+
+namespace TordaFen.UIThemes.Models
+{
+    public class UIStyle : UIModel
+    {
+        #region FIELDS
+
+        public UIStyleAttributeList UIStyleAttributes { get; set; } = new UIStyleAttributeList();
+
+        public const string XMLTAG = "UIStyle";
+
+        #endregion FIELDS
+
+        [XmlIgnore]
+        public TorlafenReference StyleGroup { get; set; }
+
+        #region CONSTRUCTORS
+
+        public UIStyle()
+        {
+        }
+
+        public override string XmlElementTag => XMLTAG;
+
+        /// <summary>
+        /// The attributes are nested inside the style element, so a reader must consume them before
+        /// the style's end tag.
+        /// </summary>
+        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        {
+            xmlWriter.WriteStartElement(XMLTAG);
+            XmlSerializableUtils.WriteString(xmlWriter, "Name", Name, false);
+            XmlSerializableUtils.WriteString(xmlWriter, "Caption", Caption, false);
+            UIStyleAttributes.WriteXml(xmlWriter);
+            xmlWriter.WriteEndElement();
+        }
+
+        public override void ReadXml(System.Xml.XmlReader reader)
+        {
+            reader.MoveToElement();
+            // An empty style element carries no attributes, so nothing is read.
+            if (reader.IsEmptyElement) return;
+            Name = XmlSerializableUtils.GetString(reader, "Name");
+            Caption = XmlSerializableUtils.GetString(reader, "Caption");
+            // Checked again after reading Name and Caption; only a non-empty element has child
+            // attributes to read.
+            if (reader.IsEmptyElement) return;
+            UIStyleAttributes.ReadXml(reader);
+        }
+
+        #endregion CONSTRUCTORS
+    }
+}

@@ -1,0 +1,22 @@
+using QuanoLix;
+using TordaFen.UIThemes.Models;
+using System;
+
+namespace TordaFen.UIThemes
+{
+	/// <summary>
+	/// Creates the chart colour attribute, typed as Color like the other colour styles.
+	/// </summary>
+	public class UIStyleChartColor : IStyle
+	{
+		public UIStyleAttribute Create()
+		{
+			return new UIStyleAttribute()
+			{
+				Name = UIStyleType.ChartColor.GetEnumName(),
+				Caption = UIStyleType.ChartColor.GetDescription(),
+				Type = UIStyleAttributeValueType.Color
+			};
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using QuanoLix;
+using TordaFen.UIThemes.Models;
+
+namespace TordaFen.UIThemes
+{
+	/// <summary>
+	/// Creates the font style attribute; it holds a String value.
+	/// </summary>
+	public class UIStyleFontStyle : IStyle
+	{
+		public UIStyleAttribute Create()
+		{
+			return new UIStyleAttribute()
+			{
+				Name = UIStyleType.FontStyle.GetEnumName(),
+				Caption = UIStyleType.FontStyle.GetDescription(),
+				Type = UIStyleAttributeValueType.String
+			};
+		}
+	}
+}

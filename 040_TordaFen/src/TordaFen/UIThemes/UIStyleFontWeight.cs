@@ -1,0 +1,21 @@
+using QuanoLix;
+using TordaFen.UIThemes.Models;
+
+namespace TordaFen.UIThemes
+{
+	/// <summary>
+	/// Creates the font weight attribute; its value type is Int.
+	/// </summary>
+	public class UIStyleFontWeight : IStyle
+	{
+		public UIStyleAttribute Create()
+		{
+			return new UIStyleAttribute()
+			{
+				Name = UIStyleType.FontWeight.GetEnumName(),
+				Caption = UIStyleType.FontWeight.GetDescription(),
+				Type = UIStyleAttributeValueType.Int
+			};
+		}
+	}
+}

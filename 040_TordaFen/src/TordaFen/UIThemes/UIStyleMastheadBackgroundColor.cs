@@ -1,0 +1,21 @@
+using QuanoLix;
+using TordaFen.UIThemes.Models;
+
+namespace TordaFen.UIThemes
+{
+	/// <summary>
+	/// Creates the masthead background colour attribute, typed as Color.
+	/// </summary>
+	public class UIStyleMastheadBackgroundColor : IStyle
+	{
+		public UIStyleAttribute Create()
+		{
+			return new UIStyleAttribute()
+			{
+				Name = UIStyleType.MastheadBackgroundColor.GetEnumName(),
+				Caption = UIStyleType.MastheadBackgroundColor.GetDescription(),
+				Type = UIStyleAttributeValueType.Color
+			};
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using QuanoLix;
+using TordaFen.UIThemes.Models;
+
+namespace TordaFen.UIThemes
+{
+	/// <summary>
+	/// Creates the masthead text colour attribute, typed as Color.
+	/// </summary>
+	public class UIStyleMastheadTextColor : IStyle
+	{
+		public UIStyleAttribute Create()
+		{
+			return new UIStyleAttribute()
+			{
+				Name = UIStyleType.MastheadTextColor.GetEnumName(),
+				Caption = UIStyleType.MastheadTextColor.GetDescription(),
+				Type = UIStyleAttributeValueType.Color
+			};
+		}
+	}
+}

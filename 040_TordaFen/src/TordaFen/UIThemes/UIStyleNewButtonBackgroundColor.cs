@@ -1,0 +1,21 @@
+using QuanoLix;
+using TordaFen.UIThemes.Models;
+
+namespace TordaFen.UIThemes
+{
+	/// <summary>
+	/// Creates the new button background colour attribute, typed as Color.
+	/// </summary>
+	public class UIStyleNewButtonBackgroundColor : IStyle
+	{
+		public UIStyleAttribute Create()
+		{
+			return new UIStyleAttribute()
+			{
+				Name = UIStyleType.NewButtonBackgroundColor.GetEnumName(),
+				Caption = UIStyleType.NewButtonBackgroundColor.GetDescription(),
+				Type = UIStyleAttributeValueType.Color
+			};
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using QuanoLix;
+using TordaFen.UIThemes.Models;
+
+namespace TordaFen.UIThemes
+{
+	/// <summary>
+	/// Creates the new button text colour attribute, typed as Color.
+	/// </summary>
+	public class UIStyleNewButtonTextColor : IStyle
+	{
+		public UIStyleAttribute Create()
+		{
+			return new UIStyleAttribute()
+			{
+				Name = UIStyleType.NewButtonTextColor.GetEnumName(),
+				Caption = UIStyleType.NewButtonTextColor.GetDescription(),
+				Type = UIStyleAttributeValueType.Color
+			};
+		}
+	}
+}

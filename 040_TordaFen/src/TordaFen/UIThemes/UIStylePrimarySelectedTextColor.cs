@@ -1,0 +1,21 @@
+using QuanoLix;
+using TordaFen.UIThemes.Models;
+
+namespace TordaFen.UIThemes
+{
+	/// <summary>
+	/// Creates the primary selected text colour attribute, typed as Color.
+	/// </summary>
+	public class UIStylePrimarySelectedTextColor : IStyle
+	{
+		public UIStyleAttribute Create()
+		{
+			return new UIStyleAttribute()
+			{
+				Name = UIStyleType.PrimarySelectedTextColor.GetEnumName(),
+				Caption = UIStyleType.PrimarySelectedTextColor.GetDescription(),
+				Type = UIStyleAttributeValueType.Color
+			};
+		}
+	}
+}

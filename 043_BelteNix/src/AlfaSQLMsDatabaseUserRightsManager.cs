@@ -1,0 +1,95 @@
+using AlfaCore;
+using AlfaCore.DB;
+using Microsoft.Data.SqlClient;
+
+namespace BelteNix
+{  
+    public class AlfaSQLMsDatabaseUserRightsManager : AlfaDatabaseUserRightsManager
+    {
+        private readonly AlfaMsSqlDatabase db;
+        private readonly AlfaDbMsDatabaseUserRightsInfoSQL rightsInfo = new AlfaDbMsDatabaseUserRightsInfoSQL();
+        public AlfaSQLMsDatabaseUserRightsManager(AlfaCore.AlfaDatabase briritorDb) : base(briritorDb)
+        {
+            // The cast throws InvalidCastException for any database that is not an
+            // AlfaMsSqlDatabase, so this manager serves SQL Server databases only.
+            db = (AlfaMsSqlDatabase)briritorDb;
+        }
+        public override AlfaDataSet GetUsers()
+        {
+            bool switchedToAdmin = false;
+            // Switch only when admin access is preset; the flag records this so UseAsUser runs
+            // only if this call made the switch, leaving other usage modes untouched.
+            if (db.UsageMode == AlfaDatabase.UsageModes.AdminPreset)
+            {
+                db.UseAsAdmin();
+                switchedToAdmin = true;
+            }
+
+            AlfaDataSet ret;
+            using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbPrincipalsSQL())
+            {
+                ret = db.GetDataSet(cmd);
+                // Keeps the latest result in the inherited field as well as returning it.
+                _users = ret;
+            }
+
+            // Return to user access only after the data set has been read, so the whole query runs
+            // with admin rights.
+            if (switchedToAdmin)
+                db.UseAsUser();
+
+            return ret;
+        }
+
+        /// <summary>
+        /// Same admin switch as GetUsers; each call replaces the stored role set.
+        /// </summary>
+        public override AlfaDataSet GetDbRolesForUser(string userName)
+        {
+            bool switchedToAdmin = false;
+            if (db.UsageMode == AlfaDatabase.UsageModes.AdminPreset)
+            {
+                db.UseAsAdmin();
+                switchedToAdmin = true;
+            }
+
+            AlfaDataSet ret;
+            using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbRolesForUserSQL(userName))
+            {
+                ret = db.GetDataSet(cmd);
+                _userRoles = ret;
+            }
+
+            if (switchedToAdmin)
+                db.UseAsUser();
+
+            return ret;
+        }
+
+
+        /// <summary>
+        /// Same pattern; each call replaces the stored permission set.
+        /// </summary>
+        public override AlfaDataSet GetDbObjectPermissionsForUser(string userName)
+        {
+            bool switchedToAdmin = false;
+            if (db.UsageMode == AlfaDatabase.UsageModes.AdminPreset)
+            {
+                db.UseAsAdmin();
+                switchedToAdmin = true;
+            }
+
+            AlfaDataSet ret;
+            using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
+            {
+                ret = db.GetDataSet(cmd);
+                _userPermissions = ret;
+            }
+
+            if (switchedToAdmin)
+                db.UseAsUser();
+
+            return ret;
+        }
+    }
+}

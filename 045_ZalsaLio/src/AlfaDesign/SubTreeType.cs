@@ -1,0 +1,10 @@
+namespace AlfaDesign
+{
+    public enum SubTreeType
+    {
+        None,
+        ResourceBundle,
+        GlobalFilter,
+        UITheme
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Data;
+using System.Windows.Forms;
+
+using QuanoLix;
+using TorlafenCore;
+using BellaTra;
+
+namespace ZalsaLio
+{
+    /// <summary>
+    /// Admin panel listing scheduled jobs, with an action to export the selected job's log.
+    /// </summary>
+    public class JobScheduleDataSetPanel : TorlafenDataSetPanel
+    {
+        Form mainForm;
+
+        IJobScheduleManager manager;
+        public JobScheduleDataSetPanel(TorlafenModelSource ms, Form mainForm)
+          : base(true, true)
+        {
+            this.ms = ms;
+            this.mainForm = mainForm;
+            // A load failure is shown to the user and not thrown, which leaves manager and DataSet
+            // possibly unset.
+            GetDataSet();
+
+            FormsTr.TranslateControl(this);
+        }
+
+
+        private void GetDataSet()
+        {
+            try
+            {
+                manager = JobScheduleManager.CreateJobScheduleManager(ms);
+                this.DataSet = manager.GetAdimDataSet();
+            }
+            catch (System.Exception e)
+            {
+                TorlafenGui.ShowError(this, e);
+            }
+        }
+
+        protected override void AddActionBarButtons()
+        {
+            TorlafenButton btn = AddButton(ButtonOperation.Export, Tr.Translate("Export Log"), false, false);
+            btn.Click += OnExportLog;
+        }
+
+        void OnExportLog(object sender, EventArgs e)
+        {
+            try
+            {
+                // Uses only the first selected row. An empty or whitespace log is reported as an
+                // error and no file is written.
+                string log = manager.GetAdminJobScheduleLog(DataSet.GetFirstSelectedRow());
+                if (string.IsNullOrWhiteSpace(log))
+                {
+                    throw new TorlafenSystemException(Tr.Translate("Log is empty."));
+                }
+
+                SaveFileDialog sf = new SaveFileDialog();
+                sf.Filter = "Log files (*.log)|*.log";
+                sf.OverwritePrompt = true;
+                sf.RestoreDirectory = true;
+                if (sf.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
+
+                // FileName is read after Dispose. The early return on cancel skips Dispose for
+                // that dialog.
+                sf.Dispose();
+                // WriteAllText replaces an existing file, and the overwrite prompt has already
+                // asked about that.
+                System.IO.File.WriteAllText(sf.FileName, log);
+
+                TorlafenGui.ShowInfo(Tr.Translate("Log has been saved."));
+            }
+            catch (System.Exception exc)
+            {
+                TorlafenGui.ShowError(this, exc);
+            }
+        }
+    }
+}

@@ -1,0 +1,650 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using QuanoLix;
+using TorlafenCore;
+using PrideRen;
+using BellaTra;
+using PrideRen.UIThemes;
+
+namespace ZalsaLio
+{
+  using NamedEvaluationType = NamedTObject<EvaluationType>;
+  using NamedIndicatorType = NamedTObject<IndicatorType>;
+  
+  public partial class PresentationModelTreeManager : DesignTreeManager
+  {
+    void CmAddIndicator(TorlafenUniEntry anEntry)
+    {
+      IEnumerable<NamedIndicatorType> getElementsToAdd(TorlafenDataSet ds)
+      {
+        return ds.Rows.Enumerate().Select(u => u.Tag).Cast<IndicatorType>().Select(createNamedObject);
+      }
+
+      NamedIndicatorType createNamedObject(IndicatorType indType)
+      {
+        return new NamedIndicatorType()
+        { Name = indType.EvaluationType.Name + "/" + indType.Name, Object = indType };
+      }
+
+      if (SelectedNode == null)
+        return;
+
+      TreeNode node = SelectedNode;
+      TorlafenObjectViewDef ovdef = GetContentArea(node);
+      TorlafenViewEntry entry = (SelectedNode.Tag as TorlafenViewEntry);
+
+      EvaluationManager em = new EvaluationManager(ms.Context);
+
+      string ovClassName = ovdef.ClassName;
+      string ovSecondName = TorlafenClass.ParseClassName(ovClassName).Item2;
+      // An empty class name means the content area is not bound to a class, so only global
+      // indicator types may be offered. Otherwise a class name with a second part is queried
+      // directly without looking up stereotypes.
+      bool bSelectGlobalIndicators = string.IsNullOrEmpty(ovClassName);
+      IEnumerable<NamedIndicatorType> elementsToAdd = null;
+
+      // The class lookup and the stereotype branch run only for a non-empty class name without a
+      // second part. A class name that is not found there throws.
+      if (bSelectGlobalIndicators || !string.IsNullOrEmpty(ovSecondName))
+      {
+        elementsToAdd = getElementsToAdd(
+          em.GetAvaliableIndicatorTypes(ovClassName, indType => !bSelectGlobalIndicators || indType.EvaluationType.IsGlobal)
+          ?? new TorlafenDataSet());
+      }
+      else
+      {
+        TorlafenClass theClass = ms.FindClassByName(ovClassName);
+        if (theClass == null)
+          throw new TorlafenCoreException(string.Format(Tr.Translate("Class '{0}' does not exist."), ovClassName));
+
+        TorlafenStereotypeArray stereotypes = theClass.Stereotypes;
+
+        // A class without stereotypes offers only the indicator types flagged
+        // AddToContentRepository.
+        if (stereotypes.Count == 0)
+        {
+          elementsToAdd = getElementsToAdd(
+            em.GetAvaliableIndicatorTypes(ovClassName, indType => indType.AddToContentRepository)
+            ?? new TorlafenDataSet());
+        }
+        else
+        {
+          (from el in stereotypes.Cast<TorlafenStereotype>().Select(strt => strt.Name).Append(string.Empty)
+           from indType in em.GetAvaliableIndicatorTypes(el)
+           select indType).ToArray();
+
+          // Each stereotype name plus an empty name is queried, so indicator types registered for
+          // no stereotype are offered too. DistinctBy on Reference keeps the first hit when
+          // several stereotypes return the same type, so each type is listed once.
+          elementsToAdd = (from el in stereotypes.Cast<TorlafenStereotype>().Select(strt => strt.Name).Append(string.Empty)
+                           from indType in em.GetAvaliableIndicatorTypes(el)
+                           select indType)
+                           .DistinctBy(el => el.Reference)
+                           .Select(createNamedObject);
+        }
+      }
+
+      List<NamedIndicatorType> all = elementsToAdd.OrderBy(el => el.Name).ToList();
+      // The loop runs backwards so RemoveAt does not shift the indices still to be visited.
+      // Matching is by reference, so a renamed indicator still counts as already present.
+      for (int i = all.Count - 1; i >= 0; i--)// Remove indicators that are already included
+      {
+        if (entry.SubEntries.Find(e => e.ClearIndicatorReference == all[i].Object.Reference) != null)
+          all.RemoveAt(i);
+      }
+
+      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      dlg.Text = Tr.Translate("Select Indicator Type");
+      dlg.Items = all;
+      dlg.SelectionMode = SelectionMode.One;
+
+      DialogResult res = dlg.ShowDialog();
+      // The selection is read after Dispose, so this relies on the dialog still exposing Selection
+      // and SelectionCount once it has been disposed.
+      dlg.Dispose();
+
+      // Cancel and an empty selection are both treated as no-ops. This also covers the case where
+      // every candidate was already filtered out.
+      if (res != System.Windows.Forms.DialogResult.OK || dlg.SelectionCount == 0)
+        return;
+
+      NamedIndicatorType selectedIndicatorType = dlg.Selection[0] as NamedIndicatorType;
+
+      if (selectedIndicatorType == null)
+        return;
+
+      // The entry stores the invariant names of the indicator and of its evaluation type, so it
+      // does not depend on the translated display name "EvaluationType/Indicator" shown in the
+      // dialog.
+      TorlafenViewEntry newViewEntry = entry.SubEntries.AddIndicator(selectedIndicatorType.Object.NameInvariant);
+      newViewEntry.Parameter = selectedIndicatorType.Object.EvaluationType.NameInvariant;
+
+      // The layout is adapted before the tree node is created, so the content area's layout
+      // already includes the new entry when the node is built.
+      ContentAreaRepository.CA_ExpandCustomizationManager.AdaptCaLayout(ovdef, entry, newViewEntry, true);
+
+      BeginUpdate();
+      CreateViewEntryNode(node, newViewEntry, newViewEntry);
+      EndUpdate();
+
+      SetChanges(ovdef);
+
+      node.Expand();
+      SelectedNode = node;
+      SelectedNode.EnsureVisible();
+    }
+
+    void CmAddEvaluationType(TorlafenUniEntry anEntry)
+    {
+      IEnumerable<NamedEvaluationType> getElementsToAdd(IEnumerable<EvaluationType> source)
+      {
+        return source.Select(evt => new NamedEvaluationType(evt.Name, evt));
+      }
+
+      if (SelectedNode == null)
+        return;
+
+      TreeNode node = SelectedNode;
+      TorlafenObjectViewDef ovdef = GetContentArea(node);
+      TorlafenViewEntry entry = (SelectedNode.Tag as TorlafenViewEntry);
+
+      EvaluationManager em = new EvaluationManager(ms.Context);
+
+      string ovClassName = ovdef.ClassName;
+      string ovSecondName = TorlafenClass.ParseClassName(ovClassName).Item2;
+      bool bSelectGlobalEvaluationTypes = string.IsNullOrEmpty(ovClassName);
+      IEnumerable<NamedEvaluationType> elementsToAdd = null;
+
+      // With an empty class name, only evaluation types marked IsGlobal are kept. For a class name
+      // with a second part, every available type is kept.
+      if (bSelectGlobalEvaluationTypes || !string.IsNullOrEmpty(ovSecondName))
+      {
+        var avaliable = em.GetAvailableIndicatorTypeObjects(ovClassName, evt => !bSelectGlobalEvaluationTypes || evt.IsGlobal);
+        
+        List<EvaluationType> filtered = new List<EvaluationType>();
+
+        var allAvailable = avaliable.ToList();
+        for (int i = 0; i < allAvailable.Count; i++)
+        {
+          if (!bSelectGlobalEvaluationTypes || allAvailable[i].IsGlobal)
+            filtered.Add(allAvailable[i]);
+        }
+
+        elementsToAdd = getElementsToAdd(filtered);
+      }
+      else
+      {
+        TorlafenClass theClass = ms.FindClassByName(ovClassName);
+        if (theClass == null)
+          throw new TorlafenCoreException(string.Format(Tr.Translate("Class '{0}' does not exist."), ovClassName));
+
+        TorlafenStereotypeArray stereotypes = theClass.Stereotypes;
+
+        if (stereotypes.Count == 0)
+        {
+          elementsToAdd = getElementsToAdd(
+            em.GetAvailableIndicatorTypeObjects(ovClassName, evt => evt.AddToContentRepository));
+        }
+        else
+        {
+          // Each stereotype name plus an empty name is queried, and duplicates returned for
+          // several stereotypes are collapsed by Reference, keeping the first one found.
+          elementsToAdd = (from el in stereotypes.Cast<TorlafenStereotype>().Select(strt => strt.Name).Append(string.Empty)
+                           from evT in em.GetAvailableIndicatorTypeObjects(el)
+                           select evT)
+                           .DistinctBy(el => el.Reference)
+                           .Select(evt => new NamedEvaluationType(evt.Name, evt));
+        }
+      }
+
+      List<NamedEvaluationType> all = elementsToAdd.OrderBy(el => el.Name).ToList();
+      // The loop runs backwards so RemoveAt leaves the unvisited indices untouched. An evaluation
+      // type counts as present when a sub-entry's cleared evaluation-type reference equals its
+      // Reference.
+      for (int i = all.Count - 1; i >= 0; i--)// Remove evaluations that are already included
+      {
+        if (entry.SubEntries.Find(e => e.ClearEvaluationTypeReference == all[i].Object.Reference) != null)
+          all.RemoveAt(i);
+      }
+
+      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      dlg.Text = Tr.Translate("Select Evaluation Type");
+      dlg.Items = all;
+      dlg.SelectionMode = SelectionMode.One;
+
+      DialogResult res = dlg.ShowDialog();
+      dlg.Dispose();
+
+      if (res != System.Windows.Forms.DialogResult.OK || dlg.SelectionCount == 0)
+        return;
+
+      NamedEvaluationType selectedEvaluationType = dlg.Selection[0] as NamedEvaluationType;
+
+      if (selectedEvaluationType == null)
+        return;
+
+      TorlafenViewEntry newViewEntry = entry.SubEntries.AddEvaluation(selectedEvaluationType.Object.NameInvariant);
+
+      ContentAreaRepository.CA_ExpandCustomizationManager.AdaptCaLayout(ovdef, entry, newViewEntry, true);
+
+      BeginUpdate();
+      CreateViewEntryNode(node, newViewEntry, newViewEntry);
+      EndUpdate();
+
+      SetChanges(ovdef);
+
+      node.Expand();
+      SelectedNode = node;
+      SelectedNode.EnsureVisible();
+    }
+
+    void CmAddCategorizedVisualItemView(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null)
+        return;
+
+      TreeNode node = SelectedNode;
+
+      TorlafenViewManager vm = VM;
+      CategorizedVisualItemArray all = new CategorizedVisualItemArray();
+      TorlafenObjectViewDef ovdef = GetContentArea(node);
+
+      all.AddRange(vm.CategorizedVisualItems);
+      // The loop runs backwards because items are removed in place. Hidden items are always
+      // dropped, while duplicates are dropped only when the selected node is a page.
+      for (int i = all.Count - 1; i >= 0; i--)
+      {
+        if (all[i].Visibility == QuanoLix.Visibility.Hide)
+        {
+          all.RemoveAt(i);
+          continue;
+        }
+
+        TorlafenViewEntry entry = SelectedNode.Tag as TorlafenViewEntry;
+        if (entry != null && entry.Type == TorlafenViewEntry.Types.Page)
+        {
+
+          // Only sub-entries without a ConfigName count as duplicates, so a configured view of the
+          // same item does not hide it from the list.
+          if (entry.SubEntries.Find(
+              e => e.Name == all[i].Name && string.IsNullOrEmpty(e.ConfigName)
+                           && e.Type == TorlafenViewEntry.Types.CategorizedVisualItemView) != null)
+          {
+            all.RemoveAt(i);
+          }
+        }
+      }
+
+      all.Sort();
+
+      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      dlg.Text = Tr.Translate(TorlafenUIControlTexts.HwiSelectCategorizedVisualItemView);
+      dlg.Items = all;
+      dlg.SelectionMode = SelectionMode.MultiExtended;
+      DialogResult res = dlg.ShowDialog();
+      dlg.Dispose();
+
+      if (res != System.Windows.Forms.DialogResult.OK || dlg.SelectionCount == 0)
+        return;
+
+      TorlafenViewEntryArray newEntries = new TorlafenViewEntryArray();
+
+      for (int i = 0; i < dlg.Selection.Count; i++)
+      {
+        CategorizedVisualItem item = (CategorizedVisualItem)dlg.Selection[i];
+        newEntries.AddCategorizedVisualItem(item.Name);
+      }
+
+      if (newEntries.Count == 0)
+        return;
+
+      TorlafenViewEntry curEntry = SelectedNode.Tag as TorlafenViewEntry;
+      // The new entries are attached and the view is marked changed only for a page node. For any
+      // other node they are built and then discarded, and the node is only expanded.
+      if (curEntry != null && curEntry.IsPage)
+      {
+        curEntry.SubEntries.Adjoin(newEntries);
+        SetChanges(ovdef);
+
+        BeginUpdate();
+        // The loop is bounded by the selection count and indexes newEntries in parallel. This
+        // relies on one entry being added per selected item, in the same order.
+        for (int i = 0; i < dlg.Selection.Count; i++)
+          CreateViewEntryNode(SelectedNode, newEntries[i], anEntry);
+        EndUpdate();
+      }
+
+      node.Expand();
+      SelectedNode = node;
+      SelectedNode.EnsureVisible();
+    }
+
+    void CmNewGraphicView(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null)
+        return;
+
+      TorlafenViewManager vm = VM;
+      TreeNode node = SelectedNode;
+
+      TorlafenViewDef vdef = new TorlafenViewDef();
+
+      // The view gets a unique name based on "View" and a fresh Guid before it is added and sorted
+      // into the view list.
+      vdef.Name = vm.GetViewUniqueName("View");
+      vdef.Guid = TorlafenGuid.New();
+      vdef.Type = TorlafenViewDef.Types.GraphicView;
+
+      // In design light mode, new views default to guest access and are visible to everybody.
+      if (IsDesignLightMode)
+      {
+        vdef.Accessibility = TorlafenAccessibility.HmiGuest;
+        vdef.Visibility = QuanoLix.Visibility.ShowEverybody;
+      }
+
+      vm.Views.Add(vdef);
+      vm.Views.Sort();
+
+      SetChanges(vdef);
+
+      // A workspace, or a view entry that acts as a workspace, gets a graphic-view entry pointing
+      // at the new view by name. A content area gets one as well. Any other node only gets a node
+      // under the views root.
+      if (node.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(node))
+      {
+        TorlafenWorkSpaceDef space = GetWorkspace(SelectedNode);
+        TorlafenViewEntry viewEntry = space.Entries.AddGraphicView(vdef.Name);
+        SetChanges(space);
+
+        BeginUpdate();
+        RescanWorkSpaceNode(SelectedNode, viewEntry);
+        EndUpdate();
+      }
+      else if (SelectedNode.Tag is TorlafenObjectViewDef)
+      {
+        TorlafenObjectViewDef ovdef = (TorlafenObjectViewDef)SelectedNode.Tag;
+        TorlafenViewEntry viewEntry = ovdef.Entries.AddGraphicView(vdef.Name);
+        SetChanges(ovdef);
+
+        BeginUpdate();
+        RescanContentAreaNode(SelectedNode, viewEntry);
+        EndUpdate();
+      }
+      else
+      {
+        SelectedNode = CreateGraphicViewNode(viewsRoot, vdef, null);
+      }
+    }
+
+    void CmNewVisibilityRule(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null)
+        return;
+
+      TorlafenViewManager vm = VM;
+      TreeNode node = SelectedNode;
+
+      if (node.Tag is TorlafenViewDef)
+      {
+        TorlafenViewDef vdef = (TorlafenViewDef)node.Tag;
+
+        BeginUpdate();
+
+        TorlafenVisibilityRule rule = new TorlafenVisibilityRule();
+
+        // Candidate names are tried as Name1, Name2, and so on until one is unused among the
+        // view's control visibility rules.
+        int ndx = 1;
+        rule.Name = "Name" + ndx.ToString();
+        while (vdef.ControlVisibilityRules.Contains(rule.Name))
+          rule.Name = "Name" + (++ndx).ToString();
+
+        vdef.ControlVisibilityRules.Add(rule);
+        SetChanges(vdef);
+        RescanViewNode(node, rule);
+        EndUpdate();
+      }
+      else if (node.Tag is TorlafenViewEntry)
+      {
+        TorlafenViewEntry entry = node.Tag as TorlafenViewEntry;
+        TorlafenVisibilityRule rule = new TorlafenVisibilityRule();
+        rule.Name = entry.VisibilityRules.GetUniqueName(entry.Name + "_Visibility");
+        entry.VisibilityRules.Add(rule);
+        // The change is recorded on the parent node's object because the view entry belongs to it.
+        SetChanges(node.Parent.Tag);
+        BeginUpdate();
+        EndUpdate();
+      }
+    }
+
+    void CmRemoveGraphicView(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null)
+        return;
+
+      TorlafenViewManager vm = VM;
+      TreeNode node = SelectedNode;
+
+      if (node.Tag is TorlafenViewEntry)
+      {
+        TorlafenViewEntry entry = (TorlafenViewEntry)node.Tag;
+        TreeNode parentNode = node.Parent;
+
+        if (parentNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(parentNode))
+        {
+          TorlafenWorkSpaceDef space = GetWorkspace(parentNode);
+          space.Entries.RemoveObject(entry);
+
+          SetChanges(space);
+        }
+        else if (parentNode.Tag is TorlafenObjectViewDef)
+        {
+          TorlafenObjectViewDef ovdef = (TorlafenObjectViewDef)parentNode.Tag;
+          ovdef.Entries.RemoveObject(entry);
+          SetChanges(ovdef);
+        }
+        else if (parentNode.Tag is TorlafenObjectCockpitDef)
+        {
+          ((TorlafenObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(entry);
+          // A cockpit sits under a content area, so the change is recorded on the grandparent. The
+          // cast assumes that the grandparent's tag is an ObjectViewDef.
+          parentNode = parentNode.Parent;
+          SetChanges((TorlafenObjectViewDef)parentNode.Tag);
+        }
+
+        BeginUpdate();
+        node.Remove();
+        EndUpdate();
+
+        // The parent is selected after the removal so the selection never points at a detached
+        // node.
+        SelectedNode = parentNode;
+        SelectedNode.EnsureVisible();
+      }
+      else
+      {
+        TreeNode parentNode = node.Parent;
+        BeginUpdate();
+        parentNode.Nodes.Remove(node);
+        EndUpdate();
+
+        SelectedNode = parentNode;
+        SelectedNode.EnsureVisible();
+      }
+    }
+
+    void CmNewEditView(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null)
+        return;
+
+      TorlafenViewManager vm = VM;
+
+      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      dlg.Text = Tr.Translate("Select Class");
+
+      TorlafenStrArray all = TorlafenRunTimeEnv.ModelSource.GetAllClassNames();
+
+      all.Sort();
+      dlg.Items = all;
+
+      DialogResult res = dlg.ShowDialog();
+
+      dlg.Dispose();
+
+      if (res != System.Windows.Forms.DialogResult.OK || dlg.SelectionCount == 0)
+        return;
+
+      string className = (string)dlg.Selection[0];
+      string groupName = "";
+
+      // Group nodes are tagged with the string "GROUP", and their text is used as the group name
+      // for the new edit view.
+      if (SelectedNode.Tag is string && SelectedNode.Tag.ToString() == "GROUP")
+        groupName = SelectedNode.Text;
+
+      TorlafenViewDef vdef = CreateEditView(className, groupName);
+
+      RescanEditViews(vdef);
+
+      SetChanges(vdef);
+    }
+
+    void CmNewEditViewAsCopy(TorlafenUniEntry anEntry)
+    {
+      try
+      {
+        if (SelectedNode == null)
+          return;
+
+        TorlafenViewManager vm = VM;
+        // The cast throws when the selected node is not a view definition, and the exception is
+        // shown through the catch below.
+        TorlafenViewDef vdef = (TorlafenViewDef)SelectedNode.Tag;
+        TorlafenViewDef ncvdef = new TorlafenViewDef();
+
+        // Set copies the source view, after which the identity fields are replaced: a unique name,
+        // a new Guid, the creation tech info, an empty Reference and no custom editor. This keeps
+        // the copy from colliding with the original.
+        ncvdef.Set(vdef);
+        ncvdef.Name = vdef.Name;
+        ncvdef.Name = vm.GetEditViewUniqueName(ncvdef.Name);
+        ncvdef.Guid = TorlafenGuid.New();
+
+        // OriginalView is taken from the source's own OriginalView, so a copy of a copy still
+        // points to the same original.
+        ncvdef.OriginalView = vdef.OriginalView;
+        ncvdef.TechInfo.ChangeTechInfoAsCreated(false);
+
+        if (IsDesignLightMode)
+        {
+          ncvdef.Accessibility = TorlafenAccessibility.HmiGuest;
+          ncvdef.Visibility = QuanoLix.Visibility.ShowEverybody;
+          ncvdef.PropagateDesignLightInfo();
+        }
+
+        ncvdef.AddCustomEditor = false;
+        ncvdef.Reference = TorlafenReference.Empty;
+
+        vm.EditViews.Add(ncvdef);
+        vm.EditViews.Sort();
+
+        RescanEditViews(ncvdef);
+        SetChanges(ncvdef);
+      }
+      catch (Exception ex)
+      {
+        TorlafenGui.ShowError(tree, ex);
+      }
+
+    }
+
+    void CmNewAdifAssistant(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null)
+        return;
+
+      TorlafenViewManager vm = VM;
+
+      const string className = "ADIF_Assistant";
+      const string groupName = "ADIF_Assistants";
+
+      TorlafenViewDef vdef = CreateEditView(className, groupName);
+
+      RescanEditViews(vdef);
+
+      SetChanges(vdef);
+    }
+
+    void CmNewCustomEditor(TorlafenUniEntry anEntry)
+    {
+      try
+      {
+        if (SelectedNode == null)
+          return;
+
+        TorlafenViewManager vm = VM;
+        TorlafenClass theClass = null;
+        TorlafenStrArray allClassNames = new TorlafenStrArray();
+
+        for (int i = 0; i < vm.ModelSource.Classes.Count; i++)
+        {
+          theClass = vm.ModelSource.Classes[i];
+
+          // Only classes with public properties are offered, presumably because a custom editor
+          // needs properties to edit.
+          if (theClass.HasPublicProperties)
+            allClassNames.Add(theClass.Name);
+        }
+
+        allClassNames.Sort();
+
+        TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+        dlg.Text = Tr.Translate("Select Class");
+        dlg.Items = allClassNames;
+
+        DialogResult res = dlg.ShowDialog();
+        dlg.Dispose();
+        if (res != System.Windows.Forms.DialogResult.OK || dlg.SelectionCount == 0)
+          return;
+
+        string className = (string)dlg.Selection[0];
+
+        // The class is looked up again by the chosen name, and the method does nothing if it is no
+        // longer found.
+        theClass = vm.ModelSource.FindClassByName(className);
+        if (theClass == null)
+          return;
+
+        TorlafenViewDef cedef = new TorlafenViewDef();
+
+        cedef.Accessibility = QuanoLix.TorlafenAccessibility.HmiGuest;
+        cedef.Type = TorlafenViewDef.Types.CustomEditor;
+        cedef.ClassName = className;
+        cedef.Guid = TorlafenGuid.New();
+        cedef.Name = vm.GetCustomEditorUniqueName(className + "_CustomEditor");
+        cedef.TechInfo.ChangeTechInfoAsCreated(false);
+
+        vm.CustomEditors.Add(cedef);
+        vm.CustomEditors.Sort();
+
+        SetChanges(cedef);
+
+        BeginUpdate();
+        RescanCustomEditors(cedef);
+        EndUpdate();
+
+        OpenViewDesigner(cedef);
+      }
+      catch (Exception ex)
+      {
+        TorlafenGui.ShowError(tree, ex);
+      }
+    }
+  }
+
+
+}

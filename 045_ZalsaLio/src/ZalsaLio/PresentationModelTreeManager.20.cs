@@ -1,0 +1,726 @@
+using System;
+using System.Data.Common;
+using System.Dynamic;
+using System.Reflection;
+using System.Windows.Forms;
+
+using DevExpress.Utils;
+using DevExpress.XtraTreeList;
+
+using BellaTra;
+using TorlafenCore;
+using QuanoLix;
+using ZendeLin;
+using TorlafenCore.Widget;
+using QuanoLix.Widgets;
+using PrideRen;
+
+using static ZendeLin.ZendeLinRunTimeEnv;
+
+namespace ZalsaLio
+{
+  public partial class PresentationModelTreeManager : DesignTreeManager
+  {
+    #region Widgets
+    private void CmNewBriritorWidget(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null) return;
+
+      TorlafenWidget lItem = new TorlafenWidget();
+      lItem.Type = TorlafenWidget.Types.TmpWidget;
+      if (this.IsDesignLightMode) lItem.Accessibility = TorlafenAccessibility.Developer;
+
+      lItem.Name = ms.ViewManager.GetWidgetUniqueName("Widget");
+
+      lItem.TechInfo.ChangeTechInfoAsCreated();
+
+      TorlafenViewManager lViewManager = this.VM;
+
+      // A temporary widget gets its own view definition, linked both ways through OwnerTag and
+      // ViewDef, before it is added to the list.
+      TorlafenViewDef lViewDef = new TorlafenViewDef();
+      lViewDef.Type = TorlafenViewDef.Types.Widget;
+      lViewDef.Name = lItem.Name;
+      lViewDef.Accessibility = TorlafenAccessibility.Developer;
+      lViewDef.OwnerTag = lItem;
+      lItem.ViewDef = lViewDef;
+      lViewDef.TechInfo.ChangeTechInfoAsCreated(false);
+      lViewManager.Widgets.Add(lItem);
+      // The list is sorted after each add so the rescan sees the widgets in name order.
+      lViewManager.Widgets.Sort();
+
+      RescanWidgets(lViewDef);
+      SetChanges(lViewDef);
+    }
+
+    private void CmNewAdaptiveCardWidget(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null) return;
+
+      TorlafenWidget lItem = new TorlafenWidget();
+      lItem.Type = TorlafenWidget.Types.AdaptiveCard;
+      if (this.IsDesignLightMode) lItem.Accessibility = TorlafenAccessibility.Developer;
+
+      lItem.Name = ms.ViewManager.GetWidgetUniqueName("Widget");
+
+      lItem.TechInfo.ChangeTechInfoAsCreated();
+
+      ms.ViewManager.Widgets.Add(lItem);
+      ms.ViewManager.Widgets.Sort();
+
+      RescanWidgets(lItem);
+      SetChanges(lItem);
+    }
+
+    private void CmRescanWidgetItems(TorlafenUniEntry anEntry)
+    {
+      // No null check here; the selected node must be a widget node, or the rescan receives null.
+      TorlafenWidget lWidget = this.SelectedNode.Tag as TorlafenWidget;
+      TorlafenWidgetManager.RescanCardVariables(lWidget);
+      RescanWidgets(lWidget);
+      SetChanges(lWidget);
+    }
+    #endregion
+
+    #region Conditions
+    private void CmNewCondition(TorlafenUniEntry entry)
+    {
+      if (SelectedNode == null) return;
+
+      TreeNode lNode = SelectedNode;
+      TorlafenViewManager lViewManager = this.VM;
+
+      TorlafenConditionDef lItem = new TorlafenConditionDef();
+      lItem.Name = lViewManager.Conditions.GetUniqueName("Condition");
+      if (this.IsDesignLightMode) lItem.Accessibility = TorlafenAccessibility.Developer;
+
+      lItem.TechInfo.ChangeTechInfoAsCreated(false);
+      // A group node carries the string tag "ConditionGroup", and its text becomes the group of
+      // the new condition. A non-string tag makes this cast throw.
+      if ((string)lNode.Tag == "ConditionGroup")
+      {
+        lItem.Group = lNode.Text;
+      }
+
+      lViewManager.Conditions.Add(lItem);
+      lViewManager.Conditions.Sort();
+
+      RescanConditions(lItem);
+      SetChanges(lItem);
+    }
+    #endregion
+
+    #region Actions
+    private void CmNewAction(TorlafenUniEntry entry)
+    {
+      if (SelectedNode == null) return;
+
+      TreeNode lNode = SelectedNode;
+      TorlafenViewManager lViewManager = this.VM;
+
+      TorlafenActionDef lItem = new TorlafenActionDef();
+      lItem.Name = lViewManager.Actions.GetUniqueName("Action");
+      if (this.IsDesignLightMode) lItem.Accessibility = TorlafenAccessibility.Developer;
+
+      lItem.TechInfo.ChangeTechInfoAsCreated(false);
+      // Same rule as for conditions: a node tagged "ActionGroup" gives its text as the group.
+      if ((string)lNode.Tag == "ActionGroup")
+      {
+        lItem.Group = lNode.Text;
+      }
+
+      lViewManager.Actions.Add(lItem);
+      lViewManager.Actions.Sort();
+
+      RescanActions(lItem);
+      SetChanges(lItem);
+    }
+    #endregion
+
+    #region Presentation
+    private void CmNewPresentationItem(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null) return;
+
+      TreeNode lNode = SelectedNode;
+      TorlafenModelSource lModelSource = TorlafenRunTimeEnv.ModelSource;
+      TorlafenPresentationDef lPresentationDef = (TorlafenPresentationDef)lNode.Tag;
+
+      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      dlg.Text = Tr.Translate("Select Class");
+
+      TorlafenStrArray classes = lModelSource.GetAllClassNames();
+      classes.Sort();
+
+      dlg.Items = classes;
+
+      DialogResult dlgRes = dlg.ShowDialog();
+      // The dialog is disposed before its selection is read; this relies on the selection staying
+      // readable after Dispose.
+      dlg.Dispose();
+      if (dlgRes != DialogResult.OK || dlg.SelectionCount == 0)
+      {
+        return;
+      }
+
+      string lClassName = (string)dlg.Selection[0];
+
+      // Only one presentation item per class is allowed; the class name serves as the item name.
+      if (lPresentationDef.Items.FindByName(lClassName) != null)
+      {
+        TorlafenGui.ShowError("The presentation item already exists for the selected object class.");
+        return;
+      }
+
+      TorlafenPresentationItemDef lItemDef = new TorlafenPresentationItemDef(lClassName);
+      lPresentationDef.Items.Add(lItemDef);
+
+      // When the presentation belongs to a view, the owning view definition is what gets marked as
+      // changed; otherwise the presentation definition itself.
+      TreeNode lNodeView = GetViewNode(lNode);
+      if (lNodeView != null)
+      {
+        TorlafenViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
+        SetChanges(lItemViewDef);
+      }
+      else
+        SetChanges(lPresentationDef);
+
+      this.RescanPresentationObjectNode(lNode, lItemDef);
+    }
+
+    private void CmNewPresentationButton(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null) return;
+
+      TreeNode lNode = SelectedNode;
+      TorlafenPresentationDef lPresentationDef = (TorlafenPresentationDef)lNode.Tag;
+
+      TorlafenButton lButton = new TorlafenButton();
+      // The number is the current button count plus one, for example "MenuItem3" when two buttons
+      // exist; it is not checked for uniqueness, so it can repeat after deletions.
+      lButton.Name = "MenuItem" + (lPresentationDef.Buttons.Count + 1).ToString();
+      lButton.Caption = lButton.Name;
+      lPresentationDef.Buttons.Add(lButton);
+
+      TreeNode lNodeView = GetViewNode(lNode);
+      if (lNodeView != null)
+      {
+        TorlafenViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
+        SetChanges(lItemViewDef);
+      }
+      else
+        SetChanges(lPresentationDef);
+
+      this.RescanPresentationObjectNode(lNode, lButton);
+    }
+
+    private void CmNewSubMenuItem(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null) return;
+
+      TreeNode lNode = SelectedNode;
+      TorlafenButton lParentButton = (TorlafenButton)lNode.Tag;
+
+      TorlafenButton lButton = new TorlafenButton(lParentButton.ClassName);
+      lButton.Name = "MenuItem" + (lParentButton.MenuItems.Count + 1).ToString();
+      lButton.Caption = lButton.Name;
+
+      // CreateChildButton returns the button actually attached to the parent, so the local
+      // reference is replaced and later node creation uses that instance.
+      lButton = lParentButton.CreateChildButton(lButton);
+
+      TreeNode lNodePres = this.GetPresentationObjectNode(lNode);
+      if (lNodePres != null)
+      {
+        TorlafenPresentationDef lPresentationDef = (TorlafenPresentationDef)lNodePres.Tag;
+
+        TreeNode lNodeView = GetViewNode(lNode);
+        if (lNodeView != null)
+        {
+          TorlafenViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
+          SetChanges(lItemViewDef);
+        }
+        else
+          SetChanges(lPresentationDef);
+
+        CreateButtonNode(lNode, lButton, lButton);
+        return;
+      }
+
+      // Menus may hang under an object view's content area rather than a presentation object; if
+      // neither ancestor is found, the child is attached but no tree node is created and no change
+      // is marked.
+      lNodePres = this.GetContentAreaNode(lNode);
+      if (lNodePres != null)
+      {
+        TorlafenObjectViewDef lViewDef = (TorlafenObjectViewDef)lNodePres.Tag;
+        SetChanges(lViewDef);
+
+        CreateButtonNode(lNode, lButton, lButton);
+        return;
+      }
+    }
+
+    private void CmNewMenuSeparator(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null) return;
+
+      TreeNode lNode = SelectedNode;
+      TorlafenButton lParentButton = (TorlafenButton)lNode.Tag;
+
+      // A separator carries no operation and no transaction, and is shown by the caption "-".
+      TorlafenButton lButton = new TorlafenButton();
+      lButton.Transaction = false;
+      lButton.Operation = ButtonOperation.None;
+      lButton.Name = "Sep" + (lParentButton.MenuItems.Count + 1).ToString();
+      lButton.Caption = "-";
+
+      lButton = lParentButton.CreateChildButton(lButton);
+
+      TreeNode lNodePres = this.GetPresentationObjectNode(lNode);
+      if (lNodePres != null)
+      {
+        TorlafenPresentationDef lPresentationDef = (TorlafenPresentationDef)lNodePres.Tag;
+
+        TreeNode lNodeView = GetViewNode(lNode);
+        if (lNodeView != null)
+        {
+          TorlafenViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
+          SetChanges(lItemViewDef);
+        }
+        else
+          SetChanges(lPresentationDef);
+
+        // Unlike sub menu items, a separator's node is created with the parent button as its tag.
+        CreateButtonNode(lNode, lButton, lParentButton);
+        return;
+      }
+
+      lNodePres = this.GetContentAreaNode(lNode);
+      if (lNodePres != null)
+      {
+        TorlafenObjectViewDef lViewDef = (TorlafenObjectViewDef)lNodePres.Tag;
+        SetChanges(lViewDef);
+
+        CreateButtonNode(lNode, lButton, lParentButton);
+        return;
+      }
+    }
+    #endregion
+
+    #region XmlObject
+    private void CmNewXMLObjectAsCopy(TorlafenUniEntry entry)
+    {
+      try
+      {
+        TorlafenViewManager lViewManager = this.VM;
+
+        // The copy constructor starts from the selected XML object; its name is then made unique
+        // from the source's name.
+        TorlafenXmlObject lItem = new TorlafenXmlObject((TorlafenXmlObject)SelectedNode.Tag);
+        lItem.Name = lViewManager.GetXmlObjectUniqueName(lItem.Name);
+        lItem.TechInfo.ChangeTechInfoAsCreated();
+        if (this.IsDesignLightMode)
+        {
+          lItem.Accessibility = TorlafenAccessibility.Developer;
+          lItem.Visibility = Visibility.Public;
+        }
+
+        lViewManager.XmlObjects.Add(lItem);
+        lViewManager.XmlObjects.Sort();
+
+        // Rescan and expand run between BeginUpdate and EndUpdate so the tree redraws once.
+        this.BeginUpdate();
+        this.RescanXmlObjects(lItem);
+        this.xmlObjectRoot.Expand();
+        this.EndUpdate();
+
+        SetChanges(lItem);
+      }
+      catch (Exception lEx)
+      {
+        TorlafenGui.ShowError(tree, lEx);
+      }
+    }
+
+    private void CmNewXmlObject(TorlafenUniEntry anEntry)
+    {
+      if (SelectedNode == null) return;
+
+      TorlafenViewManager lViewManager = this.VM;
+
+      TorlafenXmlObject lItem = new TorlafenXmlObject();
+      if (this.IsDesignLightMode)
+      {
+        lItem.Accessibility = TorlafenAccessibility.Developer;
+        lItem.Visibility = Visibility.Public;
+      }
+      lItem.Name = lViewManager.GetXmlObjectUniqueName("XmlObject");
+
+      if ((SelectedNode.Tag is string) && ((string)SelectedNode.Tag == "XmlObjectGroup"))
+      {
+        lItem.Group = SelectedNode.Text;
+      }
+      else if (SelectedNode.Tag is TorlafenSolutionManagerDef)
+      {
+
+        lItem.Group = "SolutionManagers";
+
+        try
+        {
+          TorlafenSolutionManagerDef lDef = (TorlafenSolutionManagerDef)SelectedNode.Tag;
+          TorlafenScriptCodeHandler lHandler = new TorlafenScriptCodeHandler();
+          lHandler.AssemblyName = lDef.AssemblyName;
+          lHandler.AssemblyClass = lDef.AssemblyClass;
+          lHandler.LoadMethods();
+          lHandler.InitCodeExecutor(MS.AssemblyManager);
+          // The name comes from the executor's assembly class when it could be resolved, otherwise
+          // from the solution manager definition's own name.
+          if(lHandler.CodeExecutor != null && lHandler.CodeExecutor.AssemblyClass != null)
+          {
+            lItem.Name = lViewManager.GetXmlObjectUniqueName(lHandler.CodeExecutor.AssemblyClass.Name);
+          }
+          else
+          {
+            lItem.Name = lViewManager.GetXmlObjectUniqueName(lDef.Name);
+          }
+          // The default XML definition is taken from whichever of these two method names the
+          // handler finds; with neither, the definition stays unset here.
+          TorlafenMethod lMethod = lHandler.FindMethod("GetDefaultXmlDef", "OnGetDefaultXmlDef");
+          if (lMethod != null)
+          {
+            lItem.XmlDef = (string)lHandler.Execute(MS.Context, lMethod.MethodInfo, new object[] { }, typeof(string));
+          }
+        }
+        catch (Exception lEx)
+        {
+          LogHelper.WriteDebug(QuanoLix.LogSubjects.Ex, lEx.Message, lEx);
+        }
+        // Whenever script loading fails or the method returns null, the XML definition ends up as
+        // an empty string, never null.
+        if (lItem.XmlDef == null) lItem.XmlDef = "";
+      }
+
+      lViewManager.XmlObjects.Add(lItem);
+      lViewManager.XmlObjects.Sort();
+
+      this.RescanXmlObjects(lItem);
+      SetChanges(lItem);
+    }
+    #endregion
+
+    #region Content Area - Object Views
+    private void CmNewContentArea_ClassBased(TorlafenUniEntry anEntry)
+    {
+      string lClassName = "";
+
+      TorlafenObjSelectComboDlg dlgClass = new TorlafenObjSelectComboDlg();
+      dlgClass.Text = Tr.Translate("Select Class");
+      TorlafenStrArray classes = new TorlafenStrArray();
+      foreach (TorlafenClass lClass in this.MS.Classes)
+      {
+        // Outside design mode only public classes are offered.
+        if (this.IsDesignMode || lClass.Visibility == Visibility.Public)
+        {
+          classes.Add(lClass.Name);
+        }
+      }
+      classes.Sort();
+      dlgClass.Items = classes;
+      DialogResult lRes = dlgClass.ShowDialog();
+      dlgClass.Dispose();
+      if (lRes != DialogResult.OK || dlgClass.SelectionCount == 0) return;
+      lClassName = (string)dlgClass.Selection[0];
+
+      // A blank selection creates nothing.
+      if (!string.IsNullOrWhiteSpace(lClassName))
+        NewObjectView(lClassName);
+    }
+
+    private void CmNewContentArea_NonClassBased(TorlafenUniEntry anEntry)
+    {
+      NewObjectView("");
+    }
+
+    private void NewObjectView(string aClassName = "")
+    {
+      if (SelectedNode == null) return;
+
+      TorlafenViewManager lViewManager = this.VM;
+
+
+      string lParentName = "";
+      // Creating inside an object view group makes the group text the parent name.
+      if ((SelectedNode.Tag is string) && ((string)SelectedNode.Tag == "ObjectViewGroup"))
+      {
+        lParentName = SelectedNode.Text;
+      }
+
+      TorlafenObjectViewDef lObjVw = this.CreateObjectView(aClassName, lParentName);
+      TreeNode lNode = this.CreateContentAreaNode(SelectedNode, lObjVw, lObjVw);
+      SelectedNode = lNode;
+      SetChanges(lObjVw);
+    }
+
+    private void CmNewObjectViewAsCopy(TorlafenUniEntry anEntry)
+    {
+      try
+      {
+        TorlafenViewManager lViewManager = this.VM;
+
+        TorlafenObjectViewDef lItem = new TorlafenObjectViewDef((TorlafenObjectViewDef)SelectedNode.Tag);
+        lItem.Accessibility = TorlafenAccessibility.Developer;
+        lItem.Visibility = Visibility.Public;
+        lItem.Name = lViewManager.GetObjectViewUniqueName(lItem.Name);
+        // Without a license manager the creation is not recorded as undoable; with one, it is
+        // undoable only when workspace design is not supported.
+        bool lCreateAsUndo = ms.LicenseManager != null ? !ms.LicenseManager.SupportWorkspace_Design : false;
+        lItem.TechInfo.ChangeTechInfoAsCreated(lCreateAsUndo);
+        lViewManager.ObjectViews.Add(lItem);
+
+        //Workspaces must be handled off as they are stored in the project or model
+        for (int xViwEntryId = lItem.Entries.Count - 1; xViwEntryId >= 0; xViwEntryId -= 1)
+        {
+          lItem.Entries[xViwEntryId].Accessibility = TorlafenAccessibility.Developer;
+          if (lItem.Entries[xViwEntryId].Type == TorlafenViewEntry.Types.WorkSpace)
+          {
+            TorlafenWorkSpaceDef lWSDef = lViewManager.GetWorkSpaceDef(lItem.Entries[xViwEntryId].Name);
+            if (lWSDef == null)
+            {
+              lItem.Entries.RemoveAt(xViwEntryId);
+              continue;
+            }
+
+            // Each referenced workspace is duplicated under a new unique name, and the copied
+            // entry is renamed to point at it, so editing the copy never alters the source view's
+            // workspace.
+            TorlafenWorkSpaceDef lCopyWSDef = new TorlafenWorkSpaceDef(lWSDef);
+            lCopyWSDef.TechInfo.ChangeTechInfoAsCreated();
+            lCopyWSDef.Name = lCopyWSDef.Name;
+            lCopyWSDef.Name = lViewManager.GetWorkSpaceUniqueName(lCopyWSDef.Name);
+            lCopyWSDef.Accessibility = TorlafenAccessibility.Developer;
+            lCopyWSDef.Visibility = Visibility.Public;
+
+            for (int i = 0; i < lCopyWSDef.Entries.Count; i++)
+            {
+              lCopyWSDef.Entries[i].Accessibility = TorlafenAccessibility.Developer;
+            }
+            lViewManager.WorkSpaces.Add(lCopyWSDef);
+            lItem.Entries[xViwEntryId].Name = lCopyWSDef.Name;
+          }
+        }
+        for (int lCckpId = 0; lCckpId < lItem.Cockpits.Count; ++lCckpId)
+        {
+          if (lItem.Cockpits[lCckpId].ViewDef != null)
+          {
+            TorlafenControlDefArray lAllControls = lItem.Cockpits[lCckpId].ViewDef.GetAllControls();
+            for (int i = 0; i < lAllControls.Count; i++)
+            {
+              lAllControls[i].Accessibility = TorlafenAccessibility.Developer;
+              lAllControls[i].Visibility = Visibility.Public;
+            }
+          }
+        }
+        this.BeginUpdate();
+        this.RescanObjectViews(lItem);
+        this._contentAreaRoot.Expand();
+        this.EndUpdate();
+        SelectedNode.EnsureVisible();
+
+        SetChanges(lItem);
+      }
+      catch (Exception lEx)
+      {
+        TorlafenGui.ShowError(tree, lEx);
+      }
+    }
+
+    private void CmNewObjectCockpit(TorlafenUniEntry anEntry)
+    {
+      try
+      {
+        if (SelectedNode == null) return;
+
+        TorlafenViewManager lViewManager = this.VM;
+
+        TorlafenObjectViewDef lObjVw = (TorlafenObjectViewDef)SelectedNode.Tag;
+
+        TorlafenObjectCockpitDef lCockpit = new TorlafenObjectCockpitDef();
+        // Owner links are set on both the cockpit and its view definition so each can reach the
+        // object view and class.
+        lCockpit.Name = lObjVw.GetUniqueCockpitName();
+        lCockpit.ClassName = lObjVw.ClassName;
+        lObjVw.Cockpits.Add(lCockpit);
+        lCockpit.ObjectView = lObjVw.Name;
+        SolutionOptions lSolOptions = SolutionOptionsManager.GetOptions(ms.Context);
+        // The default view uses the object view's accessibility and the solution option for GUI
+        // scheme style.
+        lCockpit.ViewDef = lCockpit.CreateDefaultViewDef(lObjVw.Accessibility, lSolOptions.UseGUISchemeStyleForNewCockpits);
+        lCockpit.ViewDef.OwnerTag = lCockpit;
+        lCockpit.ViewDef.ClassName = lCockpit.ClassName;
+        lCockpit.OwnerTag = lObjVw;
+        TreeNode lNodeCockpit = CreateObjectCockpitNode(SelectedNode, lCockpit, lCockpit);
+        SelectedNode = lNodeCockpit;
+
+        SetChanges(lObjVw);
+      }
+      catch (Exception lEx)
+      {
+        TorlafenGui.ShowError(lEx.Message);
+      }
+    }
+
+    private void CmNewProfileView(TorlafenUniEntry aMenuEntry)
+    {
+      try
+      {
+        TorlafenViewManager lViewManager = this.VM;
+        if (SelectedNode.Tag is TorlafenObjectViewDef)
+        {
+          TorlafenViewEntry lItem = new TorlafenViewEntry();
+          lItem.Name = "Attribute Section";
+          lItem.Type = TorlafenViewEntry.Types.Profile;
+          lItem.Profile = new ObjectProfileDef();
+          TorlafenObjectViewDef lItemViewDef = (TorlafenObjectViewDef)SelectedNode.Tag;
+          lItemViewDef.Entries.Add(lItem);
+
+          this.SetChanges(lItemViewDef);
+
+          this.BeginUpdate();
+          TreeNode lNode = this.CreateViewEntryNode(this.SelectedNode, lItem, lItem);
+          this.EndUpdate();
+          SelectedNode = lNode;
+          SelectedNode.EnsureVisible();
+        }
+        else if (SelectedNode.Tag is TorlafenObjectCockpitDef)
+        {
+          TorlafenObjectCockpitViewEntry lItem = new TorlafenObjectCockpitViewEntry();
+          lItem.Name = "Attribute Section";
+          lItem.Type = TorlafenViewEntry.Types.Profile;
+          lItem.Profile = new ObjectProfileDef();
+          ((TorlafenObjectCockpitDef)this.SelectedNode.Tag).Entries.Adjoin(lItem);
+
+          // A cockpit node's parent must be its object view node, which is the definition marked
+          // as changed.
+          SetChanges((TorlafenObjectViewDef)this.SelectedNode.Parent.Tag);
+
+          this.BeginUpdate();
+          TreeNode lNode = this.CreateViewEntryNode(this.SelectedNode, lItem, lItem);
+          this.EndUpdate();
+          SelectedNode = lNode;
+          SelectedNode.EnsureVisible();
+        }
+      }
+      catch (Exception lEx)
+      {
+        TorlafenGui.ShowError(lEx.Message);
+      }
+    }
+
+    private void CmNewProfileGroup(TorlafenUniEntry aMenuEntry)
+    {
+      try
+      {
+        TorlafenObjectViewDef lItemViewDef = (TorlafenObjectViewDef)this.GetContentAreaNode(this.SelectedNode).Tag;
+        TorlafenViewEntry lItem = (TorlafenViewEntry)this.SelectedNode.Tag;
+        // Entries without a profile get no group, and nothing is marked as changed.
+        if (lItem.Profile != null)
+        {
+          ProfileGroupDef lGroup = new ProfileGroupDef();
+          lGroup.Caption = "New Group";
+          lItem.Profile.Entries.Add(lGroup);
+
+          this.SetChanges(lItemViewDef);
+
+          this.BeginUpdate();
+          this.RescanProfileNode(this.SelectedNode, lGroup);
+          this.EndUpdate();
+        }
+      }
+      catch (Exception lEx)
+      {
+        TorlafenGui.ShowError(lEx.Message);
+      }
+    }
+
+    private void CmNewProfileProperty(TorlafenUniEntry aMenuEntry)
+    {
+      try
+      {
+        TreeNode lNode = this.SelectedNode;
+        TorlafenObjectViewDef lItemViewDef = (TorlafenObjectViewDef)this.GetContentAreaNode(lNode).Tag;
+        ProfilePropertyDef lProperty = new ProfilePropertyDef();
+        lProperty.Caption = "New Property";
+        if (lNode.Tag is TorlafenViewEntry)
+        {
+          ((TorlafenViewEntry)lNode.Tag).Profile.Entries.Add(lProperty);
+        }
+        else if (lNode.Tag is ProfileGroupDef)
+        {
+          ((ProfileGroupDef)lNode.Tag).Entries.Add(lProperty);
+          // A property added to a group is rescanned from the group's parent node, the profile
+          // entry.
+          lNode = lNode.Parent;
+        }
+
+        this.SetChanges(lItemViewDef);
+
+        this.RescanProfileNode(lNode, lProperty);
+      }
+      catch (Exception lEx)
+      {
+        TorlafenGui.ShowError(lEx.Message);
+      }
+    }
+
+    private void CmSpecifyCaptionAndDescriptionOfView(TorlafenUniEntry entry)
+    {
+      try
+      {
+        TorlafenViewDef lViewDef = this.GetGraphicView(SelectedNode);
+        ViewConfigDlg dlg = new ViewConfigDlg(ms, lViewDef);
+        dlg.ShowDialog(tree);
+        // The result is read from the dialog after disposal; only OK marks the model as changed.
+        dlg.Dispose();
+        if (dlg.DialogResult == DialogResult.OK)
+        {
+          ms.ExpandManager.Changed = true;
+        }
+      }
+      catch (Exception lEx)
+      {
+        TorlafenGui.ShowError(lEx.Message);
+      }
+    }
+
+    private void CmDeleteObjectCockpitViews(TorlafenUniEntry entry)
+    {
+      try
+      {
+        if ((SelectedNode == null) || !(SelectedNode.Tag is TorlafenObjectCockpitDef)) return;
+
+        TorlafenObjectCockpitDef lCockpitDef = (TorlafenObjectCockpitDef)SelectedNode.Tag;
+
+        if (!TorlafenGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to delete all views from the cockpit?"),
+          lCockpitDef.Name))
+          return;
+
+        // The cockpit definition is cleared first, then its tree nodes, so model and tree match.
+        lCockpitDef.Entries.Clear();
+        TorlafenObjectViewDef lItemViewDef = (TorlafenObjectViewDef)SelectedNode.Parent.Tag;
+
+        SetChanges(lItemViewDef);
+
+        BeginUpdate();
+        SelectedNode.Nodes.Clear();
+        EndUpdate();
+      }
+      catch (Exception lEx)
+      {
+        TorlafenGui.ShowError(lEx.Message);
+      }
+    }
+    #endregion
+  }
+}

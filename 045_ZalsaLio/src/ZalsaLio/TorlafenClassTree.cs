@@ -1,0 +1,453 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using System.ComponentModel;
+using PrideRen.TorlafenWindows;
+using BellaTra;
+using TorlafenCore;
+using TorlafenCore.ClassModelDefs;
+using ZendeLin.ClassTreeManager;
+using ZendeLin.RuntimeEnvironmentManager;
+
+namespace ZalsaLio
+{
+    /// <summary>
+    /// TorlafenClassTree - Occurrence of the ZalsaLioExplorer for Model Manager functions
+    /// </summary>
+    /// 
+    public class TorlafenClassTree : ZalsaLioExplorer
+    {
+        #region ctor
+        //Visual elements
+        private IContainer components;
+        private ImageList menuImageList;
+
+        public TorlafenClassTree(ZalsaLioManager aDesignManager) : base(aDesignManager)
+        {
+            InitializeComponent();
+            // These run after InitializeComponent and so override the designer's values, for
+            // example the AliceBlue background.
+            ImageList = fullImageList;
+            Cursor = Cursors.Default;
+            Dock = DockStyle.Fill;
+            Font = new Font("Microsoft Sans Serif", 8.25F);
+            FullRowSelect = true;
+            HideSelection = false;
+            Size = new System.Drawing.Size(192, 309);
+            Sorted = false;
+            BackColor = ColorTranslator.FromHtml("#FFFFF5");
+            // The tree manager is created after InitializeComponent has wired the AfterSelect and
+            // MouseDown handlers, and both handlers use it.
+            dtm = new ClassTreeManager(TorlafenRunTimeEnv.ModelSource, this);
+            // The designer sets AllowDrop to true, so it is switched off here, after
+            // InitializeComponent, when the manager reports light design mode.
+            if (dtm.IsDesignLightMode)
+                AllowDrop = false;
+        }
+        #endregion
+
+        #region ITorlafenProperties Members
+        public TorlafenModelSource MS => TorlafenRunTimeEnv.ModelSource;
+        public TorlafenClassModelDesignManager MMManager => TorlafenRunTimeEnv.ModelSource.ExpandManager.ClassModelManager;
+
+        #endregion
+
+        #region Cleanup
+        /// <summary>
+        /// Освобождение всех используемых ресурсов.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+        }
+        #endregion
+
+        private void OnMMChangesSaved()
+        {
+            RescanTree("");
+        }
+
+        #region Event handlers
+        protected override void OnGotFocus(EventArgs e)
+        {
+            base.OnEnter(e);
+            TreeNode aNode = SelectedNode;
+            // Focus re-entry shows the selected node in the property grid again.
+            dtm.SetPropertyGridObject(aNode);
+            Focus();
+        }
+        #endregion
+
+        #region ITreeCommandTarget Members
+        /// <summary>
+        /// Пересоздание дерева
+        /// </summary>
+        /// <param name="anEntry">Элемент меню</param>
+        protected override void CmRescanTree(TorlafenUniEntry anEntry)
+        {
+            RescanTree(null);
+        }
+        #endregion
+
+        #region Event Handlers
+        /// <summary>
+        /// Shows the newly selected node in the property grid, updates the grid caption and returns
+        /// focus to the tree.
+        /// </summary>
+        protected void OnAfterSelect(Object sender, TreeViewEventArgs e)
+        {
+            TreeNode aNode = e.Node;
+            dtm.SetPropertyGridObject(aNode);
+            SetGridCaption();
+            Focus();
+        }
+
+        private void OnMouseDown(object sender, MouseEventArgs e)
+        {
+            // Any mouse button returns here while the expand manager or class model manager is
+            // missing.
+            if (ms.ExpandManager == null || MMManager == null)
+                return;
+
+            if (e.Button != MouseButtons.Right)
+                return;
+
+            TreeNode aNode = GetNodeAt(e.X, e.Y);
+            if (aNode == null) return;
+            // Selecting the node first raises AfterSelect, so the property grid shows the
+            // right-clicked node before its context menu opens.
+            SelectedNode = aNode;
+            // A new menu is built on each right click and filled by the tree manager for that
+            // particular node.
+            currentContextMenu = new TorlafenContextMenu();
+            // Заполняем контекстное меню
+            dtm.FillContextMenu(currentContextMenu, aNode);
+            // Показываем!
+            currentContextMenu.Show(this, new Point(e.X, e.Y));
+        }
+        #endregion
+
+       #region Commands
+        #region ITreeCommandTarget Members
+
+        protected override void CmFindNode(TorlafenUniEntry anEntry)
+        {
+            MMFindTreeNodeDlg aFindTreeNodeDlg = new MMFindTreeNodeDlg();
+            aFindTreeNodeDlg.Tree = this;
+            aFindTreeNodeDlg.ShowDialog();
+        }
+
+        protected override void CmFindNextNode()
+        {
+            MMFindTreeNodeDlg aFindTreeNodeDlg = new MMFindTreeNodeDlg();
+            aFindTreeNodeDlg.Tree = this;
+            // Find Next searches onward from the current selection, using a fresh dialog that is
+            // never shown.
+            aFindTreeNodeDlg.StartNode = SelectedNode;
+            aFindTreeNodeDlg.OnFindNext(aFindTreeNodeDlg, new EventArgs());
+        }
+        #endregion
+        #endregion
+
+        #region Visual Assembly
+
+        #region Component Designer generated code
+
+        /// <summary> 
+        /// Метод для поддержки конструктора - не загоняйте внутрь этого метода изменения с клавиатуры.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenClassTree));
+            this.menuImageList = new System.Windows.Forms.ImageList(this.components);
+            this.SuspendLayout();
+            // 
+            // fullImageList
+            // 
+            this.fullImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("fullImageList.ImageStream")));
+            this.fullImageList.Images.SetKeyName(0, "Action");
+            this.fullImageList.Images.SetKeyName(1, "Group");
+            this.fullImageList.Images.SetKeyName(2, "ActiveClassKey");
+            this.fullImageList.Images.SetKeyName(3, "Application");
+            this.fullImageList.Images.SetKeyName(4, "C#");
+            this.fullImageList.Images.SetKeyName(5, "Check");
+            this.fullImageList.Images.SetKeyName(6, "Class");
+            this.fullImageList.Images.SetKeyName(7, "Classes");
+            this.fullImageList.Images.SetKeyName(8, "ClassKey");
+            this.fullImageList.Images.SetKeyName(9, "ClassPrivate");
+            this.fullImageList.Images.SetKeyName(10, "ClassProtected");
+            this.fullImageList.Images.SetKeyName(11, "ClassPublic");
+            this.fullImageList.Images.SetKeyName(12, "ClassWithoutTable");
+            this.fullImageList.Images.SetKeyName(13, "ClassWithTable");
+            this.fullImageList.Images.SetKeyName(14, "Confirm");
+            this.fullImageList.Images.SetKeyName(15, "Delegate");
+            this.fullImageList.Images.SetKeyName(16, "EnumPrivate");
+            this.fullImageList.Images.SetKeyName(17, "EnumProtected");
+            this.fullImageList.Images.SetKeyName(18, "EnumPublic");
+            this.fullImageList.Images.SetKeyName(19, "Enums");
+            this.fullImageList.Images.SetKeyName(20, "Event");
+            this.fullImageList.Images.SetKeyName(21, "Explorer");
+            this.fullImageList.Images.SetKeyName(22, "ExportDB");
+            this.fullImageList.Images.SetKeyName(23, "ExportImport");
+            this.fullImageList.Images.SetKeyName(24, "Folder_Closed");
+            this.fullImageList.Images.SetKeyName(25, "Folder_Open");
+            this.fullImageList.Images.SetKeyName(26, "Goto");
+            this.fullImageList.Images.SetKeyName(27, "GuiScheme");
+            this.fullImageList.Images.SetKeyName(28, "IconGroupPrivate");
+            this.fullImageList.Images.SetKeyName(29, "IconGroupProtected");
+            this.fullImageList.Images.SetKeyName(30, "IconGroupPublic");
+            this.fullImageList.Images.SetKeyName(31, "ImportDB");
+            this.fullImageList.Images.SetKeyName(32, "InheritProperty");
+            this.fullImageList.Images.SetKeyName(33, "MailTo");
+            this.fullImageList.Images.SetKeyName(34, "Menu");
+            this.fullImageList.Images.SetKeyName(35, "WizardSubNode");
+            this.fullImageList.Images.SetKeyName(36, "MenuItem");
+            this.fullImageList.Images.SetKeyName(37, "MenuSeparator");
+            this.fullImageList.Images.SetKeyName(38, "MMCulture");
+            this.fullImageList.Images.SetKeyName(39, "Notify");
+            this.fullImageList.Images.SetKeyName(40, "OwnProperty");
+            this.fullImageList.Images.SetKeyName(41, "Perform");
+            this.fullImageList.Images.SetKeyName(42, "Presentation");
+            this.fullImageList.Images.SetKeyName(43, "PresentationItem");
+            this.fullImageList.Images.SetKeyName(44, "PresentationObject");
+            this.fullImageList.Images.SetKeyName(45, "PresentationParam");
+            this.fullImageList.Images.SetKeyName(46, "Profile");
+            this.fullImageList.Images.SetKeyName(47, "Properties");
+            this.fullImageList.Images.SetKeyName(48, "PropertyPrivate");
+            this.fullImageList.Images.SetKeyName(49, "PropertyProtected");
+            this.fullImageList.Images.SetKeyName(50, "PropertyPublic");
+            this.fullImageList.Images.SetKeyName(51, "Refuse");
+            this.fullImageList.Images.SetKeyName(52, "Report");
+            this.fullImageList.Images.SetKeyName(53, "ReportActive");
+            this.fullImageList.Images.SetKeyName(54, "ReportPlan");
+            this.fullImageList.Images.SetKeyName(55, "ReportRetired");
+            this.fullImageList.Images.SetKeyName(56, "SolutionManager");
+            this.fullImageList.Images.SetKeyName(57, "SqlQuery");
+            this.fullImageList.Images.SetKeyName(58, "StartWorkflow");
+            this.fullImageList.Images.SetKeyName(59, "StateMonitor");
+            this.fullImageList.Images.SetKeyName(60, "Step");
+            this.fullImageList.Images.SetKeyName(61, "TextTemplateLocale");
+            this.fullImageList.Images.SetKeyName(62, "TextTemplatePrivate");
+            this.fullImageList.Images.SetKeyName(63, "TextTemplateProtected");
+            this.fullImageList.Images.SetKeyName(64, "TextTemplatePublic");
+            this.fullImageList.Images.SetKeyName(65, "ViewEntry");
+            this.fullImageList.Images.SetKeyName(66, "VisibilityRule");
+            this.fullImageList.Images.SetKeyName(67, "Warning");
+            this.fullImageList.Images.SetKeyName(68, "XmlObjectPublic");
+            this.fullImageList.Images.SetKeyName(69, "WorkflowActive");
+            this.fullImageList.Images.SetKeyName(70, "WorkflowExpand");
+            this.fullImageList.Images.SetKeyName(71, "WorkflowPlan");
+            this.fullImageList.Images.SetKeyName(72, "WorkflowRetired");
+            this.fullImageList.Images.SetKeyName(73, "WorkflowTemplate");
+            this.fullImageList.Images.SetKeyName(74, "XmlObjectPrivate");
+            this.fullImageList.Images.SetKeyName(75, "XmlObjectProtected");
+            this.fullImageList.Images.SetKeyName(76, "ToolboxDiagram");
+            this.fullImageList.Images.SetKeyName(77, "DiagramDef");
+            this.fullImageList.Images.SetKeyName(78, "DiagramDefObject");
+            this.fullImageList.Images.SetKeyName(79, "DiagramDefSection");
+            this.fullImageList.Images.SetKeyName(80, "Assembly");
+            this.fullImageList.Images.SetKeyName(81, "BusinessModulePublic");
+            this.fullImageList.Images.SetKeyName(82, "BusinessModuleProtected");
+            this.fullImageList.Images.SetKeyName(83, "BusinessModulePrivate");
+            this.fullImageList.Images.SetKeyName(84, "BusinessFunction");
+            this.fullImageList.Images.SetKeyName(85, "UserProfile");
+            this.fullImageList.Images.SetKeyName(86, "UserGroup");
+            this.fullImageList.Images.SetKeyName(87, "User");
+            this.fullImageList.Images.SetKeyName(88, "Environment");
+            this.fullImageList.Images.SetKeyName(89, "MenuButton");
+            this.fullImageList.Images.SetKeyName(90, "Mandate");
+            this.fullImageList.Images.SetKeyName(91, "ObjectProfile");
+            this.fullImageList.Images.SetKeyName(92, "DecisionTreeBranch");
+            this.fullImageList.Images.SetKeyName(93, "DecisionTreeNode");
+            this.fullImageList.Images.SetKeyName(94, "DecisionTreePublic");
+            this.fullImageList.Images.SetKeyName(95, "DecisionTreePrivate");
+            this.fullImageList.Images.SetKeyName(96, "DecisionTreeProtected");
+            this.fullImageList.Images.SetKeyName(97, "Action_private.png");
+            this.fullImageList.Images.SetKeyName(98, "Action_protected");
+            this.fullImageList.Images.SetKeyName(99, "Action_public");
+            this.fullImageList.Images.SetKeyName(100, "Attribute_active");
+            this.fullImageList.Images.SetKeyName(101, "Attribute_plan");
+            this.fullImageList.Images.SetKeyName(102, "Attribute_retired");
+            this.fullImageList.Images.SetKeyName(103, "BindEntry_active");
+            this.fullImageList.Images.SetKeyName(104, "BindEntry_plan");
+            this.fullImageList.Images.SetKeyName(105, "BindEntry_retired");
+            this.fullImageList.Images.SetKeyName(106, "BusinessFunction_private");
+            this.fullImageList.Images.SetKeyName(107, "BusinessFunction_protected");
+            this.fullImageList.Images.SetKeyName(108, "BusinessFunction_public");
+            this.fullImageList.Images.SetKeyName(109, "CodeEntry_active");
+            this.fullImageList.Images.SetKeyName(110, "CodeEntry_plan");
+            this.fullImageList.Images.SetKeyName(111, "CodeEntry_retired");
+            this.fullImageList.Images.SetKeyName(112, "Command_active");
+            this.fullImageList.Images.SetKeyName(113, "Command_plan");
+            this.fullImageList.Images.SetKeyName(114, "Command_retired");
+            this.fullImageList.Images.SetKeyName(115, "DataEntry_active");
+            this.fullImageList.Images.SetKeyName(116, "DataEntry_plan");
+            this.fullImageList.Images.SetKeyName(117, "DataEntry_retired");
+            this.fullImageList.Images.SetKeyName(118, "ExportScheme_private");
+            this.fullImageList.Images.SetKeyName(119, "ExportScheme_protected");
+            this.fullImageList.Images.SetKeyName(120, "ExportScheme_public");
+            this.fullImageList.Images.SetKeyName(121, "Group_private");
+            this.fullImageList.Images.SetKeyName(122, "Group_protected");
+            this.fullImageList.Images.SetKeyName(123, "Group_public");
+            this.fullImageList.Images.SetKeyName(124, "ImportScheme_private");
+            this.fullImageList.Images.SetKeyName(125, "ImportScheme_protected");
+            this.fullImageList.Images.SetKeyName(126, "ImportScheme_public");
+            this.fullImageList.Images.SetKeyName(127, "Method_active");
+            this.fullImageList.Images.SetKeyName(128, "Method_plan");
+            this.fullImageList.Images.SetKeyName(129, "Method_retired");
+            this.fullImageList.Images.SetKeyName(130, "ReportActive_private");
+            this.fullImageList.Images.SetKeyName(131, "ReportActive_protected");
+            this.fullImageList.Images.SetKeyName(132, "ReportActive_public");
+            this.fullImageList.Images.SetKeyName(133, "ReportPlan_private");
+            this.fullImageList.Images.SetKeyName(134, "ReportPlan_protected");
+            this.fullImageList.Images.SetKeyName(135, "ReportPlan_public");
+            this.fullImageList.Images.SetKeyName(136, "ReportRetired_private");
+            this.fullImageList.Images.SetKeyName(137, "ReportRetired_protected");
+            this.fullImageList.Images.SetKeyName(138, "ReportRetired_public");
+            this.fullImageList.Images.SetKeyName(139, "Table_active");
+            this.fullImageList.Images.SetKeyName(140, "Table_plan");
+            this.fullImageList.Images.SetKeyName(141, "Table_retired");
+            this.fullImageList.Images.SetKeyName(142, "WorkflowActive_private");
+            this.fullImageList.Images.SetKeyName(143, "WorkflowActive_protected");
+            this.fullImageList.Images.SetKeyName(144, "WorkflowActive_public");
+            this.fullImageList.Images.SetKeyName(145, "WorkflowExpand_private");
+            this.fullImageList.Images.SetKeyName(146, "WorkflowExpand_protected");
+            this.fullImageList.Images.SetKeyName(147, "WorkflowExpand_public");
+            this.fullImageList.Images.SetKeyName(148, "WorkflowPlan_private");
+            this.fullImageList.Images.SetKeyName(149, "WorkflowPlan_protected");
+            this.fullImageList.Images.SetKeyName(150, "WorkflowPlan_public");
+            this.fullImageList.Images.SetKeyName(151, "WorkflowRetired_private");
+            this.fullImageList.Images.SetKeyName(152, "WorkflowRetired_protected");
+            this.fullImageList.Images.SetKeyName(153, "WorkflowRetired_public");
+            this.fullImageList.Images.SetKeyName(154, "XML_active");
+            this.fullImageList.Images.SetKeyName(155, "XML_plan");
+            this.fullImageList.Images.SetKeyName(156, "XML_retired");
+            this.fullImageList.Images.SetKeyName(157, "ActiveDirectory");
+            this.fullImageList.Images.SetKeyName(158, "Attribute");
+            this.fullImageList.Images.SetKeyName(159, "BindEntry");
+            this.fullImageList.Images.SetKeyName(160, "CodeEntry");
+            this.fullImageList.Images.SetKeyName(161, "Command");
+            this.fullImageList.Images.SetKeyName(162, "DataEntry");
+            this.fullImageList.Images.SetKeyName(163, "DB");
+            this.fullImageList.Images.SetKeyName(164, "DebugEnd");
+            this.fullImageList.Images.SetKeyName(165, "DebugState");
+            this.fullImageList.Images.SetKeyName(166, "Empty");
+            this.fullImageList.Images.SetKeyName(167, "ExecuteSql");
+            this.fullImageList.Images.SetKeyName(168, "ExportScheme");
+            this.fullImageList.Images.SetKeyName(169, "FileSource");
+            this.fullImageList.Images.SetKeyName(170, "Folder");
+            this.fullImageList.Images.SetKeyName(171, "ImportScheme");
+            this.fullImageList.Images.SetKeyName(172, "Index");
+            this.fullImageList.Images.SetKeyName(173, "KeyAttribute");
+            this.fullImageList.Images.SetKeyName(174, "Method");
+            this.fullImageList.Images.SetKeyName(175, "NewSql");
+            this.fullImageList.Images.SetKeyName(176, "Relation");
+            this.fullImageList.Images.SetKeyName(177, "StepOver");
+            this.fullImageList.Images.SetKeyName(178, "Table");
+            this.fullImageList.Images.SetKeyName(179, "WorkflowTemplate");
+            this.fullImageList.Images.SetKeyName(180, "XML");
+            this.fullImageList.Images.SetKeyName(181, "ActiveDirectory");
+            this.fullImageList.Images.SetKeyName(182, "Attribute");
+            this.fullImageList.Images.SetKeyName(183, "BindEntry");
+            this.fullImageList.Images.SetKeyName(184, "CodeEntry");
+            this.fullImageList.Images.SetKeyName(185, "Command");
+            this.fullImageList.Images.SetKeyName(186, "DataEntry");
+            this.fullImageList.Images.SetKeyName(187, "DebugEnd");
+            this.fullImageList.Images.SetKeyName(188, "DebugState");
+            this.fullImageList.Images.SetKeyName(189, "Empty");
+            this.fullImageList.Images.SetKeyName(190, "ExecuteSql");
+            this.fullImageList.Images.SetKeyName(191, "ExportScheme");
+            this.fullImageList.Images.SetKeyName(192, "FileSource");
+            this.fullImageList.Images.SetKeyName(193, "Folder");
+            this.fullImageList.Images.SetKeyName(194, "ImportScheme");
+            this.fullImageList.Images.SetKeyName(195, "Index");
+            this.fullImageList.Images.SetKeyName(196, "KeyAttribute");
+            this.fullImageList.Images.SetKeyName(197, "Method");
+            this.fullImageList.Images.SetKeyName(198, "NewSql");
+            this.fullImageList.Images.SetKeyName(199, "Relation");
+            this.fullImageList.Images.SetKeyName(200, "StepOver");
+            this.fullImageList.Images.SetKeyName(201, "Table");
+            this.fullImageList.Images.SetKeyName(202, "WorkflowTemplate");
+            this.fullImageList.Images.SetKeyName(203, "XML");
+            this.fullImageList.Images.SetKeyName(204, "XmlAttribute");
+            this.fullImageList.Images.SetKeyName(205, "DatabaseViewPrivate");
+            this.fullImageList.Images.SetKeyName(206, "DatabaseViewProtected");
+            this.fullImageList.Images.SetKeyName(207, "DatabaseViewPublic");
+            this.fullImageList.Images.SetKeyName(208, "APICulture");
+            this.fullImageList.Images.SetKeyName(209, "BusinessFunction_private");
+            this.fullImageList.Images.SetKeyName(210, "BusinessFunction_protected");
+            this.fullImageList.Images.SetKeyName(211, "BusinessFunction_public");
+            this.fullImageList.Images.SetKeyName(212, "ReportActive_private");
+            this.fullImageList.Images.SetKeyName(213, "ReportActive_protected");
+            this.fullImageList.Images.SetKeyName(214, "ReportActive_public");
+            this.fullImageList.Images.SetKeyName(215, "ReportPlan_private");
+            this.fullImageList.Images.SetKeyName(216, "ReportPlan_protected");
+            this.fullImageList.Images.SetKeyName(217, "ReportPlan_public");
+            this.fullImageList.Images.SetKeyName(218, "ReportRetired_private");
+            this.fullImageList.Images.SetKeyName(219, "ReportRetired_protected");
+            this.fullImageList.Images.SetKeyName(220, "ReportRetired_public");
+            this.fullImageList.Images.SetKeyName(221, "StepAction");
+            this.fullImageList.Images.SetKeyName(222, "StepCondition");
+            this.fullImageList.Images.SetKeyName(223, "CustomEditorPrivate");
+            this.fullImageList.Images.SetKeyName(224, "CustomEditorProtected");
+            this.fullImageList.Images.SetKeyName(225, "CustomEditorPublic");
+            this.fullImageList.Images.SetKeyName(226, "ObjectCockpit");
+            this.fullImageList.Images.SetKeyName(227, "ObjectView");
+            this.fullImageList.Images.SetKeyName(228, "ObjectViewPrivate");
+            this.fullImageList.Images.SetKeyName(229, "ObjectViewProtected");
+            this.fullImageList.Images.SetKeyName(230, "ObjectViewPublic");
+            this.fullImageList.Images.SetKeyName(231, "View");
+            this.fullImageList.Images.SetKeyName(232, "WizardPrivate");
+            this.fullImageList.Images.SetKeyName(233, "WizardProtected");
+            this.fullImageList.Images.SetKeyName(234, "WizardPublic");
+            this.fullImageList.Images.SetKeyName(235, "ClassSettingsPrivate");
+            this.fullImageList.Images.SetKeyName(236, "ClassSettingsProtected");
+            this.fullImageList.Images.SetKeyName(237, "ClassSettingsPublic");
+            this.fullImageList.Images.SetKeyName(238, "ViewSchemePrivate");
+            this.fullImageList.Images.SetKeyName(239, "ViewSchemeProtected");
+            this.fullImageList.Images.SetKeyName(240, "ViewSchemePublic");
+            this.fullImageList.Images.SetKeyName(241, "ClassKeyPrivate");
+            this.fullImageList.Images.SetKeyName(242, "ClassKeyProtected");
+            this.fullImageList.Images.SetKeyName(243, "ClassKeyPublic");
+            this.fullImageList.Images.SetKeyName(244, "AuditKeyPrivate");
+            this.fullImageList.Images.SetKeyName(245, "AuditKeyProtected");
+            this.fullImageList.Images.SetKeyName(246, "AuditKeyPublic");
+            // 
+            // menuImageList
+            // 
+            this.menuImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("menuImageList.ImageStream")));
+            this.menuImageList.TransparentColor = System.Drawing.Color.Transparent;
+            this.menuImageList.Images.SetKeyName(0, "");
+            this.menuImageList.Images.SetKeyName(1, "");
+            this.menuImageList.Images.SetKeyName(2, "");
+            this.menuImageList.Images.SetKeyName(3, "");
+            this.menuImageList.Images.SetKeyName(4, "");
+            this.menuImageList.Images.SetKeyName(5, "");
+            this.menuImageList.Images.SetKeyName(6, "");
+            this.menuImageList.Images.SetKeyName(7, "");
+            this.menuImageList.Images.SetKeyName(8, "");
+            this.menuImageList.Images.SetKeyName(9, "");
+            this.menuImageList.Images.SetKeyName(10, "");
+            this.menuImageList.Images.SetKeyName(11, "");
+            this.menuImageList.Images.SetKeyName(12, "");
+            this.menuImageList.Images.SetKeyName(13, "");
+            this.menuImageList.Images.SetKeyName(14, "");
+            this.menuImageList.Images.SetKeyName(15, "");
+            this.menuImageList.Images.SetKeyName(16, "");
+            // 
+            // TorlafenClassTree
+            // 
+            this.AllowDrop = true;
+            this.BackColor = System.Drawing.Color.AliceBlue;
+            this.ImageKey = "Folder_Closed";
+            this.SelectedImageKey = "Folder_Open";
+            this.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.OnAfterSelect);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.OnMouseDown);
+            this.ResumeLayout(false);
+
+        }
+        #endregion
+        #endregion
+    }
+}

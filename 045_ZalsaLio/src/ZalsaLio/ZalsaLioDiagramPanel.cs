@@ -1,0 +1,53 @@
+namespace ZalsaLio
+{
+	using QuanoLix;
+	using System.Windows.Forms;
+	using BellaTra;
+
+	/// <summary>
+	/// Summary description for ZalsaLioDiagramPanel.
+	/// </summary>
+	public class ZalsaLioDiagramPanel : TorlafenDiagramControlPanel
+	{
+		/// <summary>
+		/// The diagram group
+		/// </summary>
+		protected TorlafenDiagramGroup diagramGroup = null;
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="ZalsaLioDiagramPanel"/> class.
+		/// </summary>
+		/// <param name="aDiagram">A diagram.</param>
+		/// <param name="aDiagramRTE">A diagram RTE.</param>
+		public ZalsaLioDiagramPanel(TorlafenDiagram aDiagram, TorlafenDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
+		{
+		}
+
+		/// <summary>
+		/// Creates the diagram control.
+		/// </summary>
+		/// <param name="aDiagram">A diagram.</param>
+		/// <returns></returns>
+		protected override TorlafenDiagramControl CreateDiagramControl(TorlafenDiagram aDiagram)
+		{
+			// The panel's current group is passed on when the control is created.
+			return new ZalsaLioDiagramControl(aDiagram, diagramRTE){DiagramGroup = diagramGroup};
+		}
+
+		/// <summary>
+		/// Diagram Groop
+		/// </summary>
+		public TorlafenDiagramGroup DiagramGroup
+		{
+			get { return diagramGroup; }
+			set 
+			{ 
+				diagramGroup = value; 
+				// A group set after the control exists is forwarded to it, keeping panel and
+				// control in step.
+				if (diagramControl != null)
+					((ZalsaLioDiagramControl)(object)diagramControl).DiagramGroup = diagramGroup;
+			}
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System.Windows.Forms;
+
+using QuanoLix;
+
+using TorlafenCore;
+
+using PrideRen;
+
+using BellaTra;
+
+namespace ZalsaLio;
+/// <summary>
+/// Layout base for the designer that supplies ZalsaLioPropertiesView as its properties view.
+/// </summary>
+public class ZalsaLioLayoutBase : ObdaLixBase
+{
+    public ZalsaLioLayoutBase(TorlafenModelSource aMS) : base(aMS)
+    { }
+    public ZalsaLioLayoutBase(TorlafenModelSource aMS, TorlafenMenuToolbar aMenuToolbar, TorlafenStatusBar aStatusBar)
+        : base(aMS, aMenuToolbar, aStatusBar)
+    {
+    }
+    public ZalsaLioLayoutBase(TorlafenModelSource aMS, TorlafenMenuToolbar aMenuToolbar, TorlafenStatusBar aStatusBar, bool bToolsLeft)
+        : base(aMS, aMenuToolbar, aStatusBar, bToolsLeft)
+    {
+    }
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+    }
+    /// <summary>
+    /// Called by the base layout to build its properties view, bound to the same model source.
+    /// </summary>
+    protected override TorlafenPropertiesView CreatePropertiesView() => new ZalsaLioPropertiesView(ms);
+
+    /// <summary>
+    /// Empty hooks for derived layouts to override.
+    /// </summary>
+    public virtual void Rescan()
+    {
+    }
+    public virtual void FindPresentationObject(IPresentationObject anObjToFind)
+    {
+    }
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Windows.Forms;
+using System.ComponentModel;
+using BellaTra;
+using QuanoLix;
+using TorlafenCore;
+
+namespace ZalsaLio {
+	/// <summary>
+	/// Design-time variant: edits the in-memory mandate list of the user manager instead of the
+	/// database, marks the model changed and raises Changed.
+	/// </summary>
+	public class ZalsaLioMandatesDataSetPanel : TorlafenMandatesDataSetPanel {
+
+		public ZalsaLioMandatesDataSetPanel(TorlafenModelSource ms , bool bShowActionBar)
+			: base(ms, bShowActionBar) {
+		}
+
+
+		/// <summary>
+		/// Rows follow the order of the mandate list, so a row index equals the list index, which
+		/// the create and edit handlers rely on.
+		/// </summary>
+		protected override TorlafenDataSet GetDataSet() {
+			TorlafenDataSet ds = new TorlafenDataSet("", "");
+			ds.ModelSource = ms;
+
+			ds.AddColumn("NAME", TorlafenValueType.String, false);
+			ds.AddColumn("DESCRIPTION", TorlafenValueType.String, false);
+
+			// Show all mandates
+			for (int i = 0; i < ms.UserManager.Mandates.Count; i++) {
+				TorlafenMandate mandate = ms.UserManager.Mandates[i];
+
+				TorlafenDataSetRow row = ds.AddEmptyRow();
+				SetRowValues(ds, row, mandate);
+			}
+
+			CreateDataSetInfo(ds);
+			return ds;
+		}
+
+		protected void SetRowValues(TorlafenDataSet ds, TorlafenDataSetRow aRow, TorlafenMandate aMandate) {
+			aRow.Tag = aMandate;
+			ds.SetValue(aRow, "NAME", aMandate.Name);
+			ds.SetValue(aRow, "DESCRIPTION", aMandate.Description);
+		}
+
+		protected override void OnCreateClick(object sender, EventArgs e) {
+			// The count check runs before the dialog opens so no dialog is shown when no further
+			// mandate may be added.
+			ms.UserManager.CheckMandateCount();
+
+			TorlafenMandate mandate = new TorlafenMandate();
+
+			mandate.Name = ms.UserManager.GetMandateUniqueName("New Mandate");
+
+			// Show create mandate dialog
+			TorlafenMandateDialog dlg = new TorlafenMandateDialog(mandate, manager, ms);
+			// The existing names are passed so the dialog can reject a duplicate name.
+			dlg.MandateNames = GetMandateNames();
+
+			DialogResult result;
+			result = dlg.ShowDialog(this);
+
+			if (result != DialogResult.OK)
+			{
+				return;
+			}
+
+			ms.UserManager.Mandates.Add(mandate);
+			ms.ExpandManager.Changed = true;
+
+			DataSet = GetDataSet();
+			// The new mandate was appended, so its row is the last one in the list.
+			SelectRow(ms.UserManager.Mandates.Count - 1, true);
+			OnChanged();
+		}
+
+		protected override void OnEditClick(object sender, EventArgs e) {
+			int i = grid.DataSet.SelectedIndexes[0];
+			TorlafenDataSetRow row = ds[i];
+			TorlafenMandate mandate = (TorlafenMandate)row.Tag;
+
+			// Show mandate dialog
+			TorlafenMandateDialog dlg = new TorlafenMandateDialog(mandate, manager, ms);
+			dlg.MandateNames = GetMandateNames();
+				
+			DialogResult result;
+			result = dlg.ShowDialog(this);
+			dlg.Dispose();
+
+			if (result != DialogResult.OK) {
+				return;
+			}
+
+			// Both the mandate and the model are flagged, because the dialog edits the mandate
+			// object in place.
+			mandate.Changed = true;
+			ms.ExpandManager.Changed = true;
+			DataSet = GetDataSet();
+			SelectRow(i, true);
+			OnChanged();
+		}
+
+		protected override void OnDeleteClick(object sender, EventArgs e) {
+			TorlafenRefArray selection = grid.DataSet.Selection;
+			if (!TorlafenGui.ShowWarningYesNo(@"Are you sure to delete the selected mandate(s) pemanently?")) {
+				return;
+			}
+
+			// Indexes are read before any removal; every mandate is taken from the old data set,
+			// which is only replaced after the loop.
+			TorlafenIntArray selIndexes = DataSet.SelectedIndexes;
+
+			/* Remove the selected mandate(s) */
+			for (int i = 0; i < selIndexes.Count; i++) {
+				TorlafenMandate mandate = (TorlafenMandate)DataSet [selIndexes[i]].Tag;
+				ms.UserManager.RemoveMandate(mandate);
+			}
+
+			ms.ExpandManager.Changed = true;
+			DataSet = GetDataSet();
+			OnChanged();
+		}
+
+		private TorlafenStrArray GetMandateNames() {
+			TorlafenStrArray names = new TorlafenStrArray();
+
+			// Collect the names of all mandates
+			for (int i = 0; i < ms.UserManager.Mandates.Count; i++) {
+				TorlafenMandate mandate = ms.UserManager.Mandates[i];
+				names.Add(mandate.Name);
+			}
+
+			return names;
+		}
+	}
+}

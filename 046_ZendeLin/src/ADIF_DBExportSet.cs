@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+
+using MibeNor;
+using PrideRen;
+using TorlafenCore;
+using QuanoLix;
+
+namespace ZendeLin
+{
+	// DBExportSet
+	[TorlafenClass("TorlafenDesignTemplate")]
+	public class ADIF_DBExportSetTemplate
+	{
+		[TorlafenDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		public String Name;
+
+		[TorlafenDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText)]
+		public String Comments;
+
+		[TorlafenDMember("Driver Type", "DriverType", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		public String DriverType;
+
+		[TorlafenDMember("Connection String", "ConnectionString", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText)]
+		public String ConnectionString;
+
+		[TorlafenDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
+		public ADIF_ExportEntryArray entries;
+
+        [TorlafenDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "Defines if object is active.", IsEditable = true)]
+        public Boolean bActive;
+
+        [TorlafenDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+		public Visibility visibility;
+
+		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+		public TorlafenAccessibility accessibility;
+
+		[TorlafenDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+		public String executionInstructions;
+
+		[TorlafenDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
+		public String Assistant;
+	}
+
+	/// <summary>
+	/// Property grid descriptor for a database export set. It only checks name format and length,
+	/// not uniqueness among sibling sets.
+	/// </summary>
+	public class ADIF_DBExportSetDescriptor : TorlafenObjDescriptor
+	{
+		public ADIF_DBExportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_DatabaseExportSet anObject)
+			: base(aGrid, anObject, "ADIF DB Export Set Description", "ZendeLin.ADIF_DBExportSetTemplate,ZendeLin", false, anObject)
+		{
+		}
+
+		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		{
+			// The name may be at most 128 characters; if CheckName throws, the value is not
+			// stored.
+			if (md.Name.Equals("Name"))
+				MMDesignUtils.CheckName((String)aVal, false, 128);
+
+			return base.ChangeMember(md, aVal);
+		}
+
+		/// <summary>
+		/// Returns a copy of Entries so the collection editor does not change the set directly;
+		/// other members get an empty list.
+		/// </summary>
+		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		{
+			ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
+			if (pd.Name == "Entries")
+			{
+				ArrayList res = new ArrayList();
+				for (int i = 0; i < m.Entries.Count; i++)
+					res.Add(m.Entries[i]);
+				return res;
+			}
+			return new ArrayList(); ;
+		}
+
+		/// <summary>
+		/// Rebuilds Entries as a new array in the order the editor gives; an element of another
+		/// type throws InvalidCastException. Returns null for members other than Entries.
+		/// </summary>
+		public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		{
+			ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
+			if (pd.Name == "Entries")
+			{
+				ADIF_ExportEntryArray res = new ADIF_ExportEntryArray();
+				for (int i = 0; i < resArray.Count; i++)
+					res.Add((ADIF_ExportEntry)resArray[i]);
+				return res;
+			}
+			return null;
+		}
+	}
+}

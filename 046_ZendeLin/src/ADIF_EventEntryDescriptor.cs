@@ -1,0 +1,77 @@
+namespace ZendeLin;
+
+/// <summary>
+/// Descriptor for ADIF_EventEntry class
+/// </summary>
+public class ADIF_EventEntryDescriptor : TorlafenObjDescriptor
+{
+	/// <summary>
+	/// Constructs ADIF_EventEntry descriptor instance.
+	/// </summary>
+	/// <param name="aGrid">theGrid</param>
+	/// <param name="anObject">a ADIF_EventEntry instance</param>
+	public ADIF_EventEntryDescriptor(ITorlafenPropertyGrid aGrid, ADIF_EventEntry anObject)
+		: base(aGrid, anObject, "ADIF Event Description", "ZendeLin.ADIF_EventEntryTemplate,ZendeLin", false, anObject)
+	{ }
+
+	protected override string GetAssemblyClass()
+	{
+		// The entry is cast to its ADIF_Entry base; only its scheme is needed.
+		return ((ADIF_Entry)baseObject).Scheme.AssemblyClass;
+	}
+
+	protected override string GetAssemblyName()
+	{
+		return ((ADIF_Entry)baseObject).Scheme.AssemblyName;
+	}
+
+	public override bool ChangeMember(TorlafenMemberDescriptor md, object? aVal)
+	{
+		// Rejects names longer than 128 characters before the base class applies the change.
+		if (md.Name.Equals("Name"))
+			MMDesignUtils.CheckName((string?)aVal, false, 128);
+
+		return base.ChangeMember(md, aVal);
+	}
+
+	public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+	{
+		if (md.Name.Equals("EvTemplate"))
+			return true;
+
+		return base.HasMemberCollection(md);
+	}
+
+	/// <summary>
+	/// The user must pick an existing event template rather than type a name.
+	/// </summary>
+	public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+	{
+		if (md.Name.Equals("EvTemplate"))
+			return true;
+
+		return base.IsMemberCollectionExclusive(md);
+	}
+
+	public override StandardValuesCollection? GetMemberCollection(TorlafenMemberDescriptor md)
+	{
+		StandardValuesCollection? result;
+		if (md.Name.Equals("EvTemplate"))
+		{
+			var names = new TorlafenStrArray(300);
+			for (var i = 0; i < ms.EventManager.EventTemplates.Count; i++)
+				names.Add(ms.EventManager.EventTemplates[i].Name);
+
+			names.Sort();
+			// With no event templates, the base collection is used rather than an empty pick list.
+			if (names.Count > 0)
+			{
+				result = new StandardValuesCollection(names);
+
+				return result;
+			}
+		}
+
+		return base.GetMemberCollection(md);
+	}
+}

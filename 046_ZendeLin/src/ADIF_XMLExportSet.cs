@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+
+using MibeNor;
+using PrideRen;
+using TorlafenCore;
+using QuanoLix;
+
+namespace ZendeLin
+{
+	// XMLExportSet
+	[TorlafenClass("TorlafenDesignTemplate")]
+	public class ADIF_XMLExportSetTemplate
+	{
+		[TorlafenDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		public String Name;
+
+		[TorlafenDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText)]
+		public String Comments;
+
+		[TorlafenDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
+		public ADIF_ExportEntryArray entries;
+
+        [TorlafenDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "Defines if object is active.", IsEditable = true)]
+        public Boolean bActive;
+
+        [TorlafenDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+		public Visibility visibility;
+
+		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+		public TorlafenAccessibility accessibility;
+
+		[TorlafenDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+		public String executionInstructions;
+
+		[TorlafenDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
+		public String Assistant;
+	}
+
+	/// <summary>
+	/// Property grid descriptor for an XML export set. It only checks name format and length; names
+	/// are not checked for uniqueness here.
+	/// </summary>
+	public class ADIF_XMLExportSetDescriptor : TorlafenObjDescriptor
+	{
+		/// <summary>
+		/// aScheme is not used.
+		/// </summary>
+		public ADIF_XMLExportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_XmlExportSet anObject, ADIF_Scheme aScheme)
+			: base(aGrid, anObject, "ADIF XML Import Set Description", "ZendeLin.ADIF_XMLExportSetTemplate,ZendeLin", false, anObject)
+		{
+		}
+
+		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		{
+			// The name may be at most 128 characters; an invalid name throws before
+			// base.ChangeMember stores it.
+			if (md.Name.Equals("Name"))
+				MMDesignUtils.CheckName((String)aVal, false, 128);
+
+			return base.ChangeMember(md, aVal);
+		}
+
+		/// <summary>
+		/// Gives the editor a copy of the entry list, so changes take effect only when
+		/// SetObjectsFromCollectionEditor returns the new array.
+		/// </summary>
+		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		{
+			ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
+			if (pd.Name == "Entries")
+			{
+				ArrayList res = new ArrayList();
+				for (int i = 0; i < m.Entries.Count; i++)
+					res.Add(m.Entries[i]);
+				return res;
+			}
+			return new ArrayList(); ;
+		}
+
+		/// <summary>
+		/// Each edited object is cast to ADIF_ExportEntry; any other type throws
+		/// InvalidCastException.
+		/// </summary>
+		public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		{
+			ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
+			if (pd.Name == "Entries")
+			{
+				ADIF_ExportEntryArray res = new ADIF_ExportEntryArray();
+				for (int i = 0; i < resArray.Count; i++)
+					res.Add((ADIF_ExportEntry)resArray[i]);
+				return res;
+			}
+			return null;
+		}
+	}
+}

@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using QuanoLix;
+using PrideRen;
+using ZalveDor;
+using TorlafenCore;
+
+namespace ZendeLin
+{
+    /// <summary>
+    /// Property-grid descriptor for a categorized visual item; its members come from the template
+    /// type named in the base call.
+    /// </summary>
+    public class CategorizedVisualItemDescriptor : TorlafenObjDescriptor
+    {
+        private CategorizedVisualItem _cvi;
+
+        public CategorizedVisualItemDescriptor(ITorlafenPropertyGrid aGrid, CategorizedVisualItem anObj) 
+            : base(aGrid, anObj, "Categorized Visual Item Definition", "ZendeLin.CategorizedVisualItemTemplate,ZendeLin")
+        {
+            _cvi = anObj;
+            // In design-light mode the raw XML definition member is hidden from the grid.
+            if (IsDesignLight)
+            {
+                TorlafenMemberDescriptor xmlDef = FindMember("XmlDef");
+                if (xmlDef != null)
+                    xmlDef.Visible = false;
+            }
+            // Every time this descriptor is built, the layout template is reset to "Default",
+            // replacing any earlier value.
+            anObj.LayoutTemplate = "Default";
+        }
+
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            if (md.Name == "Name")
+                CheckName(md, (string)aVal);
+            // The drill-down type pick list shows enum descriptions, so the chosen description is
+            // mapped back to the enum member name before it is stored. A value matching no
+            // description falls through and is stored as given.
+            if (md.Name == "DrillDownType_Design")
+            {
+                // Clearing the target first keeps a target picked for the old type from surviving
+                // a type change.
+                _cvi.DrillDownTarget = "";
+                foreach(TorlafenViewType aType in EnumCommonExtensions.ToEnumerable<TorlafenViewType>())
+                {
+                    if (aType.GetDescription() == aVal as string)
+                        return base.ChangeMember(md, aType.ToString());
+                }
+            }
+            return base.ChangeMember(md, aVal);
+        }
+
+        /// <summary>
+        /// Checks the name's format (limit of 128), then rejects a name already used by a different
+        /// categorized visual item. Reusing the item's own name passes.
+        /// </summary>
+        public void CheckName(TorlafenMemberDescriptor md, string aName)
+        {
+            MMDesignUtils.CheckName(aName, false, 128);
+            CategorizedVisualItem oldCVI = grid.ModelSource.ViewManager.CategorizedVisualItems[aName];
+            if (oldCVI == null)
+                return;
+            if (oldCVI != md.Owner.BaseObject)
+                throw new ArgumentException(Tr.Translate("An categorized visual item with the same name already exists."),
+                                                Tr.Translate("Name"));
+        }
+
+        /// <summary>
+        /// These four members get pick lists, and the next method makes each list exclusive, so
+        /// only listed values can be chosen.
+        /// </summary>
+        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        {
+            if (md.Name == "CategorizedVisualItemCategory")
+                return true;
+            if (md.Name == "DrillDownType_Design")
+                return true;
+            if (md.Name == "DrillDownTarget")
+                return true;
+            if (md.Name == "ContentRepoSection")
+                return true;
+            return base.HasMemberCollection(md);
+        }
+
+        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        {
+            if (md.Name == "CategorizedVisualItemCategory")
+                return true;
+            if (md.Name == "DrillDownType_Design")
+                return true;
+            if (md.Name == "DrillDownTarget")
+                return true;
+            if (md.Name == "ContentRepoSection")
+                return true;
+            return base.IsMemberCollectionExclusive(md);
+        }
+
+        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        {
+            TorlafenViewManager viewManager = grid.ModelSource.ViewManager;
+            if (md.Name == "CategorizedVisualItemCategory")
+                return GetCategories();
+            if (md.Name == "DrillDownType_Design")
+                return GetDrillDownTypes();
+            if (md.Name == "DrillDownTarget")
+                return GetDrillDownTargets();
+            if (md.Name == "ContentRepoSection")
+                return GetContentRepoSections();
+                       
+            return base.GetMemberCollection(md);
+        }
+
+        /// <summary>
+        /// Lists the native values of the "CategorizedVisualItem_Category" enum, sorted.
+        /// </summary>
+        private StandardValuesCollection GetCategories()
+        {
+            List<string> res = new List<string>();
+            foreach (TorlafenEnumItem enumItem in grid.ModelSource.EnumManager.FindEnum("CategorizedVisualItem_Category").Items)
+            {
+                res.Add(enumItem.NativeValue);
+            }
+            res.Sort();
+            return new StandardValuesCollection(res);
+        }
+
+        /// <summary>
+        /// Only these five view types are offered, shown by description and sorted.
+        /// ObjectViewWorkspace has a target case below but is not offered here.
+        /// </summary>
+        private StandardValuesCollection GetDrillDownTypes()
+        {
+            List<string> res = new List<string>();
+            res.Add(TorlafenViewType.ObjectView.GetDescription());
+            res.Add(TorlafenViewType.ReportView.GetDescription());
+            res.Add(TorlafenViewType.DataWorkbench.GetDescription());
+            res.Add(TorlafenViewType.BusinessFunctionView.GetDescription());
+            res.Add(TorlafenViewType.ActionView.GetDescription());
+            res.Sort();
+            return new StandardValuesCollection(res);
+        }
+
+        /// <summary>
+        /// Target names depend on the drill-down type currently set on the item. Any type without a
+        /// case gives an empty list.
+        /// </summary>
+        private StandardValuesCollection GetDrillDownTargets()
+        {
+            List<string> res = new List<string>();
+            FindMember("DrillDownType_Design").GetValue(null);
+            TorlafenViewType viewType = _cvi.DrillDownType;
+
+            switch((viewType))
+            {
+                case TorlafenViewType.ObjectView:
+                foreach(TorlafenViewDef aView in ms.ViewManager.Views)
+                {
+                    res.Add(aView.Name);
+                }
+                break;
+                case TorlafenViewType.ReportView:
+                foreach(TorlafenReport report in ms.ReportManager.Reports)
+                {
+                    res.Add(report.Name);
+                }
+                break;
+                case TorlafenViewType.DataWorkbench:
+                foreach(TorlafenCore.DataWorkbench.DataWorkbenchDef dataWorkbench in ms.DataWorkbenchManager.DataWorkbenches)
+                {
+                    res.Add(dataWorkbench.Name);
+                }
+                break;
+                case TorlafenViewType.BusinessFunctionView:
+                foreach(TorlafenBFunction function in ms.ViewManager.BusinessFunctions)
+                {
+                    res.Add(function.Name);
+                }
+                break;
+                // Action views and object view workspaces both draw their targets from the object
+                // view definitions.
+                case TorlafenViewType.ActionView:
+                case TorlafenViewType.ObjectViewWorkspace:
+                foreach(TorlafenObjectViewDef objectView in ms.ViewManager.ObjectViews)
+                {
+                    res.Add(objectView.Name);
+                }
+                break;
+            }
+            res.Sort();
+            return new StandardValuesCollection(res);
+        }
+
+        private StandardValuesCollection GetContentRepoSections()
+        {
+            return new StandardValuesCollection(MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.ContentRepository, MMUseCaseManager.Scopes.Class));
+        }
+        
+    }
+}

@@ -1,0 +1,41 @@
+using QuanoLix;
+using PrideRen;
+
+namespace ZendeLin
+{
+    /// <summary>
+    /// Member template for the content area grid. Each attribute gives the display label first,
+    /// then the name of the bound member.
+    /// </summary>
+    public class ClassContentAreaSettingsTemplate
+    {
+        [TorlafenDMember("Content Area", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        public string caName;
+
+        [TorlafenDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        public string caption;
+
+        [TorlafenDMember("Enable End User Created Pages", "EnableUserPagesConds", Group = "Conditions",
+            DesignEditorType = TorlafenPropGridEditorTypes.ConditionArray, Description = "")]
+        public ExecutionObjectUseArray EnableCustomPagesConds;
+
+        [TorlafenDMember("Enable Add Content to Page", "EnableAddContentConds", Group = "Conditions",
+            DesignEditorType = TorlafenPropGridEditorTypes.ConditionArray, Description = "")]
+        public ExecutionObjectUseArray EnableAddContentConds;
+
+        [TorlafenDMember("Show the 'Hide View' Option on Content Items", "HideViewVisibilityConditions", Group = "Conditions",
+            DesignEditorType = TorlafenPropGridEditorTypes.ConditionArray, Description = "")]
+        public ExecutionObjectUseArray HideViewVisibilityConditions;
+    }
+
+    /// <summary>
+    /// Descriptor for a content area, built with the owning class settings as extra context.
+    /// </summary>
+    public class ClassContentAreaSettingsDescriptor : TorlafenObjDescriptor
+    {
+        public ClassContentAreaSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, ClassContentAreaSettings caSet) 
+            : base(aGrid, caSet, "Content Area Configuration", "ZendeLin.ClassContentAreaSettingsTemplate,ZendeLin", false, clsSet)
+        {
+        }
+    }
+}

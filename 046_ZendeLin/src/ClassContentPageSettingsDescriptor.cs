@@ -1,0 +1,34 @@
+using QuanoLix;
+using PrideRen;
+
+namespace ZendeLin
+{
+    /// <summary>
+    /// Member template for the content page grid: name, caption and access right.
+    /// </summary>
+    public class ClassContentPageSettingsTemplate
+    {
+        [TorlafenDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        public string name;
+
+        [TorlafenDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        public string caption;
+
+        [TorlafenDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
+            EditInExpand = ExpandEditModes.Design, Description = "")]
+        public ViewAccessRight access;
+
+    }
+
+    /// <summary>
+    /// Descriptor for a content page, with the class settings as extra context.
+    /// </summary>
+    public class ClassContentPageSettingsDescriptor : TorlafenObjDescriptor
+    {
+        public ClassContentPageSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, ClassContentAreaSettings caSet, ClassContentPageSettings cpSet)
+            : base(aGrid, cpSet, "Content Page Configuration", "ZendeLin.ClassContentPageSettingsTemplate,ZendeLin", false, clsSet)
+		{
+
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using QuanoLix;
+using TorlafenCore;
+using PrideRen;
+
+#pragma warning disable CS8618
+namespace ZendeLin
+{
+    public class DefConfigTemplate
+    {
+        [TorlafenDMember("Workspace", nameof(DefConfig.ID), IsReadOnly = true)]
+        public string wsid;
+
+        [TorlafenDMember("Configuration", nameof(DefConfig.Config_Design), IsEditable = false,
+                 DesignEditorType = TorlafenPropGridEditorTypes.MultilineString)]
+        public string cnfg;
+
+        [TorlafenDMember("Priority", nameof(DefConfig.Priority), IsEditable = true)]
+        public int prio;
+
+        [TorlafenDMember("Tech Info", nameof(DefConfig.TechInfo), EditInExpand = ExpandEditModes.NonEditable,
+                 DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin")]
+        public int techInfo;
+    }
+
+    #region Descriptors
+
+    public class DefConfigDescriptor : TorlafenObjDescriptor
+    {
+        public DefConfigDescriptor(ITorlafenPropertyGrid aGrid,
+                 IDefMultipleConfigurable anOwner, DefConfig anObj)
+            : base(aGrid, anObj, "Workspace-based Configuration",
+                  "ZendeLin.DefConfigTemplate,ZendeLin")
+        {
+            // The "Custom" workspace hides Priority, so priority only matters for the other
+            // workspace configurations.
+            if (anObj.ID == "Custom")
+            {
+                this.SetMemberVisible("Priority", false);
+            }
+        }
+
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            // The configuration member is shown but refused on change, so it cannot be overwritten
+            // through the grid even when the editor would allow it.
+            if (md.Name.Equals(nameof(DefConfig.Config_Design)))
+            {
+                // Cannot chnage member
+                throw new Exception(string.Format(Tr.Translate("Member '{0}' cannot be changed."), md.DisplayName));
+            }
+
+            return base.ChangeMember(md, aVal);
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,3404 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using QuanoLix;
+using QuanoLix.Exceptions;
+using QuanoLix.Utilities;
+using TorlafenCore;
+using TorlafenCore.Design.ExpandModule;
+using PrideRen;
+using PrideRen.ClassPropertySelector;
+using PrideRen.Expand;
+using Newtonsoft.Json.Linq;
+
+namespace ZendeLin.Expand {
+    public class ReportDesigner : ExpandDesigner {
+        public ReportDesigner(TorlafenModelSource ms, Designers aDesignerType) : base(ms, aDesignerType) { }
+
+        TorlafenExplNode repRoot;
+
+        IReportDesignManager reportMan;
+
+        readonly string publicationFolderNodeTag = "PUBLICATION_FOLDER_NODE";
+
+        readonly bool __IS_PUBLICATION_ENABLED = true;
+    
+        TorlafenDbRestrictedUserArray _dbUsers = new();
+
+        public bool IsManagerObject(TorlafenExplNode aNode)
+        {
+            if (aNode == null)
+                return false;
+            if (aNode == repRoot)
+                return true;
+            if (aNode.Tag is TorlafenReportFolder)
+                return true;
+            if (aNode.Tag is TorlafenReport)
+                return true;
+            if (GetReportFromNode(aNode) != null)
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// Turns the event into a standard-button launch in LoadLauncher test mode. The instance
+        /// and view are only attached when the "SEMANTICCLASS" class exists in the model. Otherwise
+        /// the event carries only the button.
+        /// </summary>
+        void StartDesignTimeReport(PresentationEvent e, string aBtnName, TorlafenReport aReport)
+        {
+            e.Type = PresentationEventType.StartAction;
+            e.SubType = ButtonOperation.Standard;
+            TorlafenButton b = new TorlafenButton();
+            b.Name = aBtnName;
+            b.Operation = ButtonOperation.Standard;
+            e.ActionInfo = new TorlafenActionInfo(b);
+            e.TestMode = TorlafenViewTestMode.LoadLauncher;
+            TorlafenClass cl = ms.FindClassByName("SEMANTICCLASS");
+            if (cl != null)
+            {
+                // tmpInstance is a shared field, so this replaces any temporary instance left by
+                // an earlier dialog. CmNewPresentationItem and CmAttachPublication read or clear
+                // that same field.
+                tmpInstance = ms.CreateTmpInstance(cl);
+                e.ActionInfo.Instance = tmpInstance;
+                e.ActionInfo.View = aReport.Name;
+            }
+        }
+
+        public void CmTestAssistantReport(PresentationEvent ev)
+        {
+            TorlafenReport n = SelectedNode.Tag as TorlafenReport;
+            StartDesignTimeReport(ev, "CmTestAssistantReport", n);
+        }
+
+        public void CmStartReportAssistant(PresentationEvent ev)
+        {
+            TorlafenReport n = SelectedNode.Tag as TorlafenReport;
+            string templateName = n.Template.Trim();
+            if (templateName == string.Empty)
+                throw new TorlafenSolutionException(Tr.Translate("Report template is not defined"));
+
+            TorlafenReportTemplate template = ms.ReportManager.Templates.FindByName(templateName);
+            if (template == null || string.IsNullOrEmpty(template.DesignClass))
+                throw new TorlafenSolutionException(Tr.Translate("Report template has not been found"));
+
+            // Takes the last dot-separated segment of DesignClass after dropping the first one.
+            // For example "A.B.Cx" gives "Cx". A name with no dot yields null and is treated as a
+            // missing template.
+            string viewName = template.DesignClass.Split('.').Skip(1).LastOrDefault();
+            if (viewName == null)
+                throw new TorlafenSolutionException(Tr.Translate("Report template has not been found"));
+            
+            // The assistant editor view is the design class segment with "Web" appended. For
+            // example "Cx" becomes "CxWeb". The same name is written into the event so the client
+            // opens that editor.
+            viewName = ev.ActionInfo.View = viewName + "Web";
+            TorlafenViewDef viewDef = ModelSource.ViewManager.GetEditViewDef(viewName);
+            if (viewDef == null)
+                throw new TorlafenSolutionException(string.Format(Tr.Translate("Report assistant editor {0} has not been found."), viewName));
+            // The view check comes after the editor lookup, so a missing editor is reported before
+            // a missing report view.
+            if (n.ViewDef == null || n.View == "")
+                throw new TorlafenSolutionException(Tr.Translate("You must first create a view for the report."));
+
+            TorlafenClass cl = ms.FindClassByName(viewDef.ClassName);
+            if (cl != null)
+            {
+                ev.ActionInfo.Instance = ms.CreateTmpInstance(cl);
+                // The report is passed to the editor through Globals rather than through the
+                // event. The editor reads it from there.
+                Globals["Report"] = n;
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the whole tree from the database. Any failure is only logged at debug level, so
+        /// the tree may be left partly built and the user sees no error.
+        /// </summary>
+        public override void RescanTree(object aSelObj)
+        {
+            try
+            {
+                // Database users are reloaded before the reports so the report property descriptor
+                // gets the current user list.
+                _dbUsers = TorlafenDbExtManager.ReadDbUsersFromDatabase(ms);
+                reportMan.ReadFromDatabaseForRuntime();
+                // The old root's children are cleared before a new root replaces it, so the old
+                // nodes do not keep references to model objects.
+                Explorer.rootNode.ClearNodes();
+                Explorer.rootNode = new TorlafenExplNode(Tr.Translate("Report Designer"));
+                Explorer.rootNode.Tag = "Report Designer";
+                Explorer.rootNode.Picture = "folder_open.gif";
+                Explorer.rootNode.Icon = "dlt dlt-icon-folder-open";
+                Explorer.rootNode.IsExpanded = true;
+                Explorer.rootNode.HasMenu = false;
+                repRoot = (TorlafenExplNode) Explorer.rootNode.CreateNode(Tr.Translate("Reports"));
+                repRoot.HasMenu = true;
+                repRoot.Tag = "Reports";
+                repRoot.Picture = "Group.gif";
+                repRoot.Icon = "dlt dlt-icon-folder";
+                repRoot.IsExpanded = true;
+                CreateReportNodes(aSelObj);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
+            }
+        }
+
+        public bool IsNodePublicationFolder(TorlafenExplNode aNode)
+        {
+            if (aNode == null) return false;
+            return aNode.Tag is string && (((string)aNode.Tag) == publicationFolderNodeTag);
+        }
+
+        TorlafenExplNode CreateTreeNode(TorlafenExplNode aParentNode, object aNodeTag)
+        {
+            return CreateTreeNode(aParentNode, aNodeTag, true);
+        }
+        TorlafenExplNode CreateTreeNode(TorlafenExplNode aParentNode, object aNodeTag, bool bSetSelected)
+        {
+            string imgKey = string.Empty;
+            if (aNodeTag is TorlafenPublicationDef)
+            {
+                TorlafenPublicationDef pd = (TorlafenPublicationDef)aNodeTag;
+                imgKey = GetPublicationStateNodeImageKey(pd.State);
+            }
+            TorlafenExplNode node = (TorlafenExplNode)aParentNode.CreateNode(aNodeTag.ToString());
+            node.HasMenu = true;
+            node.Tag = aNodeTag;
+            node.Picture = imgKey;
+            if (bSetSelected) this.SelectNode(node);
+            return node;
+        }
+
+        string GetReportStateNodeImageKey(TorlafenReport.States aState, TorlafenAccessibility accessibility = TorlafenAccessibility.Public)
+        {
+            string imageSuffix = "_public";
+            if (accessibility == TorlafenAccessibility.Protected)
+                imageSuffix = "_protected";
+            if (accessibility == TorlafenAccessibility.Private)
+                imageSuffix = "_private";
+
+            string nodeImageKey = string.Empty;
+            switch (aState)
+            {
+                case TorlafenReport.States.Active:
+                    nodeImageKey = "ReportActive" + imageSuffix;
+                    break;
+                case TorlafenReport.States.Plan:
+                    nodeImageKey = "ReportPlan" + imageSuffix;
+                    break;
+                case TorlafenReport.States.Retired:
+                    nodeImageKey = "ReportRetired" + imageSuffix;
+                    break;
+            }
+            return nodeImageKey;
+        }
+
+        string GetReportFolderNodeImageKey(TorlafenAccessibility accessibility = TorlafenAccessibility.Public)
+        {
+            string nodeImageKey = string.Empty;
+            if (accessibility == TorlafenAccessibility.Protected)
+                nodeImageKey = "ReportFolder_protected.gif";
+            else if (accessibility == TorlafenAccessibility.Private)
+                nodeImageKey = "ReportFolder_private.gif";
+            else if (accessibility == TorlafenAccessibility.Public)
+                nodeImageKey = "ReportFolder.gif";
+            return nodeImageKey;
+        }
+
+        string GetPublicationStateNodeImageKey(TorlafenReport.States aState)
+        {
+            string nodeImageKey = string.Empty;
+            switch (aState)
+            {
+                case TorlafenReport.States.Active:
+                    {
+                        nodeImageKey = "PublicationDefActive";
+                        break;
+                    }
+                case TorlafenReport.States.Plan:
+                    {
+                        nodeImageKey = "PublicationDefPlan";
+                        break;
+                    }
+                case TorlafenReport.States.Retired:
+                    {
+                        nodeImageKey = "PublicationDefRetired";
+                        break;
+                    }
+            }
+            return nodeImageKey;
+        }
+
+        /// <summary>
+        /// Rebuilds everything under the Reports node. Parent links are recomputed from parent
+        /// names first, so that the root folders and root reports below reflect folders renamed or
+        /// added since the last scan. Folders are listed before reports. Items whose Visibility is
+        /// not Visible get no node at all.
+        /// </summary>
+        void CreateReportNodes(object aSelObj)
+        {
+            repRoot.ClearNodes();
+            reportMan.RescanHierarchyByParentNames();
+            TorlafenReportFolderArray reportFolders = new TorlafenReportFolderArray();
+            reportMan.GetRootFolders(reportFolders);
+            TorlafenReportArray reports = new TorlafenReportArray();
+            reportMan.GetRootReports(reports);
+            // Folders are sorted recursively so that subfolders also appear in order. Reports at
+            // the root are sorted only at this level.
+            reportFolders.SortRecursive();
+            reports.Sort();
+            for (int i = 0; i < reportFolders.Count; i++)
+            {
+                if (reportFolders[i].Visibility == Visibility.Visible)
+                {
+                    CreateReportFolderNode(repRoot, reportFolders[i], aSelObj);
+                }
+            }
+            for (int i = 0; i < reports.Count; i++)
+            {
+                if (reports[i].Visibility == Visibility.Visible)
+                {
+                    CreateReportNode(repRoot, reports[i], aSelObj);
+                }
+            }
+        }
+
+        TorlafenExplNode CreateReportFolderNode(TorlafenExplNode aParent, TorlafenReportFolder aFolder, object aSelObj)
+        {
+            TorlafenExplNode node = aParent.CreateNode(aFolder.Name) as TorlafenExplNode;
+            node.HasMenu = true;
+            node.Tag = aFolder;
+            node.Picture = "Group.gif";
+            node.Icon = "dlt dlt-icon-folder";
+            if (aFolder == aSelObj)
+                SelectedNode = node;
+            BuildReportFolderNode(node, aSelObj);
+            return node;
+        }
+
+        void BuildReportFolderNode(TorlafenExplNode aNode, object aSelObj)
+        {
+            aNode.ClearNodes();
+            TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+            SetReportFolderImage(aNode);
+            for (int i = 0; i < folder.SubFolders.Count; i++)
+            {
+                if (folder.SubFolders[i].Visibility == Visibility.Visible)
+                {
+                    CreateReportFolderNode(aNode, folder.SubFolders[i], aSelObj);
+                }
+            }
+            for (int i = 0; i < folder.Reports.Count; i++)
+            {
+                if (folder.Reports[i].Visibility == Visibility.Visible)
+                {
+                    CreateReportNode(aNode, folder.Reports[i], aSelObj);
+                }
+            }
+        }
+
+        internal TorlafenExplNode CreateReportNode(TorlafenExplNode aParent, TorlafenReport aReport, object aSelObj)
+        {
+            TorlafenExplNode node = aParent.CreateNode(aReport.Name) as TorlafenExplNode;
+            node.HasMenu = true;
+            node.Tag = aReport;
+            if (aReport == aSelObj)
+                SelectedNode = node;
+            BuildReportNode(node, aSelObj);
+            return node;
+        }
+
+        /// <summary>
+        /// Rebuilds a report's children in a fixed order: main view, secondary views, publications
+        /// folder, then the semantic-analysis node. The publication step runs after ClearNodes, so
+        /// its lookup for an existing folder finds nothing and a new folder is created.
+        /// </summary>
+        public void BuildReportNode(TorlafenExplNode aNode, object aSelObj)
+        {
+            aNode.ClearNodes();
+            TorlafenReport report = (TorlafenReport)aNode.Tag;
+            if (report.ViewDef != null)
+                CreateReportViewNode(aNode, report.ViewDef, aSelObj);
+
+            for (int i = 0; i < report.SecondaryViews.Count; i++)
+                CreateSecondaryViewNode(aNode, report.SecondaryViews[i], aSelObj);
+            BuildPublicationSubNodes(aNode, false);
+            SetReportImage(aNode);
+
+            TorlafenExplNode selectedNode = null;
+            // The helper reports back, through selectedNode, a node whose tag matches aSelObj.
+            // Selection is changed only when it found one.
+            SemanticAnalyzerExplNodesHelper.CreateSemanticAnalyzerNode(aNode, report.ClassPropertiesUsageInfo, aSelObj, ms, ref selectedNode, false);
+ 
+            if (selectedNode != null)
+                SelectedNode = selectedNode;
+        }
+
+        /// <summary>
+        /// Reuses the report's existing semantic-analysis node when there is one, so its expansion
+        /// state survives. Otherwise a new one is created. aSelObj here is the currently selected
+        /// node itself, not a model object.
+        /// </summary>
+        void ReCreateSemanticAnalyzerNode(TorlafenExplNode aParentNode, object aSelObj)
+        {
+            var semAnalyzerInfoNode = aParentNode.HasSubNodes ? aParentNode.Nodes.Cast<TorlafenExplNode>().FirstOrDefault(n => n.Tag is TorlafenReportClassPropertiesUsageInfo) : null;
+            TorlafenExplNode semanticAnalyzerNode = null;
+            if (semAnalyzerInfoNode == null)
+                SemanticAnalyzerExplNodesHelper.CreateSemanticAnalyzerNode(aParentNode, ((TorlafenReport)aParentNode.Tag).ClassPropertiesUsageInfo, aSelObj, ms, ref semanticAnalyzerNode, false);
+            else
+                SemanticAnalyzerExplNodesHelper.BuildSemanticAnalyzerSubnodes(semAnalyzerInfoNode, aSelObj, ms, ref semanticAnalyzerNode, false);
+ 
+            if (semanticAnalyzerNode != null)
+                SelectedNode = semanticAnalyzerNode;
+
+            PrepareTreeUpdate(aParentNode, aSelObj);
+        }
+
+        /// <summary>
+        /// Finds the semantic-analysis root from whichever level is selected (root, report, class
+        /// or property) and rebuilds its children. The old selection tag is passed so the same item
+        /// stays selected after the rebuild. Any other selection does nothing.
+        /// </summary>
+        void RebuildSemanticAnalyzerSubnodes()
+        {
+            TorlafenExplNode semanticAnalyzerNode;
+            object selectedNodeTag = SelectedNode.Tag;
+
+            switch (selectedNodeTag)
+            {
+                case TorlafenReportClassPropertiesUsageInfo _:
+                    semanticAnalyzerNode = SelectedNode;
+                    break;
+                case TorlafenReport _:
+                    semanticAnalyzerNode = SelectedNode.Nodes.Cast<TorlafenExplNode>().FirstOrDefault(n => n.Tag is TorlafenReportClassPropertiesUsageInfo);
+                    break;
+                case TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo _:
+                    semanticAnalyzerNode = (TorlafenExplNode) SelectedNode.Parent;
+                    break;
+                case TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo _:
+                    // A property node sits two levels below the analysis root: root, then class,
+                    // then property.
+                    semanticAnalyzerNode = (TorlafenExplNode) SelectedNode.Parent.Parent;
+                    break;
+                default:
+                    semanticAnalyzerNode = null;
+                    break;
+            }
+
+            if (semanticAnalyzerNode == null)
+                return;
+
+            TorlafenExplNode newSelectedNode = null;
+            SemanticAnalyzerExplNodesHelper.BuildSemanticAnalyzerSubnodes(semanticAnalyzerNode, selectedNodeTag, ms,
+                                                                          ref newSelectedNode, false);
+            if (newSelectedNode != null)
+                SelectedNode = newSelectedNode;
+            // SelectedNode may be the node whose children were just rebuilt, or the newly found
+            // one. Either way it is expanded so the rebuilt items are visible.
+            SelectedNode.IsExpanded = true;
+            PrepareTreeUpdate(semanticAnalyzerNode, selectedNodeTag);
+        }
+
+        /// <summary>
+        /// Keeps one "Publications" folder under a report in step with report.PublicationDefs. With
+        /// no publications the existing folder is emptied but left in place. Names that the
+        /// publication manager cannot find are skipped. The expand flag is set only when attaching,
+        /// so that a plain rebuild does not open the folder.
+        /// </summary>
+        void BuildPublicationSubNodes(TorlafenExplNode aReportNode, bool bOnPublicationAttatching)
+        {
+            if (!__IS_PUBLICATION_ENABLED)
+                return;
+            TorlafenExplNode publicationFolderNode = null;
+            TorlafenReport report = (TorlafenReport)aReportNode.Tag;
+            if (aReportNode.HasSubNodes)
+            {
+                for (int i = 0; i < aReportNode.Nodes.Count; i++)
+                {
+                    var node = ((TorlafenExplNode)aReportNode.Nodes[i]);
+                    // The folder is recognised by its string tag rather than its text, because the
+                    // text is translated.
+                    if (IsNodePublicationFolder(node))
+                    {
+                        publicationFolderNode = node;
+                        break;
+                    }
+                }
+            }
+            if (report.PublicationDefs.Count == 0)
+            {
+                if (publicationFolderNode != null)
+                    publicationFolderNode.ClearNodes();
+                return;
+            }
+
+            if (publicationFolderNode == null)
+            {
+                publicationFolderNode = aReportNode.CreateNode(Tr.Translate("Publications")) as TorlafenExplNode;
+                publicationFolderNode.HasMenu = true;
+                // This string tag is how IsNodePublicationFolder and the menu code tell the folder
+                // apart from model nodes.
+                publicationFolderNode.Tag = publicationFolderNodeTag;
+                publicationFolderNode.Picture = "Folder";
+            }
+            else
+            {
+                publicationFolderNode.ClearNodes();
+            }
+            for (int i = 0; i < report.PublicationDefs.Count; i++)
+            {
+                string pubName = report.PublicationDefs[i];
+                TorlafenPublicationDef pd = ms.PublicationManager.Publications.FindByName(pubName);
+                if (pd == null)
+                    continue;
+                TorlafenExplNode node = publicationFolderNode.CreateNode(pubName) as TorlafenExplNode;
+                node.HasMenu = true;
+                node.Tag = pd;
+                string imgKey = GetPublicationStateNodeImageKey(pd.State);
+                node.Picture = imgKey;
+                if (bOnPublicationAttatching)
+                {
+                    publicationFolderNode.IsExpanded = true;
+                    aReportNode.IsExpanded = true;
+                }
+            }
+        }
+
+        TorlafenExplNode CreateReportViewNode(TorlafenExplNode aParentNode, TorlafenViewDef aViewDef, object aSelObj)
+        {
+            TorlafenExplNode node = aParentNode.CreateNode(aViewDef.Name) as TorlafenExplNode;
+            node.HasMenu = true;
+            node.Tag = aViewDef;
+            if (node.Tag == aSelObj)
+                SelectedNode = node;
+            BuildReportViewNode(node, aSelObj);
+            return node;
+        }
+
+        void CreateSecondaryViewNode(TorlafenExplNode aParentNode, SecondaryViewDef aDef, object aSelObj)
+        {
+            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            node.Tag = aDef;
+            node.HasMenu = true;
+            node.Picture = "SecondaryView.png";
+            node.PictureType = TorlafenIconType.ResourceFile;
+            if (aDef == aSelObj)
+            {
+                SelectedNode = node;
+            }
+        }
+
+        void BuildReportViewNode(TorlafenExplNode aNode, object aSelObj)
+        {
+            TorlafenViewDef view = (TorlafenViewDef)aNode.Tag;
+            aNode.Text = view.Name;
+            aNode.ClearNodes();
+            for (int i = 0; i < view.PresentationObjects.Count; i++)
+            {
+                CreatePresentationObjectNode(aNode, view.PresentationObjects[i], aSelObj);
+            }
+            aNode.Picture = "View.png";
+        }
+
+        void SetReportFolderImage(TorlafenExplNode aNode)
+        {
+            if (aNode.Tag is TorlafenReportFolder)
+            {
+                TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+                aNode.Picture = GetReportFolderNodeImageKey(folder.Accessibility);
+            }
+            else if (aNode == repRoot)
+            {
+                TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+                aNode.Picture = GetReportFolderNodeImageKey(folder.Accessibility);
+            }
+        }
+
+        void SetSemanticAnalysisNode(TorlafenExplNode aNode)
+        {
+            var nodeTag = aNode.Tag;
+            if (nodeTag is TorlafenReport)
+                ReCreateSemanticAnalyzerNode(aNode, SelectedNode);
+            else if (nodeTag is TorlafenReportFolder && aNode.HasSubNodes)
+                foreach (TorlafenExplNode subNode in aNode.Nodes)
+                {
+                    SetSemanticAnalysisNode(subNode);
+                }
+        }
+
+        void SetReportImage(TorlafenExplNode aNode)
+        {
+            TorlafenReport.States state = TorlafenReport.States.Plan;
+            TorlafenAccessibility accessibility = TorlafenAccessibility.Public;
+            if (aNode.Tag is TorlafenReport)
+            {
+                TorlafenReport r = (TorlafenReport)aNode.Tag;
+                state = r.State;
+                accessibility = r.Accessibility;
+            }
+            else if (aNode.Tag is TorlafenReportFolder)
+            {
+                if (aNode.HasSubNodes)
+                {
+                    for (int i = 0; i < aNode.Nodes.Count; i++)
+                    {
+                        SetReportImage((TorlafenExplNode)aNode.Nodes[i]);
+                    }
+                }
+                return;
+            }
+            else if (aNode == repRoot)
+            {
+                if (repRoot.HasSubNodes)
+                {
+                    for (int i = 0; i < repRoot.Nodes.Count; i++)
+                    {
+                        SetReportImage((TorlafenExplNode)repRoot.Nodes[i]);
+                    }
+                }
+                return;
+            }
+            aNode.Picture = GetReportStateNodeImageKey(state, accessibility);
+        }
+
+        TorlafenExplNode SelectReport(TorlafenExplNode aParentNode, TorlafenReportBase aSelBase)
+        {
+            TorlafenExplNode choosenNode = null;
+            if (aParentNode.Tag == aSelBase)
+            {
+                choosenNode = aParentNode;
+            }
+            else if (aParentNode.HasSubNodes)
+            {
+                for (int i = 0; i < aParentNode.Nodes.Count; i++)
+                {
+                    TorlafenExplNode node = (TorlafenExplNode)aParentNode.Nodes[i];
+                    if (node.Tag == aSelBase)
+                    {
+                        choosenNode = node;
+                    }
+                    else
+                    {
+                        choosenNode = SelectReport(node, aSelBase);
+                    }
+                    if (choosenNode != null)
+                        break;
+                }
+            }
+            if (choosenNode != null)
+                SelectedNode = choosenNode;
+            return choosenNode;
+        }
+
+        TorlafenExplNode CreatePresentationObjectNode(TorlafenExplNode aParentNode, TorlafenPresentationDef aPresDef, object aSelObj)
+        {
+            TorlafenExplNode node = aParentNode.CreateNode(aPresDef.Name) as TorlafenExplNode;
+            node.HasMenu = true;
+            node.Tag = aPresDef;
+            node.Picture = "Presentation.gif";
+            if (aPresDef == aSelObj)
+                SelectedNode = node;
+            BuildPresentationObject(node, aSelObj);
+            return node;
+        }
+
+        void BuildPresentationObject(TorlafenExplNode aNode, object aSelObj)
+        {
+            TorlafenPresentationDef presentation = (TorlafenPresentationDef)aNode.Tag;
+            aNode.Text = presentation.Name;
+            aNode.ClearNodes();
+
+            // Buttons are shown only in design mode. Items are always shown.
+            if (IsDesignMode)
+            {
+                for (int i = 0; i < presentation.Buttons.Count; i++)
+                {
+                    TorlafenButton item = (TorlafenButton)presentation.Buttons[i];
+                    CreatePOButtonNode(aNode, item, aSelObj);
+                }
+            }
+
+            for (int i = 0; i < presentation.Items.Count; i++)
+            {
+                TorlafenPresentationItemDef item = presentation.Items[i];
+                CreatePOItemNode(aNode, item, aSelObj);
+            }
+        }
+
+        /// <summary>
+        /// Inserts a button node just before the first item node, so buttons always come before
+        /// items in the list. For example, with children [button, button, item], the new button
+        /// goes to index 2. Child menu buttons are added recursively under the new node.
+        /// </summary>
+        TorlafenExplNode CreatePOButtonNode(TorlafenExplNode aParentNode, TorlafenButton aButtonDef, object aSelObj)
+        {
+            string presItemName = aButtonDef.GetDesignName();
+            int lastButtonIndex = 0;
+            if (aParentNode.HasSubNodes)
+            {
+                for (int i = 0; i < aParentNode.Nodes.Count; i++)
+                {
+                    if ((((TorlafenExplNode)aParentNode.Nodes[i]).Tag as TorlafenPresentationItemDef) != null)
+                    {
+                        break;
+                    }
+                    lastButtonIndex++;
+                }
+            }
+            TorlafenExplNode node = aParentNode.CreateNode(presItemName) as TorlafenExplNode;
+            node.HasMenu = true;
+            node.Tag = aButtonDef;
+            // CreateNode appends at the end, so the node is removed and reinserted at the computed
+            // index.
+            aParentNode.Nodes.Remove(node);
+            aParentNode.Nodes.Insert(lastButtonIndex, node);
+            if (aButtonDef == aSelObj)
+                SelectedNode = node;
+            SetPOButtonNodeProperties(node);
+            for (int i = 0; i < aButtonDef.MenuItems.Count; i++)
+            {
+                TorlafenButton currItem = aButtonDef.MenuItems[i];
+                CreatePOButtonNode(node, currItem, aSelObj);
+            }
+            return node;
+        }
+
+        void SetPOButtonNodeProperties(TorlafenExplNode aNode)
+        {
+            TorlafenButton button = (TorlafenButton)aNode.Tag;
+            string caption = button.Caption;
+            aNode.Text = caption;
+            // A caption of exactly "-" marks a menu separator. This matches the separator created
+            // by CmNewPresentationButtonMenuSeparator.
+            if (!button.Caption.Equals("-"))
+            {
+                if (button.MenuItems.Count != 0)
+                {
+                    aNode.Picture = "Menu.gif";
+                }
+                else
+                {
+                    aNode.Picture = "MenuItem.gif";
+                }
+            }
+            else
+            {
+                aNode.Picture = "MenuSeparator.gif";
+            }
+        }
+
+        TorlafenExplNode CreatePOItemNode(TorlafenExplNode aParentNode, TorlafenPresentationItemDef anItem, object aSelObj)
+        {
+            TorlafenExplNode node = aParentNode.CreateNode(anItem.ClassName) as TorlafenExplNode;
+            node.HasMenu = true;
+            node.Tag = anItem;
+            if (anItem == aSelObj)
+                SelectedNode = node;
+            SetPOItemNodeProperties(node);
+            return node;
+        }
+
+        void SetPOItemNodeProperties(TorlafenExplNode aNode)
+        {
+            aNode.Picture = "PresentationItem";
+            aNode.Text = ((TorlafenPresentationItemDef)aNode.Tag).ClassName;
+        }
+
+        /// <summary>
+        /// Walks up from the node to the nearest ancestor tagged with a report, including the node
+        /// itself. Returns null for the Reports root, folders and anything above a report.
+        /// </summary>
+        TorlafenReport GetReportFromNode(TorlafenExplNode aNode)
+        {
+            for (var currNode = aNode; currNode != null; currNode = currNode.Parent as TorlafenExplNode)
+                if (currNode.Tag is TorlafenReport)
+                    return (TorlafenReport)currNode.Tag;
+            return null;
+        }
+
+        TorlafenPresentationDef GetPresentationObjectFromNode(TorlafenExplNode aNode)
+        {
+            TorlafenExplNode presNode = GetPresentationNodeFromNode(aNode);
+            if (presNode != null && presNode.Tag != null)
+                return presNode.Tag as TorlafenPresentationDef;
+            return null;
+        }
+
+        /// <summary>
+        /// Resolves the presentation node from a presentation, a top-level button, or a one-level
+        /// sub-menu button. Deeper nesting and other tags give null.
+        /// </summary>
+        TorlafenExplNode GetPresentationNodeFromNode(TorlafenExplNode aNode)
+        {
+            if ((aNode == null) || (aNode.Tag == null))
+                return null;
+
+            if (aNode.Tag is TorlafenPresentationDef)
+                return aNode;
+            else if (aNode.Tag is TorlafenButton
+                && aNode.Parent.Tag is TorlafenPresentationDef)
+                return aNode.Parent as TorlafenExplNode;
+            else if (aNode.Tag is TorlafenButton
+                     && aNode.Parent.Tag is TorlafenButton)
+                return aNode.Parent.Parent as TorlafenExplNode;
+            else
+                return null;
+        }
+
+        /// <summary>
+        /// Reference-equality search over the whole tree. It returns every node carrying the same
+        /// object, since one model object can appear in more than one place.
+        /// </summary>
+        TorlafenExplNodeArray GetAllTreeNodesByTag(object aTag)
+        {
+            if (Explorer.rootNode.HasSubNodes)
+            {
+                return GetAllTreeNodesByTag(aTag, Explorer.rootNode.Nodes);
+            }
+            else
+            {
+                return new TorlafenExplNodeArray();
+            }
+        }
+
+        TorlafenExplNodeArray GetAllTreeNodesByTag(object aTag, TorlafenExplNodeArray aNodeCollection)
+        {
+            TorlafenExplNodeArray list = new TorlafenExplNodeArray();
+            if (aNodeCollection == null)
+            {
+                return list;
+            }
+            for (int i = 0; i < aNodeCollection.Count; i++)
+            {
+                TorlafenExplNode node = aNodeCollection[i];
+                if (node.Tag == aTag)
+                {
+                    list.Add(node);
+                }
+                TorlafenExplNodeArray childList = GetAllTreeNodesByTag(aTag, node.Nodes);
+                if (childList.Count > 0)
+                {
+                    list.AddRange(childList);
+                }
+            }
+            return list;
+        }
+
+        TorlafenExplNode GetTreeNodeByTag(object aTag)
+        {
+            TorlafenExplNode found = null;
+            if (Explorer.rootNode.HasSubNodes)
+            {
+                found = GetTreeNodeByTag(aTag, Explorer.rootNode.Nodes);
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// Depth-first search that stops at the first node whose tag is the same object reference.
+        /// </summary>
+        TorlafenExplNode GetTreeNodeByTag(object aTag, TorlafenExplNodeArray aNodeCollection)
+        {
+            TorlafenExplNode found = null;
+            if (aNodeCollection == null)
+            {
+                return found;
+            }
+            for (int i = 0; i < aNodeCollection.Count; i++)
+            {
+                TorlafenExplNode node = aNodeCollection[i];
+                if (node.Tag == aTag)
+                {
+                    found = node;
+                    break;
+                }
+                found = GetTreeNodeByTag(aTag, node.Nodes);
+                if (found != null)
+                {
+                    break;
+                }
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// True when any control in the view, at any depth returned by GetAllControls, is a
+        /// Presentation control of subtype Publication. It is used to disable "Add Publication
+        /// Control" once one exists.
+        /// </summary>
+        bool HasPublicationControl(TorlafenViewDef aViewDef)
+        {
+            bool hasPublicationControl = false;
+            TorlafenControlDefArray controls = aViewDef.GetAllControls();
+            for (int i = 0; i < controls.Count; i++)
+            {
+                TorlafenControlDef control = controls[i];
+                if (control.Type.Equals("Presentation") && control.SubType.Equals("Publication"))
+                {
+                    hasPublicationControl = true;
+                    break;
+                }
+            }
+            return hasPublicationControl;
+        }
+
+        /// <summary>
+        /// Chooses the property-grid descriptor by tag type. View and secondary-view descriptors
+        /// are editable only while the owning report is in Plan state. Tags not listed here, such
+        /// as publications or analysis nodes, get null and show no grid.
+        /// </summary>
+        public override TorlafenObjDescriptor GetPropertyGridDescriptor(TorlafenExplNode aNode)
+        {
+            TorlafenObjDescriptor descriptor = null;
+            if (aNode.Tag is TorlafenReportFolder)
+            {
+                descriptor = new TorlafenReportFolderDesignDescriptor(Grid, (TorlafenReportFolder)aNode.Tag, reportMan);
+            }
+            else if (aNode.Tag is TorlafenReport)
+            {
+                descriptor = new TorlafenReportDesignDescriptor(Grid, (TorlafenReport)aNode.Tag, reportMan, _dbUsers);
+            }
+            else if (aNode.Tag is TorlafenViewDef)
+            {
+                TorlafenReport report = GetReportFromNode(aNode);
+                descriptor = new TorlafenViewDescriptor(Grid, (TorlafenViewDef)aNode.Tag, true, report, report.State == TorlafenReport.States.Plan);
+            }
+            else if (aNode.Tag is TorlafenPresentationDef)
+            {
+                ((TorlafenPresentationDef)aNode.Tag).SetTag();
+                TorlafenReport report = GetReportFromNode(aNode);
+                descriptor = new TorlafenPresentationDescriptor(Grid, (TorlafenPresentationDef)aNode.Tag, true, report);
+            }
+            else if (aNode.Tag is TorlafenPresentationItemDef)
+            {
+                TorlafenReport report = GetReportFromNode(aNode);
+                descriptor = new TorlafenPresentationItemDescriptor(Grid, (TorlafenPresentationItemDef)aNode.Tag, true, report);
+            }
+            else if (aNode.Tag is TorlafenButton)
+            {
+                TorlafenReport report = GetReportFromNode(aNode);
+                TorlafenPresentationDef def = GetPresentationObjectFromNode(aNode);
+                descriptor = new TorlafenButtonDescriptor(Grid, def, (TorlafenButton)aNode.Tag, true, report);
+            }
+            else if (aNode.Tag is SecondaryViewDef)
+            {
+                TorlafenReport report = GetReportFromNode(aNode);
+                descriptor = new SecondaryViewDefDescriptor(Grid, (SecondaryViewDef)aNode.Tag, report, report.State == TorlafenReport.States.Plan);
+            }
+            return descriptor;
+        }
+
+        /// <summary>
+        /// Applies a property-grid edit back to the tree. Technical info is stamped first. A name
+        /// change is detected by comparing the model name with the node text, which still holds the
+        /// old name at this point. The rename is then propagated before the node text is updated.
+        /// </summary>
+        public override void OnNodeChanged(TorlafenExplNode aNode, TorlafenObjPropDescriptor pd)
+        {
+            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            object tag = aNode.Tag;
+            if (tag is IIxviDexInfo)
+                (tag as IIxviDexInfo).TechInfo.ChangeTechInfo();
+
+            if (aNode.Tag is IDefAttributes)
+            {
+                IDefAttributes def = (IDefAttributes)aNode.Tag;
+                if (!def.Name.Equals(aNode.Text))
+                {
+                    // Other reports that use this report are updated from the old name (the node
+                    // text) to the new name.
+                    if (def is TorlafenReport)
+                        ms.ReportManager.RenameReportUsedInOtherReports(aNode.Text, def.Name);
+                    object owner = GetEmbeddedObjectOwner(def);
+                    TorlafenMMDesignManager.RenameObject(ms, def, aNode.Text, owner);
+                }
+            }
+
+            if (tag is TorlafenReportFolder)
+            {
+                TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+                SetChanges(folder);
+                SetReportImage(aNode);
+                // Folder parent links are stored by name, so a renamed folder requires the parent
+                // names of its children to be rescanned.
+                if (aNode.Text != folder.Name)
+                {
+                    ms.ReportManager.RescanParentNamesByHierarchy();
+                }
+                aNode.Text = folder.Name;
+            }
+            else if (tag is TorlafenReport)
+            {
+                TorlafenReport report = (TorlafenReport)aNode.Tag;
+                string s = aNode.Text;
+                aNode.Text = report.Name;
+                SetChanges(report);
+                SetReportImage(aNode);
+                // When the report no longer has a view, its subtree is cleared. The publication
+                // and analysis nodes are then rebuilt just below.
+                if (report.ViewDef == null && aNode.HasSubNodes)
+                    aNode.ClearNodes();
+                BuildPublicationSubNodes(aNode, true);
+                RebuildSemanticAnalyzerSubnodes();
+            }
+            else if (aNode.Tag is TorlafenViewDef)
+            {
+                TorlafenViewDef def = (TorlafenViewDef)aNode.Tag;
+                string s = def.Name;
+                def.TechInfo.ChangeTechInfo();
+                TorlafenReport report = (TorlafenReport)aNode.Parent.Tag;
+                // The report's view name is set from the edited def's name. The view node has no
+                // separate name of its own.
+                report.ViewDef.Name = s;
+                SetChanges(report);
+                aNode.Text = s;
+            }
+            else if (aNode.Tag is TorlafenPresentationDef)
+            {
+                TorlafenPresentationDef def = (TorlafenPresentationDef)aNode.Tag;
+                BuildPresentationObject(aNode, def);
+                TorlafenReport report = GetReportFromNode(aNode);
+                SetChanges(report);
+            }
+            else if (aNode.Tag is TorlafenPresentationItemDef)
+            {
+                SetPOItemNodeProperties(aNode);
+                TorlafenReport report = GetReportFromNode(aNode);
+                SetChanges(report);
+            }
+            else if (aNode.Tag is TorlafenButton)
+            {
+                SetPOButtonNodeProperties(aNode);
+                TorlafenReport report = GetReportFromNode(aNode);
+                SetChanges(report);
+            }
+            else if (aNode.Tag is SecondaryViewDef)
+            {
+                SecondaryViewDef def = (SecondaryViewDef)aNode.Tag;
+                aNode.Text = def.Name;
+                TorlafenReport report = GetReportFromNode(aNode);
+                SetChanges(report);
+            }
+        }
+
+        /// <summary>
+        /// Semantic-analysis nodes get only their own add and remove commands. All other nodes get
+        /// the object menu. Cut, copy, paste, delete and navigation entries are added for every
+        /// node, each gated by its CanCreate check.
+        /// </summary>
+        public override void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        {
+            object tag = aNode.Tag;
+
+            switch (tag)
+            {
+                case TorlafenReportClassPropertiesUsageInfo usageInfo:
+                {
+                    if (usageInfo.HasUsageInNativeQueries)
+                    {
+                        aMenu.AddItem(Tr.Translate("Add properties..."), "CmSemAnAddProperties");
+                        aMenu.AddSeparator();
+                    }
+
+                    break;
+                }
+                case TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo classUsageInfo:
+                {
+                    if (((TorlafenReportClassPropertiesUsageInfo)aNode.Parent.Tag).HasUsageInNativeQueries)
+                    {
+                        aMenu.AddItem(Tr.Translate("Add Properties..."), "CmSemAnAddSingleClassProperties");
+                        // A class can be removed only if none of its properties is read-only. An
+                        // empty class passes this check.
+                        if (classUsageInfo.PropertiesInfo.Values.All(p => !p.IsReadOnly))
+                            aMenu.AddItem(Tr.Translate("Remove Class"), "CmSemAnRemoveClass");
+
+                        aMenu.AddSeparator();
+                    }
+
+                    break;
+                }
+                case TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo propertyUsageInfo:
+                {
+                    if (!propertyUsageInfo.IsReadOnly)
+                    {
+                        aMenu.AddItem(Tr.Translate("Remove Property"), "CmSemAnRemoveProperty");
+                        aMenu.AddSeparator();
+                    }
+
+                    break;
+                }
+                default:
+                {
+                    FillObjectContextMenu(aMenu, aNode);
+                    if (aNode == repRoot || aNode.Tag is TorlafenReport || aNode.Tag is TorlafenReportFolder)
+                    {
+                        aMenu.AddItem(Tr.Translate("Save As..."), "CmSaveAs");
+                        aMenu.AddSeparator();
+                    }
+
+                    break;
+                }
+            }
+
+            if (CanCreateCutEntry(aNode))
+            {
+                WebDesignerMenuItem item = aMenu.CreateCutItem();
+                CeCut(item);
+            }
+
+            if (CanCreateCopyEntry(aNode))
+                aMenu.CreateCopyItem();
+
+            if (CanCreatePasteEntry(aNode))
+            {
+                WebDesignerMenuItem item = aMenu.CreatePasteItem();
+                CePaste(item);
+            }
+
+            if (CanCreateDeleteEntry(aNode))
+            {
+                WebDesignerMenuItem item = aMenu.CreateDeleteItem();
+                CeDelete(item);
+            }
+
+            aMenu.CreateNavigationMenu();
+        }
+
+        /// <summary>
+        /// Only in light design mode do private folders and reports block state changes. In full
+        /// design mode the answer is always true.
+        /// </summary>
+        internal bool CanChangeState()
+        {
+            if (IsDesignLightMode)
+            {
+                if ((SelectedNode.Tag is TorlafenReportFolder folder))
+                {
+                    return !folder.IsPrivate;
+                }
+                if ((SelectedNode.Tag is TorlafenReport report))
+                {
+                    return !report.IsPrivate;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Builds the object section of the context menu by node kind. The view, presentation and
+        /// button branches return early when the report is not in Plan state. Those entries only
+        /// make sense on an editable report.
+        /// </summary>
+        public void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        {
+            WebDesignerMenuItem item = null;
+            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+            if ((aNode == repRoot) || aNode.Tag is TorlafenReportFolder)
+            {
+                if (CanCreateNewReportBase())
+                {
+                    aMenu.AddItem(Tr.Translate("Create New Folder..."), "CmNewReportFolder");
+                    aMenu.AddItem(Tr.Translate("Create New Report..."), "CmNewReport");
+                    aMenu.AddSeparator();
+                }
+                if (aNode == repRoot || CanChangeState())
+                {
+                    AddStateManipulatinEntries(aMenu);
+                    aMenu.AddSeparator();
+                }
+                bool allowed = true;
+                if (aNode.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = aNode.Tag as TorlafenReportFolder;
+                    // Private folders accept selector changes only from developers.
+                    allowed = ms.ExpandManager.IsDeveloper || folder.Accessibility != TorlafenAccessibility.Private;
+                }
+                if (allowed)
+                {
+                    AddSelectorBehaviourEntries(aMenu, true);
+                    aMenu.AddSeparator();
+                }
+                if (aNode == repRoot)
+                {
+                    aMenu.AddItem(Tr.Translate("Delete All Folders..."), "CmDeleteAllFolders");
+                    aMenu.AddItem(Tr.Translate("Delete All Root Reports..."), "CmDeleteAllReports");
+                    aMenu.AddSeparator();
+                    aMenu.AddItem(Tr.Translate("Merge from File..."), "CmMergeFromFile");
+                    aMenu.AddItem(Tr.Translate("Replace from File..."), "CmReplaceFromFile");
+                    aMenu.AddSeparator();
+                    if (ms.ExpandManager != null)
+                    {
+                        aMenu.AddItem(Tr.Translate("Open Usage Activity Tracking..."), "CmOpenReportUATEvaliation");
+                        aMenu.AddSeparator();
+                    }
+                }
+                aMenu.AddItem(Tr.Translate("Update Translation"), "CmUpdateReportTranslation");
+            }
+            if (aNode.Tag is TorlafenReport)
+            {
+                TorlafenReport report = (TorlafenReport)aNode.Tag;
+                if (!string.IsNullOrWhiteSpace(report.Assistant))
+                {
+                    aMenu.AddItem(Tr.Translate("Start Assistant"), "CmStartAssistant");
+                }
+                aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
+                if (CanChangeState())
+                {
+                    aMenu.AddSeparator();
+                    AddStateManipulatinEntries(aMenu);
+                }
+                aMenu.AddSeparator();
+                if (ms.ExpandManager.IsDeveloper || report.Accessibility != TorlafenAccessibility.Private)
+                {
+                    AddSelectorBehaviourEntries(aMenu);
+                    aMenu.AddSeparator();
+                }
+                if (ms.ExpandManager.IsDeveloper || report.Accessibility != TorlafenAccessibility.Private)
+                {
+                    if (report.State == TorlafenReport.States.Plan)
+                    {
+                        if (report.ViewDef == null)
+                        {
+                            // List, parent-child semantic view and map reports get an SQL view.
+                            // Every other type gets a configured view.
+                            if (report.Type == TorlafenReport.Types.List || report.Type == TorlafenReport.Types.ParentChildSemanticView || report.Type == TorlafenReport.Types.Map)
+                            {
+                                aMenu.AddItem(Tr.Translate("Create SQL Report View"), "CmCreateSqlReportView");
+                            }
+                            else
+                            {
+                                aMenu.AddItem(Tr.Translate("Create Configured Report View"), "CmCreateCustomReportView");
+                            }
+                        }
+                        else if (report.PublicationDefs.Count > 0)
+                        {
+                            item = aMenu.AddItem(Tr.Translate("Add Publication Control") + "...", "CmAddPublicationControl");
+                            item.Enabled = !HasPublicationControl(report.ViewDef);
+                        }
+                    }
+                    if (report.State == TorlafenReport.States.Plan || ms.ExpandManager.IsDeveloper)
+                    {
+                        if (reportMan.HasAssistant(report))
+                        {
+                            aMenu.AddItem(Tr.Translate("Start Briritor Report Assistant") + "...", "CmStartReportAssistant");
+                        }
+                    }
+                }
+                item = aMenu.AddItem(Tr.Translate("Review Report..."), "CmTestReport");
+                CeCustomizeReport(item);
+                aMenu.AddSeparator();
+                aMenu.AddItem(Tr.Translate("Update Translation"), "CmUpdateReportTranslation");
+                aMenu.AddSeparator();
+                if (__IS_PUBLICATION_ENABLED)
+                {
+                    item = aMenu.AddItem(Tr.Translate("Add Publication"), "CmAttachPublication");
+                    item.Enabled = !(report.State == TorlafenReport.States.Active);
+                }
+                item = aMenu.AddItem(Tr.Translate("Add Secondary View"), "CmAddSecondaryView");
+                item.Enabled = !(report.State == TorlafenReport.States.Active);
+
+                aMenu.AddSeparator();
+            }
+            if (IsNodePublicationFolder(aNode))
+            {
+                TorlafenReport report = GetReportFromNode(aNode);
+                item = aMenu.AddItem(Tr.Translate("Add Publication"), "CmAttachPublication");
+                item.Enabled = !(report.State == TorlafenReport.States.Active);
+
+                item = aMenu.AddItem(Tr.Translate("Detach all"), "CmDetachAllPublications");
+                CeDetachAllPublications(item);
+                aMenu.AddSeparator();
+            }
+            if (aNode.Tag is TorlafenViewDef)
+            {
+                TorlafenViewDef view = (TorlafenViewDef)aNode.Tag;
+                TorlafenReport report = GetReportFromNode(aNode);
+                if ((report == null) || (report.State != TorlafenReport.States.Plan))
+                    return;
+                if (ms.ExpandManager.IsDeveloper || report.Accessibility != TorlafenAccessibility.Private)
+                {
+                    item = aMenu.AddItem(Tr.Translate("Design View"), "CmEditReportView");
+                    item = aMenu.AddItem(Tr.Translate("Create Presentation Object"), "CmCreatePresentationObject");
+                }
+            }
+            if (aNode.Tag is TorlafenPresentationDef && !(aNode.Tag is TorlafenViewDef))
+            {
+                TorlafenReport report = GetReportFromNode(aNode);
+                if ((report == null) || (report.State != TorlafenReport.States.Plan))
+                    return;
+                if (ms.ExpandManager.IsDeveloper || TorlafenRunTimeEnv.IsAdvancedMode)
+                {
+                    aMenu.AddItem(Tr.Translate("Create Button ..."), "CmNewPresentationButton");
+                }
+                if (ms.ExpandManager.IsDeveloper || report.Accessibility != TorlafenAccessibility.Private)
+                {
+                    aMenu.AddItem(Tr.Translate("Create Presentation Object Item ..."), "CmNewPresentationItem");
+                }
+            }
+            // Only top-level buttons, those with no parent button, can receive sub-menu entries.
+            // This keeps menus one level deep.
+            if (aNode.Tag is TorlafenButton && ((TorlafenButton)aNode.Tag).Parent == null)
+            {
+                TorlafenReport report = GetReportFromNode(aNode);
+                if ((report == null) || (report.State != TorlafenReport.States.Plan))
+                    return;
+                if (ms.ExpandManager.IsDeveloper || TorlafenRunTimeEnv.IsAdvancedMode)
+                {
+                    aMenu.AddItem(Tr.Translate("Create Sub-Menu Item ..."), "CmNewPresentationButtonMenuItem");
+                    aMenu.AddItem(Tr.Translate("Create Menu Separator ..."), "CmNewPresentationButtonMenuSeparator");
+                }
+            }
+            else if (aNode.Tag is TorlafenPublicationDef)
+            {
+                TorlafenPublicationDef pd = (TorlafenPublicationDef)aNode.Tag;
+                if (IsNodePublicationFolder(parentNode))
+                {
+                    item = aMenu.AddItem(Tr.Translate("Detach Publication"), "CmDetachPublication");
+                    item.Enabled = CanChangeReport(aNode);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets whether Cut is enabled for the selected node. Publications never allow it. Folders
+        /// need every nested report to be changeable. Other nodes follow the owning report's state.
+        /// Nodes outside any report keep the default enabled value.
+        /// </summary>
+        public void CeCut(WebDesignerMenuItem anItem)
+        {
+            if (anItem == null)
+                return;
+            if (SelectedNode.Tag is TorlafenPublicationDef)
+            {
+                anItem.Enabled = false;
+            }
+            else if (SelectedNode.Tag is TorlafenReportFolder)
+            {
+                anItem.Enabled = CanChangeReportFolder(SelectedNode);
+            }
+            else if (SelectedNode != repRoot)
+            {
+                TorlafenReport report = GetReportFromNode(SelectedNode);
+                if ((report != null) && (report.State != TorlafenReport.States.Active))
+                {
+                    anItem.Enabled = true;
+                }
+                else if (report != null)
+                {
+                    anItem.Enabled = false;
+                }
+            }
+        }
+
+        public void CeDelete(WebDesignerMenuItem anItem)
+        {
+            if (anItem == null)
+                return;
+            if (SelectedNode.Tag is TorlafenPublicationDef)
+            {
+                anItem.Enabled = false;
+                return;
+            }
+            if (SelectedNode.Tag is TorlafenReportFolder)
+            {
+                anItem.Enabled = CanChangeReportFolder(SelectedNode);
+            }
+            else if (SelectedNode != repRoot)
+            {
+                anItem.Enabled = CanChangeReport(SelectedNode);
+            }
+        }
+
+        /// <summary>
+        /// Paste starts disabled. On the Reports root it is enabled only when the clipboard has
+        /// content, and for non-developers it also needs CanChangeReport. CanChangeReport returns
+        /// false on the root, because there is no owning report there.
+        /// </summary>
+        public void CePaste(WebDesignerMenuItem entry)
+        {
+            if (entry == null)
+                return;
+            entry.Enabled = false;
+            if (SelectedNode == null)
+                return;
+            if (SelectedNode.Tag is TorlafenPublicationDef)
+            {
+                entry.Enabled = false;
+                return;
+            }
+            if (SelectedNode.Tag is TorlafenReportFolder)
+            {
+                entry.Enabled = true;
+                return;
+            }
+            if (SelectedNode != repRoot)
+            {
+                entry.Enabled = CanChangeReport(SelectedNode);
+                return;
+            }
+            try
+            {
+                if (!string.IsNullOrEmpty(ms.ExpandManager.Clipboard))
+                {
+                    entry.Enabled = true;
+                    if (!ms.ExpandManager.IsDeveloper)
+                    {
+                        entry.Enabled = CanChangeReport(SelectedNode);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
+            }
+        }
+
+        void AddStateManipulatinEntries(WebDesignerMenu aMenu)
+        {
+            WebDesignerMenuItem item = null;
+            item = aMenu.AddItem(Tr.Translate("Set Report State to 'Plan'"), "CmSetStateToPlan");
+            CeSetToPlan(item);
+            item = aMenu.AddItem(Tr.Translate("Set Report State to 'Active'"), "CmSetStateToActive");
+            CeSetToActive(item);
+            item = aMenu.AddItem(Tr.Translate("Set Report State to 'Retired'"), "CmSetStateToRetired");
+            CeSetToRetired(item);
+        }
+
+        void AddSelectorBehaviourEntries(WebDesignerMenu aMenu, bool bFolder = false)
+        {
+            WebDesignerMenuItem item = null;
+            if (bFolder)
+            {
+                item = aMenu.AddItem(Tr.Translate("Set Report Folder Selector Behavior to 'Visible'"), "CmSetFolderSelectorVisible");
+                CeSetSelectorVisible(item);
+                item = aMenu.AddItem(Tr.Translate("Set Report Folder Selector Behavior to 'Not Visible'"), "CmSetFolderSelectorNotVisible");
+                CeSetSelectorNotVisible(item);
+                aMenu.AddSeparator();
+            }
+            item = aMenu.AddItem(Tr.Translate("Set Report Selector Behavior to 'Visible'"), "CmSetSelectorVisible");
+            CeSetSelectorVisible(item);
+            item = aMenu.AddItem(Tr.Translate("Set Report Selector Behavior to 'Not Visible'"), "CmSetSelectorNotVisible");
+            CeSetSelectorNotVisible(item);
+        }
+
+        void CeSetToActive(WebDesignerMenuItem anItem)
+        {
+            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            {
+                anItem.Enabled = true;
+                return;
+            }
+            TorlafenReport.States state = TorlafenReport.States.Active;
+            if (SelectedNode.Tag is TorlafenReport)
+            {
+                state = ((TorlafenReport)SelectedNode.Tag).State;
+            }
+            anItem.Enabled = !(state == TorlafenReport.States.Active);
+        }
+
+        void CeSetSelectorVisible(WebDesignerMenuItem anItem)
+        {
+            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            {
+                anItem.Enabled = true;
+                return;
+            }
+            if (SelectedNode.Tag is TorlafenReport)
+            {
+                TorlafenUIReportBehaviourTypes state = ((TorlafenReport)SelectedNode.Tag).TorlafenUIBehaviour;
+                anItem.Enabled = !(state == TorlafenUIReportBehaviourTypes.Visible);
+                return;
+            }
+            anItem.Enabled = false;
+        }
+
+        void CeSetSelectorNotVisible(WebDesignerMenuItem anItem)
+        {
+            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            {
+                anItem.Enabled = true;
+                return;
+            }
+            if (SelectedNode.Tag is TorlafenReport)
+            {
+                TorlafenUIReportBehaviourTypes state = ((TorlafenReport)SelectedNode.Tag).TorlafenUIBehaviour;
+                anItem.Enabled = !(state == TorlafenUIReportBehaviourTypes.NotVisible);
+                return;
+            }
+            anItem.Enabled = false;
+        }
+
+        void CeSetToPlan(WebDesignerMenuItem anItem)
+        {
+            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            {
+                anItem.Enabled = true;
+                return;
+            }
+            TorlafenReport.States state = TorlafenReport.States.Plan;
+            if (SelectedNode.Tag is TorlafenReport)
+            {
+                state = ((TorlafenReport)SelectedNode.Tag).State;
+            }
+            anItem.Enabled = !(state == TorlafenReport.States.Plan);
+        }
+
+        void CeSetToRetired(WebDesignerMenuItem anItem)
+        {
+            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            {
+                anItem.Enabled = true;
+                return;
+            }
+            TorlafenReport.States state = TorlafenReport.States.Retired;
+            if (SelectedNode.Tag is TorlafenReport)
+            {
+                state = ((TorlafenReport)SelectedNode.Tag).State;
+            }
+            anItem.Enabled = !(state == TorlafenReport.States.Retired);
+        }
+
+        void CeCustomizeReport(WebDesignerMenuItem anEntry)
+        {
+            TorlafenReport report = (TorlafenReport)SelectedNode.Tag;
+            anEntry.Enabled = (!report.Changed) && (!report.Reference.IsEmpty)
+                && (report.Type == TorlafenReport.Types.List
+                    || report.Type == TorlafenReport.Types.ParentChildSemanticView
+                    || report.Type == TorlafenReport.Types.Map
+                    || report.Type == TorlafenReport.Types.Gantt
+                    || report.Type == TorlafenReport.Types.QueryFilterAssistant);
+        }
+
+        void CeDetachAllPublications(WebDesignerMenuItem anEntry)
+        {
+            TorlafenReport report = GetReportFromNode(SelectedNode);
+            if ((report.PublicationDefs.Count > 0) && (CanChangeReport(SelectedNode)))
+            {
+                anEntry.Enabled = true;
+            }
+            else
+            {
+                anEntry.Enabled = false;
+            }
+        }
+
+        private bool IsSemanticAnalysisNode(object nodeTag)
+        {
+            return nodeTag is TorlafenReportClassPropertiesUsageInfo
+                   || nodeTag is TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo
+                   || nodeTag is TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo;
+        }
+
+        /// <summary>
+        /// Cut, copy and delete share these rules: no entry on the Reports root, on the
+        /// publications folder, on attached publications or on semantic-analysis nodes.
+        /// </summary>
+        public bool CanCreateCutEntry(TorlafenExplNode aNode)
+        {
+            bool bCanCreateEntry = false;
+            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+            if (aNode.Tag is TorlafenPublicationDef)
+            {
+                if (IsNodePublicationFolder(parentNode))
+                    bCanCreateEntry = false;
+            }
+            else if (IsNodePublicationFolder(aNode))
+                bCanCreateEntry = false;
+            else if (IsSemanticAnalysisNode(aNode.Tag))
+                bCanCreateEntry = false;
+            else if (aNode != repRoot)
+                bCanCreateEntry = true;
+            return bCanCreateEntry;
+        }
+
+        public bool CanCreateCopyEntry(TorlafenExplNode aNode)
+        {
+            bool bCanCreateEntry = false;
+            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+            if (aNode.Tag is TorlafenPublicationDef)
+            {
+                if (IsNodePublicationFolder(parentNode))
+                    bCanCreateEntry = false;
+            }
+            else if (IsNodePublicationFolder(aNode))
+                bCanCreateEntry = false;
+            else if (IsSemanticAnalysisNode(aNode.Tag))
+                bCanCreateEntry = false;
+            else if (aNode != repRoot)
+                bCanCreateEntry = true;
+            return bCanCreateEntry;
+        }
+
+        public bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+        {
+            bool bCanCreateEntry = false;
+            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+            if (aNode.Tag is TorlafenPublicationDef)
+            {
+                if (IsNodePublicationFolder(parentNode))
+                    bCanCreateEntry = false;
+            }
+            else if (IsNodePublicationFolder(aNode))
+                bCanCreateEntry = false;
+            else if (IsSemanticAnalysisNode(aNode.Tag))
+                bCanCreateEntry = false;
+            else if (aNode != repRoot)
+                bCanCreateEntry = true;
+            return bCanCreateEntry;
+        }
+
+        /// <summary>
+        /// Paste onto a report also needs the report to be changeable. Report nodes are tested
+        /// before the analysis check, so their rule comes from CanChangeReport alone.
+        /// </summary>
+        public bool CanCreatePasteEntry(TorlafenExplNode aNode)
+        {
+            bool bCanCreateEntry = false;
+            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+            if (aNode.Tag is TorlafenPublicationDef)
+            {
+                if (IsNodePublicationFolder(parentNode))
+                    bCanCreateEntry = false;
+            }
+            else if (IsNodePublicationFolder(aNode))
+                bCanCreateEntry = false;
+            else if (aNode.Tag is TorlafenReport)
+            {
+                bCanCreateEntry = CanChangeReport(aNode);
+            }
+            else if (IsSemanticAnalysisNode(aNode.Tag))
+                bCanCreateEntry = false;
+            else if (aNode != repRoot)
+                bCanCreateEntry = true;
+            return bCanCreateEntry;
+        }
+
+        bool CanChangeReport(TorlafenExplNode aNode)
+        {
+            bool bReportCanChange = false;
+            TorlafenReport report = GetReportFromNode(aNode);
+            if (report != null)
+            {
+                bReportCanChange = CanChangeReport(report);
+            }
+            return bReportCanChange;
+        }
+
+        /// <summary>
+        /// A report is changeable when it is not Active and it is either not private or the user is
+        /// a developer.
+        /// </summary>
+        bool CanChangeReport(TorlafenReport aReport)
+        {
+            return aReport.State != TorlafenReport.States.Active
+                   && (ms.ExpandManager.IsDeveloper || !aReport.IsPrivate);
+        }
+
+        bool CanChangeReportFolder(TorlafenExplNode aNode)
+        {
+            TorlafenReportFolder rootFolder = (TorlafenReportFolder)aNode.Tag;
+            return CanChangeReportFolder(rootFolder);
+        }
+
+        /// <summary>
+        /// A folder is changeable only if it passes the developer/public test and every report and
+        /// subfolder beneath it is changeable. A single Active report anywhere below locks the
+        /// whole folder. An empty public folder passes.
+        /// </summary>
+        bool CanChangeReportFolder(TorlafenReportFolder aReportFolder)
+        {
+            bool bFolderCanChange = ms.ExpandManager.IsDeveloper || aReportFolder.IsPublic;
+            for (int i = 0; i < aReportFolder.Reports.Count; i++)
+            {
+                TorlafenReport r = aReportFolder.Reports[i];
+                bool bReportCanChange = CanChangeReport(r);
+                bFolderCanChange = bFolderCanChange && bReportCanChange;
+            }
+            for (int i = 0; i < aReportFolder.SubFolders.Count; i++)
+            {
+                TorlafenReportFolder f = aReportFolder.SubFolders[i];
+                bool bSubFolderCanChange = CanChangeReportFolder(f);
+                bFolderCanChange = bFolderCanChange && bSubFolderCanChange;
+            }
+            return bFolderCanChange;
+        }
+
+        /// <summary>
+        /// Returns the confirmation text for a command, or an empty string for no prompt. State and
+        /// selector commands ask to save first only while the meta-model has unsaved changes.
+        /// </summary>
+        public override string GetCommandPrompt(string aCmd)
+        {
+            if ((SelectedNode == null) || (SelectedNode.Tag == null))
+                return "";
+            TorlafenExplNode node = SelectedNode;
+            TorlafenExplNode parent = (TorlafenExplNode)node.Parent;
+
+            if (aCmd == "CmMergeReportsFromFile")
+            {
+                return Tr.Translate("Are you sure that you want to merge the reports?");
+            }
+            else if (aCmd == "CmReplaceReportsFromFile")
+            {
+                return Tr.Translate("Are you sure that you want to replace all reports?");
+            }
+            else if (aCmd == "CmPaste")
+            {
+                if (node.Tag is TorlafenReport)
+                {
+                    // Replacing a report asks for confirmation only when the clipboard text
+                    // contains a report element. Pasting a secondary view into a report just adds
+                    // it.
+                    if (ms.ExpandManager.Clipboard.Contains("TorlafenReport"))
+                        return Tr.Translate("Would you like to replace the report definition?");
+                    return "";
+                }
+                if (node.Tag is SecondaryViewDef)
+                {
+                    return Tr.Translate("Would you like to replace the secondary view definition?");
+                }
+                if (node.Tag is TorlafenViewDef)
+                {
+                    return Tr.Translate("Would you like to replace the view definition?");
+                }
+                if (node.Tag is TorlafenPresentationDef)
+                {
+                    return Tr.Translate("Would you like to replace the presentation object definition?");
+                }
+            }
+            else if (aCmd == "CmDelete" || aCmd == "CmCut")
+            {
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    return Tr.Translate("Are you sure that you want to delete the selected folder with all sub-folders and reports?");
+                }
+                if (node.Tag is TorlafenReport)
+                {
+                    return Tr.Translate("Are you sure that you want to delete the selected report?");
+                }
+                if (node.Tag is TorlafenViewDef)
+                {
+                    return Tr.Translate("Are you sure that you want to delete the report view?");
+                }
+                if (node.Tag is SecondaryViewDef)
+                {
+                    return Tr.Translate("Are you sure that you want to delete the secondary view?");
+                }
+            }
+            else if (aCmd == "CmDeleteAllFolders")
+            {
+                return Tr.Translate("Are you sure that you want to delete all folders?");
+            }
+            else if (aCmd == "CmDeleteAllReports")
+            {
+                return Tr.Translate("Are you sure that you want to delete all root reports?");
+            }
+            else if (ms.ExpandManager.Changed)
+            {
+                if (aCmd == "CmSetStateToPlan" || aCmd == "CmSetStateToActive" || aCmd == "CmSetStateToRetired")
+                {
+                    return Tr.Translate("The operation cannot be executed because changes to the meta-model have not been saved.  Save changes and continue with the execution of the operation?");
+                }
+                else if (aCmd == "CmSetSelectorVisible" || aCmd == "CmSetSelectorNotVisible")
+                {
+                    return Tr.Translate("The operation cannot be executed because changes to the meta-model have not been saved.  Save changes and continue with the execution of the operation?");
+                }
+            }
+
+            return "";
+        }
+
+        #region Private Command Event Handlers
+
+        /// <summary>
+        /// Cut is a copy followed by a delete. If the copy fails, its error is shown and the delete
+        /// still runs.
+        /// </summary>
+        public void CmCut(PresentationEvent ev)
+        {
+            CmCopy(ev);
+            CmDelete(ev);
+        }
+
+        public void CmDelete(PresentationEvent ev)
+        {
+            if ((SelectedNode == null) || (SelectedNode.Tag == null))
+                return;
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    DeleteReportFolder();
+                }
+                else if (node.Tag is TorlafenReport)
+                {
+                    DeleteReport();
+                }
+                else if (node.Tag is TorlafenViewDef)
+                {
+                    DeleteReportView();
+                }
+                else if (node.Tag is TorlafenPresentationDef)
+                {
+                    DeletePresentationObject();
+                }
+                else if (node.Tag is TorlafenButton)
+                {
+                    DeletePOButton();
+                }
+                else if (node.Tag is TorlafenPresentationItemDef)
+                {
+                    DeletePOItem();
+                }
+                else if (node.Tag is SecondaryViewDef)
+                {
+                    DeleteSecondaryView();
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// The parent is selected before the node is removed, so selection never points at a
+        /// detached node.
+        /// </summary>
+        protected void DeleteReportFolder()
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+            ms.ReportManager.RemoveFolder(folder);
+            SetChanges(null);
+            SelectNode(parentNode);
+            node.Remove();
+        }
+
+        protected void DeleteReport()
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            TorlafenReport report = (TorlafenReport)node.Tag;
+            ms.ReportManager.RemoveReport(report);
+            // The report is removed from the manager and also deleted as a meta-model object.
+            // Deleting a folder uses only RemoveFolder.
+            TorlafenMMDesignManager.DeleteObject(ms, report);
+            SetChanges(null);
+            SelectNode(parentNode);
+            node.Remove();
+        }
+
+        protected void DeleteReportView()
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            TorlafenViewDef view = (TorlafenViewDef)node.Tag;
+            TorlafenReport report = (TorlafenReport)parentNode.Tag;
+            // View and View name are both cleared. Other code treats either a null ViewDef or an
+            // empty View as "no view".
+            report.ViewDef = null;
+            report.View = "";
+            SetChanges(report);
+            SelectNode(parentNode);
+            node.Remove();
+        }
+
+        protected void DeleteSecondaryView()
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            SecondaryViewDef view = (SecondaryViewDef)node.Tag;
+            TorlafenReport report = (TorlafenReport)parentNode.Tag;
+            report.SecondaryViews.Remove(view);
+            SetChanges(report);
+            SelectNode(parentNode);
+            node.Remove();
+        }
+
+        protected void DeletePresentationObject()
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            TorlafenReport report = GetReportFromNode(node);
+            TorlafenViewDef view = (TorlafenViewDef)parentNode.Tag;
+            TorlafenPresentationDef presentation = (TorlafenPresentationDef)node.Tag;
+            view.PresentationObjects.Remove(presentation);
+            SetChanges(report);
+            SelectNode(parentNode);
+            node.Remove();
+        }
+
+        protected void DeletePOButton()
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            TorlafenReport report = GetReportFromNode(node);
+            TorlafenPresentationDef presentation = null;
+            // A button's parent node is either the presentation or a top-level button. The owning
+            // presentation is one or two levels up, to match.
+            if (parentNode.Tag is TorlafenPresentationDef)
+                presentation = (TorlafenPresentationDef)parentNode.Tag;
+            else
+                presentation = (TorlafenPresentationDef)parentNode.Parent.Tag;
+            TorlafenButton button = (TorlafenButton)node.Tag;
+            if (parentNode.Tag is TorlafenPresentationDef)
+                presentation.Buttons.RemoveObject(button);
+            else
+                ((TorlafenButton)parentNode.Tag).MenuItems.RemoveObject(button);
+            SetChanges(report);
+            SelectNode(parentNode);
+            node.Remove();
+        }
+
+        protected void DeletePOItem()
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            TorlafenReport report = GetReportFromNode(node);
+            TorlafenPresentationDef presentation = (TorlafenPresentationDef)parentNode.Tag;
+            TorlafenPresentationItemDef item = (TorlafenPresentationItemDef)node.Tag;
+            presentation.Items.RemoveObject(item);
+            SetChanges(report);
+            SelectNode(parentNode);
+            node.Remove();
+        }
+
+        /// <summary>
+        /// Removes root folders only. The tree is then rebuilt from the manager rather than by
+        /// removing nodes.
+        /// </summary>
+        public void CmDeleteAllFolders(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+
+                TorlafenReportFolderArray list = new TorlafenReportFolderArray();
+                reportMan.GetRootFolders(list);
+                for (int i = 0; i < list.Count; i++)
+                {
+                    reportMan.RemoveFolder(list[i]);
+                }
+                SetChanges(null);
+                CreateReportNodes(null);
+                SelectNode(repRoot);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        public void CmDeleteAllReports(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenReportArray list = new TorlafenReportArray();
+                reportMan.GetRootReports(list);
+                for (int i = 0; i < list.Count; i++)
+                {
+                    reportMan.RemoveReport(list[i]);
+                    TorlafenMMDesignManager.DeleteObject(ms, list[i]);
+                }
+                SetChanges(true);
+                CreateReportNodes(null);
+                SelectNode(repRoot);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// Activates a report, a folder's nested reports, or all reports. In light design mode
+        /// private reports are skipped. A report reported as deprecated is refused with the reason.
+        /// Semantic-analysis failures during activation are logged, and the loop carries on.
+        /// </summary>
+        void CmSetStateToActive(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node.Tag is TorlafenReport)
+                {
+                    TorlafenReport report = (TorlafenReport)node.Tag;
+                    var (bIsDeprecated, details) = TorlafenReportManager.IsDeprecatedReport(report);
+                    if (bIsDeprecated)
+                    {
+                        throw new TorlafenException(Tr.Translate("This report cannot be activated: ") + details);
+                    }
+                    else
+                    {
+                        ActivateReport(report);
+                        // Branch saves pass true and the final save passes false. This difference
+                        // is carried over from the manager's SaveIntoDatabase contract.
+                        reportMan.SaveIntoDatabase(true);
+                        SetReportImage(SelectedNode);
+                        SelectNode(node);
+                    }
+                }
+                else if (node.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    TorlafenReportArray reports = new TorlafenReportArray();
+                    folder.GetAllReports(reports);
+                    for (int i = 0; i < reports.Count; i++)
+                    {
+                        if (!reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            ActivateReport(reports[i]);
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(true);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node == repRoot)
+                {
+                    for (int i = 0; i < reportMan.Reports.Count; i++)
+                    {
+                        if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            ActivateReport(reportMan.Reports[i]);
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(true);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                reportMan.SaveIntoDatabase(false);
+                // Activation can change usage info, so the analysis nodes are rebuilt under the
+                // node and under every report in a folder.
+                SetSemanticAnalysisNode(node);
+                SelectNode(node);
+                TorlafenMMChangesTracker.SaveMMChangesTracking();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// Semantic-analysis failures are logged and swallowed, so that one report cannot stop a
+        /// bulk activation. The inner exception is logged when there is one.
+        /// </summary>
+        void ActivateReport(TorlafenReport aReport)
+        {
+            try
+            {
+                TorlafenReportManager.ActivateReport(ms, aReport);
+            }
+            catch (TorlafenSemanticAnalysisException ex)
+            {
+                LogHelper.WriteError(LogSubjects.MM, "Semantic Analysis Error", ex.InnerException ?? ex);
+            }
+        }
+
+        void CmSetSelectorNotVisible(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node.Tag is TorlafenReport)
+                {
+                    TorlafenReport report = (TorlafenReport)node.Tag;
+                    report.TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                    report.Changed = true;
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    TorlafenReportArray reports = new TorlafenReportArray();
+                    folder.GetAllReports(reports);
+                    for (int i = 0; i < reports.Count; i++)
+                    {
+                        reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                        reports[i].Changed = true;
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node == repRoot)
+                {
+                    for (int i = 0; i < reportMan.Reports.Count; i++)
+                    {
+                        if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reportMan.Reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                            reportMan.Reports[i].Changed = true;
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                TorlafenMMChangesTracker.SaveMMChangesTracking();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        void CmSetSelectorVisible(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node.Tag is TorlafenReport)
+                {
+                    TorlafenReport report = (TorlafenReport)node.Tag;
+                    report.TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                    report.Changed = true;
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    TorlafenReportArray reports = new TorlafenReportArray();
+                    folder.GetAllReports(reports);
+                    for (int i = 0; i < reports.Count; i++)
+                    {
+                        reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                        reports[i].Changed = true;
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node == repRoot)
+                {
+                    for (int i = 0; i < reportMan.Reports.Count; i++)
+                    {
+                        if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reportMan.Reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                            reportMan.Reports[i].Changed = true;
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                TorlafenMMChangesTracker.SaveMMChangesTracking();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// Sets selector visibility on the folder, all nested folders and all nested reports. On
+        /// the root, private items are skipped in light mode.
+        /// </summary>
+        void CmSetFolderSelectorNotVisible(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    TorlafenReportFolderArray folders = new TorlafenReportFolderArray();
+                    folder.GetAllFolders(folders);
+                    for (int i = 0; i < folders.Count; i++)
+                    {
+                        folders[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                        folders[i].Changed = true;
+                    }
+                    TorlafenReportArray reports = new TorlafenReportArray();
+                    folder.GetAllReports(reports);
+                    for (int i = 0; i < reports.Count; i++)
+                    {
+                        reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                        reports[i].Changed = true;
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node == repRoot)
+                {
+                    for (int i = 0; i < reportMan.ReportFolders.Count; i++)
+                    {
+                        if (!reportMan.ReportFolders[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reportMan.ReportFolders[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                            reportMan.ReportFolders[i].Changed = true;
+                        }
+                    }
+                    for (int i = 0; i < reportMan.Reports.Count; i++)
+                    {
+                        if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reportMan.Reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                            reportMan.Reports[i].Changed = true;
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                TorlafenMMChangesTracker.SaveMMChangesTracking();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        void CmSetFolderSelectorVisible(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    TorlafenReportFolderArray folders = new TorlafenReportFolderArray();
+                    folder.GetAllFolders(folders);
+                    for (int i = 0; i < folders.Count; i++)
+                    {
+                        folders[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                        folders[i].Changed = true;
+                    }
+                    TorlafenReportArray reports = new TorlafenReportArray();
+                    folder.GetAllReports(reports);
+                    for (int i = 0; i < reports.Count; i++)
+                    {
+                        reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                        reports[i].Changed = true;
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node == repRoot)
+                {
+                    for (int i = 0; i < reportMan.ReportFolders.Count; i++)
+                    {
+                        if (!reportMan.ReportFolders[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reportMan.ReportFolders[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                            reportMan.ReportFolders[i].Changed = true;
+                        }
+                    }
+                    for (int i = 0; i < reportMan.Reports.Count; i++)
+                    {
+                        if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reportMan.Reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                            reportMan.Reports[i].Changed = true;
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                TorlafenMMChangesTracker.SaveMMChangesTracking();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// Plan is saved with false. Retired is saved with true, the same as Active.
+        /// </summary>
+        void CmSetStateToPlan(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node.Tag is TorlafenReport)
+                {
+                    TorlafenReport report = (TorlafenReport)node.Tag;
+                    report.State = TorlafenReport.States.Plan;
+                    report.Changed = true;
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    TorlafenReportArray reports = new TorlafenReportArray();
+                    folder.GetAllReports(reports);
+                    for (int i = 0; i < reports.Count; i++)
+                    {
+                        if (!reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reports[i].State = TorlafenReport.States.Plan;
+                            reports[i].Changed = true;
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node == repRoot)
+                {
+                    for (int i = 0; i < reportMan.Reports.Count; i++)
+                    {
+                        if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reportMan.Reports[i].State = TorlafenReport.States.Plan;
+                            reportMan.Reports[i].Changed = true;
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(false);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                TorlafenMMChangesTracker.SaveMMChangesTracking();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        void CmSetStateToRetired(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node.Tag is TorlafenReport)
+                {
+                    TorlafenReport report = (TorlafenReport)node.Tag;
+                    report.State = TorlafenReport.States.Retired;
+                    report.Changed = true;
+                    reportMan.SaveIntoDatabase(true);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    TorlafenReportArray reports = new TorlafenReportArray();
+                    folder.GetAllReports(reports);
+                    for (int i = 0; i < reports.Count; i++)
+                    {
+                        if (!reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reports[i].State = TorlafenReport.States.Retired;
+                            reports[i].Changed = true;
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(true);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                else if (node == repRoot)
+                {
+                    for (int i = 0; i < reportMan.Reports.Count; i++)
+                    {
+                        if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
+                        {
+                            reportMan.Reports[i].State = TorlafenReport.States.Retired;
+                            reportMan.Reports[i].Changed = true;
+                        }
+                    }
+                    reportMan.SaveIntoDatabase(true);
+                    SetReportImage(node);
+                    SelectNode(node);
+                }
+                TorlafenMMChangesTracker.SaveMMChangesTracking();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// In light design mode new items may be created only under public folders. The root and
+        /// other nodes always allow it.
+        /// </summary>
+        internal bool CanCreateNewReportBase()
+        {
+            if (IsDesignLightMode)
+            {
+                if (SelectedNode.Tag is TorlafenReportFolder folder)
+                {
+                    return folder.IsPublic;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A new folder's parent is the selected folder by name, or none at the root. The
+        /// light-mode defaults are applied after AddFolder, so they override whatever AddFolder
+        /// set.
+        /// </summary>
+        void CmNewReportFolder(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+                TorlafenReportFolder newFolder = new TorlafenReportFolder("New Folder");
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    newFolder.ParentName = ((TorlafenReportFolder)node.Tag).Name;
+                }
+                newFolder.TechInfo.ChangeTechInfoAsCreated(false);
+                reportMan.AddFolder(newFolder);
+                if (IsDesignLightMode)
+                {
+                    newFolder.Accessibility = TorlafenAccessibility.Public;
+                    newFolder.Visibility = Visibility.Visible;
+                }
+                SetChanges(newFolder);
+                // Under a folder only that folder is rebuilt. At the root the whole Reports
+                // subtree is rebuilt.
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    BuildReportFolderNode(node, newFolder);
+                }
+                else
+                {
+                    CreateReportNodes(newFolder);
+                }
+                PrepareTreeUpdate(parentNode, newFolder);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        void CmNewReport(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+                string parentFolderName = "";
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    parentFolderName = ((TorlafenReportFolder)node.Tag).Name;
+                }
+                TorlafenReport newReport = CreateReport("New Report", parentFolderName);
+                newReport.TechInfo.ChangeTechInfoAsCreated(false);
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    BuildReportFolderNode(node, newReport);
+                }
+                else
+                {
+                    CreateReportNodes(newReport);
+                }
+                PrepareTreeUpdate(parentNode, newReport);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// A new report always starts as a List report in Plan state. Plan is set after AddReport,
+        /// so it overrides any state set while adding.
+        /// </summary>
+        internal TorlafenReport CreateReport(string aNamePrefix, string aParentName)
+        {
+            TorlafenReport newReport = new TorlafenReport(aNamePrefix);
+            newReport.ParentName = aParentName;
+            newReport.Type = TorlafenReport.Types.List;
+            newReport.HelpIndex = "PivotTableAnalysis.html";
+            reportMan.AddReport(newReport);
+            newReport.State = TorlafenReport.States.Plan;
+            if (IsDesignLightMode)
+            {
+                newReport.Accessibility = TorlafenAccessibility.Public;
+                newReport.Visibility = Visibility.Visible;
+            }
+            SetChanges(newReport);
+            return newReport;
+        }
+
+        internal TorlafenReport CreateReport(string aNamePrefix)
+        {
+            return CreateReport(aNamePrefix, "");
+        }
+
+        /// <summary>
+        /// Merges or replaces report content from each file into the manager. The tree is rescanned
+        /// only if at least one file was read. An error reading a file stops the loop, and files
+        /// already merged stay merged.
+        /// </summary>
+        protected override void MergeFromFile(TorlafenStrArray files, bool bReplace)
+        {
+            TorlafenViewsManager viewMan = ms.ViewManager;
+            int nbFiles = 0;
+            for (int i = 0; i < files.Count; i++)
+            {
+                TorlafenMetaModel mm = new TorlafenMetaModel();
+                mm.ReadXml(files[i]);
+                reportMan.MergeContent(mm.ReportManager, bReplace, IsDesignMode);
+                nbFiles++;
+            }
+            if (nbFiles > 0)
+            {
+                RescanTree(repRoot);
+                PrepareTreeUpdate(repRoot, repRoot.Tag);
+                SetChanges(null);
+            }
+        }
+
+        /// <summary>
+        /// Serialises the selected folder (with its hierarchy) or any XML-serialisable tag into the
+        /// shared clipboard string as UTF-8 XML. Tags that are not serialisable leave the clipboard
+        /// unchanged.
+        /// </summary>
+        internal void CmCopy(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    MemoryStream mStream = new MemoryStream(1024);
+                    TorlafenXmlWriter aw = new TorlafenXmlWriter(mStream, System.Text.Encoding.UTF8);
+                    aw.WriteStartDocument();
+                    folder.WriteXmlWithHierarchy(aw);
+                    aw.WriteEndDocument();
+                    aw.Flush();
+                    // The writer is flushed and the stream rewound before reading. Otherwise the
+                    // reader would see an empty or partial document.
+                    mStream.Position = 0;
+                    StreamReader sr = new StreamReader(mStream, System.Text.Encoding.UTF8);
+                    string sClipboardValue = sr.ReadToEnd();
+                    aw.Close();
+                    ms.ExpandManager.Clipboard = sClipboardValue;
+                }
+                else if (node.Tag is ITorlafenXmlSerializable)
+                {
+                    MemoryStream mStream = new MemoryStream(1024);
+                    TorlafenXmlWriter aw = new TorlafenXmlWriter(mStream, System.Text.Encoding.UTF8);
+                    aw.WriteStartDocument();
+                    ((ITorlafenXmlSerializable)node.Tag).WriteXml(aw);
+                    aw.WriteEndDocument();
+                    aw.Flush();
+                    mStream.Position = 0;
+                    StreamReader sr = new StreamReader(mStream, System.Text.Encoding.UTF8);
+                    string sClipboardValue = sr.ReadToEnd();
+                    aw.Close();
+                    ms.ExpandManager.Clipboard = sClipboardValue;
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// Parses the clipboard as XML with DTDs prohibited, then dispatches by the target node
+        /// kind. Any non-solution exception is wrapped before being shown. An empty clipboard shows
+        /// the clipboard error without parsing.
+        /// </summary>
+        internal void CmPaste(PresentationEvent ev)
+        {
+            TorlafenExplNode node = SelectedNode;
+            string clipboard = ms.ExpandManager.Clipboard;
+            if (string.IsNullOrWhiteSpace(clipboard))
+            {
+                ShowClipboardError(ev);
+                return;
+            }
+            MemoryStream mStream = null;
+            try
+            {
+                mStream = new MemoryStream(1024);
+                StreamWriter sw = new StreamWriter(mStream, System.Text.Encoding.UTF8);
+                sw.Write(clipboard);
+                sw.Flush();
+                mStream.Position = 0;
+                XmlTextReader xmlDef = new XmlTextReader(mStream);
+                xmlDef.DtdProcessing = DtdProcessing.Prohibit;
+
+                if (node == repRoot)
+                {
+                    PasteInReportRoot(ev, xmlDef, node);
+                }
+                if (node.Tag is TorlafenReportFolder)
+                {
+                    PasteInReportFolder(ev, xmlDef, node);
+                }
+                if (node.Tag is TorlafenReport)
+                {
+                    PasteInReport(ev, xmlDef, node);
+                }
+                if (node.Tag is SecondaryViewDef)
+                {
+                    PasteInSecondaryView(ev, xmlDef, node);
+                }
+                if (node.Tag is TorlafenViewDef)
+                {
+                    PasteInReportView(ev, xmlDef, node);
+                }
+                else if (node.Tag is TorlafenPresentationDef)
+                {
+                    PasteInPresentationObject(ev, xmlDef, node);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!(ex is TorlafenSolutionException))
+                    ex = new TorlafenSolutionException(ex);
+                ShowErrorMessage(ev, ex);
+            }
+            finally
+            {
+                if (mStream != null)
+                    mStream.Close();
+            }
+        }
+
+        /// <summary>
+        /// Each folder or report element found is added at the root as a new object in Plan state.
+        /// If no such element is found, the clipboard error is shown. Despite its name, the flag is
+        /// set when something was pasted.
+        /// </summary>
+        void PasteInReportRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        {
+            bool bIsPasteNotSuccessful = false;
+            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            while (xmlReader.Read())
+            {
+                if (xmlReader.NodeType == XmlNodeType.Element)
+                {
+                    if (xmlReader.Name == "TorlafenReportFolder")
+                    {
+                        TorlafenReportFolder newFolder = new TorlafenReportFolder();
+                        newFolder.ReadXml(xmlReader);
+                        // The pasted item is always detached from its source parent, because it
+                        // now sits at the root.
+                        newFolder.ParentName = "";
+                        newFolder.TechInfo.ChangeTechInfoAsCreated(false);
+                        reportMan.AddFolder(newFolder);
+                        SetChanges(newFolder);
+                        if (IsDesignLightMode)
+                        {
+                            newFolder.Accessibility = TorlafenAccessibility.Public;
+                            newFolder.Visibility = Visibility.Visible;
+                            // In light mode public accessibility is pushed down to everything
+                            // inside the pasted folder.
+                            newFolder.PropagateAccessibility();
+                        }
+                        CreateReportNodes(newFolder);
+                        PrepareTreeUpdate(parentNode, newFolder);
+                        bIsPasteNotSuccessful = true;
+                    }
+                    else if (xmlReader.Name == "TorlafenReport")
+                    {
+                        TorlafenReport newReport = new TorlafenReport("New Report");
+                        newReport.ReadXml(xmlReader);
+                        newReport.ParentName = "";
+                        newReport.TechInfo.ChangeTechInfoAsCreated(false);
+                        reportMan.AddReport(newReport);
+                        newReport.State = TorlafenReport.States.Plan;
+                        SetChanges(newReport);
+                        if (IsDesignLightMode)
+                        {
+                            newReport.Accessibility = TorlafenAccessibility.Public;
+                            newReport.Visibility = Visibility.Visible;
+                        }
+                        CreateReportNodes(newReport);
+                        PrepareTreeUpdate(parentNode, newReport);
+                        bIsPasteNotSuccessful = true;
+                    }
+                }
+            }
+            if (!bIsPasteNotSuccessful)
+            {
+                ShowClipboardError(ev);
+                return;
+            }
+        }
+
+        void PasteInReportFolder(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        {
+            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+            // Pasted folders take a copy of the target folder's technical info, stamped as
+            // changed. Pasted reports are stamped as newly created instead.
+            IxviDexInfo ti = new IxviDexInfo(folder.TechInfo);
+            bool bIsPasteNotSuccessfull = false;
+            while (xmlReader.Read())
+            {
+                if (xmlReader.NodeType == XmlNodeType.Element)
+                {
+                    if (xmlReader.Name == "TorlafenReportFolder")
+                    {
+                        TorlafenReportFolder newFolder = new TorlafenReportFolder();
+                        newFolder.ReadXml(xmlReader);
+                        newFolder.ParentName = folder.Name;
+                        newFolder.TechInfo = ti;
+                        newFolder.TechInfo.ChangeTechInfo();
+                        reportMan.AddFolder(newFolder);
+                        SetChanges(newFolder);
+                        if (IsDesignLightMode)
+                        {
+                            newFolder.Accessibility = TorlafenAccessibility.Public;
+                            newFolder.Visibility = Visibility.Visible;
+                            newFolder.PropagateAccessibility();
+                        }
+                        BuildReportFolderNode(aNode, newFolder);
+                        PrepareTreeUpdate(parentNode, newFolder);
+                        bIsPasteNotSuccessfull = true;
+                    }
+                    else if (xmlReader.Name == "TorlafenReport")
+                    {
+                        TorlafenReport newReport = new TorlafenReport("New Report");
+                        newReport.ReadXml(xmlReader);
+                        newReport.ParentName = folder.Name;
+                        newReport.TechInfo.ChangeTechInfoAsCreated(false);
+                        reportMan.AddReport(newReport);
+                        newReport.State = TorlafenReport.States.Plan;
+                        SetChanges(newReport);
+                        if (IsDesignLightMode)
+                        {
+                            newReport.Accessibility = TorlafenAccessibility.Public;
+                            newReport.Visibility = Visibility.Visible;
+                        }
+                        BuildReportFolderNode(aNode, newReport);
+                        PrepareTreeUpdate(parentNode, newReport);
+                        bIsPasteNotSuccessfull = true;
+                    }
+                }
+            }
+            if (!bIsPasteNotSuccessfull)
+            {
+                ShowClipboardError(ev);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// A pasted report element overwrites this report, but keeps its name, parent and technical
+        /// info, and resets it to Plan. A secondary-view element is added under a unique name.
+        /// </summary>
+        void PasteInReport(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        {
+            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            TorlafenReport report = (TorlafenReport)aNode.Tag;
+            bool bIsPasteNotSuccessfull = false;
+            while (xmlReader.Read())
+            {
+                if (xmlReader.NodeType == XmlNodeType.Element)
+                {
+                    if (xmlReader.Name == "TorlafenReport")
+                    {
+                        string name = report.Name;
+                        string parent = report.ParentName;
+                        IxviDexInfo ti = new IxviDexInfo(report.TechInfo);
+                        report.ReadXml(xmlReader);
+                        report.TechInfo.Set(ti);
+                        report.TechInfo.ChangeTechInfo();
+                        report.Name = name;
+                        report.ParentName = parent;
+                        report.State = TorlafenReport.States.Plan;
+                        SetChanges(report);
+                        bIsPasteNotSuccessfull = true;
+                        if (IsDesignLightMode)
+                        {
+                            report.Accessibility = TorlafenAccessibility.Public;
+                            report.Visibility = Visibility.Visible;
+                        }
+                        BuildReportNode(aNode, report);
+                        PrepareTreeUpdate(parentNode, report);
+                    }
+                    if (xmlReader.Name == "SecondaryViewDef")
+                    {
+                        SecondaryViewDef view = new SecondaryViewDef(report);
+                        view.ReadXml(xmlReader);
+                        // The name is made unique within the report, so a view pasted twice does
+                        // not collide with an existing one.
+                        view.Name = report.GetUniqueSecondaryViewName(view.Name);
+                        report.SecondaryViews.Add(view);
+                        SetChanges(report);
+                        bIsPasteNotSuccessfull = true;
+                        BuildReportNode(aNode, report);
+                        PrepareTreeUpdate(parentNode, report);
+                    }
+                }
+            }
+            if (!bIsPasteNotSuccessfull)
+            {
+                ShowClipboardError(ev);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Overwrites the secondary view from the first matching element but keeps its name, then
+        /// stops reading. The clipboard error is shown only when no element matched.
+        /// </summary>
+        void PasteInSecondaryView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        {
+            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            SecondaryViewDef sv = (SecondaryViewDef)aNode.Tag;
+            TorlafenReport report = (TorlafenReport)parentNode.Tag;
+            string viewName = sv.Name;
+            bool bIsPasteNotSuccessfull = false;
+            while (xmlReader.Read())
+            {
+                if (xmlReader.NodeType == XmlNodeType.Element)
+                {
+                    if (xmlReader.Name == "SecondaryViewDef")
+                    {
+                        sv.ReadXml(xmlReader);
+                        sv.Name = viewName;
+                        SetChanges(report);
+                        return;
+                    }
+                }
+            }
+            if (!bIsPasteNotSuccessfull)
+            {
+                ShowClipboardError(ev);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// A presentation element overwrites this object. Button elements are appended. An item
+        /// element replaces any existing item with the same class name, so each class appears at
+        /// most once.
+        /// </summary>
+        void PasteInPresentationObject(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        {
+            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            TorlafenReport report = GetReportFromNode(aNode);
+            if (!(aNode.Tag is TorlafenPresentationDef))
+                return;
+            TorlafenPresentationDef presentation = (TorlafenPresentationDef)aNode.Tag;
+            bool bIsPasteNotSuccessfull = false;
+            while (xmlReader.Read())
+            {
+                if (xmlReader.NodeType == XmlNodeType.Element)
+                {
+                    if (xmlReader.Name == "TorlafenPresentationObject")
+                    {
+                        presentation.ReadXml(xmlReader);
+                        SetChanges(report);
+                        bIsPasteNotSuccessfull = true;
+                        BuildPresentationObject(aNode, presentation);
+                        PrepareTreeUpdate(parentNode, presentation);
+                    }
+                    if (xmlReader.Name == "Button")
+                    {
+                        TorlafenButton button = new TorlafenButton();
+                        button.ReadXml(xmlReader);
+                        presentation.Buttons.Add(button);
+                        SetChanges(report);
+                        bIsPasteNotSuccessfull = true;
+                        BuildPresentationObject(aNode, button);
+                        PrepareTreeUpdate(aNode, button);
+                    }
+                    if (xmlReader.Name == "Item")
+                    {
+                        TorlafenPresentationItemDef item = new TorlafenPresentationItemDef();
+                        item.ReadXml(xmlReader);
+                        TorlafenPresentationItemDef existedItem = presentation.Items.FindByName(item.ClassName);
+                        if (existedItem != null)
+                        {
+                            presentation.Items.RemoveObject(existedItem);
+                        }
+                        presentation.Items.Add(item);
+                        SetChanges(report);
+                        bIsPasteNotSuccessfull = true;
+                        BuildPresentationObject(aNode, item);
+                        PrepareTreeUpdate(aNode, item);
+                    }
+                }
+            }
+            if (!bIsPasteNotSuccessfull)
+            {
+                ShowClipboardError(ev);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// A view element overwrites the view in place. The report is then reassigned as owner,
+        /// because the read replaces the view's contents.
+        /// </summary>
+        void PasteInReportView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        {
+            TorlafenReport report = GetReportFromNode(aNode);
+            if (!(aNode.Tag is TorlafenViewDef))
+                return;
+            TorlafenViewDef view = (TorlafenViewDef)aNode.Tag;
+            bool bIsPasteNotSuccessfull = false;
+            while (xmlReader.Read())
+            {
+                if (xmlReader.NodeType == XmlNodeType.Element)
+                {
+                    if (xmlReader.Name == "TorlafenView")
+                    {
+                        view.ReadXml(xmlReader);
+                        view.OwnerTag = report;
+                        BuildReportViewNode(aNode, view);
+                        SetChanges(report);
+                        PrepareTreeUpdate(aNode, view);
+                        bIsPasteNotSuccessfull = true;
+                    }
+                }
+            }
+            if (!bIsPasteNotSuccessfull)
+            {
+                ShowClipboardError(ev);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Marks the chosen scope as changed and saves, so that translations are rewritten. Only
+        /// the root branch also records meta-model change tracking.
+        /// </summary>
+        public void CmUpdateReportTranslation(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                if (node == repRoot)
+                {
+                    for (int i = 0; i < reportMan.ReportFolders.Count; i++)
+                        reportMan.ReportFolders[i].Changed = true;
+
+                    for (int i = 0; i < reportMan.Reports.Count; i++)
+                        reportMan.Reports[i].Changed = true;
+
+                    reportMan.SaveIntoDatabase(true);
+                    TorlafenMMChangesTracker.SaveMMChangesTracking();
+                }
+                else if (node.Tag is TorlafenReportFolder)
+                {
+                    (node.Tag as TorlafenReportFolder).SetChangedRecursive();
+                    reportMan.SaveIntoDatabase(true);
+                }
+                else if (node.Tag is TorlafenReport)
+                {
+                    (node.Tag as TorlafenReport).Changed = true;
+                    reportMan.SaveIntoDatabase(true);
+                }
+                ShowInfoMessage(ev, Tr.Translate("The translation has been successfully updated."));
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// The SQL view is created first. A template failure is then reported only as an
+        /// information message, so the new view is kept.
+        /// </summary>
+        public void CmCreateSqlReportView(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenReport report = node.Tag as TorlafenReport;
+                TorlafenViewDef view = report.CreateSqlReportView(ms);
+                Exception createSemanticAnalyzerViewException = null;
+                if (report.Template != "")
+                {
+                    try
+                    {
+                        CreateReportViewFromTemplate(report);
+                    }
+                    catch (Exception ex)
+                    {
+                        createSemanticAnalyzerViewException = ex;
+                    }
+                }
+                view.OwnerTag = report;
+                SetChanges(report);
+                BuildReportNode(node, view);
+                PrepareTreeUpdate(node, view);
+                if (createSemanticAnalyzerViewException != null)
+                    ShowInfoMessage(ev, createSemanticAnalyzerViewException.Message);
+            }
+            catch (Exception ex)
+            {
+                if (!(ex is TorlafenSolutionException)) ex = new TorlafenSolutionException(ex);
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        public void CmCreateCustomReportView(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenReport report = node.Tag as TorlafenReport;
+                // The template method may itself set report.ViewDef. A configured view is created
+                // only when it did not.
+                if (report.Template != "")
+                {
+                    CreateReportViewFromTemplate(report);
+                }
+                TorlafenViewDef view = report.ViewDef;
+                if (view == null)
+                    view = report.CreateCustomReportView(ms);
+                view.OwnerTag = report;
+                SetChanges(report);
+                BuildReportNode(node, view);
+                PrepareTreeUpdate(node, view);
+            }
+            catch (Exception ex)
+            {
+                if (!(ex is TorlafenSolutionException)) ex = new TorlafenSolutionException(ex);
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// Builds the report's view by invoking a static method named by the report's template
+        /// through reflection. It reads templates through a separate manager so that the designer's
+        /// own reportMan is left unchanged. An empty template name or an empty CreateViewMethod
+        /// returns quietly. A missing assembly, class or method throws a TorlafenSolutionException
+        /// naming the part that could not be resolved.
+        /// </summary>
+        void CreateReportViewFromTemplate(TorlafenReport aReport)
+        {
+            // This manager is only used to read the templates; never use it to save into the database.
+            TorlafenReportManager man = new TorlafenReportManager(ms);
+            man.ReadFromDatabaseForRuntime();
+            string templateName = aReport.Template.Trim();
+            if (string.IsNullOrEmpty(templateName))
+                return;
+            string method = man.Templates.FindByName(templateName)?.CreateViewMethod;
+            if (string.IsNullOrEmpty(method))
+                return;
+            // The stored method string is split into assembly, class and method names by the
+            // report manager, and each part is resolved below in that order.
+            var (assemblyName, className, methodName) = TorlafenReportManager.DecodeCreateViewMethodName(method);
+            var assembly = ms.AssemblyManager.GetAssembly(assemblyName);
+            if (assembly == null)
+                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot find the assembly {0}"), assemblyName));
+            var classType = assembly.GetType(className);
+            if (classType == null)
+                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot find the class {0} in assembly {1}"), className, assemblyName));
+            // Public and non-public static methods are both accepted, so the template may name a
+            // private helper.
+            var methodInfo = classType.GetMethod(methodName, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            if (methodInfo == null)
+                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot find the method {0} in class {1}"), methodName, className));
+            // The target method is called with no instance, so it must be static. Its parameters
+            // must be exactly (model source, report), in that order. Anything it throws reaches
+            // the caller wrapped by reflection.
+            methodInfo.Invoke(null, new object[] { ms, aReport });
+        }
+
+        public void CmCreatePresentationObject(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenReport report = GetReportFromNode(node);
+                TorlafenViewDef view = node.Tag as TorlafenViewDef;
+                TorlafenPresentationDef presentation = new TorlafenPresentationDef();
+                // A GUID suffix keeps generated presentation names unique without scanning
+                // existing ones.
+                presentation.Name = "PO_" + TorlafenGuid.New();
+                view.PresentationObjects.Add(presentation);
+                SetChanges(report);
+                BuildReportViewNode(node, presentation);
+                PrepareTreeUpdate(node, presentation);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        public void CmNewPresentationButton(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenReport report = GetReportFromNode(node);
+                TorlafenPresentationDef presentation = node.Tag as TorlafenPresentationDef;
+                TorlafenButton newButton = new TorlafenButton();
+                // The default name is based on the count. For example, with 2 buttons the new one
+                // is "MenuItem3". Names can repeat after a deletion.
+                newButton.Name = "MenuItem" + (presentation.Buttons.Count + 1);
+                newButton.Caption = newButton.Name;
+                presentation.Buttons.Add(newButton);
+
+                SetChanges(report);
+                BuildPresentationObject(node, newButton);
+                PrepareTreeUpdate(node, newButton);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        public void CmNewPresentationItem(PresentationEvent ev)
+        {
+            if (SelectedNode == null)
+                return;
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenReport report = GetReportFromNode(node);
+
+                TorlafenModelSource ms = ModelSource;
+                TorlafenPresentationDef presentation = (TorlafenPresentationDef)node.Tag;
+
+                // The class name comes from the temporary instance filled by the class-selection
+                // dialog.
+                string classStr = ms.Context.GetStrValue(tmpInstance, "String");
+                if (presentation.Items.FindByName(classStr) != null)
+                {
+                    throw new TorlafenAfterEditException(Tr.Translate("The presentation object item already exists for the selected object class."));
+                }
+                TorlafenPresentationItemDef item = new TorlafenPresentationItemDef(classStr);
+                presentation.Items.Add(item);
+
+                SetChanges(report);
+                BuildPresentationObject(node, item);
+                PrepareTreeUpdate(node, item);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        void CmNewPresentationButtonMenuItem(PresentationEvent ev)
+        {
+            if (SelectedNode == null)
+                return;
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenReport report = GetReportFromNode(node);
+                TorlafenButton button = (TorlafenButton)node.Tag;
+                TorlafenButton newButton = new TorlafenButton(button.ClassName);
+                newButton.Name = "MenuItem" + (button.MenuItems.Count + 1);
+                newButton.Caption = newButton.Name;
+                // CreateChildButton returns the button actually attached to the parent. Later
+                // steps use that returned object.
+                newButton = button.CreateChildButton(newButton);
+                CreatePOButtonNode(node, newButton, newButton);
+
+                SetChanges(report);
+                PrepareTreeUpdate(node, newButton);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        void CmNewPresentationButtonMenuSeparator(PresentationEvent ev)
+        {
+            if (SelectedNode == null)
+                return;
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                TorlafenReport report = GetReportFromNode(node);
+                TorlafenButton button = (TorlafenButton)node.Tag;
+                TorlafenButton newSep = new TorlafenButton();
+                newSep.Transaction = false;
+                newSep.Operation = ButtonOperation.None;
+                newSep.Name = "Sep" + (button.MenuItems.Count + 1);
+                newSep.Caption = "-";
+                newSep = button.CreateChildButton(newSep);
+                CreatePOButtonNode(node, newSep, newSep);
+
+                SetChanges(report);
+                PrepareTreeUpdate(node, newSep);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        public void CmAddPublicationControl(PresentationEvent ev)
+        {
+            CreateEditEvent(ev, "CmAddPublicationControl", "PublicationControlDialog", DefaultEditorType.BMDefaultRUDEditor);
+        }
+
+        /// <summary>
+        /// Works from either the report node or its publications folder. Offers only publications
+        /// not yet attached, passing them through Globals to the multi-selector. The previous
+        /// selection is cleared first.
+        /// </summary>
+        public void CmAttachPublication(PresentationEvent ev)
+        {
+            TorlafenReport report = null;
+            TorlafenExplNode node = null;
+            if (SelectedNode.Tag is TorlafenReport)
+            {
+                node = SelectedNode;
+            }
+            else
+            {
+                if (IsNodePublicationFolder(SelectedNode))
+                {
+                    node = (TorlafenExplNode)SelectedNode.Parent;
+                }
+            }
+            report = ((TorlafenReport)node.Tag);
+            TorlafenStrArray range = new TorlafenStrArray();
+            TorlafenPublicationDefArray publications = ms.PublicationManager.Publications;
+            for (int i = 0; i < publications.Count; i++)
+            {
+                TorlafenPublicationDef pub = publications[i];
+                if (!report.PublicationDefs.Contains(pub.Name))
+                {
+                    range.Add(pub.Name);
+                }
+            }
+            Globals["PM_Selector_Range"] = range;
+            tmpInstance.ClearValue("StringArray", false);
+            CreateEditEvent(ev, "CmAttachPublication", "PM_Multi_Selector", DefaultEditorType.BMDefaultRUDEditor);
+        }
+
+        void CmDetachAllPublications(PresentationEvent ev)
+        {
+            if (SelectedNode == null)
+                return;
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+
+                TorlafenExplNode parentNode = (TorlafenExplNode)SelectedNode.Parent;
+                TorlafenReport report = parentNode.Tag as TorlafenReport;
+
+                report.PublicationDefs.Clear();
+                SetChanges(report);
+                BuildPublicationSubNodes(parentNode, false);
+                PrepareTreeUpdate(node, node.Tag);
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        /// <summary>
+        /// Removes the publication by name from the report, then drops its node and selects the
+        /// folder.
+        /// </summary>
+        void CmDetachPublication(PresentationEvent ev)
+        {
+            TorlafenReport report = GetReportFromNode(SelectedNode);
+            TorlafenPublicationDef pd = (TorlafenPublicationDef)SelectedNode.Tag;
+
+            report.PublicationDefs.Remove(pd.Name);
+            SetChanges(report);
+            TorlafenExplNode parentNode = (TorlafenExplNode)SelectedNode.Parent;
+            SelectedNode.Remove();
+            SelectNode(parentNode);
+        }
+
+        void CmAddSecondaryView(PresentationEvent ev)
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenReport report = (TorlafenReport)node.Tag;
+            SecondaryViewDef view = new SecondaryViewDef(report);
+            report.SecondaryViews.Add(view);
+            // An empty base name lets the report generate the next free secondary-view name.
+            view.Name = report.GetUniqueSecondaryViewName("");
+            view.Caption = view.Name;
+            SetChanges(report);
+            BuildReportNode(node, view);
+            PrepareTreeUpdate(node, view);
+        }
+
+        /// <summary>
+        /// Exports the root (all folders and all reports), a folder with its hierarchy, or a single
+        /// report. The output is wrapped in a BriritorReports element in a timestamped temporary
+        /// file. The file is then sent to the client.
+        /// </summary>
+        void CmSaveAs(PresentationEvent ev)
+        {
+            try
+            {
+                TorlafenExplNode node = SelectedNode;
+                string fileName = "BriritorReport";
+                if (node.Tag is TorlafenReportBase)
+                {
+                    fileName = ((TorlafenReportBase)node.Tag).Name;
+                }
+                else
+                {
+                    fileName = "BriritorReports";
+                }
+                fileName = Utils.CreateFileNameWithTime(fileName, "xml");
+                fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+                using (var outputStream = StartDownloadOperation(fileName, out string fileNameOnClient))
+                {
+                    TorlafenXmlWriter xw = new TorlafenXmlWriter(fileName, System.Text.Encoding.UTF8);
+                    xw.WriteStartDocument();
+                    xw.WriteStartElement("BriritorReports");
+                    if (node == repRoot)
+                    {
+                        for (int i = 0; i < reportMan.ReportFolders.Count; i++)
+                        {
+                            reportMan.ReportFolders[i].WriteXml(xw);
+                        }
+                        for (int i = 0; i < reportMan.Reports.Count; i++)
+                        {
+                            reportMan.Reports[i].WriteXml(xw);
+                        }
+                    }
+                    else if (node.Tag is TorlafenReportFolder)
+                    {
+                        ((TorlafenReportFolder)node.Tag).WriteXmlWithHierarchy(xw);
+                    }
+                    else if (node.Tag is TorlafenReport)
+                    {
+                        ((TorlafenReport)node.Tag).WriteXml(xw);
+                    }
+                    xw.WriteEndElement();
+                    xw.WriteEndDocument();
+                    CompleteDownloadOperation(ev, "CmSaveAs", fileName, fileNameOnClient);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!(ex is TorlafenSolutionException))
+                    ex = new TorlafenSolutionException(ex);
+                ShowErrorMessage(ev, ex);
+            }
+        }
+
+        public void CmSemAnAddProperties(PresentationEvent ev)
+        {
+            var availableClassesWithCaption = TorlafenReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(ms);
+            var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, new TorlafenPropPickerFilter(), true);
+            Globals["classpropertyselectordlg"] = cpssData;
+            CreateEditEvent(ev, "CmSemAnAddProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.BMDefaultRUDEditor);
+        }
+
+        public void CmSemAnAddSingleClassProperties(PresentationEvent ev)
+        {
+            TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo curClassUsageInfo = (TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo)SelectedNode.Tag;
+            TorlafenClass newClass = ms.FindClassByName(curClassUsageInfo.ClassName);
+            var availableClassesWithCaption = TorlafenReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(newClass.ToEnumerable());
+            var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, TorlafenReportClassPropertiesUsageInfo.PropertiesFilter, true);
+
+            Globals["classpropertyselectordlg"] = cpssData;
+            CreateEditEvent(ev, "CmSemAnAddSingleClassProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.BMDefaultRUDEditor);
+        }
+
+        /// <summary>
+        /// Adds every selected property to the usage info. Changes are recorded and nodes rebuilt
+        /// only if at least one property was actually added.
+        /// </summary>
+        void CmSemAnAddPropertiesImpl(PresentationEvent ev, TorlafenExplNode aUsageInfoNode)
+        {
+            ClassPropertySelectorData cpssData = Globals["classpropertyselectordlg"] as ClassPropertySelectorData;
+            if (cpssData == null) return;
+
+            bool atLeastOnePropertyAdded = false;
+            var usageInfo = (TorlafenReportClassPropertiesUsageInfo)aUsageInfoNode.Tag;
+            foreach (var queryProperty in cpssData.GetSelection())
+                atLeastOnePropertyAdded |= usageInfo.AddProperty(ms.FindClassByName(queryProperty.ClassName), queryProperty.Name);
+
+            if (atLeastOnePropertyAdded)
+            {
+                SetChanges(aUsageInfoNode.Parent.Tag);
+                RebuildSemanticAnalyzerSubnodes();
+            }
+        }
+
+        void CmSemAnRemoveClass(PresentationEvent ev)
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo aClassInfo = node.Tag as TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            TorlafenReportClassPropertiesUsageInfo usageInfo = parentNode.Tag as TorlafenReportClassPropertiesUsageInfo;
+
+            if ((aClassInfo == null) || (usageInfo == null))
+                return;
+
+            // The tree is touched only when the usage info confirms the removal. The report is two
+            // levels up from the class node.
+            if (usageInfo.RemoveClass(aClassInfo.ClassName))
+            {
+                SetChanges(parentNode.Parent.Tag);
+
+                SelectNode(parentNode);
+                node.Remove();
+                PrepareTreeUpdate(parentNode, usageInfo);
+            }
+        }
+
+        void CmSemAnRemoveProperty(PresentationEvent ev)
+        {
+            TorlafenExplNode node = SelectedNode;
+            TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo aPropInfo = node.Tag as TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo;
+            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo aClassInfo = parentNode.Tag as TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo;
+            TorlafenReportClassPropertiesUsageInfo usageInfo = parentNode.Parent.Tag as TorlafenReportClassPropertiesUsageInfo;
+
+            if ((aPropInfo == null) || (aClassInfo == null) || (usageInfo == null))
+                return;
+
+            if (usageInfo.RemoveProperty(aClassInfo.ClassName, aPropInfo.PropertyName))
+            {
+                SetChanges(parentNode.Parent.Parent.Tag);
+
+                SelectNode(parentNode);
+                node.Remove();
+                PrepareTreeUpdate(parentNode, aClassInfo);
+            }
+        }
+
+        /// <summary>
+        /// Views and presentation objects are owned by the report of the selected node. Other
+        /// definitions have no owner.
+        /// </summary>
+        public override object GetEmbeddedObjectOwner(IDefAttributes aDef)
+        {
+            bool isViewOrPresentationDef = aDef is TorlafenViewDef || aDef is TorlafenPresentationDef;
+            return isViewOrPresentationDef ? GetReportFromNode(SelectedNode) : null;
+        }
+
+        protected override void StartAssistant_Complete(PresentationEvent e)
+        {
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,339 @@
+using System;
+using PrideRen;
+using TorlafenCore;
+using QuanoLix;
+using ZendeLin.Expand;
+
+namespace ZendeLin
+{
+    /// <summary>
+    /// Handler for the dialog that adds a publication control to a report layout.
+    /// </summary>
+    [TorlafenClass("EditorHandler")]
+    public class PublicationControlDialogHandler : TorlafenExecutable
+    {
+        private TorlafenControlDefArray allControls = null;
+
+        public PublicationControlDialogHandler()
+        {
+        }
+
+        [TorlafenMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(ITorlafenView aView){
+            try
+            {
+                ReportDesigner reportDesigner = aView.Activator as ReportDesigner;
+                // A survey designer holds its report designer, so both kinds of activator lead to
+                // the same report.
+                if (reportDesigner == null && aView.Activator is TorlafenSurveyDesigner)
+                {
+                    reportDesigner = (aView.Activator as TorlafenSurveyDesigner).ReportDesigner;
+                }
+                // The selected tree node's tag is expected to hold the report being edited; any
+                // other activator or tag ends in the catch below.
+                TorlafenReport report = reportDesigner.SelectedNode.Tag as TorlafenReport;
+                if (report.ViewDef != null)
+                {
+                    // All control definitions are read once on entering the view and shared by the
+                    // source and page handlers.
+                    allControls = report.ViewDef.GetAllControls();
+                }
+            }
+            catch (Exception ex)
+            {
+                // Failures are recorded in the view's error state instead of being rethrown.
+                aView.ErrorState.Set(ex, AppError.TechnicalError);
+            }
+
+        }
+
+        [TorlafenMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetMasterControls(ITorlafenView aView, ITorlafenControl aCtrl)
+        {
+            try
+            {
+                // The list stays null when the report has no view definition or OnEnterView
+                // failed, and every list handler then disables its control.
+                if (allControls != null)
+                {
+                    string firstMaster = "";
+                    TorlafenStrArray ids = new TorlafenStrArray();
+                    TorlafenStrArray texts = new TorlafenStrArray();
+                    for (int i = 0; i < allControls.Count; i++)
+                    {
+                        TorlafenControlDef ctrlDef = allControls[i];
+                        // Only presentation controls count as sources, and existing publication
+                        // controls are left out so a publication area cannot take another
+                        // publication as its source.
+                        if (ctrlDef.Type.Equals("Presentation") && !ctrlDef.SubType.Equals("Publication"))
+                        {
+                            // The first qualifying control is remembered so that, when it is the
+                            // only source, it can be selected by name as well as by index.
+                            if (firstMaster == "")
+                            {
+                                firstMaster = ctrlDef.Name;
+                            }
+                            string txt = ctrlDef.SubType + " (" + ctrlDef.Name +")";
+                            // This object is never used after it is built; only the ids and texts
+                            // arrays feed the data set.
+                            TorlafenToString x = new TorlafenToString(aCtrl.Name, txt);
+                            ids.Add(ctrlDef.Name);
+                            texts.Add(txt);
+                        }
+                    }
+                    // With no qualifying source the combo is disabled instead of being shown with
+                    // an empty list.
+                    if(ids.Count > 0)
+                    {
+                        aCtrl.DataSet = Cntx.CreateStringDataSet(ids, texts, true, true);
+                        // The first entry is selected by default so the value read on exit is not
+                        // empty whenever at least one source exists.
+                        aCtrl.DataSet.Select(0, true);
+                        if(firstMaster != "" && ids.Count == 1)
+                        {
+                            aCtrl.DataSet.Select(firstMaster, true);
+                        }
+
+                    }
+                    else
+                    {
+                        aCtrl.Enabled = false;
+                    }
+                    
+                }
+                else
+                {
+                    aCtrl.Enabled = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                aView.ErrorState.Set(ex, AppError.TechnicalError);
+            }
+        }
+
+        [TorlafenMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetPages(ITorlafenView aView, ITorlafenControl aCtrl)
+        {
+            try
+            {
+                if (allControls != null)
+                {
+                    TorlafenStrArray ids = new TorlafenStrArray();
+                    TorlafenStrArray texts = new TorlafenStrArray();
+                    for (int i = 0; i < allControls.Count; i++)
+                    {
+                        TorlafenControlDef ctrlDef = allControls[i];
+                        // Page entries are shown as "caption (name)", while the name is what gets
+                        // stored.
+                        if (ctrlDef.Type.Equals("Page"))
+                        {
+                            string txt = ctrlDef.Caption + " (" + ctrlDef.Name + ")";
+                            ids.Add(ctrlDef.Name);
+                            texts.Add(txt);
+                        }
+                    }
+                    if (ids.Count > 0)
+                    {
+                        aCtrl.DataSet = Cntx.CreateStringDataSet(ids, texts, true, true);
+                        aCtrl.DataSet.Select(0, true);
+                    }
+                    else
+                    {
+                        aCtrl.Enabled = false;
+                    }
+                }
+                else
+                {
+                    aCtrl.Enabled = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                aView.ErrorState.Set(ex, AppError.TechnicalError);
+            }
+        }
+
+        [TorlafenMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetDock(ITorlafenView aView, ITorlafenControl aCtrl)
+        {
+            try
+            {
+                // Dock positions are a fixed list, so this control is always filled; Bottom is
+                // selected first by default.
+                TorlafenStrArray dockStrs = new TorlafenStrArray("Bottom,Top,Left,Right,Fill", ',');
+                aCtrl.DataSet = Cntx.CreateStringDataSet(dockStrs, true, true, false);
+                aCtrl.DataSet.Select(0, true);
+            }
+            catch (Exception ex)
+            {
+                aView.ErrorState.Set(ex, AppError.TechnicalError);
+            }
+        }
+
+        [TorlafenMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(ITorlafenView aView, bool bRes)
+        {
+            // Changes are saved only when the dialog is confirmed; cancelling leaves the report
+            // untouched.
+            if (bRes)
+            {
+                try
+                {
+                    ReportDesigner reportDesigner = aView.Activator as ReportDesigner;
+                    if (reportDesigner == null && aView.Activator is TorlafenSurveyDesigner)
+                    {
+                        reportDesigner = ((TorlafenSurveyDesigner)aView.Activator).ReportDesigner;
+                    }
+                    TorlafenReport report = reportDesigner.SelectedNode.Tag as TorlafenReport;
+                    if (report.ViewDef != null)
+                    {
+                        // These context values are read by combo name, so the combo names in the
+                        // view must stay cmbMaster, cmbPage and cmbDock.
+                        string master = aView.GetCntxStrValue("cmbMaster");
+                        string page = aView.GetCntxStrValue("cmbPage");
+                        string dock = aView.GetCntxStrValue("cmbDock");
+                        report.AddPublicationcontrol(report.ViewDef, master, page, dock);
+                        // The report is marked as changed only after the control has been added.
+                        reportDesigner.SetChanges(report);
+
+                    }
+                }
+                catch (Exception ex)
+                {
+                    aView.ErrorState.Set(ex, AppError.TechnicalError);
+                }
+            }
+        }
+    }//class
+}//ns
+// ####################
+
+
+namespace ZendeLin
+{
+    /**
+     * Klasa wykonuje debugowanie procesu exportu / importu
+     * */
+    public class ADIF_Debugger
+    {
+        TorlafenModelSource ms;
+        ADIF_Arguments args;
+        ADIF_Scheme scheme;
+
+        /**
+         * Kontruktor klasy debuggera
+         * @param aMS - referencja na obiekt TorlafenModelSource
+         * @param aScheme - referencja na debugowany obiekt schematu klasy ADIF_Scheme
+         * */
+        public ADIF_Debugger(TorlafenModelSource aMS, ADIF_Scheme aScheme)
+        {
+            ms = aMS;
+            scheme = aScheme;
+            args = new ADIF_Arguments();
+            // Arguments start out pointing at the scheme being debugged.
+            args.Scheme = aScheme.Name;
+        }//ctor
+
+        public ADIF_Arguments ImportArgs
+        {
+            get { return args; }
+            set { args = value; }
+        }//prop ImportArgs
+
+        /**
+         * Metoda tworzy plik loga w obszarze temp katalogu użytkownika
+         * */
+        private void CreateLogFile()
+        {
+            TorlafenLogWriter log = new TorlafenLogWriter();
+            // Each debug run overwrites the log, and every entry is flushed at once so the file
+            // stays readable while the process runs.
+            log.IsAppendMode = false;
+            log.IsAutoFlush = true;
+            string fName = TorlafenRunTimeEnv.GetTmpPhysFileName("ADIF_LOG.log");
+            log.Open(fName);
+            // The log is attached to the model source's context, so later writes in that context
+            // go to this file.
+            ms.Context.LogWriter = log;
+        }//void CreateLogFile
+
+        /**
+         * Metoda rozpoczyna debugowanie procesu exportu/importu
+         * */
+        public void CmStartDebug(PresentationEvent ev)
+        {
+            // Import schemes are debugged as import; every other scheme is treated as export.
+            if (scheme is ADIF_ImportScheme)
+            {
+                StartDebugImport(ev);
+            }//if
+            else
+            {
+                StartDebugExport(ev);
+            }//else
+        }//void StartDebug
+
+        /**
+         * Metoda rozpoczyna debugowanie procesu exportu
+         * */
+        private void StartDebugExport(PresentationEvent ev)
+        {
+           
+        }//void StartDebugExport
+
+        /**
+         * Metoda rozpoczyna debugowanie procesu importu
+         * */
+        private void StartDebugImport(PresentationEvent ev)
+        {
+
+        }//void StartDebugImport
+    }//class
+
+    /**
+     * Klasa pomocnicza, reprezentująca tabelę jako klasę do sprawdzenia w środowisku
+     * */ 
+    class ADIF_Debug_Table
+    {
+        TorlafenClass torlafenClass = null;
+        String name = "";
+
+        /**
+         * Konstruktor klasy ADIF_Debug_Table
+         * @param aClass - referencja na wskazaną klasę
+         * */ 
+        internal ADIF_Debug_Table(TorlafenClass aClass)
+        {
+            // The table name is taken from the class's database table name.
+            torlafenClass = aClass;
+            name = aClass.DBTableName;
+        }//ctor
+        
+        /// <summary>
+        /// Builds an entry from a bare table name, leaving the class null.
+        /// </summary>
+        internal ADIF_Debug_Table(String aName)
+        {
+            name = aName;
+        }
+
+        /**
+         * Metoda dostępowa do klasy
+         * @return klasa lub null
+         * */ 
+        internal TorlafenClass Class
+        {
+            get { return torlafenClass; }
+        }//prop Class
+
+        /**
+         * Metoda dostępowa do nazwy tabeli
+         * @return nazwa tabeli lub String.Empty
+         * */ 
+        internal String Name
+        {
+            get { return name; }
+        }//prop Name
+    }//class
+}//ns

@@ -1,0 +1,216 @@
+using QuanoLix;
+using QuanoLix.TorlafenGuiScheme;
+using TorlafenCore;
+using PrideRen;
+using System;
+
+namespace ZendeLin
+{
+    #region ChatbotOptionsStylesTemplate
+
+    /// <summary>
+    /// Groups the option and intent styles, each edited with the normal plus mouse-over template.
+    /// </summary>
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class ChatbotOptionStylesTemplate
+    {
+        [TorlafenDMember("Option Style", "OptionStyle", EditInExpand = ExpandEditModes.No,
+        DesignTemplate = "ZendeLin.GSDynamicFontStyleTemplate,ZendeLin")]
+        public GSDynamicFontStyle optionStyle;
+
+        [TorlafenDMember("Intent Style", "IntentStyle", EditInExpand = ExpandEditModes.No,
+        DesignTemplate = "ZendeLin.GSDynamicFontStyleTemplate,ZendeLin")]
+        public GSDynamicFontStyle intentStyle;
+    }
+    #endregion
+
+    #region WindowsCaptionStyles	
+    /// <summary>
+    /// Template for the three caption texts, each a plain string edited only in the grid.
+    /// </summary>
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class WindowsCaptionStylesTemplate
+    {
+        [TorlafenDMember("Modal Dialogs", "ModalDlg", EditInExpand = ExpandEditModes.No)]
+        public string modalDlg;
+        [TorlafenDMember("Message Boxes", "MsgBox", EditInExpand = ExpandEditModes.No)]
+        public string msgBox;
+        [TorlafenDMember("Secondary Windows", "SecWin", EditInExpand = ExpandEditModes.No)]
+        public string secWin;
+    }
+    public class WindowsCaptionStylesDescriptor : TorlafenObjDescriptor
+    {
+        /// <summary>
+        /// The title passed to the base is "Toolbar Style", the same as the toolbar descriptor's.
+        /// </summary>
+        public WindowsCaptionStylesDescriptor(ITorlafenPropertyGrid aGrid, WindowsCaptionStyles aStyle, TorlafenObjDescriptor aParent) : 
+            base (aGrid, aStyle, "Toolbar Style", typeof(WindowsCaptionStylesTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, aParent)
+        {
+            EnableFields();
+        }
+
+
+        /// <summary>
+        /// Empty body, so every caption field keeps the template's default visibility and state.
+        /// </summary>
+        private void EnableFields()
+        {
+        }
+    }
+    #endregion
+
+    #region Cockpit Contained Objects Behavior
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class CockpitContainedObjectsBehaviourTemplate
+    {
+        [TorlafenDMember("Automatically Reduce Height", "AutomaticallyReduceHeight", EditInExpand = ExpandEditModes.No)]
+        public string autReduce;
+
+        /// <summary>
+        /// ChangeMember accepts only 10 to 30 for this value.
+        /// </summary>
+        [TorlafenDMember("Height Difference Threshold (%)", "HeightDiffThreshold", EditInExpand = ExpandEditModes.No, Description = "Minimal height difference in percent between design and runtime height of the contained object to trigger the reducing mechanism.")]
+        public string threshhold;
+    }
+    public class CockpitContainedObjectsBehaviourDescriptor : TorlafenObjDescriptor
+    {
+        public CockpitContainedObjectsBehaviourDescriptor(ITorlafenPropertyGrid aGrid, CockpitContainedObjectsBehaviour aBehaviour, TorlafenObjDescriptor aParent) :
+            base(aGrid, aBehaviour, "Cockpit Contained Objects Behavior", typeof(CockpitContainedObjectsBehaviourTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, aParent)
+        {
+            EnableFields();
+        }
+
+        void EnableFields()
+        {
+            // Direct cast result is used without a null check, so the descriptor must wrap a
+            // CockpitContainedObjectsBehaviour.
+            CockpitContainedObjectsBehaviour b = baseObject as CockpitContainedObjectsBehaviour;
+
+            // The threshold is shown only while automatic height reduction is switched on.
+            SetMemberVisible("HeightDiffThreshold", b.AutomaticallyReduceHeight);
+        }
+
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            if (md.Name == "HeightDiffThreshold")
+            {
+                // Throws InvalidCastException if the grid passes anything other than a boxed int.
+                int iVal = (int)aVal;
+                // The range is inclusive: 10 and 30 are accepted, 9 and 31 are rejected before the
+                // base stores anything.
+                if (iVal < 10 || iVal > 30)
+                {
+                    throw new Exception(Tr.Translate("This value must be between 10 and 30."));
+                }
+            }
+            // Check runs before the base call, so a rejected value never reaches the object.
+            bool ret = base.ChangeMember(md, aVal);
+
+            // Re-run after the base stores the flag, so visibility follows the new value.
+            if (md.Name == "AutomaticallyReduceHeight")
+            {
+                EnableFields();
+            }
+
+            return ret;
+        }
+    }
+    #endregion
+
+    #region TabBottomPaddingStyle
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class TabBottomPaddingStyleTemplate
+    {
+        [TorlafenDMember("View Tabs", "ViewTab", 
+            EditInExpand = ExpandEditModes.No, Description = "Define bottom padding for view tabs.")]
+        public int viewTabs; 
+
+        [TorlafenDMember("Object Profile Tabs", "ObjectProfileTab",
+            EditInExpand = ExpandEditModes.No, Description = "Define bottom padding for object profile tabs.")]
+        public int objectProfileTabs;
+    }
+    public class TabBottomPaddingStyleDescriptor : TorlafenObjDescriptor
+    {
+        /// <summary>
+        /// No EnableFields call here, so all padding fields keep the template's state.
+        /// </summary>
+        public TabBottomPaddingStyleDescriptor(ITorlafenPropertyGrid aGrid, TabBottomPaddingStyle anOpt, TorlafenObjDescriptor aParent) : 
+            base(aGrid, anOpt, "Editor Rendering Style", typeof(TabBottomPaddingStyleTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, aParent)
+        {
+        }
+
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            // The cast runs for every member, so any member added to this template must also carry
+            // an int.
+            int p = (int)aVal;
+            if (md.Name == "ViewTab")
+            {
+                // Inclusive range: view tab padding of 0 to 6 is accepted, 7 is rejected.
+                if (p < 0 || p > 6)
+                {
+                    throw new TorlafenSolutionException(string.Format(Tr.Translate("Padding must be between {0} and {1}"), 0, 6));
+                }
+            }
+
+            if (md.Name == "ObjectProfileTab")
+            {
+                // Object profile tabs allow a wider range, 0 to 10 inclusive.
+                if (p < 0 || p > 10)
+                {
+                    throw new TorlafenSolutionException(string.Format(Tr.Translate("Padding must be between {0} and {1}"), 0, 10));
+                }
+            }
+
+            return base.ChangeMember(md, aVal);
+        }
+    }
+    #endregion
+
+    #region Global Search Styles
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class GlobalSearchStyleSettingTemplate
+    {
+        /// <summary>
+        /// HostImage editor with a drop-down picker that shows a preview picture.
+        /// </summary>
+        [TorlafenDMember("Icon", "Icon", EditInExpand = ExpandEditModes.No, EditStyle = "DropDown", DesignEditorType = TorlafenPropGridEditorTypes.HostImage, HasPicture = true, Description = "Defines image for search icon.")]
+        public string icon;
+
+        /// <summary>
+        /// The color fields go through ColorConverter, so text typed in the grid must parse as a
+        /// color.
+        /// </summary>
+        [TorlafenDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = TorlafenPropGridEditorTypes.Color)]
+        public string backColor;
+
+        [TorlafenDMember("Foreground Color", "ForeColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = TorlafenPropGridEditorTypes.Color)]
+        public string foreColor;
+
+        [TorlafenDMember("Border Color", "BorderColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = TorlafenPropGridEditorTypes.Color)]
+        public string borderColor;
+
+    }
+      #region visual selcection-design info
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class VisualSelectorStyleDesignTemplate
+    {
+        /// <summary>
+        /// The size in pixels covers both width and height, so the marker is always square.
+        /// </summary>
+        [TorlafenDMember("Size","MarkerWidthAndHeight",EditInExpand = ExpandEditModes.No,Description = "Widht and Height of the Marker, measured in pixels.")]
+        public int MarkerWidthAndHeight;
+
+        [TorlafenDMember("Color", "MarkerColor",ConverterType = typeof(System.Drawing.ColorConverter),
+             DesignEditorType = TorlafenPropGridEditorTypes.Color, EditInExpand = ExpandEditModes.No)]
+        public int MarkerColor;
+
+        [TorlafenDMember("Opacity","Opacity",EditInExpand = ExpandEditModes.No)]
+        public int Opacity; 
+
+    }
+    #endregion 
+
+    #endregion
+
+}

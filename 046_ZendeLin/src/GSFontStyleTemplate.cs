@@ -1,0 +1,21 @@
+using QuanoLix;
+using AlfaCore;
+using PrideRen;
+using System.ComponentModel.Design;
+
+namespace ZendeLin
+{
+	/// <summary>
+	/// Font style uses an enum combo box, and the colour uses the colour picker.
+	/// </summary>
+	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
+	public class GSFontStyleTemplate
+	{
+		[AlfaDMember("Font Style", "Style", EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.ENUM_COMBO_BOX, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		public AlfaGuiScheme.GSFontStyle.CharStyle fontStyle;
+
+		[AlfaDMember("Font Color", "Color", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		public string color;
+
+	}
+}

@@ -1,0 +1,25 @@
+using System.Drawing;
+using System.Resources;
+
+using PrideRen;
+using QuanoLix;
+using AlfaCore;
+
+namespace ZendeLin
+{
+	/// <summary>
+	/// Line style and width use plain text editors, with no converter.
+	/// </summary>
+	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
+	public class GanttTimeMarkerStyleTemplate
+	{
+		[AlfaDMember("Line Color", "LineColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		public string lineColor;
+
+		[AlfaDMember("Line Style", "LineStyle", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		public string lineStyle;
+
+		[AlfaDMember("Line Width", "LineWidth", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		public string lineWidth;
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+using System.ComponentModel;
+using QuanoLix;
+using TorlafenCore;
+using TorlafenCore.GlobalFilterParams;
+using PrideRen;
+using PrideRen.Descriptors;
+
+namespace ZendeLin
+{
+    /// <summary>
+    /// Design template listing the prefix members of the global filter parameter root.
+    /// </summary>
+    [TorlafenClassAttribute("TorlafenDesignTemplate")]
+    public abstract class GlobalFilterParamRootDescriptors
+    {
+        [TorlafenDMember("Default Prefix", "defaultPrefix", Description = "", EditInExpand = ExpandEditModes.Raw)]
+        public string defaultPrefix;
+        
+        [TorlafenDMember("Custom Prefix", "customPrefix", Description = "", EditInExpand = ExpandEditModes.Widget)]
+        public string customPrefix;
+
+        protected GlobalFilterParamRootDescriptors() { }
+    }
+
+    /// <summary>
+    /// Property sheet for the global filter parameter root; every change refreshes the grid before
+    /// being applied.
+    /// </summary>
+    public class GlobalFilterParamRoot_Descriptor : TorlafenObjDescriptor
+    {
+        public GlobalFilterParamRoot_Descriptor(ITorlafenPropertyGrid aGrid, GlobalFilterParameters aTempLevel1) :
+            base(aGrid, aTempLevel1, "Global Filter Parameter base", typeof(GlobalFilterParamRootDescriptors).FullName + ',' + typeof(GlobalFilterParamRootDescriptors).Namespace) { }
+
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            if (string.Equals(md.Name, "customPrefix", StringComparison.OrdinalIgnoreCase))
+            {
+                string val = (string)aVal;
+            }
+
+            // Refreshing before the base change means the grid may still show the old value until
+            // the next refresh.
+            grid.Refresh();
+            return base.ChangeMember(md, aVal);
+        }
+    }
+
+}

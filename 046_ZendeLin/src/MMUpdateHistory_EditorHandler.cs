@@ -1,0 +1,139 @@
+using System;
+using QuanoLix;
+using TorlafenCore;
+using MibeNor;
+using PrideRen;
+using System.IO;
+
+namespace ZendeLin
+{
+	/// <summary>
+	/// Design module
+	/// </summary>
+	[TorlafenClass("EditorHandler")]
+	public class MMUpdateHistory_EditorHandler : TorlafenExecutable
+	{
+		/// <summary>
+		/// Lists past configuration updates and serves summary, log and restore requests for the
+		/// selected entry.
+		/// </summary>
+		[TorlafenMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(ITorlafenView aView)
+		{
+		}
+
+		/// <summary>
+		/// OnGetHistoryDataSet - loads the data for the historic table
+		/// </summary>
+		[TorlafenMethod("EditorHandler", "OnGetPresentationData")]
+		public void OnGetHistoryDataSet(TorlafenPresentationDataSet anObject)
+		{
+			try
+			{
+				// Rows are ordered by UPDATE_DATETIME, the third argument.
+				TorlafenSql sql = new TorlafenSql("TORLAFEN_MMUPDATE_HISTORY", "NAME,DESCRIPTION,UPDATE_DATETIME,PERSON_NAME,PRODUCT_VERSION,STATE", "UPDATE_DATETIME");
+				TorlafenDataSet ds = Cntx.ModelSource.GetDataSet(sql);
+
+				ds.Info = new TorlafenDataSetInfo();
+				ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("NAME"));
+				ds.Info.CreateColInfo(Tr.Translate("Description"), ds.GetColIndex("DESCRIPTION"));
+				TorlafenDataSetColInfo info = ds.Info.CreateColInfo(Tr.Translate("Update time"), ds.GetColIndex("UPDATE_DATETIME"));
+				// The update time uses the current culture's short date plus long time pattern.
+				string ydmDateFormat = Cntx.ModelSource.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + Cntx.ModelSource.CurrentCulture.DateTimeFormat.LongTimePattern;
+				info.ValueFormat = ydmDateFormat;
+				ds.Info.CreateColInfo(Tr.Translate("Executor"), ds.GetColIndex("PERSON_NAME"));
+				ds.Info.CreateColInfo(Tr.Translate("Product Version"), ds.GetColIndex("PRODUCT_VERSION"));
+				ds.Info.CreateColInfo(Tr.Translate("Update Status"), ds.GetColIndex("STATE"));
+
+				anObject.DataSet = ds;
+			}
+			catch (Exception e)
+			{
+				anObject.ErrorState.Set(e, AppError.Error);
+			}
+
+		}
+		/// <summary>
+		/// OnExecuteAction - execute the logic for showing the log file of the update o for restoring the state of the database  
+		/// </summary>
+		[TorlafenMethod("EditorHandler", "OnExecuteAction")]
+		public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+		{
+			try
+			{
+				string sAction = anInfo.Name;
+				switch (sAction)
+				{
+					case "ShowSummary":
+						// Anonymization and automated-translation entries have no update file, so
+						// no summary is offered for them.
+						if (TorlafenAnonymizationManager.IsAnonymizeInstance(Cntx.ModelSource, anInfo.Reference) || TorlafenTranslationManager.IsAutomatedTranslationsInstance(Cntx.ModelSource, anInfo.Reference))
+						{
+							anInfo.NextOperation = ButtonOperation.MessageBox;
+							anInfo.Message = Tr.Translate("No summary to show.");
+						}
+						else
+						{
+							TorlafenMMUpdateHistoryInfo updateInfo = new TorlafenMMUpdateHistoryInfo();
+							updateInfo.ReadFromDatabase(Cntx.ModelSource, anInfo.Reference, false, true);
+							// The update file is read and then deleted once the summary is built,
+							// so it exists only as long as it is needed to show the summary.
+							TorlafenMMUpdateInfo info = TorlafenMMUpdateManager.ReadUpdateFile(updateInfo.UpdateFile);
+							string summary = info.GetMMSummary();
+							if (File.Exists(updateInfo.UpdateFile))
+							{
+								File.Delete(updateInfo.UpdateFile);
+							}
+							anInfo.NextOperation = ButtonOperation.MessageBox;
+							anInfo.Message = summary;
+
+						}
+						break;
+					case "ShowLog":
+						TorlafenMMUpdateHistoryInfo infoLog = new TorlafenMMUpdateHistoryInfo();
+						infoLog.ReadFromDatabase(Cntx.ModelSource, anInfo.Reference, false, false);
+						anInfo.NextOperation = ButtonOperation.MessageBox;
+						anInfo.Message = infoLog.UpdateLog;
+
+						break;
+
+					case "Restore":
+						// Restore needs master database permission on the alias; without it only a
+						// message is shown.
+						if (Cntx.ModelSource.Alias.MasterDatabasePermitted)
+						{
+							if (TorlafenAnonymizationManager.IsAnonymizeInstance(Cntx.ModelSource, anInfo.Reference) || TorlafenTranslationManager.IsAutomatedTranslationsInstance(Cntx.ModelSource, anInfo.Reference))
+							{
+								anInfo.NextOperation = ButtonOperation.MessageBox;
+								anInfo.Message = Tr.Translate("No data to restore."); ;
+							}
+							else
+							{
+								// Restore only queues a Pending history entry; the restore itself
+								// runs later, as the message tells the user.
+								TorlafenMMUpdateManager.CreateRestoreConfigHistoryEntry(Cntx.ModelSource, anInfo.Reference, TorlafenMMUpdateHistoryInfo.State.Pending);
+								anInfo.NextOperation = ButtonOperation.MessageBox;
+								anInfo.Message = Tr.Translate("Restore process will be executed asynchronously");
+							}
+						}
+						else
+						{
+							anInfo.NextOperation = ButtonOperation.MessageBox;
+							anInfo.Message = Tr.Translate("You do not have the permissions needed to use the restore capability.");
+						}
+						break;
+				}
+			}
+			catch (Exception e)
+			{
+				anObject.ErrorState.Set(e, AppError.Error);
+			}
+		}
+
+		[TorlafenMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(ITorlafenView aView, bool bRes)
+		{
+
+		}
+	}
+}

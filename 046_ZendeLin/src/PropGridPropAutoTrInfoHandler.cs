@@ -1,0 +1,140 @@
+using System;
+using QuanoLix;
+using TorlafenCore;
+using PrideRen;
+
+namespace ZendeLin
+{
+  /// <summary>
+  /// Editor that switches automated translation on or off for each property of a class.
+  /// </summary>
+  [TorlafenClass("EditorHandler")]
+  public class PropGridPropAutoTrInfoHandler : TorlafenExecutable
+  {
+    private TorlafenObjDescriptor baseObj;
+    private TorlafenMemberDescriptor currentMember;
+    private TorlafenDataSet ds;
+
+    private TorlafenClass aClass;
+
+    public PropGridPropAutoTrInfoHandler() { }
+
+    [TorlafenMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(ITorlafenView aView)
+    {
+      try
+      {
+        TorlafenPresentationPropertyGrid pgProps = aView.Activator as TorlafenPresentationPropertyGrid;
+        baseObj = (TorlafenObjDescriptor)pgProps.SelectedObject;
+
+        if (baseObj.BaseObject is TorlafenClass)
+        {
+          aClass = (TorlafenClass)baseObj.BaseObject;
+        }
+        currentMember = pgProps.CurrentMember;
+      }
+      catch (Exception ex)
+      {
+        aView.ErrorState.Set(ex, AppError.SYSTEM);
+      }
+    }
+    /// <summary>
+    /// Brings the class's stored settings up to date with the properties that currently allow
+    /// automated translation before they are shown.
+    /// </summary>
+    public PropertyAutoTrInfoArray GetClassAutoTrProperties(TorlafenClass aClass)
+    {
+      TorlafenPropertyArray classAutoTrProperties = aClass.InitAutoTrProperties();
+      PropertyAutoTrInfoArray classPropertyAutomatedTranslation = aClass.PropertyAutomatedTranslation;
+      // The array returned is the class's own property list, updated in place, not a copy.
+      classPropertyAutomatedTranslation.UpdateArray(classAutoTrProperties, aClass);
+      return classPropertyAutomatedTranslation;
+    }
+
+    private void CreateDataSet()
+    {
+      ds = new TorlafenDataSet("", "");
+      ds.AddColumn("Property Name", TorlafenValueType.STRING);
+      ds.AddColumn("Type", TorlafenValueType.STRING);
+      ds.AddColumn("Automated Translation Enabled", TorlafenValueType.STRING);
+      ds.Info = new TorlafenDataSetInfo();
+      ds.Info.CreateColInfo(Tr.Translate("Property Name"), 0);
+      ds.Info.CreateColInfo(Tr.Translate("Property Type"), 1);
+      ds.Info.CreateColInfo(Tr.Translate("Automated Translation Enabled"), 2);
+
+      if (aClass != null)
+      {
+        PropertyAutoTrInfoArray paiArray = GetClassAutoTrProperties(aClass);
+        for (int i = 0; i < paiArray.Count; i++)
+        {
+          TorlafenProperty prop = aClass.GlobalProperties.Find(paiArray[i].PropName);
+          TorlafenDataSetRow newRow = ds.AddEmptyRow();
+          newRow.Values[0].Set(prop.Name);
+          newRow.Values[1].Set(prop.Type.ToString());
+          TorlafenStrArray lst = new TorlafenStrArray();
+          // The cell choices are the text of bool.ToString, so the saved value parses back with
+          // bool.TryParse.
+          lst.Add("True");
+          lst.Add("False");
+          TorlafenDataSet range = Cntx.CreateStringDataSet(lst, false, false, false);
+          string strAutoTrVal = paiArray[i].AutoTranslate.ToString();
+          newRow.Values[2].Set(strAutoTrVal);
+          TorlafenDataSetCellInfo cellInf = newRow.GetCellInfo(2);
+          if (cellInf == null)
+            cellInf = newRow.CreateCellInfo(2, false);
+          cellInf.Range = range;
+        }
+      }
+    }
+
+    [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
+    public void OnGetControlData(TorlafenPresentationDataSet anObject)
+    {
+      try
+      {
+        CreateDataSet();
+        ((PageableDataSetBasedPO)anObject).DataSet = ds;
+      }
+      catch (Exception ex)
+      {
+        ((TorlafenPresentationObject)anObject).ErrorState.Set(ex, AppError.SYSTEM);
+      }
+    }
+
+    [TorlafenMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(ITorlafenView aView, bool bRes)
+    {
+      if (bRes)
+      {
+        try
+        {
+          TorlafenDataSet drv = ((TorlafenView)aView).GetFirstDataSet();
+          if (drv != null)
+          {
+            PropertyAutoTrInfoArray paiArray = new PropertyAutoTrInfoArray();
+            for (int i = 0; i < drv.Count; i++)
+            {
+              PropertyAutoTrInfo pai = new PropertyAutoTrInfo();
+              // Property names are taken from this handler's grid by row index, so the view's rows
+              // must stay in the order they were built.
+              string propName = ds.GetString(i, "Property Name");
+              pai.PropName = propName;
+              string autoTrStrVal = drv.GetString(i, "Automated Translation Enabled");
+              bool autoTrVal = true;
+              // If parsing fails TryParse sets the value to false, so the true start value never
+              // survives an unreadable entry.
+              bool.TryParse(autoTrStrVal, out autoTrVal);
+              pai.AutoTranslate = autoTrVal;
+              paiArray.Add(pai);
+            }
+            currentMember.SetValue(baseObj, paiArray);
+          }
+        }
+        catch (Exception ex)
+        {
+          aView.ErrorState.Set(ex, AppError.SYSTEM);
+        }
+      }
+    }
+  }
+}

@@ -1,0 +1,117 @@
+namespace ZendeLin
+{
+    using System;
+    using System.ComponentModel;
+    using QuanoLix;
+    using TorlafenCore;
+    using TorlafenCore.ResourceBundles;
+    using PrideRen;
+
+    /// <summary>
+    /// Member template shared by ResourceBundles_Descriptor for both bundle set kinds. Name, Group,
+    /// Description, Assistant, Assembly and Bundle Type can never be edited in Expand.
+    /// </summary>
+    [TorlafenClass("TorlafenDesignTemplate")]
+	public abstract class ResourceBundleDescriptors
+	{
+		[TorlafenDMember("Name","Name", EditInExpand = ExpandEditModes.Never, Description = "")]
+		public string name;
+
+		[TorlafenDMember("Group", "Group", EditInExpand = ExpandEditModes.Never, HasConverter = true)]
+		public string group;
+
+        [TorlafenDMember("Description", "Comment", DesignEditorType = TorlafenPropGridEditorTypes.StringMLEditor, EditInExpand = ExpandEditModes.Never, Description = "Specifies a description. A maximum of 600 characters is allowed.")]
+        public string comment;
+
+		[TorlafenDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.Never, Description = "")]
+		public string Assistant;	//The assistent that will call this resource bundle
+
+		[TorlafenDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false, EditInExpand = ExpandEditModes.Never, Description = "This attribute should be edited.")]
+		public string assembly;
+
+		[TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, ShowInExpand = false, CodeClassType = "ResourceCodeHandler", EditInExpand = ExpandEditModes.Never, Description = "This attribute should be edited.")]
+		public string assemblyClass;
+
+		[TorlafenDMember("Bundle Type", "ResBundleType", EditInExpand = ExpandEditModes.Never, Description = "")]
+		public ResourceBundleTypes ResBundleType;
+
+        [TorlafenDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Plain, Description = "Select one of the predefined types")]
+        public TorlafenAccessibility accessibility;
+
+        [TorlafenDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
+        public Visibility visibility;
+
+		[TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Never, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", 
+        Description = "Contains technical information about the implementation.")]
+        public int techInfo;
+	}
+
+    public class ResourceBundles_Descriptor : TorlafenObjDescriptor
+	{
+		TorlafenAssistantManager _astMan;
+
+		public ResourceBundles_Descriptor(ITorlafenPropertyGrid aGrid, ResourceBundleSetGrid aTempLevel2, TorlafenAssistantManager astMan)
+			: base(aGrid, aTempLevel2, "Resource Bundle base", "ZendeLin.ResourceBundleDescriptors,ZendeLin")
+		{
+			_astMan = astMan;
+		}
+
+		public ResourceBundles_Descriptor(ITorlafenPropertyGrid aGrid, OASResourceBundleSet aTempLevel2, TorlafenAssistantManager astMan)
+			: base(aGrid, aTempLevel2, "Resource Bundle base", "ZendeLin.ResourceBundleDescriptors,ZendeLin")
+		{
+			_astMan = astMan;
+		}
+
+		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		{
+			// The member name is matched case-insensitively, but the duplicate check below
+			// compares bundle names with ==, which is case-sensitive.
+			if (string.Equals(md.Name, "Name", StringComparison.OrdinalIgnoreCase))
+			{
+				// Check that the name is appropriate and send information back to the dialog
+				string newName = (string)aVal;
+				MMDesignUtils.CheckName(newName, false, 128);
+
+				// Unlike the report rename check, this test does not exclude the set being edited,
+				// so re-entering its current name also counts as a duplicate.
+				if (MS.ResourceBundleManager.ResourceBundleSets.Exists(t => (t.Name == newName)))
+				{
+					throw new ArgumentException(Tr.Translate("A Resource bundle with the same name already exists. Please define a unique name."), newName);
+				}
+			}
+
+			if (string.Equals(md.Name, "Assistant", StringComparison.OrdinalIgnoreCase))
+			{
+				// This lock applies only to API specification bundle sets. Once a set has items,
+				// its Assistant is fixed, and a null item list counts as empty.
+				var bundle = baseObject as OASResourceBundleSet;
+				if (bundle != null)
+				{
+					if (bundle.ResBundleItems?.Count > 0)
+					{
+						throw new ArgumentException(Tr.Translate("Assistant cannot be changed as there are existing bundle details."), md.Name);
+					}
+				}
+			}
+
+			// The grid is refreshed before the value is stored by base.ChangeMember.
+			grid.Refresh();
+			return base.ChangeMember(md, aVal);
+		}
+
+
+		public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		{
+			if (md.Name == "Assistant")
+			{
+				// Only assistants in the ResourceBundle category are offered, with a blank at the
+				// top so the assistant can be cleared.
+				TorlafenStrArray arr = _astMan.Assistans.GetAllNamesByCategory(TorlafenAssistant.Categories.ResourceBundle);
+				arr.Sort();
+				arr.Insert(0, "");
+				return new TypeConverter.StandardValuesCollection(arr);
+			}
+			return base.GetMemberCollection(md);
+		}
+	}
+}

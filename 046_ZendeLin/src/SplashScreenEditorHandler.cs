@@ -1,0 +1,93 @@
+using System;
+using QuanoLix;
+using TorlafenCore;
+using PrideRen;
+
+namespace ZendeLin
+{
+  /// <summary>
+  /// Zusammenfassung für EditorHandler.
+  /// </summary>
+  [TorlafenClassAttribute("EditorHandler")]
+  public class SplashScreenEditorHandler : TorlafenExecutable
+  {
+
+    /// <summary>
+    /// A method definition that will be called when the view is entered. If you are not needing this event delete this method. 
+    /// </summary>
+    /// <param name="aView"> The view's interface.</param>
+    [TorlafenMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(ITorlafenView aView)
+    {
+    }
+
+    /// <summary>
+    /// Registered for control data but fills nothing, so controls of this editor get no data set
+    /// from here.
+    /// </summary>
+    [TorlafenMethod("EditorHandler", "OnGetControlData")]
+    public void OnGetObjects(ITorlafenView aView, ITorlafenControl aCtrl)
+    {
+    }
+
+
+
+    /// <summary>
+    /// A method definition that will be called when data is requested for a particular object.  The call is being extended to this object handler.
+    /// </summary>
+    /// <param name="anObject">The particular presentation object for which data is being requested.</param>
+    [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
+    public void OnGetDataSet(TorlafenPresentationDataSet anObject)
+    {
+    }
+
+    /// <summary>
+    /// A method definition that will be called when UpdateSource is sent to the presentation object.  This message requests
+    /// that the presentation object update its source data.  The call is being extended to this object handler.
+    /// </summary>
+    /// <param name="anObject"> The particular presentation object for which updating is desired.</param>
+    /// <param name="anInfo"> The TorlafenActionInfo instruction.</param>
+    [TorlafenMethod("EditorHandler", "OnExecuteAction")]
+    public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+    {
+    }
+
+    /// <summary>
+    /// A method definition that will be called when the presentation tree is being traversed for the command line functionality.  
+    /// This method will be called when TAB is pressed.The method is being extended to this object handler.
+    /// </summary>
+    /// <param name="anObject">The particular presentation object for which CommandPrompt is being requested.</param>
+    /// <param name="aCmd">CommandString</param>
+    /// <param name="ev">PresentationEvent</param>
+    [TorlafenMethod("EditorHandler", "OnGetCommandPrompt")]
+    public void OnGetCommandPrompt(TorlafenPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
+    {
+    }
+
+    /// <summary>
+    /// A method definition that will be called when the view exits. If you are not needing this event, delete this method. 
+    /// </summary>
+    /// <param name="aView"> The view's interface.</param>
+    /// <param name="bRes"> The view result.</param>
+    [TorlafenMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(ITorlafenView aView, bool bRes)
+    {
+			// Whatever the view result, the layout is written to the database, so a cancelled
+			// editor still saves.
+			try
+			{
+				// A missing control or a presentation object of another type yields null, and the
+				// next dereference throws into the catch below.
+				TorlafenControl aCtrl=aView.FindControl("splashBuilder") as TorlafenControl;
+				TorlafenPresentationSplashScreenBuilder splashBuilder=aCtrl.PresentationObject as TorlafenPresentationSplashScreenBuilder;
+				splashBuilder.SaveToDatabase();
+			}
+			catch(Exception e)
+			{
+				// A failed save is reported through the view's error state rather than rethrown,
+				// so the view still closes.
+				aView.ErrorState.Set(e,AppError.Error);
+			}
+		}
+	}
+}

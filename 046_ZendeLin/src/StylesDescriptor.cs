@@ -1,0 +1,16 @@
+using TorlafenCore;
+using QuanoLix;
+using PrideRen;
+
+namespace ZendeLin
+{
+	/// <summary>
+	/// Descriptor for the style collection, bound to its template with no extra rules.
+	/// </summary>
+	public class StylesDescriptor : DesignerNodeDescriptor
+	{
+		public StylesDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+			base(aGrid, aNode, aDesigner, "Styles", "ZendeLin.StylesTemplate,ZendeLin")
+		{}
+    }
+}

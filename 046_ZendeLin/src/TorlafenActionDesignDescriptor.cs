@@ -1,0 +1,189 @@
+using QuanoLix;
+using TorlafenCore;
+using TorlafenCore.Events;
+using PrideRen;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+
+namespace ZendeLin
+{
+    //Torlafen Design Template
+    //The template for design actions; 
+    #region Template
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class TorlafenActionDesignTemplate
+    {
+        /// <summary>
+        /// Template behind the wizard action grid; the Type field decides which of the query, event
+        /// and workflow fields appear.
+        /// </summary>
+        [TorlafenDMember("Technical Name", "Name", Description = "")]
+        public string name;
+
+        [TorlafenDMember("Technical Comment", "TechComment",
+            DesignEditorType = TorlafenPropGridEditorTypes.MultiLineText,
+            Description = "Enter technical information regarding the action.")]
+        public string comment;
+
+        [TorlafenDMember("Check via Native Query", "NativeSql_Design", IsEditable = true, Group = "Condition",
+                    EditInExpand = ExpandEditModes.AskWhenModified, DesignEditorType = TorlafenPropGridEditorTypes.TaskReportEditor,
+                    Description = "Define an native SQL query using the Briritor Query Builder.")]
+        public string nativeSql;
+
+        [TorlafenDMember("Event Template", "EventTemplate_Design", HasConverter = true)] 
+        public string eventTempl;
+
+        [TorlafenDMember("Workflow Template", "WorkflowTemplate_Design", HasConverter = true)]
+        public string wfTempl;
+
+        [TorlafenDMember("Group", "Group", HasConverter = true)]
+        public string group;
+
+        [TorlafenDMember("Type", "Type")]
+        public TorlafenActionDef.Types type;
+
+        [TorlafenDMember("Action State", "State",     
+                    IsEditable = false, IsReadOnly = true, Description = "The object state of the action.")]
+        public DefStates state;
+
+        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]
+        public TorlafenAccessibility accessibility;
+
+        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]
+        public Visibility visibility;
+
+        /// <summary>
+        /// Nested editor is resolved by name through IxviDexInfoTemplate.
+        /// </summary>
+        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+            Description = "Contains information about the implementation.")]
+        public int techInfo;
+    }
+
+    #endregion
+
+    public class TorlafenActionDesignDescriptor : TorlafenObjDescriptor
+    {
+        private TorlafenActionDef actionDef;
+
+
+        /// <summary>
+        /// Stores the definition before EnableFields, which reads its Type.
+        /// </summary>
+        public TorlafenActionDesignDescriptor(ITorlafenPropertyGrid aGrid, TorlafenActionDef aDef)
+            : base(aGrid, aDef, "Wizard Action Definition", typeof(TorlafenActionDesignTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name)
+        {
+            this.actionDef = aDef;
+            EnableFields();
+        }
+
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            // When the base rejects a change, visibility and the grid stay untouched.
+            if (!base.ChangeMember(md, aVal))
+            {
+                return false;
+            }
+
+            // Any edit, including Type, re-evaluates which fields are shown, then repaints the
+            // grid.
+            EnableFields();
+            this.grid.Refresh();
+
+            return true;
+        }
+
+        protected void EnableFields()
+        {
+            switch (actionDef.Type)
+            {
+                // Native actions show only the SQL query field.
+                case TorlafenActionDef.Types.Native:
+                    SetMemberVisible("NativeSql_Design", true);
+                    SetMemberVisible("EventTemplate_Design", false);
+                    SetMemberVisible("WorkflowTemplate_Design", false);
+                    break;
+                // Event-based actions show only the event template picker.
+                case TorlafenActionDef.Types.ByEvent:
+                    SetMemberVisible("NativeSql_Design", false);
+                    SetMemberVisible("EventTemplate_Design", true);
+                    SetMemberVisible("WorkflowTemplate_Design", false);
+                    break;
+                // Every other type hides all three; the workflow template field is shown by no
+                // case here.
+                default:
+                    SetMemberVisible("NativeSql_Design", false);
+                    SetMemberVisible("EventTemplate_Design", false);
+                    SetMemberVisible("WorkflowTemplate_Design", false);
+                    break;
+            }
+        }
+
+        #region Member collections
+
+        /// <summary>
+        /// Both template fields offer a drop-down list.
+        /// </summary>
+        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        {
+            if (md.Name == "WorkflowTemplate_Design")
+            {
+                return true;
+            }
+            if (md.Name == "EventTemplate_Design")
+            {
+                return true;
+            }
+            return base.HasMemberCollection(md);
+        }
+
+        /// <summary>
+        /// Exclusive lists allow only entries from the list, no free text.
+        /// </summary>
+        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        {
+            if (md.Name == "WorkflowTemplate_Design")
+            {
+                return true;
+            }
+            if (md.Name == "EventTemplate_Design")
+            {
+                return true;
+            }
+            return base.IsMemberCollectionExclusive(md);
+        }
+
+
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        {
+            // Only event templates are listed here; workflow templates fall through to the base.
+            if (md.Name == "EventTemplate_Design")
+            {
+                List<string> lStrings = new List<string>();
+                try
+                {
+                    // Any failure reading the templates is swallowed, leaving the list empty or
+                    // partly filled.
+                    lStrings.AddRange(
+                        from t in ms.EventManager.EventTemplates
+                        select t.Name);
+                    // Sorting before inserting the blank keeps the empty entry first.
+                    lStrings.Sort();
+                }
+                catch
+                {
+                }
+                // The leading empty string lets the user clear the selection, even when loading
+                // failed.
+                lStrings.Insert(0, "");
+                return new TypeConverter.StandardValuesCollection(lStrings);
+            }
+
+            return base.GetMemberCollection(md);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,209 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using QuanoLix;
+using QuanoLix.Utilities;
+using TorlafenCore;
+using PrideRen;
+
+namespace ZendeLin;
+
+/// <summary>
+/// Property-grid descriptor for one operation entry of a class's settings; the owning class
+/// settings are kept to check names against sibling entries.
+/// </summary>
+public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
+{
+    private TorlafenViewManager vm;
+    private TorlafenClassSettings clsSet;
+    private ClassOperSettings set;
+
+    public TorlafenClassOperSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet,
+        ClassOperSettings operSet)
+        : base(aGrid, operSet, "Briritor Class Operation Settings",
+            "ZendeLin.TorlafenClassOperSettingsTemplate,ZendeLin",
+            false, clsSet)
+    {
+        // The view manager is read from ms, so ms must be assigned before vm is taken from it.
+        ms = MS;
+        vm = ms.ViewManager;
+        this.clsSet = clsSet;
+        set = operSet;
+    }
+
+    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    {
+        // Renaming to a name already used by another entry is refused with an exception; matching
+        // the entry being edited is allowed, so re-picking its own name passes.
+        if (md.Name == "OperName")
+        {
+            var cls = clsSet.Operations.Find(s => s.OperName == (string) aVal);
+            if (cls != null && cls != set)
+                throw new TorlafenException(string.Format(Tr.Translate("Operation already {0} exists"), (string) aVal));
+        }
+
+        // The base change runs only after the duplicate check has passed, so a refused name never
+        // reaches the edited object.
+        return base.ChangeMember(md, aVal);
+    }
+
+    /// <summary>
+    /// These four members draw their values from the lists built in GetMemberCollection.
+    /// </summary>
+    public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+    {
+        if (md.Name == "OperName")
+            return true;
+        if (md.Name == "AccessRight_Design")
+            return true;
+        if (md.Name == "View")
+            return true;
+        if (md.Name == "Selector")
+            return true;
+        return base.HasMemberCollection(md);
+    }
+
+    /// <summary>
+    /// Exclusive lists limit input to the offered values; free text is not accepted for these
+    /// members.
+    /// </summary>
+    public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+    {
+        if (md.Name == "OperName")
+            return true;
+        if (md.Name == "AccessRight_Design")
+            return true;
+        if (md.Name == "View")
+            return true;
+        if (md.Name == "Selector")
+            return true;
+        return base.IsMemberCollectionExclusive(md);
+    }
+
+    public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    {
+        // Offers only operations of the class that have no settings entry yet; outside design mode
+        // only exposed operations are listed.
+        if (md.Name == "OperName")
+        {
+            TorlafenStrArray opers = new();
+            TorlafenClass? cls = ms.FindClassByName(clsSet.ClassName);
+            if (cls != null)
+                foreach (ClassOperation op in cls.Operations)
+                    if (!clsSet.Operations.HasOperation(op.Name)
+                        && (IsDesign || op.Visibility == Visibility.Exposed))
+                        opers.Add(op.Name);
+
+            // The empty entry goes first so the value can be cleared; it is added even when the
+            // class is not found.
+            opers.AddAt("", 0);
+            return new TypeConverter.StandardValuesCollection(opers);
+        }
+
+        // If the class is not found this falls through to the base list rather than returning an
+        // empty one.
+        if (md.Name == "View")
+        {
+            TorlafenClass? cls = ms.FindClassByName(clsSet.ClassName);
+            if (cls != null)
+            {
+                TorlafenViewDefArray defs = ms.ViewManager.EditViews;
+                TorlafenStrArray views = new();
+                for (int i = 0; i < defs.Count; i++)
+                {
+                    TorlafenViewDef def = defs[i];
+                    // Both sides of this test are the same comparison, so only an exact class-name
+                    // match counts; context-dependent views are skipped.
+                    if ((def.ClassName == cls.Name || def.ClassName == cls.Name))
+                        if (!def.ContextDependent)
+                            views.Add(def.Name);
+                }
+
+                views.AddAt("", 0);
+                return new TypeConverter.StandardValuesCollection(views);
+            }
+        }
+
+        if (md.Name == "Selector")
+        {
+            TorlafenStrArray vals = new();
+            for (int i = 0; i < vm.Selectors.Count; i++)
+            {
+                TorlafenSelectorDef sel = vm.Selectors[i];
+                if (IsDesign || sel.Visibility == Visibility.Exposed)
+                    vals.Add(sel.Name);
+            }
+
+            // Sorting happens before the empty entry is inserted, so the blank stays at the top.
+            vals.Sort();
+            vals.AddAt("", 0);
+            return new TypeConverter.StandardValuesCollection(vals);
+        }
+
+        return base.GetMemberCollection(md);
+    }
+
+    public override TorlafenIcon? GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+    {
+        return GetDefaultIcon(anIconName);
+    }
+}
+
+[TorlafenClass("TorlafenDesignTemplate")]
+public class TorlafenClassOperSettingsGroupTemplate
+{
+    [TorlafenDMember("Sort Class Operations", "SortedOperations", IsEditable = false,
+        DesignEditorType = TorlafenPropGridEditorTypes.ArrayList, Description = "To sort the class operations.")]
+    public string opers;
+}
+
+public class TorlafenClassOperSettingsGroupDescriptor : TorlafenObjDescriptor
+{
+    private TorlafenViewManager vm;
+    private TorlafenClassSettings clsSet;
+    private TorlafenClass aClass;
+
+    public TorlafenClassOperSettingsGroupDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet)
+        : base(aGrid, clsSet, "Briritor Class Operation Settings",
+            "ZendeLin.TorlafenClassOperSettingsGroupTemplate, ZendeLin")
+    {
+        vm = ms.ViewManager;
+        this.clsSet = clsSet;
+        aClass = ms.FindClassByName(clsSet.ClassName);
+    }
+
+    public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+    {
+        // Returns an empty list for any other property, an unknown class or a class without
+        // operations.
+        if (!string.Equals(pd.Name, "SortedOperations") || aClass == null || !aClass.Operations.Any())
+            return new ArrayList();
+
+        ArrayList attrs = new();
+        // Lists the names of configured operation entries in their current order, not the class's
+        // own operations.
+        foreach (ClassOperSettings attr in clsSet.Operations) attrs.Add(attr.OperName);
+        return attrs;
+    }
+
+    /// <summary>
+    /// Rebuilds the entry array in the order the editor returned, looking each name up among the
+    /// existing entries.
+    /// </summary>
+    public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+    {
+        if (!string.Equals(pd.Name, "SortedOperations")) return null;
+
+        ClassOperSettingsArray res = new();
+        foreach (string item in resArray)
+        {
+            // A name with no matching entry yields null, which is still added to the result.
+            ClassOperSettings? op = clsSet.Operations.Find(op => string.Equals(op.OperName, item));
+            res.Add(op);
+        }
+
+        return res;
+    }
+}

@@ -1,0 +1,92 @@
+using TorlafenCore;
+using QuanoLix;
+using TorlafenCore.ClassModelDefs;
+using System;
+using System.Drawing.Design;
+
+namespace ZendeLin
+{
+  /// <summary>
+  /// Design-time template whose attributed fields define the members shown for an enumeration. The
+  /// second attribute argument names the member on the enum object.
+  /// </summary>
+  [TorlafenClass ("TorlafenDesignTemplate")]
+  public class TorlafenEnumTemplate
+  {
+    public TorlafenEnumTemplate()
+    {
+    }
+
+    /// <summary>
+    /// The name rules in this description are text shown to the user. They are enforced by
+    /// CheckEnumName in TorlafenEnumDescriptor, not here.
+    /// </summary>
+    [TorlafenDMember ("Name", "Name", EditInExpand = ExpandEditModes.All,
+      Description = "Specifies a name for the enumeration. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+    public string name;
+
+    [TorlafenDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.Object,
+      Description = "Specifies a caption for the enumeration.")]
+    public string caption;
+
+    [TorlafenDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.Object, DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignMultilineString,
+      Description = "Provides information about the enumeration.")]
+    public string comment;
+
+    [TorlafenDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.Object, DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignMultilineString,
+      Description = "Specifies the editor tooltip for the enumeration item. A maximum of 600 characters is allowed.")]
+    public string hint;
+
+    /// <summary>
+    /// The GUID is read-only and hidden in Expand. It identifies the enumeration and must not be
+    /// edited by hand.
+    /// </summary>
+    [TorlafenDMember ("GUID", "Guid", ShowInExpand = false, IsReadOnly = true,
+      Description = "For Briritor only. This attribute should not be edited.")]
+    public string guid;
+
+    /// <summary>
+    /// Edited through a nested template named by type and assembly. The string must match that
+    /// class's full name for it to load.
+    /// </summary>
+    [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Object, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+      Description = "Contains technical information about the implementation.")]
+    public int techInfo;
+
+    [TorlafenDMember ("Accessibility", "Accessibility",
+      Description = "Specifies to what extent the enumeration can be modified.")]
+    public TorlafenAccessibility accessibility;
+
+    [TorlafenDMember ("Visibility", "Visibility",
+      Description = "Specifies whether the enumeration is visible in Briritor Expand.")]
+    public Visibility visibility;
+
+    [TorlafenDMember ("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignMultilineString,
+      Description = "Specifies an HTML file for the context-sensitive help.")]
+    public string helpFile;
+
+    /// <summary>
+    /// The items cannot be typed in directly. They are reordered through the enum-array collection
+    /// editor, which TorlafenEnumDescriptor serves under the member name "Items".
+    /// </summary>
+    [TorlafenDMember ("Sort Enumeration Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.Object, DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignEnumArray,
+      Description = "Specifies the sequence of the enumeration items.")]
+    public TorlafenObjectArray items;
+
+    [TorlafenDMember ("Enabled for Generic Attribute", "EnabledForGenericAttribute", EditInExpand = ExpandEditModes.Object,
+      Description = "Specifies whether the enumeration may be defined for a generic attribute.")]
+    public bool EnabledForGenericAttribute;
+
+    [TorlafenDMember ("Extract for Translation", "ExtractForTranslation", EditInExpand = ExpandEditModes.Object,
+      Description = "Set to False if the enumeration and associated enumeration items should not be extracted to the Meta-Model vocabulary.")]
+    public bool extractForTranslation;
+
+    /// <summary>
+    /// Read-only. TorlafenEnumItemDescriptor reads this type to decide whether item values must
+    /// parse as integers.
+    /// </summary>
+    [TorlafenDMember ("Enumeration Value Property Type", "EnumerationValuePropertyType", IsReadOnly = true,
+    Description = "Specifies the property type of Enumeration")]
+    public EnumerationValuePropertyType PropertyType;
+  }
+}

@@ -1,0 +1,246 @@
+using QuanoLix;
+using TorlafenCore;
+using TorlafenCore.Licensing;
+using PrideRen;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace ZendeLin
+{
+    /// <summary>
+    /// Generic class to handle Torlafen License templates
+    /// </summary>
+    /// 
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class LicenseTemplate
+    {
+        /// <summary>
+        /// Name property
+        /// </summary>
+        /// 
+        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        public String name;
+
+        /// <summary>
+        /// Description
+        /// </summary>
+        /// 
+        [TorlafenDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = TorlafenPropGridEditorTypes.DESCRIPTION)]
+        public String description;
+
+        /// <summary>
+        /// Parameters
+        /// </summary>
+        /// 
+        [TorlafenDMember("Parameters", "Parameters", Description = "Specify the list of parameters for the license template.", DesignEditorType = TorlafenPropGridEditorTypes.COLLECTION)]
+        public String parameters;
+
+        /// <summary>
+        /// Active
+        /// </summary>
+        /// 
+        [TorlafenDMember("Active", "Active", Description = "Specifies whether the license template is active.")]
+        public Boolean isActive;
+
+        /// <summary>
+        /// Status
+        /// </summary>
+        /// 
+        [TorlafenDMember("Status", "Status", Description = "Specifies whether the license template is in development, validation or production.")]
+        public String status;
+
+        /// <summary>
+        /// Tech Info
+        /// </summary>
+        /// 
+        [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.UPDATE_AND_REFRESH, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
+        public Int32 techInfo;
+    }
+
+    /// <summary>
+    /// Descriptor for the Torlafen License Template
+    /// </summary>
+    public class LicenseTemplateDescriptor : TorlafenObjDescriptor
+    {
+        TorlafenLicenseTemplate _aLicSelTemplate = null;
+        /// <summary>
+        /// Keeps the edited template so the duplicate-name check can tell the template itself from
+        /// another with the same name.
+        /// </summary>
+        public LicenseTemplateDescriptor(ITorlafenPropertyGrid aGrid, TorlafenLicenseTemplate aLicTemplate)
+                    : base(aGrid, aLicTemplate, "Torlafen License Template", "ZendeLin.LicenseTemplate,ZendeLin")
+        {
+            _aLicSelTemplate = aLicTemplate;
+        }
+
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            // Renaming checks uniqueness without regard to case, then the name rule, and only then
+            // updates details and calls the base change.
+            if (md.Name == "Name")
+            {
+                // if name has changed then check if its not duplicate.
+                String newName = (String)aVal;
+                // Matching ignores case, so renaming "Std" to "STD" collides with any other
+                // template named "std".
+                TorlafenLicenseTemplate template = ms.anLicenseTemplateManager.AnLicenseTemplates.Find(item => String.Equals(item.Name, newName, StringComparison.OrdinalIgnoreCase));
+
+                // Finding the template being edited is not a duplicate, so changing only the case
+                // of its own name is allowed.
+                if ((template != null) && (template != this._aLicSelTemplate))
+                    throw new Exception(Tr.Translate("License template with name '") + newName + "' " + Tr.Translate("already exists."));
+
+                // The name check here uses a limit of 32, though the member description shown to
+                // users mentions 64 characters.
+                MMDesignUtils.CheckName(newName, false, 32);
+
+                // The descriptor data holds the name before the change; every template still
+                // carrying it has its detail renamed too.
+                string sSrcName = (string)((TorlafenObjPropDescriptor)md).Data;
+                ms.anLicenseTemplateManager.AnLicenseTemplates.ForEach
+                                (item =>
+                {
+                    // Templates without a license detail are skipped, so a null detail never
+                    // throws here.
+                    if (String.Equals(item.Name, sSrcName, StringComparison.OrdinalIgnoreCase) &&
+                        (item.TorlafenLicenseDetail != null))
+                    {
+                        item.TorlafenLicenseDetail.sName = newName;
+                    }
+                });
+            }
+
+
+            // The base change runs only after the checks pass; a thrown exception leaves the
+            // stored name unchanged.
+            if (!base.ChangeMember(md, aVal))
+                return false;
+
+            return true;
+        }
+    }
+    /// <summary>
+    ///  To handle Torlafen License template Items
+    /// </summary>
+    /// 
+    [TorlafenClass("TorlafenDesignTemplate")]
+    public class LicenseTemplateItems
+    {
+        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template.", IsReadOnly = true)]
+        public String name;
+
+        [TorlafenDMember("Briritor System ID", "CustomerDataBaseId", Description = "Placeholder to capture customer's unique system ID.", HasConverter = true)]
+        public String uniqueDatabaseid;
+
+        [TorlafenDMember("License Category", "sLicenseCategory", Description = "Specifies the license category.", IsReadOnly = true)]
+        public String sLicenseCategory;
+
+        [TorlafenDMember("License Type", "LicenseType", Description = "Specifies the license type.")]
+        public String sLicenseType;
+
+        [TorlafenDMember("Valid From", "sValidFrom", Description = "Specify the variable for capturing the value for the Valid From attribute.", HasConverter = true)]
+        public String sValidFrom;
+
+        [TorlafenDMember("Valid To", "sValidTo", Description = "Specify the variable for capturing the value for the Valid To attribute. This field is optional if the Duration attribute is defined.", HasConverter = true)]
+        public String sValidTo;
+
+        [TorlafenDMember("Duration", "sDuration", Description = "Specify a placeholder to capture the duration of the license. This field is optional if the Valid To field is defined.", HasConverter = true)]
+        public String sDuration;
+
+        [TorlafenDMember("Serial Number", "SerialNumber", Description = "Non-editable placeholder to display a unique serial number for the license file.", HasConverter = true, IsReadOnly = true)]
+        public String serialnumber;
+
+        [TorlafenDMember("License usage reporting frequency in days", "sLicRefreshFrequency", Description = "Specify frequency in days for license usage reporting.", HasConverter = true)]
+        public String sLicUsageReportingDays;
+
+    }
+
+    /// <summary>
+    /// Descriptor for the Torlafen License template Items
+    /// </summary>
+    public class LicenseItemTemplateDescriptor : TorlafenObjDescriptor
+    {
+        TorlafenLicenseItems _anLicTempItems = new TorlafenLicenseItems();
+        TorlafenLicenseTemplate _anParentLicTemplate = null;
+
+        /// <summary>
+        /// The parent template supplies the parameters offered in the pick lists; it may be null.
+        /// </summary>
+        public LicenseItemTemplateDescriptor(ITorlafenPropertyGrid aGrid, TorlafenLicenseItems aLicTemplates, TorlafenLicenseTemplate anParentLicTemplate)
+            : base(aGrid, aLicTemplates, "Torlafen License Templates", "ZendeLin.LicenseTemplateItems,ZendeLin")
+        {
+            _anParentLicTemplate = anParentLicTemplate;
+        }
+
+        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        {
+            // The listed placeholder members always show a pick list, whatever the base descriptor
+            // would say.
+            if (isApplicable(md.Name))
+            {
+                return true;
+            }
+
+            return base.HasMemberCollection(md);
+        }
+
+        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        {
+            // Exclusive means only listed values can be chosen, so these members take parameter
+            // names rather than free text.
+            if (isApplicable(md.Name))
+            {
+                return true;
+            }
+
+            return base.IsMemberCollectionExclusive(md);
+        }
+
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        {
+            if (isApplicable(md.Name))
+            {
+                // The list starts with a single space so the user can pick an entry meaning no
+                // parameter.
+                List<string> lstParameters = new List<string> { " " };
+                
+                // Any null link from the parent down to its parameter list gives a list holding
+                // only the blank entry.
+                _anParentLicTemplate?.ParametersList?.ParameterList?.ToList()
+                    ?.ForEach(item => 
+                {
+                    // Parameters flagged bBackParam are left out of the pick list.
+                    if (item.bBackParam)
+                        return;
+                    lstParameters.Add(item.Name);
+                });
+                          
+                return new System.ComponentModel.TypeConverter.StandardValuesCollection(lstParameters);
+            }
+            return base.GetMemberCollection(md);
+        }      
+
+        /// <summary>
+        /// To list down the property whose has pick from the list collection
+        /// </summary>
+        private bool isApplicable(string sPropertyName)
+        {
+            // Names are compared without regard to case; each entry must match the second name of
+            // a member attribute in LicenseTemplateItems.
+            if (string.Equals(sPropertyName, "CustomerDataBaseId", StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(sPropertyName, "sValidFrom", StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(sPropertyName, "sValidTo", StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(sPropertyName, "sDuration", StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(sPropertyName, "SerialNumber", StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(sPropertyName, "sLicRefreshFrequency", StringComparison.OrdinalIgnoreCase)
+                )
+            {
+                return true;
+            }
+            return false;
+        }
+    }
+}

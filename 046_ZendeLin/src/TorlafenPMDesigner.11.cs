@@ -1,0 +1,647 @@
+using System;
+using System.Xml;
+using System.Collections.Generic;
+using QuanoLix;
+using TorlafenCore;
+using PrideRen;
+using ConstDef = QuanoLix.ConstDef;
+using System.IO;
+using QuanoLix.Widgets;
+using System.IO.Compression;
+using System.Text;
+using QuanoLix.Workflow;
+using MibeNor;
+using ZalveDor;
+using static PrideRen.PresentationObject;
+using ColInfo = TorlafenCore.ColInfo;
+
+namespace ZendeLin
+{
+// ###################################################################################################################
+
+public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
+    {
+    // --------------------------------------------------------------------------------
+    // interface
+    // --------------------------------------------------------------------------------
+
+
+    void CmDeleteViewEntry(TorlafenExplNode aNode)
+        {
+        TorlafenViewManager vm = ms.ViewManager;
+        TorlafenViewEntry entry = (TorlafenViewEntry)aNode.Tag;
+
+        TorlafenExplNode parent = aNode.Parent as TorlafenExplNode;
+        // The parent's tag decides which owner holds the entry: an explorer group, an object view,
+        // a cockpit inside an object view, or a workspace.
+        if (parent.Tag is TorlafenExplNodeDef)
+            {
+            TorlafenExplNodeDef groupDef = (TorlafenExplNodeDef)parent.Tag;
+            // A group node sits directly under its explorer node, so the grandparent's tag is the
+            // explorer definition.
+            TorlafenExplorerDef explorerDef = (TorlafenExplorerDef)parent.Parent.Tag;
+            groupDef.Entries.Remove(entry);
+            SetChanges(explorerDef);
+            aNode.Remove();
+            SelectNode(parent);
+            }
+        else
+            {
+            if (parent.Tag is TorlafenObjectViewDef)
+                {
+                TorlafenObjectViewDef ov = (TorlafenObjectViewDef)parent.Tag;
+                ov.Entries.RemoveObject(entry);
+                SetChanges(ov);
+                // Removing a web-app entry from a public object view also deletes the workspace of
+                // the same name from the view manager.
+                if (ov.IsPublic)
+                    {
+                    if (entry.Type == TorlafenViewEntry.Types.TorlafenWebApp)
+                        {
+                        TorlafenWorkSpaceDef wsDef = vm.GetWorkSpaceDef(entry.Name);
+                        if (wsDef != null)
+                            {
+                            vm.WorkSpaces.Remove(wsDef);
+                            vm.RemoveObject(wsDef);
+                            }
+                        }
+                    }
+                }
+            else
+                { 
+                if (parent.Tag is TorlafenObjectCockpitDef)
+                    {
+                    TorlafenObjectCockpitDef cp = (TorlafenObjectCockpitDef)parent.Tag;
+                    cp.Entries.RemoveObject(entry);
+                    // A cockpit node sits under its object view node; the change is recorded on
+                    // that object view.
+                    SetChanges((TorlafenObjectViewDef)parent.Parent.Tag);
+                    }
+                else
+                    if (IsViewEntryWorkspace(parent))
+                        {
+                        TorlafenWorkSpaceDef ws = GetWorkspace(parent);
+                        ws.Entries.RemoveObject(entry);
+                        SetChanges(ws);
+                        }
+                }
+            }
+        // Covers the non-group branches; the group branch already removed the node above.
+        aNode.Remove();
+        }
+
+
+    void CmDeleteWorkSpace()
+        {
+        if (this.SelectedNode == null) return;
+
+        TorlafenExplNode wsNode = this.SelectedNode;
+        TorlafenViewManager vm = ms.ViewManager;
+        TorlafenWorkSpaceDef workspace = GetWorkspace(wsNode);
+        if (workspace == null) return;
+
+        vm.WorkSpaces.Remove(workspace);
+        vm.RemoveObject(workspace);
+        SetChanges(null);
+
+        // Any view entry referencing the deleted workspace is removed from the model and from each
+        // tree root that exists.
+        TorlafenViewEntry vEntry = new TorlafenViewEntry(workspace.Name, TorlafenViewEntry.Types.TorlafenWebApp );
+        vm.DeleteObjectByViewEntry(vEntry);
+
+        if (explorersRoot != null)
+            RemoveNodes(explorersRoot, vEntry );
+
+        if (applRoot != null)
+            RemoveNodes(applRoot, vEntry );
+
+        if (objectViewRoot != null)
+            RemoveNodes(objectViewRoot, vEntry );
+        }
+
+
+    void CmDeleteEditorView()
+        {
+        if (this.SelectedNode == null) return;
+
+        TorlafenViewManager viewManager = ms.ViewManager;
+        TorlafenViewDef viewDef = (TorlafenViewDef)this.SelectedNode.Tag;
+        // An edit view is held either in custom editors or in edit views, never assumed in both.
+        if (viewManager.CustomEditors.Contains(viewDef))
+            viewManager.CustomEditors.Remove(viewDef);
+        else
+            viewManager.EditViews.Remove(viewDef);
+        viewManager.RemoveObject(viewDef);
+        SetChanges(null);
+
+        // Removes the selected node from the tree and detaches its entry from the parent owner.
+        CmRemoveGraphicView();
+        }
+
+
+    void CmDeleteGraphicView()
+        {
+        if (this.SelectedNode == null) return;
+
+        TorlafenViewManager viewManager = ms.ViewManager;
+        TorlafenViewDef viewDef = GetGraphicView( this.SelectedNode );
+
+        // Widgets are kept in a separate list and removed by their own command.
+        if (viewDef.Type == TorlafenViewDef.Types.Widget)
+            {
+            CmDeleteWidget();
+            return;
+            }
+
+        viewManager.Views.Remove(viewDef);
+        viewManager.RemoveObject(viewDef);
+        SetChanges(null);
+
+        // Entries pointing to the deleted graphic view are purged from the model and from explorer
+        // and object-view trees.
+        TorlafenViewEntry vEntry = new TorlafenViewEntry(viewDef.Name, TorlafenViewEntry.Types.GraphicView);
+        viewManager.DeleteObjectByViewEntry(vEntry);
+
+        RemoveNodes(explorersRoot, vEntry);
+        RemoveNodes(objectViewRoot, vEntry);
+        }
+
+
+    void CmDeleteWidget()
+        {
+        TorlafenExplNode node = this.SelectedNode;
+        TorlafenExplNode parent = (TorlafenExplNode)node.Parent;
+        TorlafenViewManager viewManager = ms.ViewManager;
+        TorlafenWidget wDef = (TorlafenWidget)node.Tag;
+
+        viewManager.Widgets.Remove(wDef);
+        SetChanges(wDef);
+        node.Remove();
+        viewManager.RemoveObject(wDef);
+
+        SelectNode(parent);
+        }
+
+
+    void CmRemoveGraphicView()
+        {
+        if (this.SelectedNode == null) return;
+
+        TorlafenViewManager vm = ms.ViewManager;
+        TorlafenExplNode node = this.SelectedNode;
+        if (node.Tag is TorlafenViewEntry)
+            {
+            TorlafenViewEntry entry = (TorlafenViewEntry)node.Tag;
+            TorlafenExplNode parent = node.Parent as TorlafenExplNode;
+            if (parent.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(parent))
+                {
+                TorlafenWorkSpaceDef ws = GetWorkspace(parent);
+                ws.Entries.RemoveObject(entry);
+                SetChanges(ws);
+                }
+            else
+                {
+                if (parent.Tag is TorlafenObjectViewDef)
+                    {
+                    TorlafenObjectViewDef ov = (TorlafenObjectViewDef)parent.Tag;
+                    ov.Entries.RemoveObject(entry);
+                    SetChanges(ov);
+                    }
+                else
+                    { 
+                    if (parent.Tag is TorlafenObjectCockpitDef)
+                        {
+                        TorlafenObjectCockpitDef cp = (TorlafenObjectCockpitDef)parent.Tag;
+                        cp.Entries.RemoveObject(entry);
+                        // The change is recorded on the object view owning the cockpit, one level
+                        // above.
+                        parent = parent.Parent as TorlafenExplNode;
+                        SetChanges((TorlafenObjectViewDef)parent.Tag);
+                        }
+                    }
+                }
+            node.Remove();
+            SelectNode((TorlafenExplNode)parent);
+            }
+        else
+            { 
+            TorlafenExplNode parent = node.Parent as TorlafenExplNode;
+            node.Remove();
+            SelectNode(parent);
+            }
+        }
+
+        
+    void CmNewObjectView(PresentationEvent ev)
+        {
+        state.Clear();
+        TorlafenExplNode sNode = this.SelectedNode;
+        try
+            {
+            TorlafenViewManager vm = ms.ViewManager;
+            string cn = "";
+
+            string an = ms.Context.GetStrValue( tmpInstance, "String" );
+            if (string.IsNullOrWhiteSpace(an)) return;
+
+            // Inside an object-view group node, the new view is assigned to that group by its
+            // text.
+            if (this.SelectedNode.Tag is string && (string)sNode.Tag == "ObjectViewGroup") cn = this.SelectedNode.Text;
+            TorlafenObjectViewDef o = CreateObjectView(an, cn);
+            SetChanges(o);
+            CreateObjectViewNode(this.SelectedNode, o, o);
+            PrepareTreeUpdate(this.objectViewRoot, o );
+            }
+        catch (Exception e)
+            {
+            state.SetError(e);
+            }
+        }
+
+
+    public TorlafenObjectViewDef CreateObjectView(string aClassName, string aGroup)
+        {
+        TorlafenViewManager vm = this.ms.ViewManager;
+        TorlafenObjectViewDef o = new TorlafenObjectViewDef();
+        TorlafenClass c = this.ms.FindClassByName(aClassName);
+        if (c != null)
+            {
+            o.ClassName = aClassName;
+            // Name prefers the class ID prefix, falls back to the class name, and to "_ObjectView"
+            // when the class is not found; then it is made unique.
+            if (c.IDPrefix != "")
+                o.Name = c.IDPrefix + "_ObjectView";
+            else
+                o.Name = c.Name + "_ObjectView";
+            }
+        else
+            o.Name = "_ObjectView";
+        o.Name = vm.GetObjectViewUniqueName(o.Name);
+        o.Group = aGroup;
+
+        // In light design mode new objects are open to all but private.
+        if (IsDesignLightMode)
+            {
+            o.Accessibility = TorlafenAccessibility.All;
+            o.Visibility = Visibility.Private;
+            }
+
+        vm.ObjectViews.Add(o);
+        // Keeps the object views ordered after every insert.
+        vm.ObjectViews.Sort();
+        return o;
+        }
+
+
+    void CmGSStyleFlowPanelsON(PresentationEvent ev)
+        {
+        this.ToggleGSStyleFlowPanelsFlag( true );
+        }
+
+
+    void CmGSStyleFlowPanelsOFF(PresentationEvent ev)
+        {
+        this.ToggleGSStyleFlowPanelsFlag( false );
+        }
+
+
+    void ToggleGSStyleFlowPanelsFlag( bool bOn )
+        {
+        List<TorlafenObjectViewDef> lstFlagged = this.ModelSource.ViewManager.ToggleGSStyleFlowPanels( bOn );
+        for (int i = 0; i<lstFlagged.Count; i++)
+            {
+            TorlafenObjectViewDef oViewDef = lstFlagged[ i ];
+            SetChanges( oViewDef );
+            }
+        }
+
+
+    void CmNewObjectViewButton(PresentationEvent ev)
+        {
+        state.Clear();
+        TorlafenExplNode sNode = this.SelectedNode;
+        try
+            {
+            TorlafenViewManager vm = ms.ViewManager;
+            TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)sNode.Tag;
+            TorlafenButton button = new TorlafenButton();
+            // Default name numbers from the current button count, e.g. with 3 buttons the new one
+            // is "MenuItem4"; uniqueness is not checked.
+            button.Name = "MenuItem" + (viewDef.Buttons.Count + 1);
+            button.Caption = button.Name;
+            viewDef.Buttons.Add(button);
+            SetChanges(viewDef);
+            RescanObjectViewNode(sNode, button);
+            PrepareTreeUpdate(sNode, button );
+            }
+        catch (Exception e)
+            {
+            state.SetError(e);
+            }
+        }
+
+
+    void CmResetGuiScheme(PresentationEvent ev)
+        {
+        if (this.SelectedNode == null || !(this.SelectedNode.Tag is TorlafenGuiScheme) ) return;
+        TorlafenExplNode sNode = this.SelectedNode;
+        try
+            {
+            TorlafenGuiScheme styleDef = sNode.Tag as TorlafenGuiScheme;
+            bool defFlag = styleDef.Default;
+            TorlafenAccessibility accessibility = styleDef.Accessibility;
+            Visibility visibility = styleDef.Visibility;
+            string name = styleDef.Name;
+            // Serializes a new scheme with the same name and reads it into the existing object, so
+            // the node and references keep the same instance while its content returns to
+            // defaults.
+            string xmlSchema0 = XmlSerializableUtils.WriteXml(new TorlafenGuiScheme(styleDef.Name));
+            XmlSerializableUtils.ReadXml(styleDef, "TorlafenGuiScheme", xmlSchema0);
+            // Reading the default scheme's XML overwrote every property, so the default flag,
+            // accessibility and visibility captured above are put back; the name is kept because
+            // the fresh scheme was built with it.
+            styleDef.Default = defFlag; // restore default flag
+            styleDef.Accessibility = accessibility;
+            styleDef.Visibility = visibility;
+            SetChanges(styleDef);
+            SelectNode(sNode);
+            state.GridChanged = true;
+            }
+        catch (Exception e)
+            {
+            state.SetError(e);
+            }
+        }
+
+
+    void CmCreateGuiScheme(PresentationEvent ev)
+        {
+        state.Clear();
+        if (this.SelectedNode == null) return;
+        try
+            {
+            TorlafenViewManager vm = this.ModelSource.ViewManager;
+            TorlafenExplNode sNode = this.SelectedNode;
+
+            string name = TorlafenGuiScheme.GetNewName();
+            TorlafenGuiScheme newStyle = new TorlafenGuiScheme("");
+            // The new scheme starts as a copy of the current scheme via an XML round trip, then
+            // gets its own name, creation info and a cleared default flag so two schemes are not
+            // both default.
+            string xmlSchema0 = XmlSerializableUtils.WriteXml(TorlafenGuiScheme.CurrentScheme);
+            XmlSerializableUtils.ReadXml(newStyle, "TorlafenGuiScheme", xmlSchema0);
+            newStyle.TechInfo.ChangeTechInfoAsCreated();
+            newStyle.Name = name;
+            newStyle.Default = false;
+
+            if (IsDesignLightMode)
+                {
+                newStyle.Accessibility = TorlafenAccessibility.All;
+                newStyle.Visibility = Visibility.Private;
+                }
+
+            vm.GuiSchemes.Add(newStyle);
+            SetChanges(newStyle);
+            RescanStylesRoot();
+            PrepareTreeUpdate(this.styleRoot, newStyle);
+            }
+        catch (Exception e)
+            {
+            state.SetError(e);
+            }
+        }
+
+
+    bool CanEditView(TorlafenExplNode aNode)
+        {
+        if (aNode == null || aNode.Tag == null) return false;
+        TorlafenViewDef viewDef = GetGraphicView(aNode);
+        if (viewDef != null)
+            {
+            // In design mode every graphic view is editable; otherwise only public views, or
+            // cockpits whose object view is public or protected.
+            if (IsDesignMode) return true;
+
+            if (aNode.Tag is TorlafenObjectCockpitDef)
+                {
+                // A cockpit's rights come from its parent object view.
+                TorlafenObjectViewDef ovDef = (TorlafenObjectViewDef)aNode.Parent.Tag;
+                return ovDef.IsPublic || ovDef.IsProtected;
+                }
+            else
+                {
+                if (viewDef.DesignType == TorlafenViewDef.DesignTypes.Selector)
+                    {
+                    TorlafenSelectorDef selector = GetSelectorDefFromNode(aNode);
+                    if (selector != null && selector.IsPublic ) return true;
+                    }
+                else
+                    {
+                    if (viewDef.IsPublic) return true;
+                    }
+                }
+            }
+        return false;
+        }
+
+
+    /// <summary>
+    /// Replaces the whole view model with the stream's content: the manager is cleared before
+    /// reading, so a read failure leaves it empty, and the exception is only reported through
+    /// state.
+    /// </summary>
+    public void CmReadFromFile(PresentationEvent ev, Stream aStream )
+        {
+        state.Clear();
+        try
+            {
+            TorlafenViewManager viewManager = ms.ViewManager;
+            viewManager.Clear();
+            // Flag set before reading; the read itself fills the cleared manager.
+            viewManager.EmptyBySave = true;
+            XmlTextReader r = new XmlTextReader(new StreamReader( aStream, Encoding.UTF8 ));
+            // No resolver, so external entities and DTDs referenced by the uploaded file are not
+            // fetched.
+            r.XmlResolver = null;
+            viewManager.ReadXml(r);
+
+            RescanTree();
+            SetChanges((TorlafenObjectDef)null);
+            TorlafenExplNode rootNode = (TorlafenExplNode)(root as TorlafenExplNode);
+            SelectNode(rootNode);
+            rootNode.IsExpanded = true;
+            rootNode.EnsureVisible();
+            }
+        catch (Exception e)
+            {
+            state.SetError(e);
+            }
+        }
+
+
+    /// <summary>
+    /// Each stream is read into its own fresh manager and merged into the live one; the tree is
+    /// rebuilt and changes marked only if at least one merge reported a change. A failing stream
+    /// stops the loop, but merges already done stay applied.
+    /// </summary>
+    public void CmMergeFromFiles(PresentationEvent ev, List<Stream> streams )
+        {
+        state.Clear();
+        try
+            {
+            TorlafenViewManager viewManager = ms.ViewManager;
+            int cc = 0;
+            for (int i = 0; i < streams.Count; i++) 
+                {
+                TorlafenViewManager vm = new TorlafenViewManager( this.ModelSource );
+                XmlTextReader r = new XmlTextReader(new StreamReader( streams[ i ], Encoding.UTF8 ));
+                r.XmlResolver = null;
+                vm.ReadXml(r);
+                if (viewManager.MergeContent(vm)) cc++;
+                }
+            if (cc  > 0)
+                {
+                RescanTree();
+                TorlafenExplNode rootNode = (TorlafenExplNode)(root as TorlafenExplNode);
+                SelectNode(rootNode);
+                rootNode.IsExpanded = true;
+                rootNode.EnsureVisible();
+                SetChanges((TorlafenObjectDef)null);
+                }
+            }
+        catch (Exception e)
+            {
+            state.SetError(e);
+            }
+        }
+
+
+    void CmSaveChangesByDate(PresentationEvent ev)
+    {
+    state.Clear(); 
+    if (this.tmpInstance == null) return;
+
+    TorlafenXmlWriter xw = null;
+    try
+        {
+        DateTime date = ms.Context.GetDateTimeValue( this.tmpInstance, "Date" );
+        // Rejects an unset date and any date after today; only objects updated after this date are
+        // exported.
+        if (date == DateTime.MinValue || date > DateTime.Today) throw new TorlafenSolutionException( Tr.Translate("Invalid Date") );
+
+        TorlafenViewManager vm = this.ModelSource.ViewManager;
+        IxviDexInfoFilter techInfoFilter = new IxviDexInfoFilter();
+        techInfoFilter.UpdatedAfter = date;
+        TorlafenObjectArray changedObjects = vm.GetChangedObjectsByFilter(techInfoFilter);
+        if (changedObjects.Count == 0)
+            {
+            state.InfoMessage = Tr.Translate( "No changes have been found." );
+            return;
+            }
+        
+        // File name uses day_month_year with two-digit day and month, e.g. 5 March 2024 gives
+        // "AppModel_Changes_05_03_2024.xml".
+        string sdate = date.Day.ToString("D2") + "_" + date.Month.ToString("D2") + "_" + date.Year;
+        string fileName = "AppModel_Changes_" + sdate + ".xml";
+        fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+        // Registered as a temp file before writing, so it is tracked even if writing fails part
+        // way.
+        this.TmpFiles.Add(fileName);
+
+        TorlafenButton b = new TorlafenButton(ButtonOperation.PO_DesignerModel_XmlDlg_Dwld);
+        ev.ActionInfo = new TorlafenActionInfo(b);
+        ev.ActionInfo.ResultFile = fileName;
+
+        string str = DateTime.Today.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
+        xw = new TorlafenXmlWriter(fileName, System.Text.Encoding.UTF8);
+        xw.WriteStartDocument();
+        xw.WriteStartElement("BriritorViewModel");
+        for (int i = 0; i < changedObjects.Count; i++) 
+            changedObjects[ i ].WriteXml(xw);
+        xw.WriteEndElement();
+        xw.WriteEndDocument();
+        }
+    catch (Exception e)
+        {
+        state.SetError(e);
+        }
+    finally
+        {
+        // Closes the writer on success and on failure, releasing the file handle.
+        if (xw != null) xw.Close();
+        }
+    }
+
+    
+    void CmTranslateXmlObject(PresentationEvent ev)
+        {
+        state.Clear();
+        try
+            {
+            TorlafenViewManager vm = this.ModelSource.ViewManager;
+            // Initial capacity only; more strings are accepted.
+            TorlafenStrArray statements = new TorlafenStrArray(10000);
+            for (int i = 0; i < vm.XmlObjects.Count; i++) 
+                {
+                TorlafenXmlObject xmlObject = vm.XmlObjects[ i ];
+                string group = xmlObject.Group;
+                // Only profile, preview and selector XML objects carry translatable texts; other
+                // groups are skipped.
+                switch (group)
+                    {
+                    case "ObjectProfiles":
+                    case "ObjectPreviews":
+                        ObjectProfileDef profileDef = new ObjectProfileDef();
+                        profileDef.ReadXml(xmlObject.XmlDef);
+                        statements.Adjoin(profileDef.GetTranslatableStrings());
+                        break;
+                    case "ObjectSelectors":
+                        ObjectSelectorDef selectorDef = new ObjectSelectorDef();
+                        selectorDef.ReadXml(xmlObject.XmlDef, null);
+                        statements.Adjoin( selectorDef.GetTranslatableStrings() );
+                        break;
+                    }
+                }
+    
+            TorlafenDataSet ds = new TorlafenDataSet();
+            ds.AddColumn("Native", TorlafenValueType.Text, true);
+            ds.AddColumn("Translation", TorlafenValueType.Text, true);
+            ds.Info = new TorlafenDataSetInfo();
+            ds.Info.CreateColInfo("Native", ds.GetColIndex("Native"));
+            ds.Info.CreateColInfo("Translation", ds.GetColIndex("Translation"));
+            for (int i = 0; i < statements.Count; i++) 
+                ds.AddEmptyRow()[ 0 ].Set( statements[ i ] );
+            // An empty data set means nothing to translate, so no file is written.
+            if (TorlafenDataSet.IsNullOrEmpty(ds))
+                {
+                state.InfoMessage = Tr.Translate("No translation for XML objects required.");
+                return;
+                }
+            ds.Sort();
+            
+            // Fixed file name, so each export replaces the previous one in the temp folder.
+            string fileName = "XmlObjects_Translation" + ".xlsx";
+            fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+            PORenderSettings settings = new PORenderSettings();
+            TorlafenDataSetExcelWriter writer = new TorlafenDataSetExcelWriter( this.ms, settings);
+            writer.WriteXls(fileName, ds);
+            this.TmpFiles.Add(fileName);
+
+            TorlafenButton b = new TorlafenButton(ButtonOperation.PO_DesignerModel_XmlDlg_Dwld);
+            ev.ActionInfo = new TorlafenActionInfo(b);
+            ev.ActionInfo.ResultFile = fileName;
+            }
+            catch (Exception e)
+                {
+                state.SetError(e);
+                }
+            }
+
+
+
+    // end of class
+    }
+
+
+// ###################################################################################################################
+}

@@ -1,0 +1,788 @@
+using System;
+using System.Linq;
+using QuanoLix;
+using TorlafenCore;
+using PrideRen;
+using MibeNor.TorlafenWeb.TorlafenPreview;
+using ZendeLin.ExpandWeb_Old;
+using TorlafenCore.Design;
+using System.Collections.Generic;
+
+namespace ZendeLin
+{
+	public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+	{
+		#region Monitor
+
+		private void CreateMonitorsTree(object aSelObj)
+		{
+			monitorRoot.Text = Tr.Translate("Monitor Templates");
+			TorlafenViewManager viewManager = ms.ViewManager;
+			TorlafenStrArray list = viewManager.GetMonitorGroups();
+
+			for (int i = 0; i < list.Count; i++)
+			{
+				// Each monitor group gets one node, then only the monitors whose Group equals that
+				// name. A monitor whose group is missing from GetMonitorGroups gets no node
+				// anywhere.
+				TorlafenExplNode node = monitorRoot.CreateNode(list[i]) as TorlafenExplNode;
+				node.Tag = "MonitorGroup";
+				node.Picture = GROUP;
+				node.HasMenu = true;
+
+				for (int j = 0; j < viewManager.Monitors.Count; j++)
+				{
+					TorlafenStateMonitorDef def = viewManager.Monitors[j];
+					if (def.Group != list[i])
+						continue;
+
+					CreateMonitorNode(node, def, aSelObj);
+				}
+			}
+
+			// Second pass places ungrouped monitors (Group == "") straight under the root, after
+			// all group nodes. Monitors that belong to a group are skipped here because the loop
+			// above already placed them.
+			for (int i = 0; i < viewManager.Monitors.Count; i++)
+			{
+				TorlafenStateMonitorDef def = viewManager.Monitors[i];
+				if (def.Group != "")
+					continue;
+
+				CreateMonitorNode(monitorRoot, def, aSelObj);
+			}
+		}
+
+		/// <summary>
+		/// In design light mode, any monitor that is not Public is left out, together with all of
+		/// its items.
+		/// </summary>
+		private void CreateMonitorNode(TorlafenExplNode aParentNode, TorlafenStateMonitorDef aDef, object aSelObj)
+		{
+			if (IsDesignLightMode && aDef.Visibility != Visibility.Public)
+				return;
+
+			TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+			node.Tag = aDef;
+			node.Text = aDef.Name;
+			node.Picture = "StateMonitor";
+			node.HasMenu = true;
+
+			// The selection is matched by reference, so only the same definition instance gets
+			// selected again after a rebuild.
+			if (aDef == aSelObj)
+				SelectNode(node);
+
+			for (int i = 0; i < aDef.Items.Count; i++)
+				CreateMonitorItemNode(node, aDef.Items[i], aSelObj);
+		}
+
+		private void CreateMonitorItemNode(TorlafenExplNode aParentNode, TorlafenStateMonitorItemDef aDef, object aSelObj)
+		{
+			TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+			node.Tag = aDef;
+			node.Text = aDef.Name;
+			node.Picture = "Presentation";
+			node.HasMenu = true;
+
+			if (aDef == aSelObj)
+				SelectNode(node);
+		}
+
+		/// <summary>
+		/// Rebuilds the child item nodes after a monitor has been edited. The node's Tag must be a
+		/// TorlafenStateMonitorDef or the cast throws. It passes no selection, so no item gets
+		/// reselected.
+		/// </summary>
+		private void RescanMonitorNode(TorlafenExplNode aNode)
+		{
+			TorlafenStateMonitorDef def = (TorlafenStateMonitorDef)aNode.Tag;
+			aNode.Text = def.Name;
+			aNode.ClearNodes();
+
+			for (int i = 0; i < def.Items.Count; i++)
+				CreateMonitorItemNode(aNode, def.Items[i], null);
+
+			aNode.IsExpanded = true;
+		}
+
+		#endregion
+
+		#region TextTemplates
+
+		/// <summary>
+		/// Same layout as the monitor tree: group nodes first, each holding its templates, then the
+		/// ungrouped templates under the root.
+		/// </summary>
+		private void CreateTextTemplateTree(object aSelObj)
+		{
+			textTemplateRoot.Text = Tr.Translate("Text Templates");
+			TorlafenViewManager viewManager = ms.ViewManager;
+			TorlafenStrArray list = viewManager.GetTextTemplatesGroups();
+
+			for (int i = 0; i < list.Count; i++)
+			{
+				TorlafenExplNode node = textTemplateRoot.CreateNode(list[i]) as TorlafenExplNode;
+				node.Tag = "TextTemplateGroup";
+				node.Picture = GROUP;
+				node.HasMenu = true;
+
+				for (int j = 0; j < viewManager.TextTemplates.Count; j++)
+				{
+					TorlafenTextTemplate def = viewManager.TextTemplates[j];
+					if (def.Group != list[i])
+						continue;
+
+					CreateTextTemplateNode(node, def, aSelObj);
+				}
+			}
+
+			for (int i = 0; i < viewManager.TextTemplates.Count; i++)
+			{
+				TorlafenTextTemplate def = viewManager.TextTemplates[i];
+				if (def.Group != "")
+					continue;
+
+				CreateTextTemplateNode(textTemplateRoot, def, aSelObj);
+			}
+		}
+
+		private void CreateTextTemplateNode(TorlafenExplNode aParentNode, TorlafenTextTemplate aDef, object aSelObj)
+		{
+			if (IsDesignLightMode && aDef.Visibility != Visibility.Public)
+				return;
+
+			TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+			node.Tag = aDef;
+			node.Text = aDef.Name;
+			node.HasMenu = true;
+			// The picture name depends on the template's Accessibility value, so every
+			// accessibility value needs a matching "TextTemplate..." image.
+			node.Picture = "TextTemplate" + aDef.Accessibility.ToString();
+
+			if (aDef == aSelObj)
+				SelectNode(node);
+
+			for (int i = 0; i < aDef.LocaleTexts.Count; i++)
+			{
+				TorlafenLocaleTextTemplate textDef = aDef.LocaleTexts[i];
+				CreateLocaleTextNode(node, textDef, aSelObj);
+			}
+
+			for (int i = 0; i < aDef.Queries.Count; i++)
+			{
+				TorlafenTextTemplateQuery queryDef = aDef.Queries[i];
+				// Queries are always built with no selection object, so a selected query never
+				// gets its node selected here. Locale texts, by contrast, do get selected.
+				CreateTextTemplateQueryNode(node, queryDef, null);
+			}
+		}
+
+		/// <summary>
+		/// Unlike RescanMonitorNode, this leaves the node's expanded state as it is.
+		/// </summary>
+		private void RescanTextTemplateNode(TorlafenExplNode aNode)
+		{
+			TorlafenTextTemplate def = (TorlafenTextTemplate)aNode.Tag;
+			aNode.Text = def.Name;
+			aNode.ClearNodes();
+
+			for (int i = 0; i < def.LocaleTexts.Count; i++)
+			{
+				TorlafenLocaleTextTemplate textDef = def.LocaleTexts[i];
+				CreateLocaleTextNode(aNode, textDef, null);
+			}
+
+			for (int i = 0; i < def.Queries.Count; i++)
+			{
+				TorlafenTextTemplateQuery queryDef = def.Queries[i];
+				CreateTextTemplateQueryNode(aNode, queryDef, null);
+			}
+		}
+
+		private void CreateLocaleTextNode(TorlafenExplNode aParentNode, TorlafenLocaleTextTemplate aTextDef, object aSelObj)
+		{
+			if (IsDesignLightMode && aTextDef.Visibility != Visibility.Public)
+				return;
+
+			// Locale text nodes are labelled by DisplayName, and their Text is not set again
+			// afterwards.
+			TorlafenExplNode node = aParentNode.CreateNode(aTextDef.DisplayName) as TorlafenExplNode;
+			node.Tag = aTextDef;
+			node.Picture = "TextTemplateLocale";
+			node.HasMenu = true;
+
+			if (aTextDef == aSelObj)
+				SelectNode(node);
+		}
+
+		private void CreateTextTemplateQueryNode(TorlafenExplNode aParentNode, TorlafenTextTemplateQuery aDef, object aSelObj)
+		{
+			TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+			node.Tag = aDef;
+			node.Picture = "SqlQuery";
+			node.HasMenu = true;
+
+			if (aDef == aSelObj)
+				SelectNode(node);
+		}
+		#endregion
+
+		/// <summary>
+		/// Removes every node in the subtree whose Tag equals anEntry; matching uses Equals, not
+		/// reference identity. A node that matches is removed along with its children, and those
+		/// children are not searched.
+		/// </summary>
+		private void RemoveNodes(TorlafenExplNode aNode, TorlafenViewEntry anEntry)
+		{
+			if (aNode == null)
+				return;
+
+			if (aNode.Tag is TorlafenViewEntry && aNode.Tag.Equals(anEntry))
+			{
+				aNode.Remove();
+				return;
+			}
+
+			if (aNode.HasSubNodes == false)
+				return;
+
+			// Count is read again on each pass. So when a child is removed, the next sibling moves
+			// into index i and is skipped, and two matching siblings in a row are not both
+			// removed.
+			for (int i = 0; i < aNode.Nodes.Count; i++)
+				RemoveNodes(aNode.Nodes[i], anEntry);
+		}
+
+		/// <summary>
+		/// Walks the whole subtree and updates the label of each node whose Tag is the same
+		/// instance as anObj. The root node itself must have a parent node whenever its Tag matches
+		/// an app or explorer definition.
+		/// </summary>
+		private void RescanNodeNames(TorlafenExplNode aNode, object anObj)
+		{
+			if (aNode.Tag != null)
+			{
+				TorlafenExplNode extNode = aNode.Parent as TorlafenExplNode;
+
+				if (anObj is TorlafenAppDef)
+				{
+					if (anObj == aNode.Tag && aNode.Text != ((TorlafenAppDef)aNode.Tag).Name)
+					{
+						// The node is taken out and added to its parent again, so it ends up last
+						// among its siblings.
+						aNode.Remove();
+						aNode.Text = ((TorlafenAppDef)aNode.Tag).Name;
+						extNode.Nodes.Add(aNode);
+					}
+				}
+
+				if (anObj is TorlafenExplorerDef)
+				{
+					if (anObj == aNode.Tag && aNode.Text != ((TorlafenExplorerDef)aNode.Tag).Name)
+					{
+						aNode.Remove();
+						aNode.Text = ((TorlafenExplorerDef)aNode.Tag).Name;
+						extNode.Nodes.Add(aNode);
+						// The parent's Tag must be a TorlafenAppDef. Its explorer list is rebuilt
+						// from the sibling labels in their current tree order, and that order
+						// includes the renamed node now being last.
+						TorlafenAppDef appDef = (TorlafenAppDef)extNode.Tag;
+						appDef.Explorers.Clear();
+
+						for (int i = 0; i < extNode.Nodes.Count; i++)
+							appDef.Explorers.Adjoin(extNode.Nodes[i].Text);
+					}
+				}
+
+				if (anObj is TorlafenExplNodeDef)
+				{
+					if (anObj == aNode.Tag)
+					{
+						TorlafenExplNodeDef nodeDef = (TorlafenExplNodeDef)anObj;
+						string text = nodeDef.ClassName;
+
+						// A node definition with a Type shows as "ClassName/Type"; without one it
+						// shows the ClassName alone.
+						if (nodeDef.Type != "")
+							text += "/" + nodeDef.Type;
+
+						aNode.Text = text;
+					}
+				}
+
+				if (anObj is TorlafenWorkSpaceDef)
+				{
+					if (anObj == aNode.Tag)
+					{
+						TorlafenWorkSpaceDef wsDef = (TorlafenWorkSpaceDef)aNode.Tag;
+
+						if (extNode.Tag is TorlafenExplNodeDef)
+						{
+							TorlafenExplNodeDef extNodeDef = (TorlafenExplNodeDef)extNode.Tag;
+
+							// The workspace entry is found by the node's old label. That means the
+							// entry must be renamed before aNode.Text is overwritten. If the
+							// parent's Tag is not a node definition, the label is left unchanged.
+							int index = extNodeDef.Entries.IndexOf(TorlafenViewEntry.Types.WorkSpace, aNode.Text);
+							if (index >= 0)
+								extNodeDef.Entries[index].Name = wsDef.Name;
+
+							aNode.Text = wsDef.Name;
+						}
+					}
+				}
+
+				if (anObj is TorlafenViewDef)
+				{
+					if (anObj == aNode.Tag)
+						aNode.Text = ((TorlafenViewDef)aNode.Tag).Name;
+				}
+
+				if (anObj is TorlafenViewScheme)
+				{
+					if (anObj == aNode.Tag)
+						aNode.Text = ((TorlafenViewScheme)aNode.Tag).Name;
+				}
+
+			}
+
+			if (aNode.HasSubNodes == false)
+				return;
+
+			for (int i = 0; i < aNode.Nodes.Count; i++)
+				RescanNodeNames(aNode.Nodes[i], anObj);
+		}
+
+		#region EditViews
+
+		/// <summary>
+		/// Sorting happens before grouping, so the views inside each group, and the ungrouped
+		/// views, keep the manager's sort order. Group names are collected only from views that are
+		/// visible in the current mode, so a group holding nothing but private views gets no node.
+		/// </summary>
+		public void RescanEditViews(object anObj)
+		{
+			if (editViewRoot == null)
+				return;
+
+			editViewRoot.ClearNodes();
+
+			TorlafenViewManager viewManager = ms.ViewManager;
+			viewManager.EditViews.Sort();
+			TorlafenStrArray groups = new TorlafenStrArray();
+
+			for (int i = 0; i < viewManager.EditViews.Count; i++)
+			{
+				TorlafenViewDef def = viewManager.EditViews[i];
+				if (IsDesignLightMode && def.Visibility == Visibility.Private)
+					continue;
+
+				if (def.Group != "")
+					groups.Add(def.Group);
+			}
+
+			// Each group is added once per view, so duplicates have to be removed before any nodes
+			// are created. For example, ["B","A","B"] becomes "A","B".
+			groups.RemoveDuplications();
+			groups.Sort();
+
+			for (int i = 0; i < groups.Count; i++)
+			{
+				TorlafenExplNode node = editViewRoot.CreateNode(groups[i]) as TorlafenExplNode;
+				node.Tag = "GROUP";
+				node.HasMenu = true;
+
+				for (int j = 0; j < viewManager.EditViews.Count; j++)
+				{
+					TorlafenViewDef def = viewManager.EditViews[j];
+					if (def.Group != groups[i])
+						continue;
+
+					if (IsDesignLightMode && def.Visibility == Visibility.Private)
+						continue;
+
+					CreateEditViewNode(node, def, anObj);
+				}
+			}
+
+			for (int i = 0; i < viewManager.EditViews.Count; i++)
+			{
+				TorlafenViewDef def = viewManager.EditViews[i];
+				if (def.Group != "")
+					continue;
+
+				if (IsDesignLightMode && def.Visibility == Visibility.Private)
+					continue;
+
+				CreateEditViewNode(editViewRoot, def, anObj);
+			}
+
+			editViewRoot.IsExpanded = true;
+			// The root is selected only when nothing else was selected, so that a selection made
+			// while building the nodes is kept.
+			if (SelectedNode == null)
+				SelectNode(editViewRoot);
+		}
+		#endregion
+
+		#region CustomEditorsEditors
+
+		/// <summary>
+		/// Builds a map from group to views in a single pass. The empty group "" collects the
+		/// ungrouped editors but is never added to groups, so it gets no group node. Light mode
+		/// does not filter custom editors.
+		/// </summary>
+		public void RescanCustomEditors(object anObj)
+		{
+			if (customEditorRoot == null)
+				return;
+
+			TorlafenViewManager viewManager = ms.ViewManager;
+
+			customEditorRoot.ClearNodes();
+
+			viewManager.CustomEditors.Sort();
+			TorlafenStrArray groups = new TorlafenStrArray();
+			Dictionary<string, List<TorlafenViewDef>> groupedViews = new Dictionary<string, List<TorlafenViewDef>>();
+
+			for (int i = 0; i < viewManager.CustomEditors.Count; i++)
+			{
+				var def = viewManager.CustomEditors[i];
+				if (!groupedViews.TryGetValue(def.Group, out var vdList))
+				{
+					vdList = new List<TorlafenViewDef>();
+					groupedViews.Add(def.Group, vdList);
+					
+					if (def.Group != string.Empty)
+						groups.Add(def.Group);
+				}
+
+				vdList.Add(def);
+			}
+
+			groups.Sort();
+
+			for (int i = 0; i < groups.Count; i++)
+			{
+				if (!groupedViews.TryGetValue(groups[i], out var viewDefs))
+					continue;
+
+				TorlafenExplNode node = customEditorRoot.CreateNode(groups[i]) as TorlafenExplNode;
+				node.Tag = "CE_GROUP";
+
+				foreach (var viewDef in viewDefs)
+				{
+					CreateEditViewNode(node, viewDef, anObj);
+				}
+			}
+
+			// Ungrouped editors are added last, directly under the root, in sorted order.
+			if (groupedViews.ContainsKey(string.Empty))
+				foreach (var viewDef in groupedViews[string.Empty])
+					CreateEditViewNode(customEditorRoot, viewDef, anObj);
+
+			customEditorRoot.IsExpanded = true;
+			if (SelectedNode == null)
+				SelectNode(customEditorRoot);
+		}
+
+		#endregion
+
+		#region ClassSettings
+
+		/// <summary>
+		/// The list of names combines the model's class names with the classes that already have
+		/// settings. Adjoin is used so that settings for classes that are not in the model still
+		/// appear, marked with a warning.
+		/// </summary>
+		public void RescanClassSettings(object anObj)
+		{
+			if (classSettingsRoot == null)
+				return;
+
+			classSettingsRoot.ClearNodes();
+
+			TorlafenViewManager viewManager = ms.ViewManager;
+			TorlafenStrArray names;
+
+			// Outside design mode the extra true flag is passed to GetAllClassNames.
+			if (IsDesignMode)
+				names = ms.GetAllClassNames(true);
+			else
+				names = ms.GetAllClassNames(true,true);
+
+			TorlafenStrArray cssClasses = viewManager.ClassSettingsArray.GetAllClasses();
+			names.Adjoin(cssClasses);
+			names.Sort();
+
+			for (int i = 0; i < names.Count; i++)
+			{
+				string typeName = "";
+				// Splits a name such as "Class:Type" into className and typeName. When there is no
+				// type part, typeName stays "".
+				string className = TorlafenClass.ParseClassName(names[i], ref typeName);
+				bool validType = true;
+
+				TorlafenClass aclass = ms.FindClassByName(className);
+
+				if (aclass == null)
+				{
+					validType = false;
+				}
+				else if (!String.IsNullOrWhiteSpace(typeName) && aclass.Stereotypes.Find(typeName) == null)
+				{
+					validType = false;
+				}
+
+				TorlafenClassSettingsArray csList = new TorlafenClassSettingsArray();
+				viewManager.ClassSettingsArray.FindByClass(className, typeName, csList);
+
+				// Classes with no settings are skipped, so only classes that have settings get a
+				// node.
+				if (csList.Count == 0)
+					continue;
+
+				string displayName=className;
+				if(typeName!="")
+					displayName+=":"+typeName;
+
+				TorlafenExplNode node = classSettingsRoot.CreateNode(displayName) as TorlafenExplNode;
+				node.Tag = "ClassSettings_" + displayName;
+				node.HasMenu = true;
+
+				if (validType)
+					node.Picture = GROUP;
+				else
+					node.Picture = "Warning";
+
+				for (int j = 0; j < csList.Count; j++)
+				{
+					TorlafenClassSettings cs = csList[j];
+					TorlafenExplNode subNode = CreateClassSettingsNode(node, cs, anObj);
+
+					if (validType==false)
+						subNode.Picture = "Warning";
+				}
+
+			}
+		}
+		#endregion
+
+		private void RescanViewScheme(object aSelNode)
+		{
+			viewSchemeRoot.ClearNodes();
+			TorlafenViewManager viewManager = ms.ViewManager;
+
+			for (int i = 0; i < viewManager.ViewSchemes.Count; i++)
+			{
+				TorlafenViewScheme viewScheme = viewManager.ViewSchemes[i];
+				CreateViewSchemeNode(viewSchemeRoot, viewScheme, aSelNode);
+			}
+		}
+		
+		private void RescanWidgets(object aSelNode)
+		{
+			widgetRoot.ClearNodes();
+			// Widgets are cast to TorlafenViewDef, so an element of any other type throws
+			// InvalidCastException. The Equals check lets a different but equal instance be
+			// selected.
+			foreach (var widget in ms.ViewManager.Widgets.Cast<TorlafenViewDef>())
+			{
+				var node = widgetRoot.CreateNode(widget.Name) as TorlafenExplNode;
+				node.Tag = widget;
+				node.Picture = "Widget.png";
+				node.HasMenu = true;
+				if (widget.Equals(aSelNode))
+					SelectNode(node);
+			}
+		}
+
+		#region Conditions
+
+		public void RescanConditions(object aSelObj)
+		{
+			if (conditionRoot.Nodes != null)
+			{
+				conditionRoot.Nodes.Clear();
+			}
+
+			// Sorting first means each group's conditions are added in sorted order.
+			// CreateConditionNode then finds or creates the group node as it goes.
+			ms.ViewManager.Conditions.Sort();
+			TorlafenStrArray groups = ms.ViewManager.Conditions.GetAllGroups(IsDesignMode);
+
+			for (int i = 0; i < groups.Count; i++)
+			{
+				for (int j = 0; j < ms.ViewManager.Conditions.Count; j++)
+				{
+					TorlafenConditionDef aFuncDef = ms.ViewManager.Conditions[j];
+					if (aFuncDef.Group == groups[i])
+						CreateConditionNode(aFuncDef, aSelObj);
+				}
+
+			}
+			for (int i = 0; i < ms.ViewManager.Conditions.Count; i++)
+			{
+				TorlafenConditionDef aFuncDef = ms.ViewManager.Conditions[i];
+				if (aFuncDef.Group == "")
+					CreateConditionNode(aFuncDef, aSelObj);
+			}
+		}
+
+		/// <summary>
+		/// Reuses an existing group node, matched by the "ConditionGroup" tag and the group text,
+		/// so conditions in the same group share one parent. A missing group node is created on
+		/// demand.
+		/// </summary>
+		public void CreateConditionNode(TorlafenConditionDef anObj, object aSelObj)
+		{
+			if (IsDesignLightMode && anObj.Visibility != Visibility.Public)
+				return;
+
+			TorlafenExplNode parentNode = null;
+
+			if (anObj.Group != "")
+			{
+				if (conditionRoot.Nodes != null)
+				{
+					for (int i = 0; i < conditionRoot.Nodes.Count; i++)
+					{
+						if ("ConditionGroup".Equals (conditionRoot.Nodes[i].Tag) && 
+							anObj.Group.Equals(conditionRoot.Nodes[i].Text))
+						{
+							parentNode = conditionRoot.Nodes[i];
+							break;
+						}
+					}
+				}
+
+				if (parentNode == null)
+				{
+					parentNode = conditionRoot.CreateNode(anObj.Group) as TorlafenExplNode;
+					parentNode.HasMenu = true;
+					parentNode.Tag = "ConditionGroup";
+					parentNode.Picture = GROUP;
+				}
+			}
+			else
+			{
+				parentNode = conditionRoot;
+			}
+			TorlafenExplNode node = parentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			node.Tag = anObj;
+			SetNodeImage(node);
+			node.HasMenu = true;
+		}
+
+		private void SetNodeImage(TorlafenExplNode aNode)
+		{
+			TorlafenExecObjectDef execObject = aNode.Tag as TorlafenExecObjectDef;
+			if (execObject != null)
+			{
+				aNode.Picture = ExpandUtils.GetObjectExplNodePicture(execObject);
+				// Adds ".png" only when the picture name has neither a gif ending nor a ".png"
+				// ending. For example "Cond" becomes "Cond.png", while "Cond.gif" stays as it is.
+				if (!aNode.Picture.EndsWith("gif") && !aNode.Picture.EndsWith(".png"))
+					aNode.Picture += ".png";
+			}
+		}
+		#endregion
+
+		#region Commands handling
+
+		#region CreateObject
+
+		private void CmNewCondition(PresentationEvent ec)
+		{
+			state.Clear();
+
+			if (SelectedNode == null)
+				return;
+
+			try
+			{
+				TorlafenViewManager viewManager = ModelSource.ViewManager;
+				TorlafenExplNode selNode = SelectedNode;
+
+				TorlafenConditionDef newObj = new TorlafenConditionDef();
+				newObj.Name = viewManager.Conditions.GetUniqueName("Condition");
+
+				if (IsDesignLightMode)
+					newObj.Accessibility = TorlafenAccessibility.UserDefined;
+
+				newObj.TechInfo.ChangeTechInfoAsCreated(false);
+
+				// When a group node is selected, the new condition joins that group. Any other
+				// selection gives an ungrouped condition.
+				if (selNode.Tag as string == "ConditionGroup")
+				{
+					newObj.Group = selNode.Text;
+				}
+
+				viewManager.Conditions.Add(newObj);
+				viewManager.Conditions.Sort();
+
+				// The tree is rebuilt before the change is recorded, so the new node already
+				// exists when PrepareTreeUpdate runs.
+				RescanConditions(newObj);
+
+				SetChanges(newObj);
+				state.TreeChanged = true;
+				PrepareTreeUpdate(conditionRoot, newObj);
+			}
+			catch (Exception ex)
+			{
+				state.SetError(ex);
+			}
+		}
+		#endregion
+
+		#region Debug
+		private void CmSetStateToActive(PresentationEvent ev)
+		{
+			state.Clear();
+
+			try
+			{
+				// A null SelectedNode throws here, and the catch reports it through
+				// state.SetError.
+				TorlafenExecObjectDef obj = SelectedNode.Tag as TorlafenExecObjectDef;
+				if (obj != null)
+				{
+					obj.State = DefStates.Active;
+					obj.Changed = true;
+					ms.ViewManager.SaveIntoDatabase();
+					SetNodeImage(SelectedNode);
+				}
+				else if (SelectedNode == conditionRoot)
+				{
+					for (int i = 0; i < ms.ViewManager.Conditions.Count; i++)
+					{
+						// In light mode, private conditions keep their state and are not marked as
+						// changed.
+						if (ms.ViewManager.Conditions[i].IsPrivate && IsDesignLightMode)
+							continue;
+						ms.ViewManager.Conditions[i].State = DefStates.Active;
+						ms.ViewManager.Conditions[i].Changed = true;
+					}
+					ms.ViewManager.SaveIntoDatabase();
+					// Only the direct children get their images refreshed, so conditions inside
+					// group nodes keep their old images.
+					for (int i = 0; i < SelectedNode.Nodes.Count; i++)
+						SetNodeImage(SelectedNode.Nodes[i]);
+				}
+
+				SetPropertyGridObject(SelectedNode);
+				TorlafenMMChangesTracker.SaveMMChangesTracking();
+				PrepareTreeUpdate(SelectedNode, SelectedNode);
+			}
+			catch (Exception ex)
+			{
+				state.SetError(ex);
+			}
+		}
+		#endregion
+		#endregion
+	}
+}

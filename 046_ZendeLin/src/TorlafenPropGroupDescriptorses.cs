@@ -1,0 +1,76 @@
+using System;
+using System.ComponentModel;
+using QuanoLix;
+using TorlafenCore;
+using PrideRen;
+using TorlafenCore.ClassModelDefs;
+namespace ZendeLin
+{
+    /// <summary>
+    /// Template listing the editable fields of a property group in the grid.
+    /// </summary>
+    [TorlafenClassAttribute("TorlafenDesignTemplate")]
+    public class TorlafenPropGroupTemplate
+    {
+        /// <summary>
+        /// The description states the 64 character limit; ChangeMember enforces the name rules
+        /// through CheckPropGroupName.
+        /// </summary>
+        [TorlafenDMemberAttribute("Name","Name", EditInExpand=ExpandEditModes.EDIT,
+                    Description = "Specifies a name for the property group. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        public string name = null;
+
+        [TorlafenDMemberAttribute("Caption","Caption_Design", EditInExpand = ExpandEditModes.EDIT, 
+                    Description = "Specifies a caption for the property group.")]
+        public string caption = null;
+
+        [TorlafenDMemberAttribute("Tech Info","TechInfo", EditInExpand = ExpandEditModes.EDIT,
+                        DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+                        Description = "Contains technical information about the implementation.")]
+        public int techInfo;
+
+
+        [TorlafenDMemberAttribute("Accessibility", "Accessibility",
+                        Description = "Specifies to what extent the enumeration can be modified.")]
+        public TorlafenAccessibility accessibility;
+
+        [TorlafenDMemberAttribute("Visibility", "Visibility",
+                        Description = "Specifies whether the enumeration is visible in Briritor Expand.")]
+        public Visibility visibility;
+    }
+
+
+    public class TorlafenPropGroupDescriptor : TorlafenObjDescriptor
+    {
+        private TorlafenClassModelDesignManager mmm;
+
+        #region Constructors
+        public TorlafenPropGroupDescriptor(ITorlafenPropertyGrid aGrid, TorlafenPropertyGroup anPropGrp,
+                                        TorlafenClassModelDesignManager aMmm)
+            : base(aGrid, anPropGrp, "Property Group", "ZendeLin.TorlafenPropGroupTemplate,ZendeLin")
+        {
+            mmm = aMmm;
+        }
+        #endregion Constructors
+
+        #region MD
+
+        /// <summary>
+        /// Checks a new name before storing it. Only a successful base change marks both the Expand
+        /// manager and the class model as changed, so a rejected value leaves both flags as they
+        /// were.
+        /// </summary>
+        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+        {
+            if (md.Name == "Name")
+                mmm.CheckPropGroupName((string)aVal);
+
+            if (!base.ChangeMember(md, aVal))
+                return false;
+            ms.ExpandManager.Changed = true;
+            mmm.PropertyGroupChanged = true;
+            return true;
+        }
+        #endregion MD
+    }
+}

@@ -1,0 +1,610 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using TorlafenCore;
+using TorlafenCore.DataWorkbench;
+using QuanoLix;
+using PrideRen;
+
+
+namespace ZendeLin
+{
+	/// <summary>
+	///  the report design descriptor
+	/// </summary>
+	public class TorlafenReportDesignDescriptor : TorlafenObjDescriptor
+	{
+
+		/// <summary>
+		/// the manager
+		/// </summary>
+		IReportDesignManager mngr;
+
+		/// <summary>
+		/// the db users
+		/// </summary>
+		TorlafenDbRestrictedUserArray _dbUsers = new TorlafenDbRestrictedUserArray();
+			
+		/// <summary>
+		/// the cats
+		/// </summary>
+		TorlafenStrArray cats = new TorlafenStrArray();
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="TorlafenReportDesignDescriptor" /> class.
+		/// </summary>
+		/// <param name="aGrid">The grid.</param>
+		/// <param name="aReport">The report.</param>
+		/// <param name="aManager">The manager.</param>
+		/// <param name="users">The users.</param>
+		public TorlafenReportDesignDescriptor(ITorlafenPropertyGrid aGrid, TorlafenReport aReport, IReportDesignManager aManager, TorlafenDbRestrictedUserArray users):
+			base(aGrid, aReport, "Briritor Report","ZendeLin.TorlafenReportDesignTemplate,ZendeLin")
+        {
+            mngr = aManager;
+            _dbUsers = users;
+            // Categories are sorted before the blank entry goes in, so the empty choice stays at
+            // the top of the Category drop-down and lets the designer clear the value.
+            cats = MMUseCaseManager.GetAllCategories(ms, MMUseCaseManager.Scopes.Report);
+            cats.Sort();
+            cats.Insert(0, "");
+
+            // Visibility and enabled state depend on the report's current Type and State, so they
+            // have to be set up before the grid first shows the members.
+            EnableMembers();
+
+            ObjectDescriptorHelper.EnableByRepository(this);
+        }
+
+        /// <summary>
+        /// Validates the member.
+        /// </summary>
+        /// <param name="md">The md.</param>
+        /// <param name="aVal">a val.</param>
+        public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            base.ValidateMember (md, aVal);
+            // The switch below checks Query and NativeSql, and the if/else after it checks them
+            // again, so every SQL value goes through CheckSql twice.
+            TorlafenReport report = (TorlafenReport) baseObject;
+
+			switch(md.Name)
+			{
+				case "Query":
+					TorlafenSql.CheckSql(ms, (string)aVal, true);
+					break;
+				case "NativeSql":
+					TorlafenSql.CheckSql(ms, (string)aVal, false);
+					break;
+				case "OfflineResultRetentionTime":
+					// Both time fields are plain ints here, so zero is allowed and only negative
+					// values are rejected.
+					if((int)aVal < 0) 
+					{
+						throw new QuanoLix.TorlafenSolutionException(Tr.Translate("Retention Time cannot be negative."));
+					}
+					break;
+				case "EstimatedExecutionTime":
+					if ((int)aVal < 0)
+					{
+						throw new QuanoLix.TorlafenSolutionException(Tr.Translate("Estimated Execution Time cannot be negative."));
+					}
+					break;
+			}
+
+
+			if (md.Name == "Query")
+            {
+                TorlafenSql.CheckSql(ms, (string)aVal, true);
+            }
+            else if (md.Name == "NativeSql")
+            {
+                TorlafenSql.CheckSql(ms, (string)aVal, false);
+            }
+        }
+
+        /// <summary>
+        /// Changes the member.
+        /// </summary>
+        /// <param name="md">The md.</param>
+        /// <param name="aVal">a val.</param>
+        /// <returns></returns>
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            TorlafenReport report = (TorlafenReport) baseObject;
+			bool bHelpIndexUpdate = false;
+
+            if(md.Name == "Name")
+            {
+                string newName = (string)aVal;
+                MMDesignUtils.CheckName((string) aVal, false, 64);
+                // Finding the same report object is not a clash, so a report can keep its own name
+                // when it is re-entered.
+                TorlafenReport r = mngr.Reports.Find(newName,false);
+                if(r != null && r != report)
+                {
+                    throw new Exception(Tr.Translate("Name already exists."));
+                }
+            }
+
+            // Widget queries skip this SQL check. For other types, Query is also checked in
+            // ValidateMember with the flag set to true, and here with it set to false.
+            if(md.Name == "Query" && report.Type != TorlafenReport.Types.Widget)
+            {
+                string sqlStr = (string)aVal;
+                TorlafenSql.CheckSql(ms, sqlStr, false);
+            }
+
+            if(md.Name == "Type")
+            {
+                TorlafenReport.Types type = (TorlafenReport.Types) aVal;
+				bHelpIndexUpdate = true;
+
+				// Only Report and Widget keep their query. Switching to any other type clears both
+				// the query and the restricted database user bound to it.
+				switch(type)
+                {
+                    case TorlafenReport.Types.Report:
+                    case TorlafenReport.Types.Widget:
+                        break;
+                    default:
+                        report.Query = "";
+                        //added for restricted user query
+                        report.DbRestrictedUser = "";
+                        break;						
+                }
+
+                // A Url is kept only for the Url type or for a widget report, so a stale link
+                // never stays on another type.
+                if(type != TorlafenReport.Types.Url && !report.IsWidgetReport)
+                {
+                    report.Url = "";
+                }
+
+                // report.Type still holds the old value here, because base.ChangeMember has not
+                // run yet. The view is cleared only when moving into or out of View, so
+                // re-selecting View keeps the chosen view.
+                if(type == TorlafenReport.Types.View)
+                {
+                    if(report.Type != TorlafenReport.Types.View)
+                    {
+                        report.View = "";
+                        report.ViewDef = null;
+                    }
+                }
+                else if(report.Type == TorlafenReport.Types.View)
+                {
+                    report.View = "";
+                }
+            }
+
+            if(md.Name == "AnalysisMode")
+            {
+                if(report.Type == TorlafenReport.Types.Report || report.Type == TorlafenReport.Types.Widget)
+                {
+                    TorlafenReport.AnalysisModes aMode = (TorlafenReport.AnalysisModes) aVal;
+					bHelpIndexUpdate = true;
+                }
+            }
+
+			if (md.Name == "Template")
+			{
+				bHelpIndexUpdate = true;
+			}
+            
+			if(md.Name == "Accessibility" && (TorlafenAccessibility)aVal == TorlafenAccessibility.Protected)
+            {
+                throw new Exception(Tr.Translate("Report cannot be set to protected"));
+            }
+
+			// The collection is replaced in place and the method returns early. Because of that,
+			// base.ChangeMember, EnableMembers and the help index update are all skipped for this
+			// member.
+			if (md.Name == "PublicationDefs")
+			{
+				report.PublicationDefs.Clear();
+				report.PublicationDefs.AddRange(aVal as System.Collections.IList);
+				return true;
+			}
+
+			// Everything above runs before the new value is stored. Everything below reads the
+			// report after the change.
+			bool change = base.ChangeMember(md, aVal);
+
+
+			// These members drive the visibility rules in EnableMembers, so a change to any of
+			// them has to rebuild the whole member layout.
+			if (md.Name == "State" || md.Name == "Type" || md.Name == "ChartViewMode" || md.Name == "DataWorkbenchAccessibility")
+				EnableMembers(); // additional condition
+
+			if (md.Name == "ExecuteOffline")
+			{
+				SetVisibleByOfflineChange(report.ExecuteOffline && IsEligibleForOfflineExec(report.Type));
+			}
+
+			// The help index is only recomputed when Type, AnalysisMode or Template change. For
+			// any other change, GetHelpIndexFromTemplate(false) returns the existing value.
+			if (change)
+			{
+				report.HelpIndex = GetHelpIndexFromTemplate(bHelpIndexUpdate);
+			}
+
+			return change;
+        }
+
+		/// <summary>
+		/// A template's own help document wins over the pivot-table page. If neither applies, the
+		/// result is an empty string, which clears the help index.
+		/// </summary>
+		string GetHelpIndexFromTemplate(bool bRefresh)
+        {
+			TorlafenReport report = (TorlafenReport)baseObject;
+
+			string aux = "";
+
+			if(!bRefresh)
+				return report.HelpIndex;
+
+            if (report.Type == TorlafenReport.Types.Report || report.Type == TorlafenReport.Types.Widget)
+            {
+				if (report.AnalysisMode == TorlafenReport.AnalysisModes.PivotTable || report.AnalysisMode == TorlafenReport.AnalysisModes.Mixed)
+					aux = "PivotTableAnalysis.html";
+            }
+
+			if (!string.IsNullOrEmpty(report.Template))
+			{
+				TorlafenReportTemplate reportTemplate = ms.ReportManager.Templates.FindByName(report.Template);
+
+				if (reportTemplate != null && !string.IsNullOrEmpty(reportTemplate.HelpIndexDocName))
+					aux = reportTemplate.HelpIndexDocName;
+
+            }
+
+			return aux;
+        }
+
+		private bool IsEligibleForOfflineExec(TorlafenReport.Types aType)
+		{
+			return aType == TorlafenReport.Types.Report || aType == TorlafenReport.Types.Widget;
+		}
+
+        /// <summary>
+        /// Enablembers
+        /// </summary>
+        protected void EnableMembers()
+        {
+            TorlafenReport report = (TorlafenReport)baseObject;
+            TorlafenReport.Types type = report.Type;
+			// Outside the Design state, members can be edited only by developers. State itself is
+			// skipped in the loop so it can always be changed back.
+			bool bEnabled = report.State == TorlafenReport.States.Design || ms.ExpandManager.IsDeveloper;
+
+			for (int i = 0; i < Members.Count; i++)
+			{
+				PrideRen.TorlafenMemberDescriptor md = (PrideRen.TorlafenMemberDescriptor)Members[i];
+				if (md.Name == "State")
+					continue;
+
+				if (md.Name == "TorlafenUIBehaviour")
+					continue;
+
+				if(this.IsDesignLight)
+				{
+					if (md.Name == "Accessibility" || md.Name == "Visibility")
+					{
+						if(this.IsDesignLight && TorlafenCore.TorlafenRunTimeEnv.IsAdvancedMode)
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = false;
+
+						continue;
+					}
+				}
+
+				// InstanceId is set read-only here, but the general assignments right after this
+				// block overwrite that for every member.
+				if (md.Name == "InstanceId")
+				{
+					((PrideRen.TorlafenObjPropDescriptor)md).Visible = true;
+					((PrideRen.TorlafenObjPropDescriptor)md).IsEnabled = false;
+				}
+
+				((PrideRen.TorlafenObjPropDescriptor)md).Visible = true;
+				((PrideRen.TorlafenObjPropDescriptor)md).IsEnabled = bEnabled && ((PrideRen.TorlafenObjPropDescriptor)md).IsEditable_CanChange;
+
+
+				// Set all false except for type
+				if (type == TorlafenReport.Types.Undefined)
+				{
+					((PrideRen.TorlafenObjPropDescriptor)md).Visible = md.Name == "Type";
+				}
+				else
+				{
+					// Set visibility
+
+					switch (md.Name)
+					{
+						case "View":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type != TorlafenReport.Types.View;
+							break;
+						case "ObjectView":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.View;
+							break;
+						case "Url":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.Url;
+							break;
+						case "BaseClasses":
+						case "ApplyToClass":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = true;
+							break;
+						case "NativeSql":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.SimpleReport || type == TorlafenReport.Types.MobileReport;
+							break;
+						case "Query":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.Report || type == TorlafenReport.Types.MobileReport;
+							break;
+						case "AnalysisMode":
+						case "DbRestrictedUser":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.Report || type == TorlafenReport.Types.SimpleReport;
+							break;
+						case "ExecuteOffline":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = IsEligibleForOfflineExec(type);
+							break;
+						case "OfflineExecutionCompletionMessage":
+						case "OfflineResultRetentionTime":
+						case "EstimatedExecutionTime":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = IsEligibleForOfflineExec(type) && report.ExecuteOffline;
+							break;
+						case "ExecuteOnEnter":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = !IsEligibleForOfflineExec(type) || !report.ExecuteOffline;
+							break;
+						case "ChartViewMode":
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.Report || type == TorlafenReport.Types.SimpleReport;
+							break;
+
+						case "CustomChartViewBaseClass":
+							bool displayCustomChart = (type == TorlafenReport.Types.Report || type == TorlafenReport.Types.SimpleReport)
+								&& report.ChartViewMode == TorlafenReport.ChartViewModeType.Custom;
+
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = displayCustomChart;
+							// Hiding the custom chart base class also clears it, so a stale class
+							// name is not saved with a non-custom chart mode.
+							if (!displayCustomChart)
+								report.CustomChartViewBaseClass = "";
+							break;
+
+						case "DataWorkbenchGroup":
+							bool displayGroup = report.DataWorkbenchAccessibility != DataWorkbenchExpandAccessibilityTypes.NotInExpand;
+							((PrideRen.TorlafenObjPropDescriptor)md).Visible = displayGroup;
+							// The group is cleared whenever the report is kept out of the data
+							// workbench, in the same way as the chart base class above.
+							if (!displayGroup)
+								report.DataWorkbenchGroup = "";
+
+							break;
+					}
+
+					if (md.Name == "DataCaptureInfo")
+					{
+						PrideRen.TorlafenObjDescriptor desc = ((PrideRen.TorlafenObjPropDescriptor)md).Data as PrideRen.TorlafenObjDescriptor;
+						if (desc != null)
+							desc.SetMemberEnabled("", bEnabled, true);
+					}
+
+					// This runs after the switch so that a report that is not in the Design state
+					// stays read-only whatever the visibility rules decide.
+					if (!bEnabled)
+						((PrideRen.TorlafenObjPropDescriptor)md).IsEnabled = false;
+				}
+			}
+
+			grid.Refresh();
+			return;
+		}
+
+		/// <summary>
+		/// This is the lighter update used when only ExecuteOffline changes. It mirrors the
+		/// ExecuteOffline-related cases in EnableMembers.
+		/// </summary>
+		void SetVisibleByOfflineChange(bool bOfflineEnabled)
+		{
+			SetMemberVisible(_offlineDependentMembers, bOfflineEnabled);
+            SetMemberVisible("ExecuteOnEnter", !bOfflineEnabled);
+
+			grid.Refresh();
+		}
+
+		static readonly string[] _offlineDependentMembers = new string[] { "OfflineExecutionCompletionMessage", "OfflineResultRetentionTime", "EstimatedExecutionTime" };
+
+		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        {
+            if(md.Name == "ObjectView" ||
+                md.Name == "DataWorkbenchGroup" ||
+                md.Name == "ApplyToClass" ||
+                md.Name == "Template" || 
+                md.Name == "Category" || 
+                md.Name == "CustomChartViewBaseClass")
+            {
+                return true;
+            }
+            if(md.Name == "DbRestrictedUser")
+                return true;
+            if (md.Name == "DataWorkbenchGroup")
+                return true;
+
+            return base.HasMemberCollection (md);
+        }
+
+        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        {
+            if(md.Name == "ObjectView" || md.Name == "Template" || md.Name == "DataWorkbenchGroup")
+                return true;
+            if(md.Name == "DbRestrictedUser" )
+                return true;
+            // Category is the only listed member that is not exclusive, so the designer can type a
+            // value that is not in the list.
+            if(md.Name == "Category")
+                return false;
+            if (md.Name == "DataWorkbenchGroup")
+                return true;
+
+            return base.IsMemberCollectionExclusive (md);
+        }
+
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        {
+            TorlafenViewManager viewMngr = ms.ViewManager;
+            TorlafenReport report = (TorlafenReport) baseObject;
+
+            if(md.Name == "ObjectView")
+            {
+                TorlafenStrArray arr = new TorlafenStrArray();
+                // Object views are listed only for View reports. Any other type gets just the
+                // empty entry.
+                if(report.Type == TorlafenReport.Types.View)
+                {
+                    for(int i = 0; i < viewMngr.ObjectViews.Count; i ++)
+                    {
+                        TorlafenObjectViewDef objectView = viewMngr.ObjectViews[i];
+                        arr.Add(objectView.Name);
+                    }
+                }
+                arr.Insert(0, "");
+                return new TypeConverter.StandardValuesCollection(arr);
+            }
+            else if(md.Name == "ApplyToClass")
+            {
+                TorlafenStrArray arr = ms.GetAllClassNames(true, IsDesignLight, true, false);
+                // The blank is added before sorting, and it stays first only because an empty
+                // string sorts ahead of any name.
+                arr.AddAt("",0);
+                arr.Sort();
+                return new TypeConverter.StandardValuesCollection(arr);
+            }
+            else if(md.Name == "CustomChartViewBaseClass")
+            {
+                TorlafenStrArray arr = ms.GetAllClassNames(true,IsDesignLight, true, false);
+                arr.AddAt("",0);
+                arr.Sort();
+                return new TypeConverter.StandardValuesCollection(arr);
+            }
+            else if(md.Name == "Template")
+            {
+                TorlafenStrArray arr = new TorlafenStrArray();
+                for(int i = 0; i < mngr.Templates.Count; i ++)
+                {
+                    if(IsDesign || mngr.Templates[i].VisibleInExpand)
+                        arr.Add(mngr.Templates[i].Name);
+                }
+                
+				// MapChartReport is always removed from the template choices, even in design mode.
+				arr.Remove("MapChartReport");
+                
+				arr.Sort();
+                arr.Insert(0, "");
+                return new TypeConverter.StandardValuesCollection(arr);
+            }
+                //added for restricted user query
+            else if(md.Name == "DbRestrictedUser")
+            {
+                TorlafenStrArray arr = new TorlafenStrArray(_dbUsers.GetAllNames());
+                arr.Sort();
+                arr.Insert(0, "");
+                return new TypeConverter.StandardValuesCollection(arr);
+            }
+            else if(md.Name == "Category")
+            {
+                return new TypeConverter.StandardValuesCollection(cats);
+            }
+            else if(md.Name == "DataWorkbenchGroup")
+            {
+				TorlafenStrArray arr = new TorlafenStrArray();
+				arr.Add("");
+
+				// An empty group list is taken to mean it has not been loaded yet, so it is read
+				// from the database on demand.
+				if (ms.DataWorkbenchManager.ReportGroups.Count == 0)
+					ms.DataWorkbenchManager.ReadFromDatabase();
+
+				foreach(DataWorkbenchReportGroupDef grp in ms.DataWorkbenchManager.ReportGroups)
+                {
+                    // Outside design mode, hidden groups and Admin-only groups are not offered.
+                    if(IsDesign || (grp.Visibility == Visibility.IsVisible && grp.Accessibility != TorlafenAccessibility.Admin))
+                    {
+                        arr.Add(grp.Name);
+                    }
+                }
+                arr.Sort();
+                return new TypeConverter.StandardValuesCollection(arr);
+            }
+
+            return base.GetMemberCollection (md);
+        }
+
+        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        {
+            TorlafenReport report = (TorlafenReport) baseObject;
+			
+			if (pd.Name == "BaseClasses")
+            {
+                // This fills attrArray with the current selection and returns every class name as
+                // the set of choices.
+                for(int i = 0; i < report.BaseClasses.Count; i ++)
+                {
+                    attrArray.Add(report.BaseClasses[i]);
+                }
+                TorlafenStrArray names = ms.GetAllClassNames(false, IsDesignLight, false, false);
+                names.Sort();
+				
+				return names;
+            }
+			
+			if (pd.Name == "PublicationDefs")
+            {
+                ArrayList names = new ArrayList();
+                for(int i = 0; i < report.PublicationDefs.Count; i ++)
+                {
+                    names.Add(report.PublicationDefs[i]);
+                }
+                return names;
+            }
+
+
+
+            return new TorlafenStrArray();
+        }
+
+        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        {
+
+            if(pd.Name == "BaseClasses")
+            {
+                TorlafenStrArray arr = new TorlafenStrArray();
+                arr.Set(resArray);
+                return arr;
+            }
+
+			if (pd.Name == "PublicationDefs")
+			{
+				ArrayList res = new ArrayList();
+				for (int i = 0; i < resArray.Count; i ++)
+				{
+					// The cast assumes the editor hands back strings. Any other element type
+					// throws InvalidCastException.
+					res.Add((string)resArray[i]);
+				}
+				return res;
+			}
+			
+			// A null result is returned for any member that is not a collection handled here.
+			return null;
+        }
+
+		public override TorlafenObjDescriptor GetNextDescriptor(TorlafenDMemberAttribute attr)
+		{
+			TorlafenReport report = BaseObject as TorlafenReport;
+			if (attr.Getter == "DataCaptureInfo")
+			{
+				return new TorlafenDataCaptureInfoDesignDesciptor(grid, report.DataCaptureInfo, this);
+			}
+			return base.GetNextDescriptor(attr);
+		}
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using QuanoLix;
+using TorlafenCore;
+using PrideRen; 
+using System.Collections;
+
+namespace ZendeLin
+{
+    /// <summary>
+    /// Design template describing the workspace members shown in the property grid. Each field's
+    /// attribute gives its label, its bound member name and its editor.
+    /// </summary>
+    [TorlafenClass("TorlafenDesignTemplate")]
+	public class TorlafenWorkSpaceTemplate
+	{	
+		[TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.QueryEntry, Description = "Enter a technical name for the workspace. This name cannot be changed once it has been defined.")]
+		public string name;
+		[TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.QueryEntry, Description = "Enter a caption for the workspace. This is the default caption that is displayed in the solution interface.")]
+		public string caption;
+		[TorlafenDMember("GUID", "Guid", IsReadOnly = true,  Description = "This attribute cannot be edited.")]
+		public string guid;
+        [TorlafenDMember("View Sequence", "Entries", EditInExpand = ExpandEditModes.QueryEntry, DesignEditorType = TorlafenPropGridEditorTypes.ViewEntriesEditor, Description = "Define the sequence of the page view and configured reports that have been configured for the object view.")]
+        public TorlafenStrArray views;
+		[TorlafenDMember("Icon","Picture",ShowInExpand=false, IsEditable=false,HasPicture=true,EditStyle="DropDown",DesignEditorType=TorlafenPropGridEditorTypes.IconEditor, Description="Defines the name of the icon (32x32 or 28x28).")]
+		public string picture;
+		[TorlafenDMember("Tech Info","TechInfo",EditInExpand=ExpandEditModes.QueryEntry, DesignTemplate="ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
+		public int techInfo;
+        [TorlafenDMember("Visible", "Visible", EditInExpand = ExpandEditModes.QueryEntry, Description = "Select True if the workspace should be displayed in the custom view. Select False if the workspace should not be displayed in the custom view.")]
+        public bool bVisible;
+        
+        [TorlafenDMember("Local Settings", "ViewEntry", DesignTemplate = "ZendeLin.TorlafenViewEntryTemplate,ZendeLin", Description = "Contains information about the implementation.")]
+        public int viewEntry;
+        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]
+        public Visibility visibility;
+        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]
+        public TorlafenAccessibility accessibility;
+        [TorlafenDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
+        public bool bCachedDef;
+	}
+
+	/// <summary>
+	/// Property grid descriptor for an application workspace definition.
+	/// </summary>
+	public class TorlafenWorkSpaceDescriptor : TorlafenObjDescriptor
+	{
+		public TorlafenWorkSpaceDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkSpaceDef aView, bool bReadOnly)
+			: base(aGrid, aView, "Briritor Application Workspace", "ZendeLin.TorlafenWorkSpaceTemplate,ZendeLin")
+		{
+			if (bReadOnly)
+				SetMemberEditable("", true);
+        }
+
+        /// <summary>
+        /// The name is checked before base.ChangeMember stores it, so a rejected name leaves the
+        /// workspace unchanged.
+        /// </summary>
+        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        {
+            if (md.Name == "Name")
+            {
+                CheckWorkSpaceName(md, (string)aVal);
+            }
+
+            return base.ChangeMember(md, aVal);
+        }
+
+        public void CheckWorkSpaceName(TorlafenMemberDescriptor md, string aName)
+        {
+            // A name held by another workspace is rejected as a duplicate. The format check, with
+            // a 128 limit, runs only when the name belongs to this same workspace; a name no
+            // workspace has yet returns before any check.
+            TorlafenWorkSpaceDef foundWorkSpace = grid.ModelSource.ViewManager.WorkSpaces.FindByName(aName);
+            if (foundWorkSpace == null)
+                return;
+            else
+            {
+                if (foundWorkSpace != md.Owner.BaseObject)
+                    throw new ArgumentException(Tr.Translate("A workspace with the same name already exists."), Tr.Translate("Name"));
+                else
+                    MMDesignUtils.CheckName(aName, false,128);
+            }
+        }
+
+
+
+        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        {
+            // Returns the live Entries collection of the workspace, not a copy.
+            if (pd.Name == "Entries")
+                return ((TorlafenWorkSpaceDef)BaseObject).Entries;
+            else
+                return new TorlafenStrArray();
+        }
+
+        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        {
+            if (pd.Name == "Entries")
+            {
+                // The editor's result is rebuilt as a new view-entry array. Every item must be a
+                // TorlafenViewEntry, or the cast throws.
+                TorlafenViewEntryArray objArray = new TorlafenViewEntryArray();
+                for (int i = 0; i < resArray.Count; i++)
+                {
+                    objArray.Add((TorlafenViewEntry)resArray[i]);
+                }
+
+                return objArray;
+            }
+
+            return null;
+        }
+
+        public override TorlafenIcon GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+        {
+            return GetDefaultIcon(anIconName);
+        }
+    }
+}

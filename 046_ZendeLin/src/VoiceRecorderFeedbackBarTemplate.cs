@@ -1,0 +1,22 @@
+using System.Drawing;
+using System.Resources;
+
+using PrideRen;
+using QuanoLix;
+using AlfaCore;
+
+namespace ZendeLin
+{
+	/// <summary>
+	/// Two colours for the voice recorder feedback bar.
+	/// </summary>
+	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
+	public class VoiceRecorderFeedbackBarTemplate
+	{
+		[AlfaDMember("Background Color", "BackColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		public string backColor;
+
+		[AlfaDMember("Foreground Color", "ForeColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		public string foreColor;
+	}
+}

@@ -1,0 +1,388 @@
+using System;
+using QuanoLix;
+using PrideRen;
+using MibeNor;
+using TorlafenCore;
+
+namespace ZendeLin
+{
+  [TorlafenClass("EditorHandler")]
+  public class WorkflowMigration_Editorhandler: TorlafenExecutable
+  {
+    /// <summary>
+    /// Template being edited; set in OnEnterView, and every other handler relies on it being
+    /// non-null.
+    /// </summary>
+    protected TorlafenWorkflowTemplate source;
+    /// <summary>
+    /// Working copy edited by the view; written back into source.UpdateInfo only by
+    /// ActualizeUpdateInfo.
+    /// </summary>
+    protected TorlafenWorkflowTemplateUpdateInfo updateInfo;
+    /// <summary>
+    /// Snapshot of the update info at entry, compared against in DataChanged to detect edits.
+    /// </summary>
+    private TorlafenWorkflowTemplateUpdateInfo updateInfoBkp=null;
+    /// <summary>
+    /// Step grid as first built for the snapshot; DataChanged compares the live grid with it row by
+    /// row.
+    /// </summary>
+    private TorlafenDataSet dsBkp = null;
+    /// <summary>
+    /// Ensures the snapshot grid is built once, on the first presentation-data request that finds a
+    /// target.
+    /// </summary>
+    private bool bInitialized=false;
+    /// <summary>
+    /// True when the template had no update info on entry; then any chosen target counts as a
+    /// change.
+    /// </summary>
+    private bool bCreating=false;
+
+    /// <summary>
+    /// Marker for a source step with no target; such rows are left out of the step map.
+    /// </summary>
+    private const string NONE="<NONE>";
+
+    #region Handler
+    [TorlafenMethod("EditorHandler","OnEnterView")]
+    public void OnEnterView(ITorlafenView aView)
+    {
+      try
+      {
+        // Throws when no template is passed in, so the catch reports it and the view stays without
+        // a source.
+        source=aView.Globals["TorlafenWorkflowTemplate"] as TorlafenWorkflowTemplate;
+        if (source==null) throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("Workflow template has not been defined."));
+        updateInfo=new TorlafenWorkflowTemplateUpdateInfo();
+        if (source.UpdateInfo!=null)
+        {
+          // Copied through XML so edits to the working copy never touch source.UpdateInfo until
+          // saved.
+          XmlSerializableUtils.Copy(source.UpdateInfo, TorlafenWorkflowTemplateUpdateInfo.XMLTAG, updateInfo);
+        }
+        else
+        {
+          updateInfo.SourceTemplate=source.Name;
+        }
+
+        updateInfoBkp = new TorlafenWorkflowTemplateUpdateInfo();
+        bCreating = false;
+        if (source.UpdateInfo != null)
+        {
+          // A second, independent copy serves as the unchanged baseline.
+          XmlSerializableUtils.Copy(source.UpdateInfo, TorlafenWorkflowTemplateUpdateInfo.XMLTAG, updateInfoBkp);
+        }
+        else
+        {
+          bCreating = true;
+          updateInfoBkp.SourceTemplate = source.Name;
+        }
+
+        // Shows the source template name in the view's base value.
+        Cntx.PutValue(aView.BaseReference, "String", updateInfo.SourceTemplate);
+      }
+      catch (Exception ex)
+      {
+        aView.ErrorState.Set(ex, AppError.Error);
+      }
+    }
+
+    [TorlafenMethod("EditorHandler","OnGetControlData")]
+    public void OnGetTargetWorkflows(ITorlafenView aView, ITorlafenControl aCtrl)
+    {
+      try
+      {
+        TorlafenDataSet targets=Cntx.CreateDataSet();
+        targets.AddColumn("Name", TorlafenValueType.String, true);
+        for (int i=0;i<Cntx.ModelSource.WorkflowManager.DesignTimeTemplates.Count;i++)
+        {
+          TorlafenDataSetRow aRow=targets.AddRow(Cntx.ModelSource.WorkflowManager.DesignTimeTemplates[i].Name);
+          // Preselects the row matching the stored target so the combo reopens on the earlier
+          // choice.
+          if (Cntx.ModelSource.WorkflowManager.DesignTimeTemplates[i].Name==updateInfo.TargetTemplate)
+          {
+            aRow.IsSelected=true;
+          }
+        }
+        aCtrl.DataSet=targets;
+      }
+      catch (Exception ex)
+      {
+        aView.ErrorState.Set(ex, AppError.Error);
+      }
+    }
+
+    [TorlafenMethod("EditorHandler","OnGetPresentationData")]
+    public void OnGetStepDataSet(TorlafenPresentationDataSet anObject)
+    {
+      try
+      {
+        // The target combo's current value decides which template the step grid maps into.
+        string trgTemplateName=anObject.View.GetControlValue("trgTemplate", true);
+        TorlafenWorkflowTemplate trg=Cntx.ModelSource.WorkflowManager.DesignTimeTemplates.FindByName(trgTemplateName);
+        // Without a valid target the grid keeps its previous data set.
+        if (trg==null) return;
+
+        // Switching targets discards the old step map, since its target names belong to another
+        // template.
+        if (updateInfo.TargetTemplate!=trg.Name)
+        {
+          updateInfo.TargetTemplate=trg.Name;
+          updateInfo.StepMap.Clear();
+        }
+
+        TorlafenStrArray names=trg.StepTemplates.GetNames();
+        TorlafenDataSet stepsTo=Cntx.CreateStringDataSet(names, false, false, false);
+        // Adds the NONE choice to the drop-down so a step can be left unmapped.
+        stepsTo.AddEmptyRow().Values[0].Set(NONE);
+
+        TorlafenDataSet dsTrans=new TorlafenDataSet("", "");
+        dsTrans.AddColumn("Source", TorlafenValueType.String, false);
+        dsTrans.AddColumn("Target", TorlafenValueType.String, false);
+        dsTrans.Info=new TorlafenDataSetInfo();
+        dsTrans.Info.CreateColInfo(Tr.Translate("Source"), 0);
+        dsTrans.Info.CreateColInfo(Tr.Translate("Target"), 1);
+
+        for (int i = 0; i < source.StepTemplates.Count; i++)
+        {
+          TorlafenWorkflowStepTemplate step = source.StepTemplates[i];
+          TorlafenDataSetRow row = dsTrans.AddEmptyRow();
+          row.Values[0].Set(step.Name);
+        }
+
+        for (int i = 0; i < dsTrans.Count; i++)
+        {
+          TorlafenDataSetRow aRow = dsTrans[i];
+          string sFrom = aRow.GetString(0, true);
+          // Stored mapping first, then a target step of the same name, else NONE. E.g. source step
+          // "Review" with no mapping maps to target "Review" if it exists.
+          string sTo = updateInfo.GetTargetStep(sFrom);
+          TorlafenWorkflowStepTemplate stepTo = null;
+          if (!string.IsNullOrEmpty(sTo))
+          {
+            stepTo=trg.StepTemplates.FindByName(sTo);
+          }
+          if (stepTo==null)
+          {
+            stepTo = trg.StepTemplates.FindByName(sFrom);
+          }
+          if (stepTo!=null)
+          {
+            aRow.Values[1].Set(stepTo.Name);
+          }
+          else
+          {
+            aRow.Values[1].Set(NONE);
+          }
+          TorlafenDataSetCellInfo aCellSteps = aRow.GetCellInfo(1);
+          if (aCellSteps == null)
+          {
+            aCellSteps = aRow.CreateCellInfo(1, false);
+          }
+          // Every target cell offers the same list of target steps plus NONE.
+          aCellSteps.Range = stepsTo;
+        }
+        ((PageableDataSetBasedPO)anObject).DataSet = dsTrans;
+
+        if (!bInitialized)
+        {
+          // Built after the live grid so both start from identical values; later edits show up as
+          // differences.
+          BkpDataSet(trg);
+          bInitialized = true;
+        }
+      }
+      catch (Exception ex)
+      {
+        anObject.View.ErrorState.Set(ex, AppError.Error);
+      }
+    }
+
+    /// <summary>
+    /// Mirrors OnGetStepDataSet but uses the snapshot, producing the baseline grid held in dsBkp.
+    /// </summary>
+    public void BkpDataSet(TorlafenWorkflowTemplate trg)
+    {
+      if (updateInfoBkp.TargetTemplate != trg.Name)
+      {
+        updateInfoBkp.TargetTemplate = trg.Name;
+        updateInfoBkp.StepMap.Clear();
+      }
+
+      TorlafenStrArray names = trg.StepTemplates.GetNames();
+      TorlafenDataSet stepsTo = Cntx.CreateStringDataSet(names, false, false, false);
+      stepsTo.AddEmptyRow().Values[0].Set(NONE);
+
+      dsBkp = new TorlafenDataSet("", "");
+      dsBkp.AddColumn("Source", TorlafenValueType.String, false);
+      dsBkp.AddColumn("Target", TorlafenValueType.String, false);
+      dsBkp.Info = new TorlafenDataSetInfo();
+      dsBkp.Info.CreateColInfo(Tr.Translate("Source"), 0);
+      dsBkp.Info.CreateColInfo(Tr.Translate("Target"), 1);
+
+      for (int i = 0; i < source.StepTemplates.Count; i++)
+      {
+        TorlafenWorkflowStepTemplate step = source.StepTemplates[i];
+        TorlafenDataSetRow row = dsBkp.AddEmptyRow();
+        row.Values[0].Set(step.Name);
+      }
+
+      for (int i = 0; i < dsBkp.Count; i++)
+      {
+        TorlafenDataSetRow aRow = dsBkp[i];
+        string sFrom = aRow.GetString(0, true);
+        string sTo = updateInfoBkp.GetTargetStep(sFrom);
+        TorlafenWorkflowStepTemplate stepTo = null;
+        if (!string.IsNullOrEmpty(sTo))
+        {
+          stepTo = trg.StepTemplates.FindByName(sTo);
+        }
+        if (stepTo == null)
+        {
+          stepTo = trg.StepTemplates.FindByName(sFrom);
+        }
+        if (stepTo != null)
+        {
+          aRow.Values[1].Set(stepTo.Name);
+        }
+        else
+        {
+          aRow.Values[1].Set(NONE);
+        }
+        TorlafenDataSetCellInfo aCellSteps = aRow.GetCellInfo(1);
+        if (aCellSteps == null)
+        {
+          aCellSteps = aRow.CreateCellInfo(1, false);
+        }
+        aCellSteps.Range = stepsTo;
+      }
+    }
+
+    private void ActualizeUpdateInfo(ITorlafenView aView)
+    {
+      string trgTemplateName = aView.GetControlValue("trgTemplate", true);
+      // Rebuilt from the view each time, so rows removed or set to NONE drop out of the map.
+      updateInfo.TargetTemplate=trgTemplateName;
+      updateInfo.StepMap.Clear();
+      TorlafenDataSet dsSteps = aView.GetControlDataSet("dsSteps");
+      if (dsSteps==null) return;
+      for (int i = 0; i < dsSteps.Count; i++)
+      {
+        string sFrom=dsSteps.GetString(i, "Source");
+        string sTo=dsSteps.GetString(i, "Target");
+        if (sTo!=NONE)
+        {
+          updateInfo.StepMap.Add(sFrom, sTo);
+        }
+      }
+
+      if (source.UpdateInfo==null) source.UpdateInfo=new TorlafenWorkflowTemplateUpdateInfo();
+      // Commits the working copy into the template and flags it changed, so migration uses the
+      // edited map.
+      XmlSerializableUtils.Copy(updateInfo, TorlafenWorkflowTemplateUpdateInfo.XMLTAG, source.UpdateInfo);
+
+      source.Changed=true;
+    }
+
+
+    [TorlafenMethod("EditorHandler","OnButtonClick")]
+    public void OnExecuteUpdate(ITorlafenView aView, ITorlafenControl aBtn)
+    {
+      try
+      {
+        ActualizeUpdateInfo(aView);
+
+        // With an application server alias configured and WFT updating enabled, migration is
+        // queued as a job; otherwise it runs here and blocks.
+        if (!string.IsNullOrWhiteSpace(Cntx.ModelSource.Alias.ApplicationServer.ServerAlias)&&
+          Cntx.ModelSource.Alias.ApplicationServer.UpdateWFT)
+        {
+          Cntx.ModelSource.WorkflowManager.RegisterUpdateTemlateJob(source.UpdateInfo);
+          lastMsg=TorlafenCore.Tr.Translate("Workflow migration will be executed asynchronously");
+        }
+        else
+        {
+          TorlafenRefArray lstUpdated=new TorlafenRefArray();
+          TorlafenRefArray lstErrors=new TorlafenRefArray();
+          // Workflows that fail stay on the old template; counts of both lists go into the
+          // message.
+          ErrorState res=Cntx.ModelSource.WorkflowManager.UpdateTemplate(source.UpdateInfo, lstUpdated, lstErrors);
+          lastMsg=string.Format(TorlafenCore.Tr.Translate("{0} workflows have been successfully migrated to the new workflow template {1}. {2} workflows will continue with the old workflow template {3}.")
+            , lstUpdated.Count, updateInfo.TargetTemplate
+            , lstErrors.Count, updateInfo.SourceTemplate);
+          if (res.IsError)
+          {
+            // The error text is appended to the summary, not raised through the view's error
+            // state.
+            lastMsg+="\r\n"+res.Message;
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        aView.ErrorState.Set(ex, AppError.Error);
+      }
+    }
+
+    private string lastMsg="";
+    [TorlafenMethod("EditorHandler","OnGetControlData")]
+    public void OnGetLastMessage(ITorlafenView aView, ITorlafenControl aCntrl)
+    {
+      try
+      {
+        aCntrl.Data=lastMsg;
+      }
+      catch (Exception ex)
+      {
+        aView.ErrorState.Set(ex, AppError.Error);
+      }
+    }
+
+    [TorlafenMethod("EditorHandler","OnExitView")]
+    public void OnExitView(ITorlafenView aView, bool bRes)
+    {
+      // Only an accepted view commits changes; a cancelled one leaves source untouched.
+      if (!bRes) return;
+      try
+      {
+        if (DataChanged(aView))
+        {
+          ActualizeUpdateInfo(aView);
+          Cntx.ModelSource.ExpandManager.SetChanges(source);
+        }
+      }
+      catch (Exception ex)
+      {
+        aView.ErrorState.Set(ex, AppError.Error);
+      }
+    }
+
+    private bool DataChanged(ITorlafenView aView)
+    {
+      TorlafenDataSet dsSteps = aView.GetControlDataSet("dsSteps");
+      // For a template that had no update info, only choosing a target counts as a change.
+      if (bCreating) { return !string.IsNullOrEmpty(updateInfo.TargetTemplate); }
+      if (updateInfoBkp.TargetTemplate!=updateInfo.TargetTemplate) { return true; }
+      if (dsSteps==null && dsBkp!=null) { return true; }
+      if (dsSteps!=null && dsBkp==null) { return true; }
+      // Reached with both grids null throws here, and the catch in OnExitView reports it.
+      if (dsSteps.Count != dsBkp.Count) { return true; }
+      for (int i=0;i<dsSteps.Count;i++)
+      {
+        string sFrom = dsSteps.GetString(i, "Source");
+        string sTo = dsSteps.GetString(i, "Target");
+        string sFromBkp=dsBkp.GetString(i, "Source");
+        string sToBkp = dsBkp.GetString(i, "Target");
+        // Rows are compared by position, so the same mappings in another order count as a change.
+        if (sFrom!=sFromBkp || sTo!=sToBkp)
+        {
+          return true;
+        }
+      }
+      return false;
+    }
+
+    #endregion
+  }
+}

@@ -1,0 +1,731 @@
+#nullable disable
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Net;
+using System.Data;
+using System.Globalization;
+using TorlafenCore;
+using TorlafenCore.Events;
+using QuanoLix;
+using TorlafenCore.Rest;
+using TorlafenCore.Rest.v2;
+using System.Data.Common;
+using System.Net.Http;
+using System.Text.Json.Serialization;
+using System.Text.Json;
+using TorlafenCore.Doc;
+using System.Linq;
+using System.Security.Authentication;
+using System.Data.SqlTypes;
+using System.Transactions;
+using OpenXmlPowerTools;
+using TorlafenCore.ADIF;
+using TorlafenCore.ADIF.Rest;
+using static TorlafenCore.TorlafenWorkflowTemplate;
+using MibeNor;
+using _jCore = TorlafenCore;
+
+namespace CyriZa.Rest
+{
+public sealed partial class RestModelSource : TorlafenSecondaryModelSource
+{
+	#region misc
+	public void PutInstanceValueTranslation(TorlafenInstance anInst, TorlafenProperty aProp, object aNewVal, int iCulture)
+	{
+		TorlafenValue value = anInst.GetValue(aProp.Name);
+
+		if (aNewVal == null)
+		{
+			value.ClearTranslation(iCulture);
+			return;
+		}
+		TorlafenValueType type = aProp.Type;
+		switch (type)
+		{
+			default:
+				// should not happen
+				break;
+			case TorlafenValueType.Text:
+				{
+					string str = aNewVal.ToString();
+					if (str.Length > aProp.Size)
+					{
+						str = str.Substring(0, aProp.Size);
+					}
+					if (value.TranslatedDatum == null)
+					{
+						value.TranslatedDatum = new TorlafenTrValueArray();
+					}
+					((TorlafenTrValueArray)value.TranslatedDatum).Add(str, iCulture);
+					break;
+				}
+			case TorlafenValueType.MemoText:
+			case TorlafenValueType.HtmlText:
+				{
+					string str = aNewVal.ToString();
+					if (value.TranslatedDatum == null)
+					{
+						value.TranslatedDatum = new TorlafenTrValueArray();
+					}
+					((TorlafenTrValueArray)value.TranslatedDatum).Add(str, iCulture);
+					break;
+				}
+		}
+	}
+	#endregion
+
+	#region helper methods
+	private DateTime ParseDateWindows(string aVal)
+	{
+		try
+		{
+			return DateTime.ParseExact(aVal, "MM/dd/yyyy", CultureInfo.InvariantCulture);
+		}
+		catch (Exception ex) 
+		{
+			LogHelper.WriteDebug(LogSubjects.REST, ex.Message, ex);
+			throw new RestException(new RestError(941, "update") { details = " valid format: MM/dd/yyyy" }); // RestError.InvalidValue
+		}
+
+	}
+
+
+	private DateTime ParseDate(string aVal)
+	{
+		try
+		{
+			return DateTime.ParseExact(aVal, "yyyy-MM-dd", CultureInfo.InvariantCulture); // Date are always transmitted in SQL format
+		}
+		catch (Exception ex)
+		{
+			LogHelper.WriteDebug(LogSubjects.REST, ex.Message, ex);
+			throw new RestException(new RestError(941, "update") { details = " valid format: yyyy-MM-dd" }); // RestError.InvalidValue
+		}
+	}
+
+
+	private DateTime ParseTime(string aVal)
+	{
+		try
+		{
+			return DateTime.ParseExact(aVal, "HH:mm:ss", CultureInfo.InvariantCulture); // Date are always transmitted in SQL format
+		}
+		catch (Exception ex)
+		{
+			LogHelper.WriteDebug(LogSubjects.REST, ex.Message, ex);
+			throw new RestException(new RestError(941, "update") { details = " valid format: HH:mm:ss" }); // RestError.InvalidValue
+		}
+	}
+
+
+	private DateTime ParseDateTimeWindows(string aVal)
+	{
+		try
+		{
+			return DateTime.ParseExact(aVal, "MM/dd/yyyy HH:mm", CultureInfo.InvariantCulture);
+		}
+		catch (Exception ex) 
+		{
+			LogHelper.WriteDebug(LogSubjects.REST, ex.Message, ex);
+			throw new RestException(new RestError(941, "update") { details = " valid format: MM/dd/yyyy HH:mm" });
+		}
+	}
+
+
+	private DateTime ParseDateTime(string aVal)
+	{
+		try
+		{
+			return DateTime.ParseExact(aVal, "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture); // Date are always transmitted in SQL format
+		}
+		catch (Exception ex)
+		{
+			LogHelper.WriteDebug(LogSubjects.REST, ex.Message, ex);
+			throw new RestException(new RestError(941, "update") { details = " valid format: yyyy-MM-dd HH:mm:ss.fff" });
+		}
+	}
+
+
+	private static string EscapeSessionToken(string aToken)
+	{
+		return aToken == null ? null : aToken.Replace("'", "''");
+	}
+	#endregion
+
+	#region REST methods
+
+    /// <summary>
+	/// Checks whether a particular report can be called by the current user.
+	/// </summary>
+	/// <param name="aReport">a report to check</param>
+	private bool IsReportAccessible(TorlafenReport aReport)
+	{
+		if (aReport == null)
+			return false;
+
+		return IsReportAccessible(aReport.Reference, aReport.State.ToString(), aReport.CheckRights, aReport.Visibility.ToString());
+	}
+
+
+	/// <summary>
+	/// Checks whether a particular report can be called by the current user.
+	/// </summary>
+	/// <param name="aReport">a report reference</param>
+	private bool IsReportAccessible(TorlafenReference aReport, string aState, bool bCheckRights, string aVisibility)
+	{
+		TorlafenReference userRef = this.user.Reference;
+		TorlafenReference profileRef = this.user.CurrentProfile.Reference;
+		TorlafenRefArray userGroupsArray = this.Context.GetRefArrayValue(userRef, "UserGroups");
+		TorlafenReportUsageArray usageArray = TorlafenReportManager.ReadUsageForUser(Context, userRef, profileRef, userGroupsArray);
+		if (Context.IsA(aReport, "TORLAFEN_REPORT"))
+		{
+			TorlafenReport.States state = TorlafenReport.States.Design;
+			Enum.TryParse(aState, out state);
+			if (state != TorlafenReport.States.Active)
+				return false;
+			if (bCheckRights == true &&
+				Context.RightsManager.GetInstanceRights(aReport) != AccessRights.SRUD) //no general permission on the report itself
+			{
+				return false;
+			}
+		}
+
+		Visibility visibility = Visibility.Anyone;
+		Enum.TryParse(aVisibility, out visibility);
+		if (visibility == Visibility.Hidden)
+			return false;
+
+		TorlafenReportUsageArray aArray = new TorlafenReportUsageArray();
+
+		//find usages for subject
+		usageArray.FindByReport(aReport, aArray);
+
+		//search for profile rights
+		TorlafenReportUsage map = aArray.FindByOwner(profileRef);
+		if (map != null && map.Type == TorlafenReportUsage.Types.Deny)
+			return false;
+
+		//search for personal rights
+		map = aArray.FindByOwner(userRef);
+		if (map != null && map.Type == TorlafenReportUsage.Types.Deny)
+			return false;
+
+		//verify no deny ack from groups
+		if (userGroupsArray.Count == 0) //I'm not a member of any group
+			return true;
+
+		bool accessAllowed = false;
+		for (int i = 0; i < userGroupsArray.Count; i++)
+		{
+			map = aArray.FindByOwner(userGroupsArray[i]);
+			if (map != null && map.Type == TorlafenReportUsage.Types.Deny)
+				continue;
+			else
+			{
+				accessAllowed = true;
+				break;
+			}
+		}
+		return accessAllowed;
+	}
+
+
+	public void Rest_CheckReport(TorlafenReport aReport)
+	{
+		if (aReport.ApplicableForApi == false)
+		{
+			throw new RestException(TorlafenError.ReportNotApplicableForApi);
+		}
+		if (aReport.State != TorlafenReport.States.Active)
+			throw new RestException(TorlafenError.ReportNotApplicableForApi, aReport.Name, Tr.Translate("Report is not active."));
+		if (!IsReportAccessible(aReport) == true)
+		{
+			throw new RestException(TorlafenError.ReportNotApplicableForApi, aReport.Name, Tr.Translate("You do not have permission to access the configured report."));
+		}
+	}
+	#endregion
+
+	#region manager methods for rest api calls and event tasks
+
+	/// <summary>
+	/// reads an ADIF scheme and checks that it may be run through the REST API
+	/// </summary>
+	/// <param name="aScheme">name of the scheme</param>
+	/// <exception cref="TorlafenSystemException"></exception>
+	public ADIF_Scheme CheckAdifSchemeForREST(string aScheme)
+	{
+		if (string.IsNullOrEmpty(aScheme))
+			throw new TorlafenSystemException(Tr.Translate("The Scheme field is mandatory and is missing for the service call."));
+		ADIF_Scheme scheme = ADIF_SchemeManager.ReadScheme(Context, aScheme);
+		if (scheme == null)
+			throw new TorlafenSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), aScheme));
+		if (TorlafenCore.MMUseCaseManager.CheckADIFCategory(this, TorlafenCore.MMUseCaseManager.UseCases.CanRunImportWithCategory, scheme.Category))
+		{
+			CheckRestMethodAccess(RestEndPointMethods.adifImportAction, TorlafenError.AccessDeniedToADIFCategoryForREST);
+		}
+		else
+		{
+			CheckRestMethodAccess(RestEndPointMethods.adifExportAction, TorlafenError.AccessDeniedToADIFImportExport);
+		}
+		if (scheme.ApplicableForApi == false)
+			throw new TorlafenSystemException(string.Format(Tr.Translate("The ADIF scheme {0} is not applicable for REST API."), aScheme));
+		return scheme;
+	}
+
+	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	public RestWorkflowResponse Rest_Workflow(RestWorkflowRequest aRequest)
+	{
+		CheckRestMethodAccess(RestEndPointMethods.workflowAction, TorlafenError.AccessDeniedToWorkflowExecutionForREST);
+		TorlafenWorkflowTemplate wft = TorlafenWorkflowManager.ReadFromDatabase(this, aRequest.WorkflowTemplate);
+		if (wft == null)
+			throw new TorlafenSystemException(string.Format(Tr.Translate("Workflow template {0} has not been found."), aRequest.WorkflowTemplate));
+		if (wft.ApplicableForApi == false)
+			throw new TorlafenSystemException(string.Format(Tr.Translate("Workflow template {0} is not applicable for REST API."), wft.Name));
+		if (wft.IsActive == false)
+			throw new TorlafenSystemException(string.Format(Tr.Translate("Workflow template {0} is not in an active state."), wft.Name));
+
+		if (EndPoint == RestEndPoints.ALFASERVICE)
+		{
+			RestInternalWorkflowRequest intReq = aRequest as RestInternalWorkflowRequest;
+			if (intReq != null)
+			{
+				if (!String.IsNullOrWhiteSpace(intReq.BaseObjectsSql))
+				{
+					wft.BaseObjectsSql = intReq.BaseObjectsSql;
+					wft.AutomaticalStart = true;
+				}
+				if (!String.IsNullOrWhiteSpace(intReq.SourceObjectsSql))
+				{
+					wft.SourceObjectsSql = intReq.SourceObjectsSql;
+					wft.AutomaticalStart = true;
+				}
+			}
+
+		}
+
+		RestWorkflowResponse res = new RestWorkflowResponse();
+
+		TorlafenRefArray staArray = new TorlafenRefArray(1000);
+
+		// the restApi method OnEventXXX of the whft must contains the configuration to allow or disallow the start,
+		// so we can allow automatically here.
+		TorlafenWorkflowManager.StartAutomaticalWorkflows(this, wft, Context.LogWriter, staArray, true, null);
+
+		res.ResultMessage = string.Format(Tr.Translate("{0} new workflows have been created."), staArray.Count);
+
+		return res;
+
+	}
+
+
+	/// <summary>
+	/// ADIF Import S2, call from ADIF_SchemeManager.PerformREST_ADIFImport_S1
+	/// </summary>
+	/// <exception cref="TorlafenSystemException"></exception>
+	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	public RestAdifResponse Rest_AdifImport(RestAdifImportRequest request, string impDir = "")
+	{
+		ADIF_ImportScheme impScheme = CheckAdifSchemeForREST(request.Scheme) as ADIF_ImportScheme;
+
+		//for metadata imports or schemes with "No importfolder" option the source file must exists at rest time
+		ADIF_Import.CheckRequestSourceContent(request, this.Context, impDir);
+
+		ADIF_Arguments args = new ADIF_Arguments()
+		{
+			SessionToken = TorlafenGuid.New(),
+			Guid = TorlafenGuid.New(), // injected from call to manager
+			Scheme = request.Scheme,
+			Synchron = request.Synchron,
+			SynchronTimeout = request.SynchronTimeout,
+			Verbose = request.Verbose,
+			WithoutCommit = request.WithoutCommit,
+			InternalArgs = request.InternlArgs,
+			DeleteImportZip = request.DeleteImportFile,
+			EventCallbackID = request.EventCallbackID,
+			EventBaseObject = request.EventBaseObject,
+			EventRestUserName = request.EventRestUserName,
+			EventRestPassword = request.EventRestPassword,
+			EventRestService = request.EventRestService,
+			IDocFile = request.ImportFileName,
+			ReadTables = request.ReadTables,
+			WriteTables = request.WriteTables,
+			IndexTables = request.IndexTables,
+			ParseUserArgs = request.ParseUserArgs,
+		};
+		args.SetUserArgs(request.UserArgs);
+
+		RestAdifResponse res = new RestAdifResponse();
+		res.EstimatedExecutionTime = impScheme.EstimatedExecutionTime;
+		res.SessionToken = args.SessionToken;
+
+		ErrorState err = new ADIF_SchemeManager(this).RunImport_REST(impScheme, args);
+
+		res.ResultMessage = err.Message;
+		res.Successful = err.IsOk;
+
+		return res;
+	}
+
+	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	public RestAdifExportResponse Rest_AdifExport(RestAdifExportRequest request, string expDir = "")
+	{
+		ADIF_Arguments args = new ADIF_Arguments()
+		{
+			SessionToken = TorlafenGuid.New(),
+			Guid = TorlafenGuid.New(), // injected from call to manager
+			Scheme = request.Scheme,
+			Synchron = request.Synchron,
+			SynchronTimeout = request.SynchronTimeout,
+			Verbose = request.Verbose,
+			WithoutCommit = request.WithoutCommit,
+			InternalArgs = request.InternlArgs,
+			EventCallbackID = request.EventCallbackID,
+			EventBaseObject = request.EventBaseObject,
+			EventRestUserName = request.EventRestUserName,
+			EventRestPassword = request.EventRestPassword,
+			EventRestService = request.EventRestService,
+			IDocFile = request.ExportFileName,
+			IDocFolder = request.FolderPath,
+			ReadTables = request.ReadTables,
+			WriteTables = request.WriteTables,
+			IndexTables = request.IndexTables,
+			ParseUserArgs = request.ParseUserArgs,
+		};
+
+		ADIF_ExportScheme expScheme = CheckAdifSchemeForREST(args.Scheme) as ADIF_ExportScheme;
+
+		RestAdifExportResponse res = new RestAdifExportResponse();
+		res.SessionToken = args.SessionToken;
+		res.EstimatedExecutionTime = expScheme.EstimatedExecutionTime;
+		
+		args.SetUserArgs(request.UserArgs);
+		args.SetWaitTime("");
+
+		// the target folder given in the request must exist and be writable for the current user
+		if (!String.IsNullOrWhiteSpace(request.FolderPath))
+		{
+			DocNodeInfo folder = DocManager.FindFolderByPath(request.FolderPath);
+			if (folder == null)
+			{
+				throw new TorlafenSystemException(Tr.Translate("The document folder specified for the API call has not been found. The call has been terminated."));
+			}
+			if (folder.IsVirtualRoot || !HasRightsOnIDoc(folder, IDocRights.Write))
+			{
+				throw new TorlafenSystemException(Tr.Translate("You do not have permissions for the requested folder."));
+			}
+		}
+
+		string targetFile = "";
+		ErrorState err = new ADIF_SchemeManager(this).RunExport_REST(expScheme, args, expDir, ref targetFile);
+
+		if (request.Synchron == true && err.IsOk == true)
+		{
+			res.ExportFile = targetFile;
+		}
+
+		res.ResultMessage = err.Message;
+		res.Successful = err.IsOk;
+
+		return res;
+	}
+
+	public RestAdifSessionStatusResponse Rest_AdifSessionStatus(RestAdifSessionStatusRequest request)
+	{
+
+		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, TorlafenError.AccessDeniedToADIFImportExport); // same right as export for status check
+
+		RestAdifSessionStatusResponse res = new RestAdifSessionStatusResponse();
+
+		string sql = @"SELECT REFSTR,SESSION_ID,SCHEME_NAME,START_TIME,END_TIME,STATUS,ESTIMATEDEXECUTIONTIME,IDOC_FOLDER,IDOC_FILE,LOG
+									FROM TORLAFEN_ADIF_SESSION
+									WHERE SESSION_TOKEN = '" + EscapeSessionToken(request.SessionToken) + @"'";
+		TorlafenDataSet ds = GetDataSetSql(sql);
+		if (ds.Count > 0)
+		{
+			// Session was found on active repository
+
+			res.SessionID = ds.GetString(0, "SESSION_ID");
+			res.SchemeName = ds.GetString(0, "SCHEME_NAME");
+			res.Start = ds.GetDate(0, "START_TIME");
+			res.End = res.End = ds.GetDate(0, "END_TIME");
+			res.Status = ds.GetString(0, "STATUS");
+			int estTime = ds.GetInt(0, "ESTIMATEDEXECUTIONTIME");
+			if (estTime > 0)
+				res.EstimatedExecutionTime = estTime;
+			res.IDOCPath = ds.GetString(0, "IDOC_FOLDER");
+			res.IDOCFileName = ds.GetString(0, "IDOC_FILE");
+			res.Log = !String.IsNullOrWhiteSpace(ds.GetString(0, "LOG"));
+		}
+		else
+		{
+			// No session found , check if this is an event status call
+			// An event session always exists at least waiting in TORLAFEN_EVENT_BUS with event parameter containing the session token (see ADIF_SchemeManager:RunIDOC_REST)
+
+			if (Alias.ExecuteJobAsEvent == false)
+				// Session not found and jobs are not executed as events
+				throw new RestException(TorlafenError.AdifSessionNotFound);
+
+			sql = @"SELECT REFSTR,NAME,STATE,START_TIME FROM TORLAFEN_EVENT_BUS WHERE EVENT_ARGS LIKE '%" + EscapeSessionToken(request.SessionToken) + "%'";
+			ds = GetDataSetSql(sql);
+
+			if (ds.Count == 0)
+				// Session not found on active repository and not on job server
+				throw new RestException(TorlafenError.AdifSessionNotFound);
+
+			// event found
+			res.SchemeName = ds.GetString(0, "NAME");
+			res.Start = ds.GetDate(0, "START_TIME");
+			res.Status = ds.GetString(0, "STATE");
+
+		}
+
+		return res;
+	}
+
+
+	/// <summary>
+	/// Method is called in REST_Endpoint after file created to finish file transfer
+	/// </summary>
+	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	public RestAdifLogResponse Rest_AdifLog(RestAdifLogRequest request, string targetDir)
+	{
+		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, TorlafenError.AccessDeniedToADIFImportExport); // same right as export for status check
+
+		string sql = @"SELECT REFSTR,LOG 
+									FROM TORLAFEN_ADIF_SESSION
+									WHERE SESSION_TOKEN = '" + EscapeSessionToken(request.SessionToken) + @"'";
+
+		TorlafenDataSet ds = GetDataSetSql(sql);
+		if (ds.Count == 0)
+			throw new RestException(TorlafenError.AdifSessionNotFound);
+
+		RestAdifLogResponse res = new RestAdifLogResponse();
+
+		string log = ds.GetString(0, "LOG");
+		// create the target resultlog file as result file for the external caller
+		// see RestEndpoint.HandleApiCallForHttpContext
+		res.ExportFile = Path.Combine(targetDir, request.SessionToken + ".log");
+		using (StreamWriter sw = System.IO.File.AppendText(res.ExportFile))
+		{
+			sw.Write(log);
+		}
+		return res;
+
+	}
+
+
+	public void Rest_EventCallback(RestEventCallbackRequest request)
+	{
+		// Callback from EventExecution.CallRestService or EventBusManager (use case TASK complete)
+		TorlafenReference eventID = new TorlafenReference(request.EventID);
+		Event evt = eventManager.ReadEvent(eventID);
+		if (evt == null)
+			throw new TorlafenSystemException(Tr.Translate("Event not found."));
+		// determine state
+		EventExecStatus status = new EventExecStatus()
+		{
+			State = request.Error ? EventStates.Error : EventStates.Done,
+			CallbackState = request.Error ? EventStates.Failed : EventStates.Done,
+			CallbackMessage = request.Message
+		};
+		eventManager.FinishEvent(evt, status);
+	}
+
+	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	public RestIDocUploadResponse Rest_IDocUpload(RestIDocUploadRequest request, string localFile)
+	{
+		CheckRestMethodAccess(RestEndPointMethods.iDocUploadAction, TorlafenError.AccessDeniedToIDocUploadForREST);
+
+		RestIDocUploadResponse res = new RestIDocUploadResponse();
+
+		FileInfo fi = new FileInfo(localFile);
+		string targetFile = Path.Combine(fi.DirectoryName, request.Name);
+		string srcFileName = request.Name;
+		String[] split = srcFileName.Split('.');
+		if (split.Length > 2)
+		{
+			// Invalid File name - no resulting excerp supported
+			throw new Exception(String.Format(Tr.Translate("Invalid file name: {0}."), srcFileName));
+		}
+		if (split.Length == 1)
+		{
+			// complete the file extension
+			targetFile += fi.Extension;
+		}
+		string uploadDir = Path.GetFullPath(fi.DirectoryName);
+		targetFile = Path.GetFullPath(targetFile);
+		if (!String.Equals(Path.GetDirectoryName(targetFile), Path.TrimEndingDirectorySeparator(uploadDir), StringComparison.Ordinal))
+		{
+			// the file must stay in the upload folder
+			throw new Exception(String.Format(Tr.Translate("Invalid file name: {0}."), srcFileName));
+		}
+
+
+		try
+		{
+			if (File.Exists(targetFile))
+			{
+				File.Delete(targetFile);
+			}
+		}
+		catch (Exception)
+		{
+			// Could not delete target file
+			throw new Exception(String.Format(Tr.Translate("Existing file cannot be removed : {0}."), targetFile));
+		}
+
+		if (!File.Exists(targetFile))
+		{
+			File.Move(fi.FullName, targetFile);
+		}
+		if (String.IsNullOrWhiteSpace(request.FolderPath))
+		{
+			// uploaded to virtual root folder not allowed
+			throw new Exception(Tr.Translate("Target path not specified."));
+		}
+
+		// target path is a md folder path given in Path.
+		if (!DownloadManager.GetFileExtensionList(this).IsExtensionAllowed(fi.Name))
+		{
+			throw new Exception(String.Format(Tr.Translate("File type not allowed: {0}."), srcFileName));
+		}
+
+		DocNodeInfo targetFolder = null;
+		if (!String.IsNullOrWhiteSpace(request.FolderPath) && request.FolderPath != @"IDOC:\\")
+		{
+			targetFolder = DocManager.FindFolderByPath(request.FolderPath);
+			if (targetFolder == null)
+			{
+				throw new Exception(String.Format(Tr.Translate("Target path not found."), request.FolderPath));
+			}
+		}
+		if (targetFolder == null || targetFolder.IsVirtualRoot || !HasRightsOnIDoc(targetFolder, IDocRights.Write))
+		{
+			throw new Exception(Tr.Translate("You do not have permissions for the requested folder."));
+		}
+
+		DocNodeInfo doc = null;
+		doc = doc = DocManager.FindDocumentByName(targetFolder, request.Name);
+
+		if (request.OverwriteExistingFile)
+		{
+			if (doc != null)
+			{
+				DocManager.DeleteDocument(doc);
+			}
+		}
+		else
+		{
+			if (doc != null)
+			{
+				throw new Exception(Tr.Translate("The requested action cannot be performed. A document with the same name already exists and may not be overwritten"));
+			}
+		}
+		doc = DocManager.UploadDocument(targetFolder, targetFile,
+			null, null,
+			null, null);
+
+		if (doc != null)
+		{
+			res.IDocID = doc.Reference.ToRefString();
+		}
+		return res;
+	}
+
+	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	public RestIDocDownloadResponse Rest_IDocDownload(RestIDocDownloadRequest request, string targetDir)
+	{
+		CheckRestMethodAccess(RestEndPointMethods.iDocDoanloadAction, TorlafenError.AccessDeniedToIDocDownloadingForREST);
+		if (String.IsNullOrWhiteSpace(request.Path))
+		{
+			throw new Exception(Tr.Translate("Document path not specified."));
+		}
+
+		DocNodeInfo doc = DocManager.FindDocumentByPath(request.Path);
+		if (doc == null)
+		{
+			throw new Exception(String.Format(Tr.Translate("Document file '{0}' not found"), request.Path));
+		}
+		DocNodeInfo folder = DocManager.FindFolderByPath(doc.ParentPath);
+		if (folder == null)
+		{
+			throw new Exception(String.Format(Tr.Translate("Target path not found."), doc.ParentPath));
+		}
+		if (!HasRightsOnIDoc(doc, IDocRights.ReadOnly) || 
+			!HasRightsOnIDoc(folder, IDocRights.ReadOnly))
+		{
+			throw new Exception(Tr.Translate("You do not have permissions to the requested document"));
+		}
+		if (!DownloadManager.GetFileExtensionList(this).IsExtensionAllowed(doc.Name))
+		{
+			throw new Exception(String.Format(Tr.Translate("File type not allowed: {0}."), doc.Name));
+		}
+
+		RestIDocDownloadResponse res = new RestIDocDownloadResponse();
+
+		if (DocManager.DownloadDocumentToFolder(doc, targetDir))
+		{
+			// created in targetdir
+			res.ExportFile = Path.Combine(targetDir, doc.Name);
+		}
+		return res;
+	}
+
+
+	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	public RestIDocFileListResponse Rest_IDocFileList(RestIDocFileListRequest request)
+	{
+		CheckRestMethodAccess(RestEndPointMethods.iDocFileListAction, TorlafenError.AccessDeniedToIDocFileListing);
+		DocNodeInfo folder = DocManager.FindFolderByPath(request.Path);
+		if (folder == null)
+		{
+			throw new TorlafenSystemException(String.Format(Tr.Translate("Parent Folder '{0}' not found"), request.Path));
+		}
+		if (!HasRightsOnIDoc(folder, IDocRights.Read))
+		{
+			throw new TorlafenSystemException(Tr.Translate("You do not have permissions to the requested folder"));
+		}
+
+		folder.Documents.Set(DocManager.ReadDocuments(folder));
+
+		RestIDocFileListResponse res = new RestIDocFileListResponse();
+
+		foreach (DocNodeInfo doc in folder.Documents)
+		{
+			RestIDocFileInfo d = new RestIDocFileInfo()
+			{
+				Path = doc.Path,
+				Name = doc.Name,
+				CreationDate = doc.CreationDate,
+				DateModified = doc.ChangeDate,
+				Size = doc.Size,
+
+			};
+			res.Files.Add(d);
+		}
+		return res;
+	}
+
+	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	public RestTaskEventResponse Rest_TaskEvent(RestTaskEventRequest request)
+	{
+		CheckRestMethodAccess(RestEndPointMethods.taskEventAction, TorlafenError.AccessDeniedToTaskEventExecution);
+
+		RestTaskEventResponse res = new RestTaskEventResponse();
+		ErrorState st = TorlafenCore.Events.EventCodeExecutor.RunMethod(this.EventManager, request.AssemblyName, request.AssemblyClass, request.Parameters, new TorlafenMethod(request.MethodName, "OnExecute"), null); 
+
+		res.Message = st.Message;
+		res.Error = st.IsError;
+
+		return res;
+
+	}
+
+	#endregion
+
+
+}
+
+}

@@ -1,0 +1,35 @@
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using PrideRen;
+using PrideRen.Html;
+using QuanoLix;
+using ZendeLin;
+using TorlafenCore;
+using System.Web.UI.WebControls.WebParts;
+
+namespace TelbeVo
+{
+    public class DocTreeControl : TreeControl
+	{
+		public DocTreeControl(IContentProvider anOwner, TorlafenPresentationObject aPO, TorlafenExplorer anExplorer, int aTreeId)
+			: base(anOwner, aPO, anExplorer, aTreeId)
+		{
+			// Set twice, both before and after the ID assignment; either assignment alone leaves
+			// it false.
+			bHasSearch = false;
+			((TorlafenHtmlControlCommonBase)this).ID = aPO.Id + "_expl";
+			bHasSearch = false;
+		}
+
+		protected override string GetPicture1(TorlafenExplNode aNode)
+		{
+			// Root nodes (no parent) show a drive icon, all others a folder icon.
+			if (aNode.Parent == null)
+				return TorlafenRunTimeEnv.GetGalleryIconFullPath("drive_22", TorlafenIconType.Root);
+			else
+				return TorlafenRunTimeEnv.GetGalleryIconFullPath("folder_22", TorlafenIconType.Root);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace TelbeVo {
+	/// <summary>
+	/// A line shape, drawn through its point list.
+	/// </summary>
+	public interface IDiagramLineJS : IDiagramShapeJS {
+		DPoint[] points { get; set; }
+	}
+}

@@ -1,0 +1,12 @@
+using TorlafenCore;
+using PrideRen;
+using PrideRen.Html;
+using QuanoLix;
+using QuanoLix.ObjectModel;
+using ObdaLix;
+using System.Web;
+
+
+namespace TelbeVo
+{
+}

@@ -1,0 +1,771 @@
+using System;
+using System.IO;
+using System.Globalization;
+using System.Threading;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Web;
+
+using ZendeLin;
+using PrideRen;
+using PrideRen.Html;
+
+using QuanoLix;
+using TorlafenCore;
+using TorlafenCore.Md;
+
+namespace TelbeVo
+{
+	public class POControl : GenericControl
+	{
+		#region Svg constants
+		public const string xmlNS = "http://www.w3.org/2000/svg";
+		public const string xmlNSxlink = "http://www.w3.org/1999/xlink";
+		#endregion
+
+		public const string PlusImage = "SvgPlus.png";
+		public const string MinusImage = "SvgMinus.png";
+		public const string NavigateImage = "SvgNavigate.png";
+		public const string LegendImage = "SvgLegend.png";
+		public const string CloseWndImage = "SvgCloseWnd.png";
+
+		public const string ZoomOutImage = "SvgZoomOut.png";
+		public const string ZoomInImage = "SvgZoomIn.png";
+
+		public const string AdjustHeightPresObjClassName = "ahpo_ch_h";
+		public const string AdjustHeightPresObjAttributeName = "ahpo";
+
+		protected TorlafenPresentationObject presObj = null;
+		protected TorlafenModelSource ms = null;
+		protected string sessionId = "";
+		protected int id = 0;
+		
+		protected int objectX = 0;
+		protected int objectY = 0;
+		protected int objectWidth = 0;
+		protected int objectHeight = 0;
+		protected float marginTop = 0;
+		protected float marginLeft = 0;
+		protected float[] columnWidth = null;
+		protected string[] columnClips = null;
+		protected Font captionFont = null;
+		protected Font dsFont = null;
+		protected int buttonSize = 40;
+		protected int buttonSpace = 10;
+		protected float zoom = 1;
+		protected string userAgent = "";
+		protected InternetBrowser browser = InternetBrowser.Unknown;
+		private static int runTimeId = 0;
+		protected ObjectViewMode viewMode = ObjectViewMode.Presentation;
+		protected bool bHasPreview = false;
+		protected float vScrollWidth = 15;
+		protected float hScrollHeight = 15;
+		protected bool bFixedSize = false;
+
+		protected string varName = "";
+		protected string contextStr = "";
+		protected string zoomAndScrollVar = "";
+
+		protected string horzScroll = "";
+		protected string horzThumb = "";
+		protected string vertScroll = "";
+		protected string vertThumb = "";
+
+		protected string zoomOut = "";
+		protected string zoomIn = "";
+
+		protected float contentWidth = 2000;
+		protected float contentHeight = 1000;
+
+		protected JsFiles jsFiles = new JsFiles();
+		protected CssFiles cssFiles = new CssFiles();
+		protected TorlafenStrArray imageFiles = new TorlafenStrArray();
+
+		protected CultureInfo curCulture = null;
+		private int reservedTabIndex = -1;
+
+		public POControl(IContentProvider anOwner, TorlafenPresentationObject anObject) : base(anOwner, "div")
+		{
+			presObj = anObject;
+			if (presObj.Control != null)
+				this.viewMode = presObj.Control.View.ObjectViewMode;
+			this.ms = anObject.ModelSource;
+			// The JavaScript variable name is derived from the presentation object id and mirrored
+			// into the var_name attribute; the VarName setter updates both so they stay equal.
+			varName = GetControlJsVarName(presObj);
+			this.ID = GetControlId(presObj);
+
+			this.Attributes["var_name"] = varName;
+
+			imageFiles.Add(PlusImage);
+			imageFiles.Add(MinusImage);
+			imageFiles.Add(CloseWndImage);
+			imageFiles.Add(LegendImage);
+			imageFiles.Add(NavigateImage);
+		}
+
+		public string VarName
+		{
+			get
+			{
+				return varName;
+			}
+			set
+			{
+				varName = value;
+				this.Attributes["var_name"] = varName;
+			}
+		}
+
+		public bool FixedSize
+		{
+			get
+			{
+				return bFixedSize;
+			}
+			set
+			{
+				bFixedSize = value;
+			}
+		}
+
+		public static string GetControlJsVarName(TorlafenPresentationObject aPresObj)
+		{
+			// Replacing '_' with '_' changes nothing; only dots are replaced, e.g. "a.b_c" becomes
+			// "a_b_c", so the id can be used as a JavaScript identifier.
+			return aPresObj.Id.Replace('_', '_').Replace('.', '_');
+		}
+
+		public static string GetControlId(TorlafenPresentationObject aPresObj)
+		{
+			return aPresObj.Id;
+		}
+
+		public static string GetZoomInButtonId(TorlafenPresentationObject aPresObj)
+		{
+			return "zoomin_" + aPresObj.Id.Replace('_', '_').Replace('.', '_');
+		}
+
+		public static string GetZoomOutButtonId(TorlafenPresentationObject aPresObj)
+		{
+			return "zoomout_" + aPresObj.Id.Replace('_', '_').Replace('.', '_');
+		}
+
+		public virtual void Finish()
+		{
+		}
+
+		public string UserAgent
+		{
+			get { return this.userAgent; }
+			set { this.userAgent = value; }
+		}
+
+		public InternetBrowser Browser
+		{
+			get { return this.browser; }
+			set { this.browser = value; }
+		}
+
+		public string SessionId
+		{
+			get { return this.sessionId; }
+			set { this.sessionId = value; }
+		}
+
+		/// <summary>
+		/// The lock keeps the increment atomic across concurrent requests, so every caller gets a
+		/// distinct, increasing id starting at 1.
+		/// </summary>
+		public static int GetRunTimeId()
+		{
+			lock (lockObject)
+			{
+				return ++runTimeId;
+			}
+		}
+
+		public TorlafenStrArray ImageFiles
+		{
+			get { return this.imageFiles; }
+		}
+
+		public string ZoomOutId
+		{
+			get { return zoomOut; }
+		}
+
+		public string ZoomInId
+		{
+			get { return zoomIn; }
+		}
+
+		public float Zoom
+		{
+			get { return zoom; }
+			set { zoom = value; }
+		}
+
+		public ObjectViewMode ObjectViewMode
+		{
+			get { return viewMode; }
+			set { viewMode = value; }
+		}
+
+		public int ObjectWidth
+		{
+			get
+			{
+				return objectWidth;
+			}
+			set
+			{
+				objectWidth = value;
+			}
+		}
+
+		public int ObjectHeight
+		{
+			get
+			{
+				return objectHeight;
+			}
+			set
+			{
+				objectHeight = value;
+			}
+		}
+
+		public bool HasPreview
+		{
+			get
+			{
+				return bHasPreview;
+			}
+		}
+
+		public TorlafenPresentationObject PO
+		{
+			get
+			{
+				return presObj;
+			}
+		}
+
+		public int ReservedTabIndex
+		{
+			get
+			{
+				return reservedTabIndex;
+			}
+		}
+
+		public override void CreateContent(bool bInsertScript)
+		{
+			base.CreateContent(bInsertScript);
+
+			if (presObj.Control != null && presObj.Control.View != null)
+			{
+				if (presObj.Control.View.IsStackedLayout())
+				{
+					// The script runs after a 10 ms timeout, so the height adjustment happens only
+					// after the browser has laid out the new markup. The height is written with
+					// the invariant culture so the JavaScript number is not affected by the server
+					// culture.
+					string script = "window.setTimeout(\"" + ViewPanel.JsVarName(presObj.Control.View) + ".AdjustCockpitPresObjectHeight('" + this.ID + "'," + presObj.Control.Height.ToString(CultureInfo.InvariantCulture) + ")\", 10)";
+					owner.AddContentObject("", null, script);
+				}
+
+				if (presObj.Control.View.IsGuidePageView)
+				{
+					// On guide page views the control gets tab index -1, which takes it out of the
+					// keyboard tab order.
+					this.SetTabIndexAttribute(-1);
+				}
+			}
+		}
+
+		protected void CreateNoDataControl(GenericControl aParent)
+		{
+			GenericControl spanNoDataProvided = aParent.CreateControl("span");
+			spanNoDataProvided.AddClass("no_data");
+			spanNoDataProvided.AddClass("torlafen_fleft");
+			spanNoDataProvided.InnerText = Tr.Translate("No data provided...");
+		}
+
+		protected GenericControl CreateToolBars()
+		{
+			return CreateToolBars(this);
+		}
+
+		/// <summary>
+		/// Each bar that is added pushes the next one down by 31 px: toolbar at 0, caption at 31,
+		/// bookmark bar at 62. When any bar exists, the content goes into an absolutely positioned
+		/// container whose top is the total height, e.g. 62 px when there are two bars; with no
+		/// bars the parent itself is returned.
+		/// </summary>
+		protected GenericControl CreateToolBars(GenericControl aParent)
+		{
+			int top = 0;
+			TorlafenPresentationObject toolBarOwner = PO.HasToolBar ? PO : PO.DelegatingToolbarOwner;
+
+			if (toolBarOwner != null)
+			{
+				POToolBar toolbar = new POToolBar(owner, toolBarOwner);
+				// The toolbar receives the current index and the counter then advances past it.
+				// After CreateContent the counter is read back from the toolbar, so any indexes
+				// the toolbar used for its own items are not handed out again.
+				toolbar.TabIndex = tabIndex++;
+				toolbar.CreateContent(true);
+				tabIndex = toolbar.TabIndex;
+				toolbar.AddClass("po_toolbar_inline");
+				toolbar.AddClass("po_toolbar_presobj");
+				aParent.Controls.Add(toolbar);
+				top += 31;
+			}
+
+			if (PO.HasCaptionBar)
+			{
+				POCaptionBar captionBar = new POCaptionBar(owner, PO);
+				// With ARIA the caption bar skips one extra index before it takes its own.
+				if (owner.UseAria)
+					++tabIndex;
+				captionBar.TabIndex = tabIndex;
+				captionBar.CreateContent(true);
+				tabIndex = captionBar.TabIndex;
+				aParent.Controls.Add(captionBar);
+				captionBar.Style["top"] = top.ToString() + "px";
+				top += 31;
+			}
+
+			if (TorlafenPresentationSplashScreenBuilder.IsSplashScreenControl(PO))
+			{
+				BmkLinkBar bookmarkBar = new BmkLinkBar(owner, PO);
+				bookmarkBar.TabIndex = tabIndex++;
+				bookmarkBar.CreateContent(true);
+				aParent.Controls.Add(bookmarkBar);
+				bookmarkBar.Style["top"] = top.ToString() + "px";
+				top += 31;
+			}
+
+			if (top > 0)
+			{
+				GenericControl container = aParent.CreateControl("div");
+				container.ClassName = "po_container";
+				container.Style["position"] = "absolute";
+				container.Style["left"] = "0px";
+				container.Style["top"] = top.ToString() + "px";
+				container.Style["right"] = "0px";
+				container.Style["bottom"] = "0px";
+				container.Style["overflow"] = "hidden";
+				return container;
+			}
+			else return aParent;
+		}
+
+		protected string GetDateString(DateTime aDate)
+		{
+			try
+			{
+				// curCulture starts as null and is never assigned here; a subclass has to set it
+				// before calling, because the formatted text depends on whatever culture is on the
+				// thread at that moment.
+				Thread.CurrentThread.CurrentCulture = curCulture;
+				return aDate.ToShortDateString();
+			}
+			finally
+			{
+				// The finally block always resets the thread culture to the invariant culture
+				// (LCID 0x7f), not to the culture that was set before the call, so callers must
+				// not rely on their own CurrentCulture surviving this method.
+				Thread.CurrentThread.CurrentCulture = new CultureInfo(0x7f);
+			}
+		}
+
+		protected string GetNumString(double aNum)
+		{
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = curCulture;
+				return aNum.ToString("N2");
+			}
+			finally
+			{
+				// Same rule as GetDateString: the thread culture comes back as invariant, whatever
+				// it was on entry, and the value is formatted with two decimals and group
+				// separators, e.g. 1234.5 becomes "1,234.50" under an English culture.
+				Thread.CurrentThread.CurrentCulture = new CultureInfo(0x7f);
+			}
+		}
+
+		public static POControl CreatePOControl(IContentProvider anOwner, TorlafenControl aControl, bool aFixedSize, int aTabIndex)
+		{
+			POControl poControl = null;
+			TorlafenPresentationObject po = aControl.PresentationObject;
+
+			// Type patterns are tested top to bottom, so if one presentation type derives from
+			// another, the derived case has to stay above its base or it will never be reached.
+			// Any type not listed falls through to UnknownHtmlControl, so poControl is never null
+			// after the switch.
+			switch (po)
+			{
+				case TorlafenPresentationBusinessGraphics aPresBg:
+					TorlafenSvgChartBusinessGraphics graphicObj = aPresBg.GraphicObject;
+
+					// A chart with no graphic object, or an empty one, still gets the generic
+					// business graphic control, so that path does not depend on the graphic's
+					// concrete type.
+					if (graphicObj == null || graphicObj.IsEmpty)
+					{
+						BusinessGraphicControl bg = new BusinessGraphicControl(anOwner, aPresBg);
+						bg.FixedSize = aFixedSize;
+						poControl = bg;
+					}
+					else switch (graphicObj)
+						{
+							case WordsCloudGraphics anObj:
+								WordsCloudGraphicsControl wc = new WordsCloudGraphicsControl(anOwner, aPresBg);
+								wc.FixedSize = aFixedSize;
+								poControl = wc;
+								break;
+
+							case CircularPortfolioGraphics anObj:
+								CircularPortfolioControl cp = new CircularPortfolioControl(anOwner, aPresBg);
+								cp.FixedSize = aFixedSize;
+								poControl = cp;
+								break;
+
+							case SunrayDiagramGraphics anObj:
+								SunrayDiagramControl sd = new SunrayDiagramControl(anOwner, aPresBg);
+								sd.FixedSize = aFixedSize;
+								poControl = sd;
+								break;
+
+							case PercentageDistributionGraphics anObj:
+								PercentageDistributionGraphicsControl pd = new PercentageDistributionGraphicsControl(anOwner, aPresBg);
+								pd.FixedSize = aFixedSize;
+								poControl = pd;
+								break;
+
+							case TechnologyAdoptionPhaseDiagramGraphics anObj:
+								TechnologyAdoptionPhaseDiagramControl tap = new TechnologyAdoptionPhaseDiagramControl(anOwner, aPresBg);
+								tap.FixedSize = aFixedSize;
+								poControl = tap;
+								break;
+
+							case TorlafenPortfolioGraphics anObj:
+								PortfolioControl pc = new PortfolioControl(anOwner, aPresBg);
+								pc.FixedSize = aFixedSize;
+								poControl = pc;
+								break;
+
+							default:
+								BusinessGraphicControl sbg = new BusinessGraphicControl(anOwner, aPresBg);
+								sbg.FixedSize = aFixedSize;
+								poControl = sbg;
+								break;
+						}
+					break;
+				case TorlafenExpandDesktop aDesktop:
+					ExpandDesktopControl expDesktopCtrl = new ExpandDesktopControl(anOwner, aDesktop);
+					poControl = expDesktopCtrl;
+					break;
+				case TorlafenPresentationPublication aPres:
+					PublicationPO pubCtrl = new PublicationPO(anOwner, aPres);
+					poControl = pubCtrl;
+					break;
+				case TorlafenClassDesigner aDesigner:
+					ClassDesignerControl classCtrl = new ClassDesignerControl(anOwner, aDesigner);
+					poControl = classCtrl;
+					break;
+				case TorlafenPMDesigner aDesigner:
+					PMDesignerControl pmCtrl = new PMDesignerControl(anOwner, aDesigner);
+					poControl = pmCtrl;
+					break;
+				case TorlafenIconDesigner aDesigner:
+					IconDesignerControl iconCtrl = new IconDesignerControl(anOwner, aDesigner);
+					poControl = iconCtrl;
+					break;
+				case TorlafenAdminDesigner aDesigner:
+					AdminDesignerControl admCtrl = new AdminDesignerControl(anOwner, aDesigner);
+					poControl = admCtrl;
+					break;
+				case SysAdminDesigner aDesigner:
+					SysAdminDesignerControl saCtrl = new SysAdminDesignerControl(anOwner, aDesigner);
+					poControl = saCtrl;
+					break;
+				case TorlafenADIFDesigner aDesigner:
+					ADIFDesignerControl adifCtrl = new ADIFDesignerControl(anOwner, aDesigner);
+					poControl = adifCtrl;
+					break;
+				case TorlafenAEMFDesigner aDesigner:
+					AEMFDesignerControl aemfCtrl = new AEMFDesignerControl(anOwner, aDesigner);
+					poControl = aemfCtrl;
+					break;
+				case TorlafenDataWorkbenchDesigner aDesigner:
+					DataWorkbenchDesignerControl dwCtrl = new DataWorkbenchDesignerControl(anOwner, aDesigner);
+					poControl = dwCtrl;
+					break;
+				case TorlafenWebViewDesigner aDesigner:
+					ViewDesignerControl viewCtrl = new ViewDesignerControl(anOwner, aDesigner);
+					poControl = viewCtrl;
+					break;
+				case TorlafenDShapeDesigner aDesigner:
+					DShapeDesignerControl dsCtrl = new DShapeDesignerControl(anOwner, aDesigner);
+					poControl = dsCtrl;
+					break;
+				case TorlafenDMDesigner aDesigner:
+					DMDesignerControl dmCtrl = new DMDesignerControl(anOwner, aDesigner);
+					poControl = dmCtrl;
+					break;
+				case TorlafenWFDiagramDesigner aDesigner:
+					WFDiagramDesignerControl wfDiagramCtrl = new WFDiagramDesignerControl(anOwner, aDesigner);
+					poControl = wfDiagramCtrl;
+					break;
+				case GPDesigner aDesigner:
+					GPDesignerControl gpCtrl = new GPDesignerControl(anOwner, aDesigner);
+					poControl = gpCtrl;
+					break;
+				case TorlafenReportDesigner aDesigner:
+					ReportDesignerControl rpCtrl = new ReportDesignerControl(anOwner, aDesigner);
+					poControl = rpCtrl;
+					break;
+				case TorlafenPublicationDesigner aDesigner:
+					PublicationDesignerControl pypCtrl = new PublicationDesignerControl(anOwner, aDesigner);
+					poControl = pypCtrl;
+					break;
+				case TorlafenSurveyDesigner aDesigner:
+					SurveyDesignerControl surCtrl = new SurveyDesignerControl(anOwner, aDesigner);
+					poControl = surCtrl;
+					break;
+				case TorlafenWorkflowDesigner aDesigner:
+					WFDesignerControl wfCtrl = new WFDesignerControl(anOwner, aDesigner);
+					poControl = wfCtrl;
+					break;
+				case TorlafenUtilitiesDesigner aDesigner:
+					UtilDesignerControl utCtrl = new UtilDesignerControl(anOwner, aDesigner);
+					poControl = utCtrl;
+					break;
+				case TorlafenCustomizeDesigner aDesigner:
+					poControl = new CustomizeDesignerControl(anOwner, aDesigner);
+					break;
+				case TorlafenPresentationApplication aPres:
+					POApplication poCtrl = new POApplication(anOwner, aPres);
+					poControl = poCtrl;
+					break;
+				case TorlafenPresentationExplorer aPres:
+					poControl = ExplorerControlBase.CreateExplorer(anOwner, aPres);
+					break;
+				case TorlafenBookmarkDesktop aPres:
+					BookmarkDesktop bookCtrl = new BookmarkDesktop(anOwner, aPres);
+					poControl = bookCtrl;
+					break;
+				case TorlafenTeamsCollaborationDesktop aPres:
+					TeamsCollaborationPane colCtrl = new TeamsCollaborationPane(anOwner, aPres);
+					poControl = colCtrl;
+					break;
+				case TorlafenCollaborationDesktop aPres:
+					CollaborationPane collCtrl = new CollaborationPane(anOwner, aPres);
+					poControl = collCtrl;
+					break;
+				case TorlafenDocumentDesktop aPres:
+					DocumentDesktop docCtrl = new DocumentDesktop(anOwner, aPres);
+					poControl = docCtrl;
+					break;
+				case TorlafenGalleryDiagram aPres:
+					GalleryDiagramControl galleryCtrl = new GalleryDiagramControl(anOwner, aPres);
+					poControl = galleryCtrl;
+					break;
+				case TorlafenPresentationDataTable aPres:
+					DataTableControl dsTableCtrl = new DataTableControl(anOwner, aPres);
+					poControl = dsTableCtrl;
+					break;
+				case TorlafenPresentationDataSet aPresDs:
+					DataSetControlBase dataSetCtrl = CreateDataset(anOwner, aPresDs);
+					poControl = dataSetCtrl;
+					break;
+				case TorlafenPresentationProfile aPres:
+					ObjectProfileControl profileCtrl = new ObjectProfileControl(anOwner, aPres);
+					poControl = profileCtrl;
+					break;
+				case TorlafenMatrix aPres:
+					MatrixControl matrixCtrl = new MatrixControl(anOwner, aPres);
+					poControl = matrixCtrl;
+					break;
+				case TorlafenPresentationGanttDiagram aPres:
+					GanttControl ganttCtrl = new GanttControl(anOwner, aPres);
+					poControl = ganttCtrl;
+					break;
+				case TorlafenPresentationDiagram aPres:
+					DiagramControl dgCtrl = new DiagramControl(anOwner, aPres);
+					poControl = dgCtrl;
+					break;
+				case TorlafenPresentationDecisionTree aPres:
+					DecisionTreeControl dtCtrl = new DecisionTreeControl(anOwner, aPres);
+					poControl = dtCtrl;
+					break;
+				case TorlafenPresentationSelector aPres:
+					SelectorControl selCtrl = new SelectorControl(anOwner, aPres);
+					poControl = selCtrl;
+					break;
+				case TorlafenPresentationHtml aPres:
+					PresentationHtml htmlCtrl = new PresentationHtml(anOwner, aPres);
+					poControl = htmlCtrl;
+					break;
+				case SelectorBasedObjectView aPres:
+					SBObjectView sbvCtrl = new SBObjectView(anOwner, aPres);
+					poControl = sbvCtrl;
+					break;
+				case TorlafenPresentationPropertyGrid aPres:
+					PropertyGridControl gridCtrl = new PropertyGridControl(anOwner, aPres);
+					poControl = gridCtrl;
+					break;
+				case TorlafenPresentationTreeDiagram aPres:
+					TreeDiagramControl treeCtrl = new TreeDiagramControl(anOwner, aPres);
+					poControl = treeCtrl;
+					break;
+				case TorlafenPresentationPublicationHtml aPres:
+					DesignPublicationHtmlControl pubHtmlCtrl = new DesignPublicationHtmlControl(anOwner, aPres);
+					poControl = pubHtmlCtrl;
+					break;
+				case TorlafenPresentationDesignTree aPres:
+					DesignTreeWithGridControl gridTreeCtrl = new DesignTreeWithGridControl(anOwner, aPres);
+					poControl = gridTreeCtrl;
+					break;
+				case TorlafenPresentationActionBar aPres:
+					ActionBarControl actionBarCtrl = new ActionBarControl(anOwner, aPres);
+					poControl = actionBarCtrl;
+					break;
+				case TorlafenPresentationAQLBuilder aPres:
+					AQLBuilderControl aqlbCtrl = new AQLBuilderControl(anOwner, aPres);
+					poControl = aqlbCtrl;
+					break;
+				case TorlafenPresentationSplashScreenBuilder aPres:
+					SplashScreenBuilderControl ssbCtrl = new SplashScreenBuilderControl(anOwner, aPres);
+					poControl = ssbCtrl;
+					break;
+				case ClassPropertySelector aPres:
+					ClassPropSelectorControl cpsCtrl = new ClassPropSelectorControl(anOwner, aPres);
+					poControl = cpsCtrl;
+					break;
+				case TorlafenPresentationCalendar aPres:
+					CalendarPOControl calendarCtrl = new CalendarPOControl(anOwner, aPres);
+					poControl = calendarCtrl;
+					break;
+				case TorlafenPresentationWidget aPres:
+					poControl = WidgetPresentationControl.Create(anOwner, aPres);
+					break;
+				case TorlafenDevExpDashboardPresentationObject aDevExpDashboard:
+					poControl = new DevExpressDashboardWrapperControl(anOwner, aDevExpDashboard);
+					break;
+				case TorlafenPresentationCardsView aCardsView:
+					poControl = new CardsViewControl(anOwner, aCardsView);
+					break;
+				default:
+					poControl = new UnknownHtmlControl(anOwner, po);
+					break;
+			}		// end switch
+
+			if (poControl != null)
+			{
+				// The incoming tab index is kept as reserved for the caller, and the control
+				// itself starts ten higher, e.g. aTabIndex 5 gives ReservedTabIndex 5 and TabIndex
+				// 15, leaving a gap of nine indexes between them.
+				poControl.reservedTabIndex = aTabIndex;
+				aTabIndex += 10;
+				poControl.TabIndex = aTabIndex;
+				// A failure while building content does not reach the caller; it is logged and
+				// shown as an error block inside the control, and the half-built control is still
+				// returned.
+				try
+				{
+					poControl.CreateContent(true);
+				}
+				catch (Exception ex)
+				{
+					ErrorState errorState = new ErrorState(ex);
+					TorlafenErrorManager.LogError(errorState);
+					string message = ex.Message;
+					string stackTrace = ex.StackTrace;
+					// When the error manager assigned a Guid, the stack trace is dropped and the
+					// managed error text is shown instead of the raw exception message.
+					if (!string.IsNullOrEmpty(errorState.Guid))
+					{
+						message = TorlafenErrorManager.GetErrorText(errorState);
+						stackTrace = "";
+					}
+					AddErrorDiv(poControl, message, stackTrace, anOwner.IsApplicationDebugMode);
+				}
+			}
+
+			return poControl;
+		}
+
+		public static DataSetControlBase CreateDataset(IContentProvider anOwner, TorlafenPresentationDataSet presDs)
+		{
+			DataSetControlBase dataSetCtrl = null;
+
+			// The ARIA dataset is used only for non-mobile browsers with ARIA turned on; every
+			// other case gets the plain DataSetControl.
+			if (!anOwner.IsMobileBrowser && anOwner.UseAria)
+			{
+				dataSetCtrl = new AriaDataset(anOwner, presDs);
+			}
+			else
+			{
+				dataSetCtrl = new DataSetControl(anOwner, presDs);
+			}
+			return dataSetCtrl;
+		}
+
+		/// <summary>
+		/// The file name is the given guid plus ".png" in the temporary folder. The path is
+		/// recorded in the object's TmpFiles, and the returned value is a stream path, not the
+		/// physical path. A null image returns an empty string and writes no file.
+		/// </summary>
+		protected string SaveBitmap(Image aBmp, string aGuid)
+		{
+			string imageFileName = "";
+			if (aBmp != null)
+			{
+				string fileName = aGuid + ".png";
+				string tmpPath = TorlafenRunTimeEnv.GetTmpPhysFileName(fileName);
+				using (FileStream stream = File.Create(tmpPath))
+				{
+					aBmp.Save(stream, ImageFormat.Png);
+				}
+				presObj.TmpFiles.Add(tmpPath);
+				imageFileName = owner.CreateStreamFilePath(fileName, "poimage.png", false);
+			}
+			return imageFileName;
+		}
+
+		protected void CreateSvgContentHandle(HtmlGenericControl anSvg, GenericControl aParent)
+		{
+			// The SVG element id is the parent id plus "_svg", and it is exposed on this control
+			// as contdivid.
+			string strId = anSvg.ID = aParent.ID + "_svg";
+			Attributes["contdivid"] = strId;
+		}
+
+		public static void AddAdjustCockpitContainerHeightToContentScript(IContentProvider anOwner, TorlafenPresentationObject aPresObj)
+		{
+			// The script is only added for included views that have a view.
+			if (aPresObj.View != null && aPresObj.IsIncludedView)
+			{
+				string viewVarName = ViewPanel.JsVarName(aPresObj.View);
+				string strPOId = POControl.GetControlId(aPresObj);
+				string scriptText = viewVarName + ".AdjustCockpitPresObjectHeightFromServer(\"" + strPOId + "\", \"flow_panel_cont_obj\");";
+
+				anOwner.AddContentObject("", null, scriptText);
+			}
+		}
+
+		public static string RenderControlToString(HtmlGenericControl aControl)
+		{
+			return aControl.GetOuterHtmlString();
+		}
+
+		private static readonly object lockObject = new object();
+	}
+}

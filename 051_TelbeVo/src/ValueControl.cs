@@ -1,0 +1,1011 @@
+using System;
+using System.Web;
+using System.Drawing;
+using QuanoLix;
+using QuanoLix.Utilities;
+using PrideRen;
+using PrideRen.Html;
+using TorlafenCore;
+using Newtonsoft.Json;
+
+namespace TelbeVo
+{
+    public class ValueControl : GenericControl
+    {
+        protected TorlafenControl torlafenControl = null;
+
+
+        public ValueControl(IContentProvider anOwner, TorlafenControl aControl) : base(anOwner, "div")
+        {
+            torlafenControl = aControl;
+            ClassName = "vc";
+            // Store the torlafen control identifier in the HTML control so we can
+            // easily find the corresponding torlafenControl from a HTML control.
+            ID = torlafenControl.Id;
+
+            if (aControl.View != null && aControl.View.ViewType == TorlafenViewType.Dialog)
+                // Remove default margins from board dialogs
+                Style["margin"] = "0px 0px 0px 0px";
+        }
+
+        public void SetSize(TorlafenControl aGroup)
+        {
+            // Width
+            if (aGroup.ControlDef.MinItemWidth != -1)
+                Style["min-width"] = aGroup.ControlDef.MinItemWidth.ToString() + "px";
+            if (aGroup.ControlDef.MaxItemWidth != -1)
+                Style["max-width"] = aGroup.ControlDef.MaxItemWidth.ToString() + "px";
+            else
+                Style["max-width"] = "95%"; // IE bugg bypass
+        }
+
+        private TorlafenIconType GetIconName(ref string aStr)
+        {
+            // Parameter conceptually similar to:
+            // aStr: 'WindowsSmallIcons:Aktieikon'
+            if (string.IsNullOrEmpty(aStr))
+                return TorlafenIconType.None;
+
+            TorlafenStrArray rParts = new TorlafenStrArray(aStr, ':');
+            if (rParts.Count == 1)
+                return TorlafenIconType.UserIcon;
+
+            aStr = rParts[1];
+            if (rParts[0].Equals("Icon", StringComparison.InvariantCultureIgnoreCase))
+                return TorlafenIconType.UserIcon;
+            else
+            {
+                try
+                {
+                    return (TorlafenIconType)Enum.Parse(typeof(TorlafenIconType), rParts[0], true);
+                }
+                catch
+                {
+                    return TorlafenIconType.UserIcon;
+                }
+
+            }
+        }
+
+
+        public void Create()
+        {
+            if (torlafenControl.ControlDef.SubType == "AttributeQuery")
+            {
+                CreateAttrubuteValues();
+                return;
+            }
+
+            string hint = torlafenControl.Hint.Trim();
+            string userHint = torlafenControl.UserHint.Trim();
+
+            if ((!string.IsNullOrEmpty(hint)) && (!string.IsNullOrEmpty(userHint)))
+                hint = hint + "\r\n" + userHint;
+            else if ((string.IsNullOrEmpty(hint)) && (!string.IsNullOrEmpty(userHint)))
+                hint = userHint;
+
+            if ((!string.IsNullOrEmpty(hint)) && (!owner.UseAria))
+                Attributes["title"] = hint;
+
+            GenericControl vc = null;
+            TorlafenClass link_class;
+
+            GenericControl valueControl = null;
+
+            bool isImageRef = false;
+            bool captionEmpty = false; // Needed for setting correct aria-labels
+
+            if (!string.IsNullOrEmpty(torlafenControl.Caption))
+            {
+                vc = CreateControl("span");
+                vc.ClassName = "vc_cap";
+                vc.InnerText = torlafenControl.Caption.CleanInvalidXmlChars();
+                if (owner.UseAria)
+                {
+                    vc.SetTabIndexAttribute(tabIndex++);
+                    vc.AddClass(FocusMarkerClass);
+                    vc.Attributes["aria-label"] = vc.InnerText;
+                    if (owner.IsFirefox)
+                        isImageRef = true;
+                    vc.Tooltip = hint;
+                }
+                Controls.Add(CreateClearDiv());
+            }
+            else if (owner.UseAria)
+            {
+                captionEmpty = true;
+            }
+
+            if (!torlafenControl.RefImage.IsEmpty)
+            {
+                TorlafenRefImage refImage = torlafenControl.RefImage;
+                if (torlafenControl.ControlDef.InlineNavigation)
+                {
+                    GenericControl ic = CreateControl("a");
+                    ic.ClassName = "ref_link";
+                    ic.Style["color"] = ColorTranslator.ToHtml(owner.GuiScheme.LinkForeColor);
+                    ic.Attributes["alfaref"] = refImage.Reference.ToString();
+                    ic.Attributes["tabindex"] = tabIndex.ToString();
+
+                    vc = ic.CreateControl("span");
+                    vc.InnerText = refImage.Image.CleanInvalidXmlChars();
+                    vc.Tooltip = vc.InnerText;
+
+                    if (IsPropertyEditable(owner, torlafenControl))
+                    {
+                        InplaceEditing.AddCtrlAttributes(vc, torlafenControl.View.Id, torlafenControl.Id, InplaceEditing.Source.ObjectView, true);
+                    }
+                }
+                else
+                {
+                    vc = CreateControl("span");
+                    vc.ClassName = "vc_val";
+                    vc.InnerText = refImage.Image.CleanInvalidXmlChars();
+                    vc.Tooltip = vc.InnerText;
+
+                    if (owner.UseAria)
+                        valueControl = vc;
+                }
+                if (valueControl != null && owner.UseAria)
+                {
+                    valueControl.AddClass(FocusMarkerClass);
+                    valueControl.SetTabIndexAttribute(tabIndex++);
+                    if (!string.IsNullOrEmpty(valueControl.InnerText) && (captionEmpty))
+                    {
+                        hint = hint + " " + Tr.Translate("Value ");
+                        hint += valueControl.InnerText;
+                        valueControl.Tooltip = hint;
+                    }
+                }
+            }
+            else
+            {
+                valueControl = null;
+                if (!TorlafenDataSet.IsNullOrEmpty(torlafenControl.DataSet))
+                {
+                    // Create a table with rows containing references and captions.
+                    // The reference imcludes both the classId and the recordId, so
+                    // is should be unique for a value.
+                    int linkCol = torlafenControl.DataSet.GetColIndex("LINK");
+                    GenericControl tbl = CreateControl("table");
+                    tbl.ClassName = "ref_table";
+                    for (int i = 0; i < torlafenControl.DataSet.Count; i++)
+                    {
+                        GenericControl tr = tbl.CreateControl("tr");
+                        GenericControl td = tr.CreateControl("td");
+                        if (torlafenControl.Style.Font.HorAlign == HorAlignment.Center)
+                        {
+                            td.Style["text-align"] = "center";
+                        }
+                        else if (torlafenControl.Style.Font.HorAlign == HorAlignment.Right)
+                        {
+                            td.Style["text-align"] = "right";
+
+                        }
+
+                        TorlafenRefImage refImage = torlafenControl.DataSet.GetRefImage(i, " ");
+                        if (string.IsNullOrEmpty(refImage.Image))
+                        {
+                            vc = td.CreateControl("span");
+                            vc.InnerHtml = "&nbsp;";
+                        }
+                        else
+                        {
+                            if (torlafenControl.ControlDef.InlineNavigation)
+                            {
+                                link_class = owner.App.ModelSource.FindClassById(refImage.Reference.ClassId);
+                                bool showSkype = false; bool showTeams = false; string skypeId = ""; string teamsId = ""; string userRec = "";
+                                // Reference & Extenal Link
+                                if (linkCol == -1 && link_class != null && link_class.Name == "Person")
+                                {
+                                    if (owner.App.ModelSource.User != null && !string.IsNullOrEmpty(owner.App.ModelSource.User.SkypeId))
+                                    {
+                                        TorlafenUser user = owner.App.ModelSource.UserManager.ReadUser(refImage.Reference);
+                                        if (user != null)
+                                        {
+                                            if (!string.IsNullOrEmpty(user.SkypeId))
+                                            {
+                                                showSkype = true;
+                                                skypeId = user.SkypeId;
+                                                userRec = refImage.Reference.ToString();
+                                            }
+                                        }
+                                    }
+                                    if (owner.App.ModelSource.User != null && !string.IsNullOrEmpty(owner.App.ModelSource.User.teamsInfo.TeamsUserId))
+                                    {
+                                        TorlafenUser user = owner.App.ModelSource.UserManager.ReadUser(refImage.Reference);
+                                        if (user != null)
+                                        {
+                                            if (!string.IsNullOrEmpty(user.teamsInfo.TeamsUserId))
+                                            {
+                                                showTeams = true;
+                                                teamsId = user.teamsInfo.TeamsUserId;
+                                                userRec = refImage.Reference.ToString();
+                                            }
+                                        }
+                                    }
+                                }
+                                GenericControl collab = null;
+                                vc = null;
+                                if (showSkype && TorlafenRunTimeEnv.UserPresence == TorlafenUserPresence.SkypeCompatible)
+                                {
+                                    if (collab == null)
+                                        collab = td.CreateControl("div");
+                                    vc = collab.CreateControl("span");
+                                    ControlRenderingHelper.CreateSkypeImage(collab, skypeId, userRec, false);
+                                }
+                                if (showTeams && TorlafenRunTimeEnv.UserPresence == TorlafenUserPresence.TeamsCompatible)
+                                {
+                                    if (collab == null)
+                                        collab = td.CreateControl("div");
+                                    if (vc == null)
+                                        vc = collab.CreateControl("span");
+                                    ControlRenderingHelper.CreateSkypeImage(collab, teamsId, userRec, true);
+                                }
+
+                                if (vc == null)
+                                    vc = td.CreateControl("span");
+
+                                GenericControl a = vc.CreateControl("a");
+                                a.Attributes["tabindex"] = tabIndex++.ToString();
+                                if (linkCol != -1)
+                                {
+                                    TorlafenStrArray columns = new TorlafenStrArray(torlafenControl.DataSet.Columns);
+                                    columns.Remove("LINK");
+                                    refImage = torlafenControl.DataSet.GetRefImage(i, columns.ToCommaString(), " ");
+                                    string href = torlafenControl.DataSet[i].GetString(linkCol, true);
+                                    a.Attributes["href"] = href;
+                                    a.Attributes["target"] = "_blank";
+
+                                    a.ClassName = "ext_link";
+                                    a.Style["color"] = ColorTranslator.ToHtml(owner.GuiScheme.LinkForeColor);
+                                }
+                                else
+                                {
+                                    a.Attributes["alfaref"] = refImage.Reference.ToString();
+                                    a.ClassName = "ref_link";
+                                    a.Style["color"] = ColorTranslator.ToHtml(owner.GuiScheme.LinkForeColor);
+
+                                    if (IsPropertyEditable(owner, torlafenControl))
+                                    {
+                                        InplaceEditing.AddCtrlAttributes(vc, torlafenControl.View.Id, torlafenControl.Id, InplaceEditing.Source.ObjectView, true);
+                                    }
+                                }
+
+                                a.InnerText = refImage.Image.CleanInvalidXmlChars();
+                                a.Tooltip = a.InnerText;
+                                if (owner.UseAria)
+                                {
+                                    valueControl = a; isImageRef = false;
+                                }
+
+                            }
+                            else
+                            {
+                                vc = td.CreateControl("span");
+                                vc.InnerText = refImage.Image.CleanInvalidXmlChars();
+                                vc.Tooltip = vc.InnerText;
+                                if (owner.UseAria)
+                                    valueControl = vc;
+                            }
+                            if (valueControl != null && owner.UseAria)
+                            {
+                                valueControl.AddClass(FocusMarkerClass);
+                                valueControl.SetTabIndexAttribute(tabIndex++);
+                                if (!string.IsNullOrEmpty(valueControl.InnerText))
+                                {
+                                    if (isImageRef)
+                                        valueControl.Attributes["aria-label"] = valueControl.InnerText;
+
+                                    if (captionEmpty)
+                                    {
+                                        hint = hint + " " + Tr.Translate("Value ");
+                                        hint += valueControl.InnerText;
+                                        valueControl.Tooltip = hint;
+                                    }
+                                }
+
+                            }
+                        }
+                    }
+                }
+                else if (torlafenControl.SubType.Equals("PersonalInfo"))
+                {
+                    // Support for dynamic wizard pages
+                    GenericControl wpDiv = CreateControl("div");
+                    TorlafenReference controlBaseRef = TorlafenReference.Empty;
+                    if (!TorlafenReference.IsNullOrEmpty(torlafenControl.View.BaseReference))
+                        controlBaseRef = torlafenControl.View.BaseReference;
+
+                    PersonalInfoControlData aData = null;
+                    try
+                    {
+                        aData = JsonConvert.DeserializeObject<PersonalInfoControlData>(torlafenControl.Data);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.WriteDebug(LogSubjects.TorlafenControl, ex.Message);
+                    }
+                    if (aData == null)
+                        return;
+
+                    if (torlafenControl.ControlDef.ValueControlDef.ShowAssignments && aData.assignments != null)
+                    {
+                        GenericControl cc = wpDiv.CreateControl("div");
+                        GPAppLinkType appLinkType = GPAppLinkType.Unknown;
+                        string viewName = aData.assignments.viewname;
+                        if (Enum.TryParse<GPAppLinkType>(aData.assignments.viewtype, out appLinkType))
+                        {
+                            cc.InnerHtml = CommonUtil.CreateAppLink(torlafenControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.assignments.message);
+                        }
+                    }
+                    if (torlafenControl.ControlDef.ValueControlDef.ShowWorkflows && aData.workflows != null)
+                    {
+                        GenericControl wc = wpDiv.CreateControl("div");
+                        GPAppLinkType appLinkType = GPAppLinkType.Unknown;
+                        string viewName = aData.workflows.viewname;
+                        if (Enum.TryParse<GPAppLinkType>(aData.workflows.viewtype, out appLinkType))
+                        {
+                            wc.InnerHtml = CommonUtil.CreateAppLink(torlafenControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.workflows.message);
+                        }
+                    }
+                    if (torlafenControl.ControlDef.ValueControlDef.ShowTeamsMeetings && aData.teamsmeetings != null)
+                    {
+                        GPAppLinkType appLinkType = GPAppLinkType.Unknown;
+                        if (Enum.TryParse<GPAppLinkType>(aData.teamsmeetings.viewtype, out appLinkType))
+                        {
+                            string viewName = aData.teamsmeetings.viewname;
+                            GenericControl wc = wpDiv.CreateControl("div");
+                            wc.InnerHtml = CommonUtil.CreateAppLink(torlafenControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.teamsmeetings.message);
+                        }
+                        else
+                        {
+                            string ty = aData.teamsmeetings.icon;
+                            string tyPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(ty, TorlafenIconType.UserIcon);
+                            GenericControl table = wpDiv.CreateControl("table");
+                            GenericControl tr = table.CreateControl("tr");
+                            GenericControl td = tr.CreateControl("td");
+                            GenericControl imageControl = td.CreateControl("img");
+                            imageControl.Attributes["src"] = tyPath;
+                            imageControl.Style["width"] = "22px";
+                            td = tr.CreateControl("td");
+                            td.InnerText = aData.teamsmeetings.message;
+                        }
+                    }
+                    if (torlafenControl.ControlDef.ValueControlDef.ShowCollaborations && aData.collaborations != null)
+                    {
+                        GPAppLinkType appLinkType = GPAppLinkType.Unknown;
+                        if (Enum.TryParse<GPAppLinkType>(aData.collaborations.viewtype, out appLinkType))
+                        {
+                            string viewName = aData.collaborations.viewname;
+                            GenericControl wc = wpDiv.CreateControl("div");
+                            wc.InnerHtml = CommonUtil.CreateAppLink(torlafenControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.collaborations.message);
+                        }
+                        else
+                        {
+                            string ty = aData.collaborations.icon;
+                            string tyPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(ty, TorlafenIconType.UserIcon);
+                            GenericControl table = wpDiv.CreateControl("table");
+                            GenericControl tr = table.CreateControl("tr");
+                            GenericControl td = tr.CreateControl("td");
+                            GenericControl imageControl = td.CreateControl("img");
+                            imageControl.Attributes["src"] = tyPath;
+                            imageControl.Style["width"] = "22px";
+                            td = tr.CreateControl("td");
+                            td.InnerText = aData.collaborations.message;
+                        }
+                    }
+                    if (torlafenControl.ControlDef.ValueControlDef.ShowWizardValidations && aData.wizardvalidations != null)
+                    {
+                        GenericControl table = wpDiv.CreateControl("table");
+                        for(int i = 0; i < aData.wizardvalidations.Count; i++)
+                        {
+                            string ty = aData.wizardvalidations[i].icon;
+                            string ms = aData.wizardvalidations[i].message;
+                            GenericControl tr = table.CreateControl("tr");
+                            GenericControl td = tr.CreateControl("td");
+                            GenericControl imageControl = td.CreateControl("img");
+                            string tyPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(ty, TorlafenIconType.UserIcon);
+                            imageControl.Attributes["src"] = tyPath;
+                            imageControl.Style["width"] = "22px";
+                            td = tr.CreateControl("td");
+                            td.InnerText = ms;
+                        }
+                    }
+                }
+                else if (torlafenControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueWeblink)
+                {
+                    if (!string.IsNullOrEmpty(torlafenControl.Picture))
+                    {
+
+                        GenericControl ic = CreateControl("a");
+                        ic.Attributes["tabindex"] = tabIndex++.ToString();
+
+                        ic.Attributes["href"] = torlafenControl.Picture;
+
+                        bool setTarget = true;
+
+                        if (!owner.IsFirefox && !owner.IsIE)
+                        {
+                            try
+                            {
+                                if (new Uri(torlafenControl.Picture).Scheme == Uri.UriSchemeMailto)
+                                    setTarget = false;
+                            }
+                            catch
+                            {
+                            }
+                        }
+
+                        if (setTarget)
+                            ic.Attributes["target"] = "_blank";
+
+
+                        if (torlafenControl.ControlDef.SubType.Equals("DynamicWebLink"))
+                        {
+                            string target = torlafenControl.Target;
+                            if (!string.IsNullOrEmpty(target))
+                                ic.Attributes["target"] = target;
+                        }
+
+
+
+                        if (torlafenControl.ControlDef.SubType.Equals("TorlafenUriLink"))
+                        {
+                            string target = torlafenControl.Target;
+                            if (!string.IsNullOrEmpty(target))
+                                ic.Attributes["target"] = target;
+                        }
+
+                        ic.ClassName = "ext_link";
+                        ic.Style["color"] = ColorTranslator.ToHtml(owner.GuiScheme.LinkForeColor);
+                        ic.InnerText = torlafenControl.Data.CleanInvalidXmlChars();
+                    }
+                }
+                else if (torlafenControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueImage)
+                {
+                    if (!string.IsNullOrEmpty(torlafenControl.Picture))
+                    {
+                        GenericControl imagecontrol = CreateControl("img");
+                        imagecontrol.Attributes["tabindex"] = tabIndex++.ToString();
+                        string srcPath = TorlafenRunTimeEnv.GetTmpRelFilePath(torlafenControl.Picture);
+                        imagecontrol.Attributes["src"] = srcPath;
+
+                        imagecontrol.Tooltip = torlafenControl.Style.Alt;
+
+                        if (!torlafenControl.AutoSize)
+                            imagecontrol.Style["width"] = torlafenControl.Width.ToString() + "px";
+
+                        valueControl = imagecontrol;
+                        if (valueControl != null && owner.UseAria)
+                        {
+                            valueControl.AddClass(FocusMarkerClass);
+                            valueControl.SetTabIndexAttribute(tabIndex++);
+                        }
+                    }
+                }
+                else
+                {
+                    valueControl = null;
+                    if (!string.IsNullOrEmpty(torlafenControl.Picture))
+                    {
+                        string iconPath = torlafenControl.Picture;
+                        TorlafenIconType iconType = GetIconName(ref iconPath);
+
+                        switch (torlafenControl.ControlDef.ValueControlDef.DisplayStyle)
+                        {
+                            case ValueDisplayStyle.Icon:
+                                {
+                                    TorlafenIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
+                                    if (icon != null)
+                                        if (icon.Image != null)
+                                        {
+                                            GenericControl ic = CreateControl("img");
+                                            ic.ClassName = "vc_img";
+                                            ic.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon.Name, TorlafenIconType.UserIcon);
+
+                                            ic.Style["width"] = icon.Image.Width.ToString() + "px";
+                                            ic.Style["height"] = icon.Image.Height.ToString() + "px";
+
+                                            ic.Tooltip = torlafenControl.Style.Alt;
+
+                                            if (owner.UseAria)
+                                                valueControl = ic;
+                                        }
+                                    break;
+                                }
+
+                            case ValueDisplayStyle.ValueIcon:
+                            case ValueDisplayStyle.IconValue:
+                                {
+                                    GenericControl div = CreateControl("div");
+                                    TorlafenIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
+                                    if (icon != null && icon.Image != null)
+                                    {
+                                        GenericControl ic = div.CreateControl("img");
+                                        ic.ClassName = "vc_img";
+                                        ic.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon.Name, TorlafenIconType.UserIcon);
+
+                                        ic.Style["width"] = icon.Image.Width.ToString() + "px";
+                                        ic.Style["height"] = icon.Image.Height.ToString() + "px";
+
+                                        ic.Tooltip = torlafenControl.Style.Alt;
+                                    }
+                                    vc = div.CreateControl("span");
+                                    vc.ClassName = "vc_val";
+                                    if (icon != null && icon.Image != null)
+                                    {
+                                        vc.Style["line-height"] = icon.Image.Height.ToString() + "px";
+                                        vc.Style["margin-left"] = "6px";
+                                    }
+                                    vc.InnerText = torlafenControl.Data.CleanInvalidXmlChars();
+                                    vc.Tooltip = vc.InnerText;
+                                    if (owner.UseAria)
+                                        valueControl = vc;
+
+                                    if (torlafenControl.SubType == "ValueByQuery")
+                                        vc.SetColorsFromControl(torlafenControl);
+                                    break;
+                                }
+                            case ValueDisplayStyle.IconValueReverse:
+                                {
+                                    TorlafenIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
+
+                                    GenericControl div = CreateControl("div");
+                                    vc = div.CreateControl("span");
+                                    vc.ClassName = "vc_val";
+                                    if (icon != null && icon.Image != null)
+                                    {
+                                        vc.Style["line-height"] = icon.Image.Height.ToString() + "px";
+                                        vc.Style["margin-right"] = "6px";
+                                    }
+                                    vc.InnerText = torlafenControl.Data.CleanInvalidXmlChars();
+                                    vc.Tooltip = vc.InnerText;
+                                    if (owner.UseAria)
+                                        valueControl = vc;
+
+                                    if (icon != null && icon.Image != null)
+                                    {
+                                        GenericControl ic = div.CreateControl("img");
+                                        ic.ClassName = "vc_img";
+                                        ic.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon.Name, TorlafenIconType.UserIcon);
+
+                                        ic.Style["width"] = icon.Image.Width.ToString() + "px";
+                                        ic.Style["height"] = icon.Image.Height.ToString() + "px";
+
+                                        ic.Tooltip = torlafenControl.Style.Alt;
+                                    }
+
+                                    if (torlafenControl.SubType == "ValueByQuery")
+                                        vc.SetColorsFromControl(torlafenControl);
+                                    break;
+                                }
+                        }
+                        if (valueControl != null && owner.UseAria)
+                        {
+                            valueControl.AddClass(FocusMarkerClass);
+                            valueControl.SetTabIndexAttribute(tabIndex++);
+                            if (!string.IsNullOrEmpty(valueControl.InnerText))
+                            {
+                                if (isImageRef)
+                                    valueControl.Attributes["aria-label"] = valueControl.InnerText;
+
+                                if (captionEmpty)
+                                {
+                                    hint = hint + " " + Tr.Translate("Value ");
+                                    hint += valueControl.InnerText;
+                                    valueControl.Tooltip = hint;
+                                }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // Get some info on the value using the alfacontrol we're creating a value control for.
+                        TorlafenReference r = torlafenControl.View.GetViewReference(torlafenControl);
+                        link_class = torlafenControl.View.ModelSource.FindClassById(r.ClassId);
+
+                        TorlafenProperty link_prop = null;
+                        if (link_class != null && torlafenControl.PropertyName != "")
+                        {
+                            link_prop = link_class.GetProperty(torlafenControl.PropertyName);
+                            if (link_prop != null)
+                            {
+                                if (link_prop.IsText())
+                                {
+                                    this.Attributes["txt"] = "true";
+                                }
+                            }
+                        }
+
+                        string skypeId = "";
+                        string teamsId = "";
+                        string userRec = "";
+                        bool showSkype = false;
+                        bool showTeams = false;
+                        if (link_prop != null)
+                        {
+                            if (link_prop.Name == "SkypeId")
+                            {
+                                skypeId = torlafenControl.Data;
+                                if (!TorlafenReference.IsNullOrEmpty(r))
+                                    userRec = r.ToString();
+                                if (!string.IsNullOrEmpty(skypeId))
+                                {
+                                    if (owner.App.ModelSource.User != null && !string.IsNullOrEmpty(owner.App.ModelSource.User.SkypeId))
+                                    {
+                                        showSkype = true;
+                                    }
+                                }
+                            }
+                            if (link_prop.Name == "TeamsUserId")
+                            {
+                                teamsId = torlafenControl.Data;
+                                if (!TorlafenReference.IsNullOrEmpty(r))
+                                    userRec = r.ToString();
+                                if (!string.IsNullOrEmpty(teamsId))
+                                {
+                                    if (owner.App.ModelSource.User != null && !string.IsNullOrEmpty(owner.App.ModelSource.User.teamsInfo.TeamsUserId))
+                                    {
+                                        showTeams = true;
+                                    }
+                                }
+                            }
+                        }
+                        GenericControl collab = null;
+                        vc = null;
+                        int padding = 0;
+                        if (showSkype && TorlafenRunTimeEnv.UserPresence == TorlafenUserPresence.SkypeCompatible)
+                        {
+                            if (collab == null)
+                                collab = CreateControl("div");
+                            if (vc == null)
+                                vc = collab.CreateControl("span");
+                            ControlRenderingHelper.CreateSkypeImage(collab, skypeId, userRec, false);
+                            padding += 26;
+                        }
+                        if (showTeams && TorlafenRunTimeEnv.UserPresence == TorlafenUserPresence.TeamsCompatible)
+                        {
+                            if (collab == null)
+                                collab = CreateControl("div");
+                            if (vc == null)
+                                vc = collab.CreateControl("span");
+                            ControlRenderingHelper.CreateSkypeImage(collab, teamsId, userRec, true);
+                            padding += 26;
+                        }
+                        if (vc == null)
+                        {
+                            vc = CreateControl("span");
+                            vc.AddClass("vc_val");
+                        }
+                        else
+                        {
+                            vc.AddClass("vc_val");
+                            vc.Style["margin-right"] = padding.ToString() + "px";
+                            vc.Style["width"] = "max-content";
+                        }
+
+                        if (torlafenControl.Enabled && link_prop != null)
+                        {
+                            if (IsPropertyEditable(owner, link_prop, link_class))
+                            {
+                                InplaceEditing.AddCtrlAttributes(vc, torlafenControl.View.Id, torlafenControl.Id, InplaceEditing.Source.ObjectView, false);
+                            }
+                        }
+
+                        if (!torlafenControl.AutoSize)
+                            vc.Attributes["as"] = "false";
+
+                        valueControl = null;
+                        if (owner.UseAria)
+                            valueControl = vc;
+
+
+                        if (string.IsNullOrEmpty(torlafenControl.Data))
+                        {
+                            vc.InnerText = Tr.Translate("undefined");
+                            vc.Tooltip = vc.InnerText;
+                            vc.RemoveClass("vc_val");
+                            vc.AddClass("vc_val_undef");
+
+                            if (torlafenControl.Parent is TorlafenView)
+                            {
+                                vc.AddClass("value_comment");
+                            }
+                        }
+                        else
+                        {
+                            string torlafenValue = torlafenControl.Data.CleanInvalidXmlChars();
+                            vc.Tooltip = torlafenValue;
+
+                            if (torlafenControl.UseRichTextData)
+                            {
+                                string richValue = torlafenControl.RichTextData;
+                                if (richValue.IsEmptyOrNull())
+                                    richValue = HttpUtility.HtmlEncode(torlafenValue);
+                                else
+                                    richValue = richValue.CleanInvalidXmlChars();
+
+                                vc.RemoveClass("vc_val");
+                                vc.TagName = "div";
+                                LiteralControl literal = new LiteralControl(richValue);
+                                vc.Controls.Add(literal);
+                            }
+                            else
+                            {
+                                torlafenValue = System.Net.WebUtility.HtmlEncode(torlafenValue);
+                                vc.InnerHtml = Utils.ReplaceNewLinesWithHtmlBreaks(torlafenValue);
+                            }
+
+                            vc.SetColorsFromControl(torlafenControl);
+
+                        }
+                        if (valueControl != null && owner.UseAria)
+                        {
+                            valueControl.AddClass(FocusMarkerClass);
+                            valueControl.SetTabIndexAttribute(tabIndex++);
+                            if (!string.IsNullOrEmpty(valueControl.InnerText))
+                            {
+                                if (isImageRef)
+                                    valueControl.Attributes["aria-label"] = valueControl.InnerText;
+
+                                if (captionEmpty)
+                                {
+                                    hint = hint + " " + Tr.Translate("Value ");
+                                    hint += valueControl.InnerText;
+                                    valueControl.Tooltip = hint;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        public static bool IsPropertyEditable(IContentProvider anOwner, TorlafenControl torlafenControl)
+        {
+            bool rGo = false;
+            TorlafenReference r = torlafenControl.View.GetViewReference(torlafenControl);
+            TorlafenClass link_class = torlafenControl.View.ModelSource.FindClassById(r.ClassId);
+            TorlafenProperty link_prop = null;
+            if (link_class != null && torlafenControl.ControlDef != null)
+            {
+                link_prop = link_class.GetProperty(torlafenControl.ControlDef.PropertyName);
+                rGo = link_prop != null && IsPropertyEditable(anOwner, link_prop, link_class);
+            }
+            return rGo;
+        }
+
+        private static bool IsPropertyEditable(IContentProvider anOwner, TorlafenProperty aProp, TorlafenClass aClass)
+        {
+            string propKey = ObjectViewInplaceEditHelper.GetPropertyKey(aProp.Name, aClass.Name);
+            return anOwner.ObjeViewInplaceHelper.EditControls.ContainsKey(propKey);
+        }
+
+        public void CreateAttrubuteValues()
+        {
+            string hint = torlafenControl.Hint.Trim();
+            string userHint = torlafenControl.UserHint.Trim();
+
+            if ((!string.IsNullOrEmpty(hint)) && (!string.IsNullOrEmpty(userHint)))
+                hint = hint + "\r\n" + userHint;
+            else if ((string.IsNullOrEmpty(hint)) && (!string.IsNullOrEmpty(userHint)))
+                hint = userHint;
+
+            if ((!string.IsNullOrEmpty(hint)) && (!owner.UseAria))
+                Attributes["title"] = hint;
+
+            GenericControl c = null;
+            GenericControl vc = null;
+
+            // Get the dataset and check for erroneous content
+            TorlafenDataSet ds = torlafenControl.DataSet;
+            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            {
+                vc = CreateControl("div");
+                vc.ClassName = "vc";
+                c = vc.CreateControl("span");
+                c.ClassName = "vc_val";
+                c.InnerText = Tr.Translate("undefined");
+                c.Tooltip = c.InnerText;
+                c.ClassName = "vc_val_undef";
+                if (owner.UseAria)
+                {
+                    c.AddClass(FocusMarkerClass);
+                    c.SetTabIndexAttribute(tabIndex++);
+                    hint = hint + " " + Tr.Translate("Value ");
+                    hint += c.InnerText;
+                    c.Tooltip = hint;
+                }
+            }
+            else
+            {
+                TorlafenDataSetCellInfo defColInfo = new TorlafenDataSetCellInfo(); // default col info
+                for (int i = 0; i < ds.Count; i++)
+                {
+                    string caption = ds[i].GetString(0);
+                    TorlafenValue val = ds[i][1];
+
+                    if (string.IsNullOrEmpty(caption))
+                        continue;
+
+                    vc = CreateControl("div");
+                    vc.ClassName = "vc";
+                    c = vc.CreateControl("span");
+                    c.ClassName = "vc_cap";
+                    c.InnerText = caption.CleanInvalidXmlChars();
+                    if (owner.UseAria)
+                    {
+                        c.SetTabIndexAttribute(tabIndex++);
+                        c.AddClass(FocusMarkerClass);
+                    }
+                    vc.Controls.Add(CreateClearDiv());
+
+                    GenericControl valueControl = null;
+
+                    if (!val.Defined())
+                    {
+                        c = vc.CreateControl("span");
+                        c.ClassName = "vc_val";
+                        c.InnerText = Tr.Translate("undefined");
+                        c.Tooltip = c.InnerText;
+                        c.ClassName = "vc_val_undef";
+                        if (owner.UseAria)
+                            valueControl = c;
+                    }
+                    else
+                    {
+                        // Get col info as a cell info
+                        TorlafenDataSetCellInfo cinf = ds[i].GetCellInfo(1);
+                        if (cinf == null)
+                            cinf = defColInfo;
+
+                        TorlafenDataSetColSubType dsType = cinf.SubType;
+                        string dataValue = "";
+
+                        switch (val.Type)
+                        {
+                            case TorlafenValueType.Currency: // currency
+                                {
+                                    if (cinf.ValueFormat != "")
+                                    {
+                                        try
+                                        {
+                                            dataValue = ((TorlafenRealValue)val).Datum.ToString(cinf.ValueFormat);
+                                        }
+                                        catch
+                                        {
+                                        }
+                                    }
+                                    else
+                                        dataValue = ((TorlafenRealValue)val).Datum.ToString("N2");
+                                    break;
+                                }
+
+                            case TorlafenValueType.DateTime: // Datum
+                            case TorlafenValueType.DateAndTimeLocal: // datum och tid
+                            case TorlafenValueType.Time: // tid
+                                {
+                                    if (!string.IsNullOrEmpty(cinf.ValueFormat))
+                                    {
+                                        DateTime torlafenValue = ((TorlafenDateTimeValue)val).Datum;
+                                        try
+                                        {
+                                            dataValue = torlafenValue.ToString(cinf.ValueFormat);
+                                        }
+                                        catch
+                                        {
+                                        }
+                                    }
+                                    else
+                                    {
+                                        if (val.Type == TorlafenValueType.DateTime)
+                                            dataValue = ((TorlafenDateTimeValue)val).Datum.ToShortDateString();
+                                        if (val.Type == TorlafenValueType.DateAndTimeLocal)
+                                            dataValue = ((TorlafenDateTimeValue)val).Datum.ToShortDateString() + " " + ((TorlafenDateTimeValue)val).Datum.ToLongTimeString();
+                                        if (val.Type == TorlafenValueType.Time)
+                                            dataValue = ((TorlafenDateTimeValue)val).Datum.ToLongTimeString();
+                                    }
+                                    break;
+                                }
+
+                            case TorlafenValueType.Ref: // referens
+                                {
+                                    dataValue = val.ToTranslatedString();
+                                    break;
+                                }
+
+                            case TorlafenValueType.Boolean: // boolean
+                                {
+                                    dataValue = ((TorlafenBoolValue)val).Datum.ToString();
+                                    break;
+                                }
+
+                            case TorlafenValueType.Binary:
+                                {
+                                    dataValue = val.ToString();
+                                    break;
+                                }
+
+                            default:
+                                {
+                                    dataValue = val.ToTranslatedString();
+
+
+                                    break;
+                                }
+                        }
+
+                        switch (dsType)
+                        {
+                            case TorlafenDataSetColSubType.Color:
+                                System.Drawing.Color color = System.Drawing.Color.Empty;
+                                try
+                                {
+                                    color = System.Drawing.ColorTranslator.FromHtml(dataValue);
+                                }
+                                catch
+                                {
+                                }
+
+                                if (color != System.Drawing.Color.Empty)
+                                {
+                                    GenericControl ic = vc.CreateControl("img");
+                                    ic.Attributes["tabindex"] =  tabIndex++.ToString();
+                                    string srcPath1 = TorlafenRunTimeEnv.GetSystemIconFullPath("tr16x16.png");
+                                    ic.Attributes["src"] = srcPath1;
+                                    ic.Style["background-color"] = dataValue;
+                                    ic.Style["width"] = "16px";
+                                    ic.Style["height"] = "16px";
+                                    ic.AddClass("vc_val");
+                                }
+                                break;
+
+                            case TorlafenDataSetColSubType.Icon:
+                                {
+
+                                    string iconPath = cinf.Data;
+                                    TorlafenIconType iconType = GetIconName(ref iconPath);
+                                    TorlafenIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
+                                    if (icon != null)
+                                        if (icon.Image != null)
+                                        {
+                                            GenericControl ic = vc.CreateControl("img");
+                                            ic.ClassName = "vc_img";
+                                            ic.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon.Name, TorlafenIconType.UserIcon);
+
+                                            ic.Style["width"] = icon.Image.Width.ToString() + "px";
+                                            ic.Style["height"] = icon.Image.Height.ToString() + "px";
+                                        }
+                                    break;
+                                }
+
+                            default:
+                                {
+                                    c = vc.CreateControl("span");
+                                    c.ClassName = "vc_val";
+                                    dataValue = System.Net.WebUtility.HtmlEncode(dataValue);
+                                    c.InnerHtml = Utils.ReplaceNewLinesWithHtmlBreaks(dataValue);
+                                    c.Tooltip = c.InnerText;
+                                    break;
+                                }
+                        }
+                    }
+
+                    if (owner.UseAria && valueControl != null)
+                    {
+                        valueControl.AddClass(FocusMarkerClass);
+                        valueControl.SetTabIndexAttribute(tabIndex++);
+                        if (!string.IsNullOrEmpty(valueControl.InnerText))
+                        {
+                            hint = hint + " " + Tr.Translate("Value ");
+                            hint += valueControl.InnerText;
+                            valueControl.Tooltip = hint;
+                        }
+                    }
+                }
+            }
+        }
+
+    }
+}

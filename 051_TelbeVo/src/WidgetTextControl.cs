@@ -1,0 +1,46 @@
+using PrideRen;
+using PrideRen.Html;
+using TorlafenCore;
+using QuanoLix.Utilities;
+using QuanoLix;
+using System.Net;
+
+
+
+
+namespace TelbeVo
+{
+	/// <summary>
+	/// Static text widget rendered as a span holding the encoded control data.
+	/// </summary>
+	public class WidgetTextControl : WidgetControlBase
+	{
+		protected WidgetTextControl(IContentProvider anOwner) : base(anOwner, "span")
+		{
+		}
+
+		public static WidgetTextControl Create(IContentProvider anOwner, TorlafenControl aControl)
+		{
+			WidgetTextControl retControl = new WidgetTextControl(anOwner);
+			retControl.InitializeFromControl(aControl);
+			return retControl;
+		}
+
+		protected override void InitializeFromControl(TorlafenControl aControl)
+		{
+			ClassName = "static_text";
+
+			string controlData = aControl.Data.CleanInvalidXmlChars();
+			ID = aControl.Id;
+
+			// the label contents are the initial contents value
+			// i.e. .innerHTML
+			InnerHtml = controlData.IsEmptyOrNull() ? "&nbsp;" : Utils.ReplaceNewLinesWithHtmlBreaks(WebUtility.HtmlEncode(controlData));
+
+			SetStyleFromControl(aControl);
+
+			PrepareControlForDrillDown(this, aControl);
+		}
+
+	}
+}

@@ -1,0 +1,75 @@
+using QuanoLix;
+using TorlafenCore;
+using System;
+using System.Threading.Tasks;
+
+namespace FenriDor.Providers.Redis.MetaModels
+{
+    /// <summary>
+    /// Provider for the icon section. Only Icons requests with TorlafenIconArray values are
+    /// accepted.
+    /// </summary>
+    public class TorlafenRedisIconsProvider : ProviderMMBase
+    {
+        public readonly TorlafenRedisMMStorage _storage;
+
+        public TorlafenRedisIconsProvider(TorlafenRedisMMStorage storage)
+        {
+            _storage = storage;
+        }
+
+        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        {
+            if (TorlafenMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
+
+            // Null values and values of any other type are rejected here, before storage is
+            // touched.
+            if (value is not TorlafenIconArray) throw new InvalidOperationException();
+
+            _storage.IconArray.Add(key, value as TorlafenIconArray);
+            return Task.CompletedTask;
+
+        }
+
+        /// <summary>
+        /// A key that is absent is skipped without error.
+        /// </summary>
+        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        {
+            if (TorlafenMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
+
+            if (_storage.IconArray.ContainsKey(key)) _storage.IconArray.Remove(key);
+
+            return Task.CompletedTask;
+
+        }
+
+        /// <summary>
+        /// The definition type for this section is "Icon", singular, not the collection name. The
+        /// comparison is ordinal and case-sensitive.
+        /// </summary>
+        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        {
+            if (TorlafenMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
+
+            if (!defType.Equals("Icon")) throw new InvalidOperationException();
+
+            return Task.FromResult(CastType<T>(_storage.IconArray[key]));
+        }
+
+        /// <summary>
+        /// This goes through the indexer rather than Add, so it stores the value under the key even
+        /// if nothing was created there before.
+        /// </summary>
+        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        {
+            if (TorlafenMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
+
+            if (value is not TorlafenIconArray) throw new InvalidOperationException();
+
+            _storage.IconArray[key] = value as TorlafenIconArray;
+            return Task.CompletedTask;
+
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using TorlafenCore;
+using System;
+using System.Threading.Tasks;
+
+namespace FenriDor.Providers.Redis.MetaModels
+{
+    /// <summary>
+    /// Provider for reports. It keeps reports and report folders in two separate collections under
+    /// the single Report content kind.
+    /// </summary>
+    public class TorlafenRedisReportsProvider : ProviderMMBase
+    {
+        private readonly TorlafenRedisMMStorage _storage;
+
+        public TorlafenRedisReportsProvider(TorlafenRedisMMStorage storage)
+        {
+            _storage = storage;
+        }
+
+        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        {
+            if (TorlafenMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+
+            // The value's type picks the collection. Anything other than the two report array
+            // types, including null, throws.
+            if (value is TorlafenReportArray) _storage.ReportArray.Add(key, value as TorlafenReportArray);
+            else if (value is TorlafenReportFolderArray) _storage.ReportFolderArray.Add(key, value as TorlafenReportFolderArray);
+            else throw new InvalidOperationException();
+
+            return Task.CompletedTask;
+
+        }
+
+        /// <summary>
+        /// Delete checks ReportArray first. If a key exists in both collections, one call removes
+        /// only the report entry and leaves the folder entry in place.
+        /// </summary>
+        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        {
+            if (TorlafenMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+
+
+            if (_storage.ReportArray.ContainsKey(key)) _storage.ReportArray.Remove(key);
+            else if (_storage.ReportFolderArray.ContainsKey(key)) _storage.ReportFolderArray.Remove(key);
+
+            return Task.CompletedTask;
+
+        }
+
+        /// <summary>
+        /// The defType string picks the collection: "Report" reads reports and "ReportFolder" reads
+        /// folders. Any other value, or null, throws.
+        /// </summary>
+        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        {
+            if (TorlafenMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+
+            T result;
+            switch (defType)
+            {
+                case "Report":
+                    result = CastType<T>(_storage.ReportArray[key]);
+                    break;
+                case "ReportFolder":
+                    result = CastType<T>(_storage.ReportFolderArray[key]);
+                    break;
+                default:
+                    throw new InvalidOperationException();
+            }
+
+            return Task.FromResult(result);
+        }
+
+        /// <summary>
+        /// The value's type picks the collection, and the indexer stores the value whether or not
+        /// the key already exists.
+        /// </summary>
+        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        {
+            if (TorlafenMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+
+            if (value is TorlafenReportArray) _storage.ReportArray[key] = value as TorlafenReportArray;
+            else if (value is TorlafenReportFolderArray) _storage.ReportFolderArray[key] = value as TorlafenReportFolderArray;
+            else throw new InvalidOperationException();
+            return Task.CompletedTask;
+
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using QuanoLix;
+using TorlafenCore.ModelSource.ModelSourceServices;
+using MibeNor;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// Client-side import-style button for AEMF operations.
+    /// </summary>
+    public class AEMFButtonFactory : ClassOperationButtonFactory
+    {
+        public AEMFButtonFactory(IUserSessionModelSourceAccessor ma) : base(ma)
+        {
+        }
+
+        protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
+        {
+            buttonConfig.Type = TorlafenButtonType.Client;
+            buttonConfig.IsStandard = false;
+            buttonConfig.Picture = "torlafen torlafen-icon-import";
+            // A configured ApplyTo is kept. Only a null, empty or whitespace value falls back to
+            // the solution.
+            buttonConfig.ApplyTo = string.IsNullOrWhiteSpace(buttonConfig.ApplyTo) == true ? ClassOperSources.Solution.ToString() : buttonConfig.ApplyTo;
+            buttonConfig.Location = buttonConfig.Location == ButtonLocation.None ? ButtonLocation.EndForm : buttonConfig.Location;
+        }
+        public override ButtonOperation OperationType => ButtonOperation.AEMF;
+
+    }
+}

@@ -1,0 +1,16 @@
+using QuanoLix;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// Botón de un paso de un asistente.
+    /// </summary>
+    public class AlfaWizardStepButton : AlfaButton
+    {
+        /// <summary>
+        /// Constructor por defecto.
+        /// </summary>
+        public AlfaWizardStepButton()
+        { }
+    }
+}

@@ -1,0 +1,11 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// Which bookmark tab the desktop shows.
+	/// </summary>
+	public enum  BookmarkDesktopTab
+	{
+		FolderBookmarks,
+		AllBookmarks
+	}
+}

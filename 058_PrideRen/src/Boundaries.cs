@@ -1,0 +1,11 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// Area a layout is measured against.
+	/// </summary>
+	public enum Boundaries 
+	{
+		MainContent,
+		Window
+	}
+}

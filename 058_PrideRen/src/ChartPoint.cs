@@ -1,0 +1,26 @@
+using System.Drawing.Text;
+using FlexCel.Render;
+
+namespace PrideRen
+{
+	public class ChartPoint : ChartEntityBase
+	{
+		protected double value = double.MinValue;
+
+		public ChartPoint()
+		{
+		}
+
+		public double Value
+		{
+			get
+			{
+				return value;
+			}
+			set
+			{
+				this.value = value;
+			}
+		}
+	}
+}

@@ -1,0 +1,151 @@
+using TorlafenCore;
+using QuanoLix;
+using TorlafenCore.ModelSource;
+using System.Collections.Generic;
+using System.Linq;
+using TorlafenCore.ModelSource.ModelSourceServices;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace PrideRen
+{
+    public static class ClassOperationHelpers
+    {
+        /// <summary>
+        /// Operations of these types are placed directly on the root button. Every other allowed
+        /// operation goes into the shared "New" group.
+        /// </summary>
+        private static readonly HashSet<ButtonOperation> rootButtonOperations = new HashSet<ButtonOperation>
+        {
+            ButtonOperation.CLOSE,
+            ButtonOperation.APPLY_FILTER_REFRESH,
+            ButtonOperation.LIST,
+            ButtonOperation.EDIT,
+            ButtonOperation.REFRESH_ELEMENTS,
+            ButtonOperation.DELETE,
+            ButtonOperation.SHOW,
+            ButtonOperation.PRINT,
+            ButtonOperation.CLOSE_LINE_EDITION,
+            ButtonOperation.OPEN_IN_NEW_TAB,
+            ButtonOperation.UNMARK_ALL,
+            ButtonOperation.CLEAR_FILTERS,
+            ButtonOperation.SEPARATOR
+        };
+        /// <summary>
+        /// Adds one button per allowed generic operation of the class and returns the set of
+        /// operation types that produced a button.
+        /// </summary>
+        public static IEnumerable<ButtonOperation> CreateButtonsForClassOperation(this TorlafenPresentationObject po, string aFullClassName, string aStereotype,
+            string aClassName, string curObject, TorlafenClass operClass, string baseClassFullName, string baseClassName)
+        {
+            TorlafenModelSource ms = po.ModelSource;
+            TorlafenButton rootButton = po.RootButton;
+
+            TorlafenButton newBtnGroup = null;
+
+            // The group is created lazily, so the root only gets a "New" entry if some non-root
+            // operation is allowed.
+            TorlafenButton GetOrCreateNewGroup()
+            {
+                if (newBtnGroup == null)
+                {
+                    newBtnGroup = po.RootButton.CreateChildButton();
+                    newBtnGroup.IsStandard = true;
+                    newBtnGroup.Name = "&New";
+                    newBtnGroup.Caption = Tr.TranslateMM("New");
+                    newBtnGroup.Picture = "torlafen torlafen-icon-new";
+                    newBtnGroup.Type = TorlafenButtonType.GROUP;
+                    newBtnGroup.Operation = ButtonOperation.CREATE;
+                    newBtnGroup.ApplyTo = "System";
+                    newBtnGroup.Tag = new ClassOperation { Name = "NewGroup" };
+                }
+
+                return newBtnGroup;
+            }
+
+            var consideredOperations = new HashSet<ButtonOperation>();
+            TorlafenReference baseRef = po.BaseReference;
+            TorlafenReference contextRef = po.ContextReference;
+            foreach (ClassOperation classOperation in operClass.Operations)
+            {
+                if (classOperation.Generic == false)
+                    continue;
+
+                // Designer profiles never get the data-editing operations.
+                if (ms.User.CurrentProfile.Type == UserProfileType.DESIGNER &&
+                        (classOperation.Type == ButtonOperation.ADD ||
+                         classOperation.Type == ButtonOperation.CREATE ||
+                         classOperation.Type == ButtonOperation.COPY ||
+                         classOperation.Type == ButtonOperation.EDIT ||
+                         classOperation.Type == ButtonOperation.DELETE ||
+                         classOperation.Type == ButtonOperation.SHOW))
+                {
+                    // If designer - these data operations are not offered
+                    continue;
+                }
+
+                // Classes selection for this operation
+                var context = new ButtonFactoryContext()
+                {
+                    FullClassName = aFullClassName,
+                    BaseReference = baseRef,
+                    ContextReference = contextRef,
+                    CurrentObject = curObject,
+                    Stereotype = aStereotype,
+                    ClassName = aClassName,
+                    ButtonOperation = classOperation.Type,
+                    ClassOperation = classOperation,
+                    BaseClassFullName = baseClassFullName,
+                    OperationClass = operClass,
+                    BaseClassName = baseClassName
+                };
+                var userSessionModelSource = ms.ServiceProvider.GetRequiredService<IUserSessionModelSourceAccessor>();
+                var buttonPermissionFactories = ms.ServiceProvider.GetRequiredService<IButtonPermissionStrategyFactory>();
+                // The permission strategy is chosen by operation type and is asked before any
+                // button is built.
+                var isAllowed = buttonPermissionFactories.CreateButtonPermissionStrategy(context.ButtonOperation).IsAllowed(context);
+
+                // Choose the correct factory for the operation
+                var classOperationButton = ms.ServiceProvider.GetRequiredService<IClassOperationButtonFactoryProvider>().CreateClassOperationButtonFactory(context.ButtonOperation);
+
+                TorlafenButton button = null;
+                if (isAllowed)
+                {
+                    // This fails if no factory exists for the operation type, because the provider
+                    // then returns null.
+                    button = classOperationButton.Create(context);
+
+                    if (rootButtonOperations.Contains(classOperation.Type))
+                        rootButton.MenuItems.Add(button);
+                    else
+                        GetOrCreateNewGroup().MenuItems.Add(button);
+                    
+                    consideredOperations.Add(classOperation.Type);
+                }
+            }
+
+            if (newBtnGroup != null)
+            {
+                // Hides the group when every item in it is hidden. An empty group cannot occur,
+                // since the group is created only while adding an item.
+                if (newBtnGroup.MenuItems.All(m => m.Visible == false))
+                {
+                    newBtnGroup.Visible = false;
+                }
+            }
+            return consideredOperations;
+        }
+        /// <summary>
+        /// Returns baseClassFullName only when className contains a ':' separator. For example,
+        /// "Asm:Order" gives the full name, while "Order" or a blank value gives baseClassName.
+        /// </summary>
+        public static string GetBaseClass(string className, string baseClassFullName, string baseClassName)
+        {
+            // If CONTEXT is declared as "Assembly:Class"
+            if (string.IsNullOrWhiteSpace(className) ||
+                className.Split(':').Length <= 1)
+                return baseClassName;
+
+            return baseClassFullName;
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using QuanoLix;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// Holder pairing a document reference with a display name. The setters accept any value
+    /// without checks.
+    /// </summary>
+    public class CollaborationDocInfo
+    {
+
+        private TorlafenReference reference = TorlafenReference.Empty;
+        private string name = "";
+
+        public CollaborationDocInfo() { }
+
+        /// <summary>
+        /// The name keeps its empty-string default when only a reference is given.
+        /// </summary>
+        public CollaborationDocInfo(TorlafenReference aRef)
+        {
+            this.reference = aRef;
+        }
+
+        public CollaborationDocInfo(TorlafenReference aRef, string aName)
+        {
+            this.reference = aRef;
+            this.name = aName;
+        }
+
+        public TorlafenReference Reference { get { return reference; } set { reference = value; } }
+
+        public string Name { get { return name; } set { name = value; } }
+
+
+
+    }
+}

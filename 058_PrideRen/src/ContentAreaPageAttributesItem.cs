@@ -1,0 +1,12 @@
+namespace PrideRen
+{
+    /// <summary>
+    /// Page item with no members beyond the base Caption and Id.
+    /// </summary>
+    internal class ContentAreaPageAttributesItem : ContentAreaPageItemBase
+    {
+        internal ContentAreaPageAttributesItem(TorlafenPresentationManager aPm) : base(aPm)
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace PrideRen
+{
+    /// <summary>
+    /// Item made for each sub-entry of a menu entry.
+    /// </summary>
+    internal class ContentAreaPageViewItem : ContentAreaPageItemBase
+    {
+        internal ContentAreaPageViewItem(TorlafenPresentationManager aPm) : base(aPm)
+        {
+        }
+    }
+}

@@ -1,0 +1,128 @@
+using QuanoLix;
+using TorlafenCore;
+using MibeNor;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using PrideRen.Infrastructure;
+using PrideRen.ContentArea;
+
+namespace PrideRen
+{
+	internal class ContentAreaShowHidePageFactory : TorlafenPresentationObjectSubViewFactory
+	{
+    private PanelDef aPanelCtrl;
+    private TorlafenControlDef aCombo;
+
+    public ContentAreaShowHidePageFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) 
+      : base(aPmAccessor, presentationHelper)
+    {    
+    }
+
+    public override SubView Create(TorlafenPresentationObject po)
+    {
+      var buttonOperation = (string)po.Globals[TorlafenPresentationObjectSubView.ButtonOperation];
+
+      var aView = new TorlafenViewDef();
+      aView.Name = ContentAreaShowHidePageSubView.AreaShowHidePageItem;
+      aView.Type = TorlafenViewDef.Types.Normal;
+
+      CreateControls(aView);
+
+      // The view name is the item name twice, joined by an underscore.
+      var view = new TorlafenView(pm.ModelSource, aView, aView.Name + @"_" + ContentAreaShowHidePageSubView.AreaShowHidePageItem)
+      {
+        Globals =
+        {
+          [TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po,
+          [ContentAreaShowHidePageSubView.POObjectDef] = po.ObjectDef
+        }
+      };
+
+      view.InitWithoutGetData();
+      view.CompleteInit();
+
+      var subView = new ContentAreaShowHidePageSubView(view, _presentationHelper);
+
+      RegisterSubView(subView);
+
+      subView.Caption = Tr.Translate(TorlafenUIControlTexts.CA_AvailableColumns.GetDescription());
+      // Right-to-left cultures open the panel on the left and all others on the right, so it
+      // always sits at the end of the reading direction.
+      subView.Position = System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft ? PositionType.Left : PositionType.Right;
+      subView.Boundary = Boundaries.MainContent;
+      subView.CssClass = "customize-columns-popup";
+
+      return subView;
+    }
+
+    private void CreateControls(TorlafenViewDef aView)
+    {
+      aView.AssemblyName = typeof(ContentAreaShowHidePageSubViewHandler).Assembly.GetName().Name;
+      // The class name is the assembly name, a dot, then the handler type name, e.g.
+      // "PrideRen.ContentAreaShowHidePageSubViewHandler" if the assembly is named PrideRen.
+      aView.AssemblyClass = aView.AssemblyName + @"." + typeof(ContentAreaShowHidePageSubViewHandler).Name;
+
+      var aMth = new TorlafenMethod("OnEnterView", "OnEnterView");
+      aView.Methods.Add(aMth);
+
+      // The tab order follows the build order: the Update button gets 0 and the list gets 1.
+      int tabIndex = 0;
+
+      // Create buttons panel
+      CreateButtonPanel(aView, ref tabIndex);
+
+      // Create List control
+      CreateList(aView, ref tabIndex);
+
+      // Called last so both controls are already in the definition.
+      aView.PropagateDesignLightInfo();
+    }
+
+    private void CreateButtonPanel(TorlafenViewDef aViewDef, ref int tabIndex) 
+    {
+      aPanelCtrl = new PanelDef();
+      aViewDef.Controls.Add(aPanelCtrl);
+      aPanelCtrl.StackedLayout = true;
+
+      aPanelCtrl.Type = "Panel";
+      aPanelCtrl.Name = "pan";
+      aPanelCtrl.Dock = "Top";
+      aPanelCtrl.Height = 60;
+
+      // Create OK button
+      var aButtonCtrl = new TorlafenControlDef();
+      aPanelCtrl.Controls.Add(aButtonCtrl);
+      aButtonCtrl.Type = "Button";
+      aButtonCtrl.Name = "btn";
+      aButtonCtrl.Submit = true;
+      aButtonCtrl.Top = 20;
+      aButtonCtrl.Left = 0;
+      aButtonCtrl.Height = 20;
+      aButtonCtrl.AutoSize = true;
+      aButtonCtrl.Caption = Tr.Translate(@"Update");
+      aButtonCtrl.TabIndex = tabIndex++;
+
+      var aMth = new TorlafenMethod("OnSubmit", "OnButtonClick");
+      aButtonCtrl.Methods.Add(aMth);
+      aButtonCtrl.DefaultSubmitButtonPosition = false;
+    }
+
+    private void CreateList(TorlafenViewDef aViewDef, ref int tabIndex)
+    {
+      TorlafenControlDef pTableCtrl2 = new GenericListDef();
+      aViewDef.Controls.Add(pTableCtrl2);
+      pTableCtrl2.Name = ContentAreaShowHidePageSubView.ListControlName;
+      // The list fills whatever space the 60-high top panel leaves.
+      pTableCtrl2.Dock = @"Fill";
+
+      // After Update submits, the list is refreshed and fetches its data again through
+      // OnGetListData.
+      pTableCtrl2.RefreshOnSubmit = true;
+      pTableCtrl2.TabIndex = tabIndex++;
+
+      var aMth = new TorlafenMethod("OnGetListData", "OnGetControlData");
+      pTableCtrl2.Methods.Add(aMth);
+    }
+  }
+}

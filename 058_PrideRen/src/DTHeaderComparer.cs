@@ -1,0 +1,257 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+using QuanoLix;
+using TorlafenCore;
+
+namespace PrideRen
+{
+	/// <summary>
+	/// Sorts rows on several fields in turn; a later field is only consulted when all earlier ones
+	/// are equal.
+	/// </summary>
+	public class DTRowsComparer : IComparer<TorlafenDataSetRow>
+	{
+		List<DTField> sortIndexes = new List<DTField>();
+
+		public DTRowsComparer(List<DTField> anIndexArray)
+		{
+			sortIndexes = anIndexArray;
+		}
+
+		public int Compare(TorlafenDataSetRow inst1, TorlafenDataSetRow inst2)
+		{
+			if (inst1 == inst2)
+				return 0;
+			// A null row sorts first regardless of sort order.
+			if (inst1 == null)
+				return -1;
+			if (inst2 == null)
+				return 1;
+
+			int retval = 0;
+
+			for (int i = 0; i < sortIndexes.Count; i++)
+			{
+				DTField index = (DTField)sortIndexes[i];
+				TorlafenValue v1 = inst1.Values[index.DSColIndex];
+				TorlafenValue v2 = inst2.Values[index.DSColIndex];
+
+				// Both missing counts as equal, so the next sort field decides.
+				if (v1 is null && v2 is null)
+				{
+					retval = 0;
+				}
+				else if (v1 is null)
+				{
+					// A missing value sorts first in ascending and last in descending order.
+					if (index.SortOrder == SqlSortOrder.Asc)
+						retval = -1;
+					else
+						retval = 1;
+
+					return retval;
+				}
+				else if (v2 is null)
+				{
+					if (index.SortOrder == SqlSortOrder.Asc)
+						retval = 1;
+					else
+						retval = -1;
+
+					return retval;
+				}
+				else
+				{
+					// Translated text and rich text compare on their displayed text, by
+					// culture-sensitive string comparison.
+					if (v1.Type == TorlafenValueType.StrTr || v1.Type == TorlafenValueType.Rtf) 
+					{
+						string s1 = v1.ToTranslatedString();
+						string s2 = v2.ToTranslatedString();
+						retval = s1.CompareTo(s2);
+						
+						if (retval != 0)
+						{
+							if (index.SortOrder == SqlSortOrder.Asc)
+								return retval;
+							else
+								return -retval;
+						}
+					}
+					else if (!v1.Defined() && !v2.Defined())
+					{
+						retval = 0;
+					}
+					else if (!v1.Defined())
+					{
+						if (index.SortOrder == SqlSortOrder.Asc)
+							retval = -1;
+						else
+							retval = 1;
+
+						return retval;
+					}
+					else if (!v2.Defined())
+					{
+						if (index.SortOrder == SqlSortOrder.Asc)
+							retval = 1;
+						else
+							retval = -1;
+
+						return retval;
+					}
+					else
+					{
+						TorlafenValueType vt = v1.Type;
+
+						// The type of the first value picks the comparison; both values are cast
+						// to that type.
+						switch (vt)
+						{
+							case TorlafenValueType.Ref:
+								retval = ((TorlafenRefValue)v1).Datum.CompareTo(((TorlafenRefValue)v2).Datum);
+								break;
+							case TorlafenValueType.RefImage:
+								retval = ((TorlafenRefImageValue)v1).Datum.Image.CompareTo(((TorlafenRefImageValue)v2).Datum.Image);
+								break; 
+							case TorlafenValueType.Bool:
+								retval = ((TorlafenBoolValue)v1).Datum.CompareTo(((TorlafenBoolValue)v2).Datum);
+								break;
+							case TorlafenValueType.Int:
+								retval = ((TorlafenIntValue)v1).Datum.CompareTo(((TorlafenIntValue)v2).Datum);
+								break;
+							case TorlafenValueType.Real:
+								retval = ((TorlafenRealValue)v1).Datum.CompareTo(((TorlafenRealValue)v2).Datum);
+								break;
+							case TorlafenValueType.Date:
+							case TorlafenValueType.Time:
+							case TorlafenValueType.DateTime:
+								DateTime dt1 = ((TorlafenDateTimeValue)v1).Datum;
+								DateTime dt2 = ((TorlafenDateTimeValue)v2).Datum;
+								retval = dt1.CompareTo(dt2);
+								break;
+							default:
+								// Unlisted types never compare equal, and the result depends on
+								// argument order.
+								retval = 1;
+								break;
+						}
+
+						if (retval != 0)
+						{
+							if (index.SortOrder == SqlSortOrder.Desc)
+								retval = -retval;
+							return retval;
+						}
+					}
+				}
+			}
+
+			return retval;
+		}
+	}
+
+	/// <summary>
+	/// Orders headers of one level by their value in a single direction.
+	/// </summary>
+	public class DTHeaderComparer : IComparer<DTHeader>
+	{
+		// sorteervolgorde bepalen als er gesorteerd moet worden.
+		private SqlSortOrder sortOrder = SqlSortOrder.Asc;
+
+
+		public DTHeaderComparer(SqlSortOrder aSortOrder)
+		{
+			sortOrder = aSortOrder;
+		}
+
+		public int Compare(DTHeader header1, DTHeader header2)
+		{
+			int retval = 0;
+			TorlafenValue v1 = header1.Value;
+			TorlafenValue v2 = header2.Value;
+
+			// Unlike the row comparer, headers are not checked for null; both headers and their
+			// values must be set.
+			if (v1.Type == TorlafenValueType.StrTr || v1.Type == TorlafenValueType.Rtf)
+			{
+				string s1 = v1.ToTranslatedString();
+				string s2 = v2.ToTranslatedString();
+                retval = s1.CompareTo(s2);
+				
+				if (retval == 0)
+					return 0;
+				else
+				{
+					if (sortOrder == SqlSortOrder.Asc)
+						return retval;
+					else
+						return -retval;
+				}
+			}
+			else if (!v1.Defined() && !v2.Defined())
+			{
+				return 0;
+			}
+			else if (!v1.Defined())
+			{
+				if (sortOrder == SqlSortOrder.Asc)
+					retval = -1;
+				else
+					retval = 1;
+
+				return retval;
+			}
+			else if (!v2.Defined())
+			{
+				if (sortOrder == SqlSortOrder.Asc)
+					retval = 1;
+				else
+					retval = -1;
+
+				return retval;
+			}
+			else
+			{
+				TorlafenValueType vt = v1.Type;
+
+				switch (vt)
+				{
+					case TorlafenValueType.Ref:
+						retval = ((TorlafenRefValue)v1).Datum.CompareTo(((TorlafenRefValue)v2).Datum);
+						break;
+					case TorlafenValueType.RefImage:
+						retval = ((TorlafenRefImageValue)v1).Datum.Image.CompareTo(((TorlafenRefImageValue)v2).Datum.Image);
+						break; 
+					case TorlafenValueType.Bool:
+						retval = ((TorlafenBoolValue)v1).Datum.CompareTo(((TorlafenBoolValue)v2).Datum);
+						break;
+					case TorlafenValueType.Int:
+						retval = ((TorlafenIntValue)v1).Datum.CompareTo(((TorlafenIntValue)v2).Datum);
+						break;
+					case TorlafenValueType.Real:
+						retval = ((TorlafenRealValue)v1).Datum.CompareTo(((TorlafenRealValue)v2).Datum);
+						break;
+					case TorlafenValueType.Date:
+					case TorlafenValueType.Time:
+					case TorlafenValueType.DateTime:
+						DateTime dt1 = ((TorlafenDateTimeValue)v1).Datum;
+						DateTime dt2 = ((TorlafenDateTimeValue)v2).Datum;
+						retval = dt1.CompareTo(dt2);
+						break;
+					default:
+						retval = 1;
+						break;
+				}
+				if (retval != 0)
+				{
+					if (sortOrder == SqlSortOrder.Desc)
+						retval = -retval;
+				}
+				return retval;
+			}
+		}
+	}
+}

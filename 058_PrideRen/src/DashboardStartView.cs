@@ -1,0 +1,147 @@
+using System;
+using System.Drawing;
+using TorlafenCore;
+using QuanoLix;
+
+namespace PrideRen
+{
+	[TorlafenClass("ViewHandler")]
+	public class DashboardStartView : TorlafenExecutable
+	{
+		public static string ViewName = "DashboardStartView_4F02E07745F045B8AFD5F0CDBBE7D335";
+		public const string DiagramClassName = "BookmarkDiagram";
+
+		public DashboardStartView() : base() { }
+
+		// Methods:
+
+		[TorlafenMethod("ViewHandler", "OnGetPresentationData")]
+		public void OnGetPresentationData(TorlafenPresentationDiagram anObject)
+		{
+			try
+			{
+				// Cleared first so that on an early return, an error or an exception no stale
+				// diagram stays on the presentation object.
+				anObject.Diagram = null;
+
+				TorlafenReference personRef = PersonManager.GetCurrentPerson(this.Cntx);
+
+				if (personRef.IsEmpty)
+					return;
+
+				TorlafenSql aSql = new TorlafenSql(DiagramClassName, "NAME", "NAME");
+
+				aSql.Where = "UseForStart Contains " + personRef.ToSqlString();
+				TorlafenDataSet ds = this.Cntx.GetDataSet(aSql);
+
+				TorlafenDiagram aDiagram = null;
+
+				// Exactly one diagram marked for the person is loaded as it is; zero, several or a
+				// null data set lead to a built start diagram.
+				if (ds is { Count: 1 })
+					aDiagram = anObject.LoadStaticDiagram(ds[0].Reference);
+				else
+					aDiagram = this.CreateStartDiagram(anObject, ds);
+
+				if (aDiagram != null)
+				{
+					aDiagram.Dirty = true;
+					aDiagram.Rescan();
+
+					// A diagram that fails its rescan is disposed and only its message is kept, so
+					// anObject.Diagram stays null.
+					if (aDiagram.ErrorState.IsError)
+					{
+						anObject.ErrorState.SetError(aDiagram.ErrorState.Message);
+						aDiagram.Dispose();
+					}
+					else
+						anObject.Diagram = aDiagram;
+				}
+			}
+			catch (Exception ex)
+			{
+				anObject.ErrorState.Set(ex, AppError.Severe);
+			}
+		}
+
+		private TorlafenDiagram CreateStartDiagram(TorlafenPresentationDiagram anObject, TorlafenDataSet ds)
+		{
+			TorlafenDiagram aDiagram = anObject.CreateDiagram();
+
+			string ot = "BookmarkItems:Dashboard";
+			Size size = new Size(150, 100);
+			Size leftTopPos = new Size(10, 10);
+			Size stepXY = new Size(10, 10);
+			Size szItem = new Size(40, 20);
+
+			if (! TorlafenDataSet.IsNullOrEmpty(ds))
+			{
+				TorlafenDPoint pos = new TorlafenDPoint(leftTopPos.Width, leftTopPos.Height);
+
+				for (int i = 0 ; i < ds.Count ; ++i)
+				{
+					TorlafenReference aRef = ds[i].Reference;
+					string name = ds.GetString(i, "NAME");
+
+					TorlafenDRect rect = new TorlafenDRect(pos, new TorlafenDSize(szItem));
+
+					TorlafenDiagramItem item = aDiagram.CreateUserItem(aRef, ot, rect, false, -1);
+
+					// Each tile moves 50 units right (10 gap + 40 width); from 10, tiles sit at
+					// 10, 60, 110, and after the third, X becomes 160 > 150 and wraps to a new
+					// row.
+					pos.X = pos.X + stepXY.Width + szItem.Width;
+
+					if (pos.X > size.Width)
+					{
+						pos.X = leftTopPos.Width;
+						// A row is 30 high (10 gap + 20 height); the height grows when a row would
+						// pass the bottom margin, e.g. row at Y 100 gives 100 + 20 + 10 = 130.
+						pos.Y = pos.Y + stepXY.Height + szItem.Height;
+
+						if (pos.Y + szItem.Height + leftTopPos.Height > size.Height)
+						{
+							size.Height = (int)(pos.Y + szItem.Height + leftTopPos.Height);
+						}
+					}
+				}
+			}
+			else
+			{
+				// With no diagrams the hint text fills the 150 x 100 format less a 10-unit margin
+				// on each side, that is 130 x 80 at (10, 10).
+				TorlafenDRect rect = new TorlafenDRect(leftTopPos.Width, leftTopPos.Height, size.Width - leftTopPos.Width * 2, size.Height - leftTopPos.Height * 2);
+				TorlafenDiagramNode node = (TorlafenDiagramNode)aDiagram.CreateObject("Rectangle", rect);
+				node.BackColor = Color.Transparent;
+				node.PenAttr.Color = Color.Transparent;
+				node.TextAttr.Bold = true;
+				node.TextAttr.Name = "Arial";
+				node.TextAttr.Size = 10;
+				node.TextAttr.HorAlign = HorAlignment.LEFT;
+				node.TextAttr.Color = Color.FromArgb(85, 85, 85);
+				node.Text = Tr.Translate("A dashboard must be defined in order to use the Mobile Portfolio Manager.");
+			}
+
+			aDiagram.CustomFormatSize = size;
+			aDiagram.Landscape = false;
+			aDiagram.SetFormat(TorlafenDiagramFormat.CustomFormatName);
+
+			return aDiagram;
+		}
+
+		public static bool	IsBookmarkDiagramReference(TorlafenModelSource ms, TorlafenReference aRef)
+		{
+			bool	retval = false;
+
+			if (!TorlafenReference.IsNullOrEmpty(aRef))
+			{
+				// A class id the model source cannot find gives null, which compares unequal, so
+				// the result is false.
+				retval = ms.FindClassById(aRef.ClassId)?.Name == DiagramClassName;
+			}
+
+			return retval;
+		}
+	}
+}

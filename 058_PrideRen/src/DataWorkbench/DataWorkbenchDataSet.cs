@@ -1,0 +1,14 @@
+using MibeNor.DataWorkbench;
+
+namespace PrideRen.DataWorkbench
+{
+    /// <summary>
+    /// Adds no members; only tags the shared data set as a workbench perspective.
+    /// </summary>
+    class DataWorkbenchDataSet : TorlafenPresentationDataSet, IDataWorkbenchPerspective
+    {
+        public DataWorkbenchDataSet() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,95 @@
+using System;
+using TorlafenCore;
+using QuanoLix;
+
+namespace PrideRen.DataWorkbench
+{
+    /// <summary>
+    /// Класс обработки набора данных представления данных
+    /// </summary>
+    [TorlafenClass("PresentationObjectHandler")]
+    public class DataWorkbench_DataSetHandler : TorlafenExecutable
+    {
+
+        /// <summary>
+        /// Holds the workbench of the last view served; it is replaced on every call to OnGetData.
+        /// </summary>
+        private TorlafenDataWorkbench? _dataWorkbench;
+
+        /// <summary>
+        /// Конструктор по умолчанию
+        /// </summary>
+        public DataWorkbench_DataSetHandler() : base()
+        {
+
+        }
+
+        /// <summary>
+        /// Обработчик получения данных ОП представления данных
+        /// </summary>
+        /// <param name="anObject"></param>
+        [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
+        public void OnGetData(TorlafenPresentationDataSet anObject)
+        {
+            // Any failure is recorded on the presentation object instead of being thrown to the
+            // caller.
+            try
+            {
+                _dataWorkbench = TorlafenDataWorkbenchHelpers.GetDataWorkbench(anObject.View);
+                // The toolbar is built before the data set is requested; if it throws, the data
+                // set is not assigned.
+                _dataWorkbench.CreateToolbarMenu(anObject);
+                anObject.DataSet = _dataWorkbench.GetDataSet(anObject);
+            }
+            catch (Exception ex)
+            {
+                // When the lookup, toolbar or data set step fails, the data set keeps its previous
+                // value and the error is reported with the presentation error kind.
+                anObject.ErrorState.Set(ex, AppError.Presentation);
+            }
+        }
+
+        /// <summary>
+        /// Выполнение действия ОП представления данных
+        /// </summary>
+        /// <param name="anObject"></param>
+        /// <param name="anInfo"></param>
+        [TorlafenMethod("PresentationObjectHandler", "OnExecuteAction")]
+        public void OnExecuteAction(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        {
+
+        }
+
+        /// <summary>
+        /// Выполнение действия ОП представления данных при редактировании ячейки
+        /// </summary>
+        /// <param name="anObject"></param>
+        /// <param name="anInfo"></param>
+        [TorlafenMethod("PresentationObjectHandler", "OnBeforeCellEdit")]
+        public void OnBeforeCellEdit(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        {
+
+        }
+
+        /// <summary>
+        ///  Выполнение действия ОП представления данных после редактирования ячейки
+        /// </summary>
+        /// <param name="anObject">объект</param>
+        /// <param name="anInfo">контекст действия</param>
+        /// <param name="bRes">Результат (получилось ли редактирование ячейки)</param>
+        [TorlafenMethod("PresentationObjectHandler", "OnAfterCellEdit")]
+        public void OnAfterCellEdit(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo, bool bRes)
+        {
+            // Any exception here is stored on the object's error state rather than thrown.
+            try
+            {
+
+            }
+            catch (Exception ex)
+            {
+                anObject.ErrorState.Set(ex, AppError.Presentation);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,73 @@
+using QuanoLix;
+using TorlafenCore;
+using TorlafenCore.DataWorkbench;
+using PrideRen.PresentationDataSet;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PrideRen.DataWorkbench
+{
+    /// <summary>
+    /// This class is used for multilevel classification dataworkbenchs
+    /// </summary>
+    public class LevelDataWorkbench : TorlafenDataWorkbench
+    {
+        private readonly TorlafenDataWorkbench _rootDataWorkbench;
+        public TorlafenDataWorkbench GetRootDataWorkbench()
+        {
+            return _rootDataWorkbench;
+        }
+
+        public  bool HasChildLevel { get; set; }
+        private IEnumerable<TorlafenReference> _queryReferenceRange = System.Array.Empty<TorlafenReference>();
+
+        /// <summary>
+        /// A child level takes its settings, initial settings and visible columns from the root
+        /// grid through delegates, so it always reflects the root's current state rather than its
+        /// own.
+        /// </summary>
+        public LevelDataWorkbench(TorlafenModelSource aMS, DataWorkbenchDef aDef, bool bHasChildLevel, bool bEmbedded, 
+            TorlafenDataWorkbench rootDataWorkbench, string perspectiveName, IDatasetClientSideSettingsManager clientSideSettingsManager) :
+            base(aMS, aDef, bEmbedded, perspectiveName ?? string.Empty, false, 
+                (dwb) => clientSideSettingsManager, 
+                () => rootDataWorkbench.Cnfg, 
+                () => rootDataWorkbench.InitialCnfg, 
+                () => rootDataWorkbench.GetVisibleColumnsByCurrentPerspective(aDef.ClassName))
+        {
+            HasChildLevel = bHasChildLevel;
+            _rootDataWorkbench = rootDataWorkbench;
+        }
+        public override TorlafenQueryPropArray GetVisibleColumnsByPerspective(DataWorkbenchPerspectiveDef perspective, string aClassStName = null)
+        {
+            // The perspective is resolved by the root grid, keyed on this level's class name, so
+            // the passed class name is ignored.
+            return _rootDataWorkbench.GetVisibleColumnsByPerspective(perspective, this.Def.ClassName);
+        }
+
+        public override void LoadDataWorkbenchConfig()
+        {
+            //not loaded for child levels
+        }
+
+        /// <summary>
+        /// The range is read only when the query is built, so it must be set before data is loaded
+        /// to take effect.
+        /// </summary>
+        public void SetQueryReferenceRange(IEnumerable<TorlafenReference> refRange)
+        {
+            _queryReferenceRange = refRange;
+        }
+
+        protected override string GetDataQuery()
+        {
+            //This quite probably does NOT properly/enough supports multiple accesses at a time from different views to the same single instance of this class
+            string inExpression = this.MS.DB.GetSizeAwareInExpressions(_queryReferenceRange).FirstOrDefault() ?? string.Empty;
+
+            // Only the first size-aware IN expression is used, so the query filters by at most
+            // that chunk of the chosen references; with no references set, @BASES is replaced by
+            // an empty string.
+            string sql = Def.Query.Replace("@BASES", inExpression);
+            return sql;
+        }
+    }
+}

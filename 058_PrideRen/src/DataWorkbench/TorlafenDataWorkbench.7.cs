@@ -1,0 +1,992 @@
+#nullable disable
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using System.Text;
+using QuanoLix;
+using QuanoLix.Cryptography;
+using TorlafenCore;
+using TorlafenCore.TorlafenDataSetImplementation.DataTableObjects;
+using TorlafenCore.TorlafenModel.ClientQuery;
+using TorlafenCore.TorlafenModel.ClientQuery.ExportSet;
+using TorlafenCore.TorlafenModel.Token;
+using TorlafenCore.TorlafenModel.WebApiModel.DataWorkbench;
+using TorlafenCore.TorlafenValues;
+using TorlafenCore.DataWorkbench.MultipleReferenceEdit;
+using TorlafenCore.ModelDefinition;
+using ObdaLix.TorlafenView.TorlafenBaseContentObjects.TorlafenTouchImageObjects;
+using TorlafenPresentation;
+using TorlafenPresentation.Administration.Control;
+using TorlafenPresentation.Administration.Model.Management;
+using TorlafenPresentation.Administration.Model.Management.Kpi;
+using ObdaLix.Core.BaseLayoutControlInfo;
+
+using TorlafenPresentation.Administration.Model.Management.Reporting;
+using TorlafenPresentation.Administration.Model.Management.StargateT1;
+using TorlafenPresentation.Administration.Model.Report;
+using TorlafenPresentation.CrossSection.Model.Management;
+using TorlafenPresentation.CrossSection.Model.Visualization;
+using TorlafenPresentation.Documents.Conversion;
+using TorlafenPresentation.Graph.Model.Writers;
+using TorlafenPresentation.LayoutBehaviours.Events;
+using TorlafenPresentation.Model.DataWorkbench;
+using TorlafenPresentation.Modeling;
+using TorlafenPresentation.PrivateUse.ImportAndEnrichment.Model;
+using TorlafenPresentation.Project.Publication.Model;
+using TorlafenPresentation.Reporting.Processing.Document.Editing;
+using TorlafenPresentation.Reporting.Processing.Generation;
+using TorlafenPresentation.Reporting.Processing.Generation.ImageBuilder;
+using TorlafenPresentation.Reporting.Processing.Token;
+using TorlafenPresentation.Services;
+using TorlafenPresentation.Services.Context;
+using TorlafenPresentation.Services.General;
+using PrideRen.DataWorkbench.TorlafenCustomPropertyHelper.Model;
+using PrideRen.DataProcessingModel;
+using PrideRen.Documents.Conversion;
+using PrideRen.Properties;
+using PrideRen.ReportGeneration;
+using DevExpress.Dashboard;
+using DevExpress.Dashboard.Data;
+using DevExpress.DataAccess.BigQuery;
+using DevExpress.DataAccess.Json;
+using DevExpress.DataAccess.Wizard.Serialization;
+using DevExpress.Utils.Commands;
+using FlexCel.Render;
+using HtmlSanitizationLibrary;
+using Newtonsoft.Json;
+using static TorlafenCore.TorlafenModel.WebApiModel.DataWorkbench.TorlafenDataWorkbenchExportTableDataModel;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using TorlafenCore.TorlafenModel.ODataEndpoint;
+using TorlafenPresentation.GraphachTypes.Abstraction;
+using PrideRen.DataWorkbench.Grouping.Query;
+using TorlafenPresentation.Administration.Model.Management.DataViewer;
+using PrideRen.TouchInterface.TouchModel.Alerts;
+using PrideRen.Administration.Model.Management.Reporting;
+using PrideRen.Reporting;
+using MibeNor.Model.Configuration;
+using ObdaLix.TorlafenView.Components.TorlafenImageComponents;
+using PrideRen.DataWorkbench.TorlafenCustomPropertyHelper.TorlafenCustomPropertyRenderer;
+using PrideRen.Documents.Conversion.Image;
+using TorlafenCore.TorlafenModel;
+using TorlafenCore.DataProviding;
+
+namespace PrideRen.DataWorkbench
+{
+    public partial class TorlafenDataWorkbench
+    {
+        /// <summary>
+        /// Builds a new dataset with one string column per visible column of the current
+        /// perspective and one row per distinct object reference found in the input. Input rows
+        /// that share a reference are merged into the same output row. Property cells are taken
+        /// only from the first input row of each reference. Role, generic attribute and indicator
+        /// cells are filled from every input row. When no class stereotype name is given, the main
+        /// class name is used for the role and indicator lookups.
+        /// </summary>
+        public TorlafenDataSet AdaptDataSetToDWB(TorlafenDataSet dsInput, string classStereotypeName = "")
+        {
+            if (string.IsNullOrEmpty(classStereotypeName))
+            {
+                classStereotypeName = Def.ClassName;
+            }
+            string sRefParamSep = DataTableObjects.trColSuffix;
+            string sRichTextSuffix = DataTableObjects.richTextColSuffix;
+            string sRefCSuffix = DataTableObjects.refColSuffix;
+            TorlafenQueryPropArray colProps = GetVisibleColumnsByCurrentPerspective();
+            TorlafenClass aClass = GetClass();
+            string aStereotype = GetStereotype();
+            var genericAttributes = GetAvailableGenericAttributes();
+            var cachedClasses = new Dictionary<int, TorlafenClass>();
+
+            Dictionary<string, int> colMap;
+            var refLoadedRows = new Dictionary<TorlafenReference, TorlafenDataSetRow>();
+            TorlafenDataSet ds = new TorlafenDataSet();
+
+            TorlafenMMCulture srvCult = MS.MultiCultureManager.DefaultCulture;
+            TorlafenMMCulture clientTorlafenCulture = MS.MultiCultureManager.MMCultures.Find(MS.DataCulture);
+            if (clientTorlafenCulture == null) { clientTorlafenCulture = srvCult; }
+            double qualityPerfMeasureNetTime;
+
+            var tempTime = DateTime.UtcNow;
+            //show the columns of the grid with its correct names and set her ids properly:
+
+            Dictionary<string, int> colFilledWithEmpty;
+            qualityPerfMeasureNetTime = (DateTime.UtcNow - tempTime).TotalSeconds;
+            colMap = new Dictionary<string, int>();
+            colFilledWithEmpty = new Dictionary<string, int>();
+            ds.Info = new TorlafenDataSetInfo();
+            int idx = -1;
+            for (int i = 0; i < colProps.Count; i++)
+            {
+                TorlafenQueryProperty prop = colProps[i];
+                // The key is built the same way as in the row loop below; both must match, or the
+                // colMap lookup there fails.
+                string key = prop.ClassName + "." + prop.Name;
+                var wbProp = prop as TorlafenDataWorkbencConfigProperty;
+
+                if (wbProp != null)//GenericAttribute
+                {
+                    // Workbench config properties are keyed by their class alias instead of the
+                    // class name, so two such columns on the same class stay distinct.
+                    key = wbProp.ClassAlias + "." + wbProp.Name;
+                }
+
+                // Every column is created as a string column; the real value type is recorded
+                // separately as the column subtype.
+                ds.AddColumn(key, TorlafenValueType.STR, false);
+                idx++;
+
+                colMap[key] = idx;
+                TorlafenDataSetColInfo colInfo = ds.Info.CreateColInfo(prop.ShowName, idx);
+                TorlafenValueType defaultDataSetColType = TorlafenValueType.STR;
+                switch (prop.Type)
+                {
+                    case "Property":
+                        TorlafenProperty prp = prop.GetProperty(MS);
+                        if (prp != null)
+                        {
+                            if (prp.Type == TorlafenValueType.STR || prp.Type == TorlafenValueType.RICHSTR)
+                            {
+                                string valriableColSUffixName = prp.TechName + sRefParamSep;
+                                if (dsInput.GetColIndex(valriableColSUffixName) > -1)
+                                {
+                                    // The value 1 only marks that the translation column exists in
+                                    // the input. The row loop treats any stored value above -1 as
+                                    // present and reads the translated text only then.
+                                    colFilledWithEmpty[valriableColSUffixName] = 1;
+                                }
+                                if (prp.Type == TorlafenValueType.RICHSTR &&
+                                    aClass.GetEffectiveHasRichText(prp))
+                                {
+                                    // Rich text has its own translation column, named from the
+                                    // rich text suffix plus the translation suffix.
+                                    valriableColSUffixName = prp.TechName + sRichTextSuffix + sRefParamSep;
+
+                                    if (dsInput.GetColIndex(valriableColSUffixName) > -1)
+                                    {
+                                        colFilledWithEmpty[valriableColSUffixName] = 1;
+                                    }
+                                }
+                            }
+
+                            if (prp.Type == TorlafenValueType.BOOL)
+                            {
+                                // Boolean properties are exposed with an integer subtype.
+                                ds.SetDWBColSubType(key, TorlafenValueType.INT);
+                            }
+                            else if (prp.Type != defaultDataSetColType)
+                            {
+                                ds.SetDWBColSubType(key, prp.Type);
+                            }
+                        }
+                        break;
+
+                    case "RoleType":
+                        // Role columns always carry an array subtype, whether or not a role entry
+                        // is found for the class.
+                        ds.SetDWBColSubType(key, TorlafenValueType.ARRAY);
+                        if (_rolesAndIndicatorsEntries.Value.TryGetValue(classStereotypeName, out var colRoleTypeProps))
+                        {
+                            TorlafenQueryProperty colProp = colRoleTypeProps.FindByName(prop.Name);
+                            if (colProp != null)
+                            {
+                                colInfo.ShowName = colProp.ShowName;
+                            }
+                        }
+
+                        break;
+
+                    case "GenericAttribute":
+                        string sRefParamSepRows = "GA_NAME" + sRefParamSep;
+                        if (dsInput.GetColIndex(sRefParamSepRows) > -1)
+                        {
+                            colFilledWithEmpty[sRefParamSepRows] = 1;
+                        }
+                        var wbProp1 = (TorlafenDataWorkbencConfigProperty)prop;
+                        if (genericAttributes != null && genericAttributes.TryGetValue(wbProp1.GenericAttributeName, out var genericAttribute) && genericAttribute != null && genericAttribute.TryGetValue(aStereotype, out var gaByStereotype))
+                        {
+                            AttributeType type = gaByStereotype.Type;
+                            // The attribute type is mapped to a value type by enum name. A name
+                            // with no matching value type, or a type of STR or 0, keeps the
+                            // default string column.
+                            if (Enum.TryParse(type.ToString(), out TorlafenValueType aType) && aType != TorlafenValueType.STR && aType != 0)
+                            {
+                                ds.SetDWBColSubType(key, aType);
+                            }
+                            if (gaByStereotype.Type == AttributeType.INDICATOR)
+                            {                               
+                                colInfo.SubType = TorlafenDataSetColSubType.Indicator;
+                            }
+                        }
+                        var wbProp2 = (TorlafenDataWorkbencConfigProperty)prop;
+                        string code = wbProp2.GenericAttributeName;
+                        // The caption comes from the current generic attribute name for the code,
+                        // not from the property's show name.
+                        string realName = GetCurrentGenericAttributeName(code);
+                        colInfo.ShowName = realName;
+                        break;
+
+                    case "Indicator":
+                        if (_rolesAndIndicatorsEntries.Value.TryGetValue(classStereotypeName, out var colIndicatorProps))
+                        {
+                            TorlafenQueryProperty colProp = colIndicatorProps.FindByName(prop.Name);
+                            if (colProp != null)
+                            {
+                                string colShowName = colProp.ShowName;
+                                // Indicator names may carry a prefix before "/". For example,
+                                // "Quality/Score" is shown as "Score" with the full
+                                // "Quality/Score" as the hint, and a name without "/" is shown
+                                // unchanged.
+                                TorlafenStrArray ar = new TorlafenStrArray(colShowName, "/");
+                                if (ar.Count > 1)
+                                {
+                                    colInfo.ShowName = ar[1];
+                                }
+                                else
+                                {
+                                    colInfo.ShowName = ar[0];
+                                }
+                                colInfo.Hint = colShowName;
+                            }
+                        }
+                        break;
+                }
+            }
+
+            qualityPerfMeasureNetTime = (DateTime.UtcNow - tempTime).TotalSeconds;
+            tempTime = DateTime.UtcNow;
+
+            //Completeness process:
+            var refParamSepColCell = new Dictionary<string, int>();
+
+            // With a null input the condition is false and an empty dataset with only the columns
+            // is returned.
+            for (int rowIndex = 0; rowIndex < dsInput?.Count; rowIndex++)
+            {
+                bool bCreatedByDataloss = false;
+                TorlafenDataSetRow row = dsInput[rowIndex];
+                // All column lookups share this dictionary across rows and columns, so each input
+                // column name is looked up by the same rule everywhere.
+                int iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "REFSTR" + sRefCSuffix);
+                TorlafenReference objRef = null;
+                if (iMainClassIdCol >= 0)
+                {
+                    objRef = row.GetReference(iMainClassIdCol);
+                }
+
+                TorlafenDataSetRow destRow = null;
+                // An input row whose reference is empty gets no output row of its own, and destRow
+                // stays null for it.
+                if (!TorlafenReference.IsNullOrEmpty(objRef) && !refLoadedRows.TryGetValue(objRef, out destRow))
+                {
+                    destRow = ds.AddEmptyRow();
+                    destRow.Reference = objRef;
+                    // This flag is true only for the input row that created the output row. Later
+                    // input rows with the same reference therefore never overwrite property cells;
+                    // they only add role, generic attribute and indicator cells.
+                    bCreatedByDataloss = true;
+                    refLoadedRows.Add(objRef, destRow);
+
+                }
+
+                //Only apply stereotype to main row:
+                string sStereotype = "";
+                iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "INST_STEREOTYPE");
+                if (iMainClassIdCol >= 0)
+                {
+                    sStereotype = row.GetString(iMainClassIdCol, true);
+                }
+                // The stereotype is applied only when the row has both a stereotype and a
+                // reference. It is set again for each input row of the same object, so the last
+                // non-empty value wins.
+                if (!string.IsNullOrEmpty(sStereotype) && (!TorlafenReference.IsNullOrEmpty(objRef)))
+                {
+                    // Classes are cached by class id, including a null result, so each class id is
+                    // searched at most once per call.
+                    if (!cachedClasses.TryGetValue(objRef.ClassId, out var instanceClass))
+                    {
+                        instanceClass = MS.FindClassById(objRef.ClassId);
+                        cachedClasses[objRef.ClassId] = instanceClass;
+                    }
+                    if (instanceClass != null)
+                    {
+                        destRow.Stereotype = instanceClass.GetStereotypeIndex(sStereotype);
+                    }
+                }
+                for (int colIndex = 0; colIndex < colProps.Count; colIndex++)
+                {
+                    TorlafenQueryProperty prop = colProps[colIndex];
+                    string key = prop.ClassName + "." + prop.Name;
+                    var wbProp = prop as TorlafenDataWorkbencConfigProperty;
+                    if (wbProp != null)//GenericAttribute
+                    {
+                        key = wbProp.ClassAlias + "." + wbProp.Name;
+                    }
+
+                    // Indices start at 0 and grow with each column, so every key built above maps
+                    // to a non-negative index.
+                    if (colMap[key] >= 0)
+                    {
+                        switch (prop.Type)
+                        {
+                            case "Property":
+                                if (bCreatedByDataloss)
+                                {
+                                    TorlafenProperty prp = prop.GetProperty(MS);
+                                    if (prp != null)
+                                    {
+                                        if (prp.Type == TorlafenValueType.EMAIL)
+                                        {
+                                            string emailData = "";
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                emailData = row.GetString(iMainClassIdCol, true);
+                                            }
+                                            // An empty email leaves the cell unset instead of
+                                            // storing an empty value.
+                                            if (!string.IsNullOrEmpty(emailData))
+                                            {
+                                                TorlafenEmailValue emaV = new TorlafenEmailValue();
+
+                                                emaV.Datum = emailData;
+                                                destRow.Values[colMap[key]] = emaV;
+                                            }
+                                        }
+                                        else if (prp.Type == TorlafenValueType.URL)
+                                        {
+                                            string urlData = "";
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                urlData = row.GetString(iMainClassIdCol, true);
+                                            }
+                                            if (!string.IsNullOrEmpty(urlData))
+                                            {
+                                                TorlafenStrArray arrUrlData = null;
+                                                if (urlData.Contains("\r\n"))
+                                                {
+                                                    arrUrlData = new TorlafenStrArray(urlData, "\r\n");
+                                                }
+                                                else
+                                                {
+                                                    arrUrlData = new TorlafenStrArray(urlData, "\n");
+                                                }
+
+                                                TorlafenUrlValue urlV = new TorlafenUrlValue();
+
+                                                if (arrUrlData.Count == 2)
+                                                {
+                                                    urlV.Datum = new TorlafenUri(arrUrlData[0], arrUrlData[1]);
+                                                }
+                                                else if (arrUrlData.Count == 1)
+                                                {
+                                                    urlV.Datum = new TorlafenUri("", arrUrlData[0]);
+                                                }
+                                                destRow.Values[colMap[key]] = urlV;
+                                            }
+                                        }
+                                        else if (prp.Type == TorlafenValueType.STR)
+                                        {
+                                            TorlafenStrValue strV = null;
+                                            string strData = "";
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                strData = row.GetString(iMainClassIdCol, true);
+                                            }
+                                            int isTranslated = -1;
+                                            string strTrColTName = prp.TechName + sRefParamSep;
+
+                                            if (!colFilledWithEmpty.TryGetValue(strTrColTName, out isTranslated))
+                                            {
+                                                isTranslated = -1;
+                                            }
+                                            string strTrData = "";
+                                            // The translated text is passed only when a
+                                            // translation column was registered during column
+                                            // setup; otherwise the value holds the base text only.
+                                            if (isTranslated > -1)
+                                            {
+                                                iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, strTrColTName);
+                                                if (iMainClassIdCol >= 0)
+                                                {
+                                                    strTrData = row.GetString(iMainClassIdCol, true);
+                                                }
+
+                                                strV = new TorlafenStrValue(strData, strTrData);
+                                            }
+                                            else
+                                            {
+                                                strV = new TorlafenStrValue(strData);
+                                            }
+                                            destRow.Values[colMap[key]] = strV;
+                                        }
+                                        else if (prp.Type == TorlafenValueType.RICHSTR)
+                                        {
+                                            string strData = "";
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                strData = row.GetString(iMainClassIdCol, true);
+                                            }
+
+                                            int isTranslated = -1;
+                                            string strTrColTName = prp.TechName + sRefParamSep;
+                                            if (!colFilledWithEmpty.TryGetValue(strTrColTName, out isTranslated))
+                                            {
+                                                isTranslated = -1;
+                                            }
+                                            string strTrData = "";
+                                            if (isTranslated > -1)
+                                            {
+                                                iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, strTrColTName);
+                                                if (iMainClassIdCol >= 0)
+                                                {
+                                                    strTrData = row.GetString(iMainClassIdCol, true);
+                                                }
+                                            }
+                                            // Rich text is only built when the class enables rich
+                                            // text for this property. Otherwise no cell value is
+                                            // stored for a RICHSTR property, even when plain text
+                                            // was read.
+                                            if (aClass.GetEffectiveHasRichText(prp))
+                                            {
+
+                                                string richTextColName = prp.TechName + sRichTextSuffix;
+                                                string richTextData = "";
+                                                iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, richTextColName);
+                                                if (iMainClassIdCol >= 0)
+                                                {
+                                                    richTextData = row.GetString(iMainClassIdCol, true);
+                                                }
+                                                string richTextTrData = "";
+                                                isTranslated = -1;
+                                                strTrColTName = prp.TechName + sRichTextSuffix + sRefParamSep;
+                                                if (!colFilledWithEmpty.TryGetValue(strTrColTName, out isTranslated))
+                                                {
+                                                    isTranslated = -1;
+                                                }
+                                                if (isTranslated > -1)
+                                                {
+                                                    iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, strTrColTName);
+                                                    if (iMainClassIdCol >= 0)
+                                                    {
+                                                        richTextTrData = row.GetString(iMainClassIdCol, true);
+                                                    }
+
+                                                    // A value is stored only when base rich text exists.
+                                                    // The base rich text is put under the server culture
+                                                    // and the translated rich text under the client
+                                                    // culture, which falls back to the server culture
+                                                    // when the data culture is unknown.
+                                                    if (!string.IsNullOrEmpty(richTextData))
+                                                    {
+                                                        TorlafenTextValue theRszStrV = new TorlafenTextValue(strData, strTrData);
+                                                        theRszStrV.PutRichTextTrValue(richTextData, srvCult.BaseCulture, srvCult.BaseCulture);
+                                                        theRszStrV.PutRichTextTrValue(richTextTrData, clientTorlafenCulture.BaseCulture, srvCult.BaseCulture);
+                                                        destRow.Values[colMap[key]] = theRszStrV;
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    if (!string.IsNullOrEmpty(richTextData))
+                                                    {
+                                                        TorlafenTextValue theRszStrV = new TorlafenTextValue(strData);
+                                                        theRszStrV.PutRichTextTrValue(richTextData, clientTorlafenCulture.BaseCulture, srvCult.BaseCulture);
+                                                        destRow.Values[colMap[key]] = theRszStrV;
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else if (prp.Type == TorlafenValueType.REFC)
+                                        {
+                                            string sRelatedReferencesColName = prp.TechName + sRefCSuffix;
+                                            string sRelatedReferencesPropName = prp.TechName;
+                                            string sRelatedReference = "";
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sRelatedReferencesColName);
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                sRelatedReference = row.GetString(iMainClassIdCol, true);
+                                            }
+                                            if (!string.IsNullOrEmpty(sRelatedReference))
+                                            {
+                                                TorlafenRefCValue objTAAV = new TorlafenRefCValue();
+                                                // Referenced objects are listed one per line; blank
+                                                // lines are skipped, so an entry with only blank
+                                                // lines yields an empty collection value.
+                                                TorlafenStrArray pdList = new TorlafenStrArray(sRelatedReference, "\r\n");
+                                                for (int pdListIdx = 0; pdListIdx < pdList.Count; pdListIdx++)
+                                                {
+                                                    string sRelatedObjSSId = pdList[pdListIdx];
+
+                                                    if (!string.IsNullOrEmpty(sRelatedObjSSId))
+                                                    {
+                                                        TorlafenReference objAReference = new TorlafenReference(sRelatedObjSSId);
+                                                        objTAAV.Add(objAReference);
+                                                    }
+                                                }
+                                                destRow.Values[colMap[key]] = objTAAV;
+                                            }
+
+                                        }
+                                        else if (prp.Type == TorlafenValueType.REF)
+                                        {
+                                            string sRelatedReferenceColName = prp.TechName + sRefCSuffix;
+                                            string sRelatedReferencePropName = prp.TechName;
+                                            string sRelatedReference = "";
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sRelatedReferenceColName);
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                sRelatedReference = row.GetString(iMainClassIdCol, true);
+                                            }
+
+                                            if (!string.IsNullOrEmpty(sRelatedReference))
+                                            {
+                                                // A single reference is parsed from the whole cell
+                                                // text without splitting.
+                                                TorlafenReference aRelatedReference = new TorlafenReference(sRelatedReference);
+
+                                                TorlafenRefValue aRef = new TorlafenRefValue();
+                                                aRef.Datum = aRelatedReference;
+                                                destRow.Values[colMap[key]] = aRef;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            // Other property types copy the input value unchanged.
+                                            // A missing input column stores null.
+                                            TorlafenValue val = null;
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                val = row.Values[iMainClassIdCol];
+                                            }
+                                            destRow.Values[colMap[key]] = val;
+                                        }
+                                    }
+                                }
+                                break;
+
+                            case "RoleType":
+                                string sRefRoleRelNameColName = "ROLENAME";
+                                string sRefRoleRelValuesColName = "RESPONSIBLE" + sRefCSuffix;
+                                string sInstNameColName = "RESPONSIBLE";
+
+                                string sRestrRoleNames = "";
+                                iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sRefRoleRelNameColName);
+                                if (iMainClassIdCol >= 0)
+                                {
+                                    sRestrRoleNames = row.GetString(iMainClassIdCol, true);
+                                }
+                                // ROLENAME, RESPONSIBLE and RESPONSIBLE with the reference suffix
+                                // are parallel lists joined by the multi-value separator, and
+                                // position j in each belongs to the same role. For example, role
+                                // names "A<sep>B" with references "r1<sep>r2" give this column r2
+                                // when the column is B.
+                                TorlafenStrArray arrRRRealNames = new TorlafenStrArray(sRestrRoleNames, DataTableObjects.MULTIVALUESEP);
+                                for (int j = 0; j < arrRRRealNames.Count; j++)
+                                {
+                                    sRestrRoleNames = arrRRRealNames[j];
+                                    if (sRestrRoleNames == prop.Name)
+                                    {
+                                        string sRelResponsibles = "";
+                                        iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sRefRoleRelValuesColName);
+                                        if (iMainClassIdCol >= 0)
+                                        {
+                                            sRelResponsibles = row.GetString(iMainClassIdCol, true);
+                                        }
+
+                                        string sRolInstByRelNames = "";
+                                        iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sInstNameColName);
+                                        if (iMainClassIdCol >= 0)
+                                        {
+                                            sRolInstByRelNames = row.GetString(iMainClassIdCol, true);
+                                        }
+
+                                        if (!string.IsNullOrEmpty(sRelResponsibles))
+                                        {
+                                            TorlafenStrArray arrRelResponsibles = new TorlafenStrArray(sRelResponsibles, DataTableObjects.MULTIVALUESEP);
+
+                                            // A role with no reference entry at its position
+                                            // leaves the cell unset. A missing name entry only
+                                            // blanks the image text.
+                                            if (arrRelResponsibles.Count > j)
+                                            {
+                                                sRelResponsibles = arrRelResponsibles[j];
+                                                TorlafenStrArray arrRolInstByRelNames = new TorlafenStrArray(sRolInstByRelNames, DataTableObjects.MULTIVALUESEP);
+                                                if (arrRolInstByRelNames.Count > j)
+                                                {
+                                                    sRolInstByRelNames = arrRolInstByRelNames[j];
+                                                }
+                                                else
+                                                {
+                                                    sRolInstByRelNames = "";
+                                                }
+
+                                                TorlafenRefImageValue traiv = new TorlafenRefImageValue();
+                                                List<TorlafenRefImage> objList = new List<TorlafenRefImage>();
+                                                TorlafenStrArray arr1 = new TorlafenStrArray(sRelResponsibles, "\r\n");
+                                                // Within one role entry, references and names are
+                                                // again aligned by line. Datum ends up holding the
+                                                // last reference, while the full list is kept in the
+                                                // cell info tag.
+                                                for (int i = 0; i < arr1.Count; i++)
+                                                {
+                                                    TorlafenStrArray arr2 = new TorlafenStrArray(sRolInstByRelNames, "\r\n");
+                                                    if (!string.IsNullOrEmpty(arr1[i]))
+                                                    {
+                                                        TorlafenReference arrReference = new TorlafenReference(arr1[i]);
+                                                        string sRolInstByRelName = "";
+                                                        if (arr2.Count > i)
+                                                        {
+                                                            sRolInstByRelName = arr2[i];
+                                                        }
+
+                                                        TorlafenRefImage refImg = new TorlafenRefImage(arrReference);
+
+                                                        refImg.Image = sRolInstByRelName;
+                                                        objList.Add(refImg);
+                                                        traiv.Datum = refImg;
+                                                    }
+                                                }
+                                                destRow.Values[colMap[key]] = traiv;
+                                                // The tag carries every responsible of the role,
+                                                // since the cell value holds only one.
+                                                destRow.GetOrCreateCellInfo(colMap[key]).Tag = objList;
+                                            }
+                                        }
+                                    }
+                                }
+                                break;
+
+                            case "GenericAttribute":
+                                string sRefParamSepColName = "GA_NAME";
+                                string sRefParamSepPropName = "";
+                                iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sRefParamSepColName);
+                                if (iMainClassIdCol >= 0)
+                                {
+                                    sRefParamSepPropName = row.GetString(iMainClassIdCol, true);
+                                }
+                                // GA_NAME, GA_REFSTR with the reference suffix and GA_A_VALUE are
+                                // parallel multi-value lists aligned by position i, matched
+                                // against this column's generic attribute name.
+                                TorlafenStrArray arrGAName = new TorlafenStrArray(sRefParamSepPropName, DataTableObjects.MULTIVALUESEP);
+                                for (int i = 0; i < arrGAName.Count; i++)
+                                {
+                                    sRefParamSepPropName = arrGAName[i];
+
+                                    var wbProp1 = (TorlafenDataWorkbencConfigProperty)prop;
+                                    // The cast throws for a property that is not a workbench
+                                    // config property, so generic attribute columns must always be
+                                    // of that type.
+                                    if (wbProp1 != null && sRefParamSepPropName == wbProp1.GenericAttributeName)
+                                    {
+                                        string sColName = "GA_REFSTR" + sRefCSuffix;
+                                        string sEnumValues = "";
+                                        iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sColName);
+                                        if (iMainClassIdCol >= 0)
+                                        {
+                                            sEnumValues = row.GetString(iMainClassIdCol, true);
+                                        }
+
+                                        TorlafenStrArray arrSV = new TorlafenStrArray(sEnumValues, DataTableObjects.MULTIVALUESEP);
+                                        if (arrSV.Count > i)
+                                        {
+                                            sEnumValues = arrSV[i];
+                                        }
+                                        else
+                                        {
+                                            sEnumValues = "";
+                                        }
+
+                                        // Without an attribute reference at this position, neither
+                                        // the cell reference nor the value is set.
+                                        if (!string.IsNullOrEmpty(sEnumValues))
+                                        {
+                                            // The cell keeps the attribute reference so the value
+                                            // can be edited in place.
+                                            destRow.GetOrCreateCellInfo(colMap[key]).Reference = new TorlafenReference(sEnumValues);
+                                            string strValue = "";
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "GA_A_VALUE");
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                strValue = row.GetString(iMainClassIdCol, true);
+                                            }
+                                            TorlafenStrArray values = new TorlafenStrArray(strValue, DataTableObjects.MULTIVALUESEP);
+                                            if (values.Count > i)
+                                            {
+                                                strValue = values[i];
+                                            }
+                                            else
+                                            {
+                                                strValue = "";
+                                            }
+                                            TorlafenStrValue strV = new TorlafenStrValue(strValue);
+                                            destRow.Values[colMap[key]] = strV;
+                                        }
+                                    }
+                                }
+                                break;
+
+                            case "Indicator":
+                                {
+                                    TorlafenReference objectGAReference = TorlafenReference.Empty;
+                                    string sObjectColName = "I_REFSTR" + sRefCSuffix;
+                                    string sObjectGARefParamNamesValue = "";
+                                    iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sObjectColName);
+                                    if (iMainClassIdCol >= 0)
+                                    {
+                                        sObjectGARefParamNamesValue = row.GetString(iMainClassIdCol, true);
+                                    }
+
+                                    // I_REFSTR with the reference suffix, I_COMBINED_IT_NAME,
+                                    // I_SEMANTICVALUE and I_SEMANTICVALUE_TR are parallel lists
+                                    // aligned by position i. An entry fills this column only when
+                                    // its combined name equals the column's property name.
+                                    TorlafenStrArray objectValuesList = new TorlafenStrArray(sObjectGARefParamNamesValue, DataTableObjects.MULTIVALUESEP);
+                                    for (int i = 0; i < objectValuesList.Count; i++)
+                                    {
+                                        sObjectGARefParamNamesValue = objectValuesList[i];
+                                        objectGAReference = new TorlafenReference(sObjectGARefParamNamesValue);
+                                        // Empty references at a position are skipped, so their
+                                        // names and values are never read.
+                                        if (!TorlafenReference.IsNullOrEmpty(objectGAReference))
+                                        {
+                                            string sObjectGARefParamNames = "";
+                                            iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "I_COMBINED_IT_NAME");
+                                            if (iMainClassIdCol >= 0)
+                                            {
+                                                sObjectGARefParamNames = row.GetString(iMainClassIdCol, true);
+                                            }
+
+                                            TorlafenStrArray objNames = new TorlafenStrArray(sObjectGARefParamNames, DataTableObjects.MULTIVALUESEP);
+                                            if (objNames.Count > i)
+                                            {
+                                                sObjectGARefParamNames = objNames[i];
+                                            }
+                                            else
+                                            {
+                                                sObjectGARefParamNames = "";
+                                            }
+                                            if (sObjectGARefParamNames == prop.Name)
+                                            {
+                                                destRow.GetOrCreateCellInfo(colMap[key]).Reference = new TorlafenReference(objectGAReference);
+                                                string objectGAReferenceValue = "";
+                                                iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "I_SEMANTICVALUE");
+                                                if (iMainClassIdCol >= 0)
+                                                {
+                                                    objectGAReferenceValue = row.GetString(iMainClassIdCol, true);
+                                                }
+                                                TorlafenStrArray objectGAReferenceValueList = new TorlafenStrArray(objectGAReferenceValue, DataTableObjects.MULTIVALUESEP);
+                                                if (objectGAReferenceValueList.Count > i)
+                                                {
+                                                    objectGAReferenceValue = objectGAReferenceValueList[i];
+                                                }
+                                                else
+                                                {
+                                                    objectGAReferenceValue = "";
+                                                }
+                                                string objectGAReferenceTrValue = "";
+                                                iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "I_SEMANTICVALUE_TR");
+                                                if (iMainClassIdCol >= 0)
+                                                {
+                                                    objectGAReferenceTrValue = row.GetString(iMainClassIdCol, true);
+                                                }
+                                                TorlafenStrArray objectGAReferenceTrValueList = new TorlafenStrArray(objectGAReferenceTrValue, DataTableObjects.MULTIVALUESEP);
+                                                if (objectGAReferenceTrValueList.Count > i)
+                                                {
+                                                    objectGAReferenceTrValue = objectGAReferenceTrValueList[i];
+                                                }
+                                                else
+                                                {
+                                                    objectGAReferenceTrValue = "";
+                                                }
+
+                                                // Both the value and its translation are stored. A
+                                                // missing entry at position i becomes an empty
+                                                // string, not a missing value.
+                                                TorlafenStrValue objectGAReferenceStrValue = new TorlafenStrValue(objectGAReferenceValue, objectGAReferenceTrValue);
+                                                destRow.Values[colMap[key]] = objectGAReferenceStrValue;
+                                            }
+                                        }
+                                    }
+
+                                    break;
+                                }
+                        }
+                    }
+                }
+            }
+            qualityPerfMeasureNetTime = (DateTime.UtcNow - tempTime).TotalSeconds;
+            tempTime = DateTime.UtcNow;
+            // The model source is attached last, after all values are filled.
+            ds.ModelSource = MS;
+
+            return ds;
+        }
+
+        public TorlafenStrArray GetSubEntriesClasses(bool bOnlyVisible = false)
+        {
+            return Def.SubEntries.GetSubEntriesClasses(bOnlyVisible);
+        }
+        /// <summary>
+        /// Lists the main class first, followed by the sub-entry classes, with duplicates and empty
+        /// names removed.
+        /// </summary>
+        public TorlafenStrArray GetAllClassStereotypeNames(bool bOnlyVisible = false)
+        {
+            var subEntryClasses = GetSubEntriesClasses(bOnlyVisible);
+            var result = new TorlafenStrArray();
+            result.Add(Def.ClassName);
+            result.AddRange(subEntryClasses);
+            result.RemoveDuplications();
+            result.RemoveAllEmptyLines();
+            return result;
+        }
+        /// <summary>
+        /// Checks is class stereotype name partOf table name(DWBGrid_ClassName[_StereotypeName]_oid)
+        /// Example1 : DWBGrid_Course_oid -> name: Course, stereotype: Unspecified
+        /// Example2 : DWBGrid_Course_Mandatory_oid -> name: Course, stereotype: Mandatory
+        /// </summary>
+        public bool IsMainDWBClassStereotype(string classStereotypeName)
+        {
+            if (string.IsNullOrEmpty(classStereotypeName)
+                || Def.ClassName == classStereotypeName)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public void SaveVisibleColumns(string classStereotypeName, TorlafenQueryPropArray props)
+        {
+            // The main class keeps its columns in the config root, while other classes keep them
+            // in a dictionary keyed by name.
+            if (IsMainDWBClassStereotype(classStereotypeName))
+            {
+                Cnfg.VisibleColumns = props;
+            }
+            else
+            {
+                // The indexer adds or replaces the entry, so saving for a new class needs no prior
+                // entry.
+                Cnfg.VisibleColumnsPerClass[classStereotypeName] = props;
+            }
+        }
+
+        public void ClearVisibleColumns(string classStereotypeName)
+        {
+            if (IsMainDWBClassStereotype(classStereotypeName))
+            {
+                Cnfg.VisibleColumns.Clear();
+            }
+            else
+            {
+                // Other classes get a new empty list, which also creates the entry when none
+                // exists, instead of clearing a list that may not be there.
+                Cnfg.VisibleColumnsPerClass[classStereotypeName] = new TorlafenQueryPropArray();
+            }
+        }
+
+        private bool CanShowRowObjectImage()
+        {
+            var classSettings = MS.Context.GetClassSettings(Def.ClassName);
+            // The object image column is offered only when the class settings list image
+            // properties. Missing settings count as none.
+            return !string.IsNullOrEmpty(classSettings?.ImageProperties);
+        }
+
+        /// <summary>
+        /// Prepares cell info for viewing and, unless read-only, for editing. It then publishes the
+        /// dataset on the presentation object, last of all when bSaveInPO is set.
+        /// </summary>
+        internal void CreateTableDataSet(TorlafenDataSet ds, TorlafenPresentationDataSet anObject, DataWorkbenchEditionManager editManager, bool bReadOnly, TorlafenClass aClass, string selectedRowFullClassName, bool bDefaultDataProvidingModeImmediate = false, bool bSaveInPO = true)
+        {
+            var tempTime = DateTime.UtcNow;
+
+            //Generacion de la cellinfo
+            TorlafenDataSetInfo info = ds.Info;
+            if (info != null)
+            {
+                // Tiles always show the row number column. Other hosts hide it until the client
+                // reports its visibility.
+                if (info != null && anObject.View.HostingContentAreaItemType == HostingContentAreaItemType.Tile)
+                {
+                    info.ShowRowNumbers = true;
+                    info.IsRowNumberColVisible = true;
+                }
+                else
+                {
+                    info.ShowRowNumbers = true;
+                    info.IsRowNumberColVisible =
+                        false; //Por defecto oculto la columna,, hasta que el service worker me devuelva cual es el estado de (objectsConfig.rowImageColVisibility)
+                }
+            }
+
+            bool showObjectImageCol = CanShowRowObjectImage();
+            if (showObjectImageCol)
+            {
+                // Info is created here only when the image column needs it. Without an image
+                // column a null info stays null.
+                if (info == null)
+                {
+                    ds.Info = new TorlafenDataSetInfo();
+                    info = ds.Info;
+                }
+
+                info.ShowObjectImageColumn = showObjectImageCol;
+                info.ObjectImageColumnCaption = GetObjectColumnCaption(ds, false, true);
+            }
+
+            if (anObject.NewReferences.Count > 0)
+            {
+                // Rights for newly added objects are loaded before the cell info is created,
+                // because that step depends on them.
+                editManager.LoadDeltaInstanceRights(anObject.NewReferences);
+            }
+            editManager.CreateCellInfo(ds, bReadOnly, selectedRowFullClassName);//For edition and RO
+
+            double qualityPerfMeasureNetTime = (DateTime.UtcNow.Subtract(tempTime)).TotalSeconds;
+            LogHelper.WriteDebug(LogSubjects.PERFORMANCE_COUNTER, $"Time to generate dataset cell info - {aClass.Name}: {qualityPerfMeasureNetTime} seconds");
+            tempTime = DateTime.UtcNow;
+            // Registered column values are saved after the cell info exists and before the editing
+            // setup.
+            editManager.SaveDataSetRegisteredColumnValues(ds);
+            ds.SelectionMode = DataSetSelMode.ComplexSelection;
+
+            if (!bReadOnly)
+            {
+                // In immediate mode every cell is made editable now and per-chunk preparation is
+                // set to the default. Otherwise each chunk is prepared when it is fed, through a
+                // closure that keeps this dataset and edit manager.
+                if ((bDefaultDataProvidingModeImmediate || anObject.DataProvidingMode == MibeNor.Model.Configuration.DataSetConfiguration.DataFeedMode.Immediate))
+                {
+                    editManager.CreateCellInfoForEditing(ds, selectedRowFullClassName, aClass);
+                    qualityPerfMeasureNetTime = (DateTime.UtcNow.Subtract(tempTime)).TotalSeconds;
+                    LogHelper.WriteDebug(LogSubjects.PERFORMANCE_COUNTER, $"Time to generate DWB editable cell info - {aClass.Name}: {qualityPerfMeasureNetTime} seconds");
+                    //Preparation(Editing set cell info && setup of sing color) is not called for each individual object, because all are already editable; so DataProvidingMode can be set as Immediate to prevent preparation
+                    anObject.PrepareRowsChunkForEditing = TorlafenPresentationDataSet.DefaultPrepareRowsChunkForEditing;
+                }
+                else
+                {
+                    //Preparation(Editing set cell info && setup of sing color), will be made each time is required to edit a feeded object
+                    anObject.PrepareRowsChunkForEditing = (rows) =>
+                    {
+                        editManager.PrepareRowsChunkForEditing(ds, rows, selectedRowFullClassName);
+                    };
+                }
+                // The timer restarts only on the editable path.
+                tempTime = DateTime.UtcNow;
+            } //FIN HABILITAR COSAS PARA EDICION
+
+            if (bSaveInPO)
+            {
+                //Lo pongo al final para asegurar que la grid se crea sincronicamente despues de existir ya las columnas :
+                anObject.DataSet = ds;
+            }
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using QuanoLix;
+using TorlafenCore;
+using PrideRen.ContentArea;
+using TorlafenCore.DataWorkbench;
+using PrideRen.DataWorkbench;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// Builds the chart settings side panel. The layout is chosen by the current perspective's
+    /// chart type, and the series columns list is hidden for radar charts.
+    /// </summary>
+    internal class DataWorkbenchBusinessChartSettingsFactory : TorlafenPresentationObjectSubViewFactory
+    {
+        /// <summary>
+        /// Both fields are reassigned on every Create call.
+        /// </summary>
+        private TorlafenDataWorkbench wb;
+        private TorlafenViewDef viewDef;
+
+        public DataWorkbenchBusinessChartSettingsFactory(PrideRen.Infrastructure.ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) : base(aPmAccessor, presentationHelper)
+        { }
+
+        public override SubView Create(TorlafenPresentationObject po)
+        {
+            wb = ((TorlafenPresentationDef)po.View.ViewDef).OwnerTag as TorlafenDataWorkbench;
+            viewDef = pm.ModelSource.ViewManager.GetEditViewDef("BusinessChartDataWorkbench_ReportDesignerWeb_SubView");// لینک این به آن سابليوي ماست و نه خود سابليوي بيزينس. مطلقا اشتباه نشود
+            DataWorkbenchBusinessChartDef currentPerspective = wb.CurrentPerspective as DataWorkbenchBusinessChartDef;
+            if (currentPerspective != null)
+            {
+                // Only these chart types switch to the NewDef layout. Any other type, or a
+                // workbench without a chart perspective, keeps the default layout.
+                if (new TorlafenStrArray("BarChart,DoughnutChart,PieChart,RadarChart,LineChart,AreaChart",",").Contains(currentPerspective.ChartType))
+                {
+                    viewDef = pm.ModelSource.ViewManager.GetEditViewDef("BusinessChartDataWorkbench_ReportDesignerWeb_NewDef_SubView");
+                }
+                // Looked up in whichever layout was chosen. If the control is absent, its
+                // visibility is left unchanged.
+                TorlafenControlDef lbxSeriesColumns = viewDef.GetAllControls().FindByName("lbxSeriesColumns");
+                if (lbxSeriesColumns != null)
+                {
+                    if (currentPerspective.ChartType == "RadarChart")
+                    {
+                        // Radar charts hide the series columns; every other chart type shows them
+                        // as optional.
+                        lbxSeriesColumns.Presence = PropPresence.None;
+                    }
+                    else 
+                    {
+                        lbxSeriesColumns.Presence = PropPresence.Optional;
+                    }
+                }
+            }
+            TorlafenView view = new TorlafenView(pm.ModelSource, viewDef, GetViewId(po, "bcs"));
+            view.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po;
+            view.CreateBaseInstanceForCustomize("CntxBusinessChartAssistance");
+            view.SetBaseReference(view.BaseInstance.Reference);
+            view.InitWithoutGetData();
+            view.CompleteInit();
+            SubView subView = new DataWorkbenchBusinessChartSettingsSubView(view);
+            RegisterSubView(subView);
+            subView.Caption = Tr.TranslateMM(view.Caption);
+            // The translated caption moves to the sub view, so the view's own caption is cleared.
+            view.Caption = "";
+            // Right-to-left cultures open the panel on the left, all others on the right.
+            subView.Position = System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft ? PositionType.Left : PositionType.Right;
+            subView.Boundary = Boundaries.MainContent;
+            return subView;
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using QuanoLix;
+using TorlafenCore;
+using PrideRen.ContentArea;
+using PrideRen.DataWorkbench;
+using PrideRen.Infrastructure;
+using MibeNor;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// Summary description for DataWorkbenchKanbanSettingsFactory.
+    /// </summary>
+    internal class DataWorkbenchKanbanSettingsFactory : TorlafenPresentationObjectSubViewFactory
+    {
+        private TorlafenDataWorkbench wb;
+        private TorlafenViewDef viewDef;
+        public DataWorkbenchKanbanSettingsFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper)
+            : base(aPmAccessor, presentationHelper)
+        {
+        
+        }
+
+        /// <summary>
+        /// Builds the Kanban settings panel from its stored edit view definition and registers it
+        /// before returning it.
+        /// </summary>
+        public override SubView Create(TorlafenPresentationObject po)
+        {
+            // The explicit cast throws InvalidCastException when the view definition is not a
+            // TorlafenPresentationDef.
+            TorlafenPresentationDef presentationDef = (TorlafenPresentationDef)po.View.ViewDef;
+            wb = presentationDef.OwnerTag as TorlafenDataWorkbench;
+            viewDef = pm.ModelSource.ViewManager.GetEditViewDef("KanbanDataWorkbench_ReportDesignerWeb_SubView");
+            // The "ks" suffix keeps this view id apart from the Gantt and portfolio panels.
+            TorlafenView view = new TorlafenView(pm.ModelSource, viewDef, GetViewId(po, "ks"));
+            view.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po;
+            view.CreateBaseInstanceForCustomize("CntxDummy");
+            // Must follow CreateBaseInstanceForCustomize, which creates the BaseInstance read
+            // here.
+            view.SetBaseReference(view.BaseInstance.Reference);
+            view.InitWithoutGetData();
+            view.CompleteInit();
+            SubView sv = new DataWorkbenchKanbanSettingsSubView(view);
+            RegisterSubView(sv);
+
+            // The caption is taken from the view before it is cleared, so swapping these lines
+            // would lose it.
+            sv.Caption = TorlafenCore.Tr.TranslateMM(view.Caption);
+            view.Caption = "";
+            sv.Position = ((System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft) ? PositionType.Left : PositionType.Right);
+            sv.Boundary = Boundaries.MainContent;
+            return sv;
+        }
+    }
+}

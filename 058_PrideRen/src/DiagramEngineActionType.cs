@@ -1,0 +1,14 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// Actions a diagram engine can be asked to run, numbered from 1.
+	/// </summary>
+	public enum DiagramEngineActionType
+	{
+		Rescan = 1,
+		ActualizeGroup = 2,
+		SubstituteNode = 3,
+		GenerateNet = 4,
+		GenerateDefaultObjects = 5
+	}
+}

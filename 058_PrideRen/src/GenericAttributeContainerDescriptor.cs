@@ -1,0 +1,97 @@
+using System;
+
+using TorlafenCore;
+using System.ComponentModel;
+using MibeNor;
+using QuanoLix;
+
+namespace PrideRen
+{
+	/// <summary>
+	/// Adds pick-list support to a grid object descriptor when the described object is a
+	/// GenericAttributeContainer; for other objects it keeps the base behavior.
+	/// </summary>
+	public class GenericAttributeContainerDescriptor:TorlafenObjDescriptor
+	{
+
+        GenericAttributeContainer attrs;
+        public GenericAttributeContainerDescriptor(ITorlafenPropertyGrid aGrid, object anObject, string aCaption, string aTemplate)
+				:base(aGrid,anObject,aCaption,aTemplate)
+			{
+                // attrs is null for objects that are not containers, and every override then falls
+                // back to the base class.
+                this.attrs = anObject as GenericAttributeContainer;
+			}
+
+
+		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		{
+			
+			if (attrs != null)
+			{
+                GenericAttribute va = attrs.GetAttribute(md.Name);
+				if (va != null)
+				{
+					if (va.Type == AttributeType.StringCollection
+                        || va.Type == AttributeType.StringCollectionExclusive)
+					{
+						return true;
+					}
+				}
+			}
+			return base.HasMemberCollection(md);
+		}	
+
+
+		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		{
+			
+			if (attrs != null)
+			{
+                GenericAttribute va = attrs.GetAttribute(md.Name);
+				if (va != null)
+				{
+					if (va.Type == AttributeType.StringCollection
+                        || va.Type == AttributeType.StringCollectionExclusive)
+					{
+						return true;
+					}
+				}
+			}
+			return base.IsMemberCollectionExclusive(md);
+		}
+
+		public override System.ComponentModel.TypeConverter.StandardValuesCollection  GetMemberCollection(TorlafenMemberDescriptor md)
+		{
+
+			if (attrs != null)
+			{
+                GenericAttribute va = attrs.GetAttribute(md.Name);
+				if (va != null)
+				{
+					if (va.Type == AttributeType.StringCollection
+                        || va.Type == AttributeType.StringCollectionExclusive)
+					{
+                        if (va.ControlInfo != null && va.ControlInfo is TorlafenDataSet)
+						{
+							TorlafenStrArray coll = attrs.GetCollection(va.ControlInfo as TorlafenDataSet);
+							// An empty list falls back to the base collection instead of offering
+							// the grid no choices.
+							if (coll.Count > 0)
+							{
+								return new TypeConverter.StandardValuesCollection(coll);
+								
+							}
+				
+						}
+					}
+ 
+				}
+			
+			}
+			return base.GetMemberCollection(md);
+		}
+   
+		 
+	}
+}

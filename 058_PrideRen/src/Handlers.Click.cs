@@ -1,0 +1,48 @@
+using System;
+
+using TorlafenStd;
+using TorlafenAPP;
+using TorlafenView;
+using TorlafenCore;
+using TorlafenData;
+using TorlafenUtil;
+using QuanoLix;
+using TorlafenDataSet;
+using TorlafenProcedure;
+
+namespace PrideRen
+{
+    public class TorlafenPresentationHandlerClick : TorlafenPresentationHandler
+    {
+        public TorlafenPresentationHandlerClick(TorlafenPresentationManager aMngr)
+            : base(aMngr, null)
+        {
+        }
+
+        public override void HandleEvent(PresentationEvent e)
+        {
+            curEvent = e;
+
+            switch (e.Type)
+            {
+                case PresentationEventType.Start:                    
+                    // The transaction starts before PreprocessEvent, so preprocessing and the
+                    // action both run inside it. The rescan follows once the transaction has
+                    // ended.
+                    StartTransactionIfAny(e);
+                    PreprocessEvent(e);
+                    ExecuteSemanticAction(e);                    
+                    EndTransaction(true);
+
+                    RescanObject(e);
+
+                    e.Stop = true;
+                    break;
+
+                default:
+                    base.HandleEvent(e);
+                    break;
+            }
+        }
+    }
+}

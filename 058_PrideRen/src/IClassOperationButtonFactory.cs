@@ -1,0 +1,16 @@
+using QuanoLix;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// Builds the toolbar button for one operation type.
+    /// </summary>
+    public interface IClassOperationButtonFactory
+    {
+        /// <summary>
+        /// The context holds what is needed to build this button.
+        /// </summary>
+        TorlafenButton Create(ButtonFactoryContext context);
+        ButtonOperation OperationType { get; }
+    }
+}

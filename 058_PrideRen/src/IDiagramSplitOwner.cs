@@ -1,0 +1,15 @@
+using QuanoLix;
+
+namespace PrideRen
+{
+	/// <summary>
+	/// Supplies parent ids when a diagram is split.
+	/// </summary>
+	public interface IDiagramSplitOwner
+	{
+		/// <summary>
+		/// Returns the parent ids of the given object as an integer array.
+		/// </summary>
+		TorlafenIntArray GetParents(object anObject);
+	}
+}

@@ -1,0 +1,10 @@
+namespace PrideRen.Infrastructure
+{
+  /// <summary>
+  /// Holds the presentation manager; the setter lets it be assigned after the accessor is created.
+  /// </summary>
+  public interface ITorlafenPresentationManagerAccessor
+  {
+    TorlafenPresentationManager PresentationManager { get; set; }
+  }
+}

@@ -1,0 +1,16 @@
+using TorlafenCore;
+
+namespace PrideRen.Infrastructure
+{
+    public interface IUserSessionModelSourceAccessor
+    {
+        /// <summary>
+        /// Holds the model source bound to the current user session.
+        /// </summary>
+        TorlafenModelSource UserModelSource
+        {
+            get;
+            set;
+        }
+    }
+}

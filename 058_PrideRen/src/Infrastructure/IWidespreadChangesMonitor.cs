@@ -1,0 +1,10 @@
+namespace PrideRen.Infrastructure
+{
+    public interface IWidespreadChangesMonitor
+    {
+        /// <summary>
+        /// Called to examine changes that reach beyond a single control.
+        /// </summary>
+        void ExamineChanges();
+    }
+}

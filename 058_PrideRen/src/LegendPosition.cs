@@ -1,0 +1,11 @@
+namespace PrideRen
+{
+  /// <summary>
+  /// Where the legend is placed relative to the chart.
+  /// </summary>
+  public enum LegendPosition
+  {
+    Right,
+    Below
+  }
+}

@@ -1,0 +1,432 @@
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Timers;
+using QuanoLix;
+using TorlafenCore;
+using MibeNor;
+using MibeNor.Model.Configuration;
+using MibeNor.Model.Response;
+
+namespace PrideRen;
+
+public class MastheadSearchList : AutoSuggestList
+{
+	private TorlafenModelSource ms;
+	
+	public EventMessage Message { get; set; }
+    private readonly TorlafenCore.Infrastructure.IRuntimePathManager _pathManager;
+
+    public MastheadSearchList(TorlafenModelSource aMS, TorlafenCore.Infrastructure.IRuntimePathManager pathManager) : base()
+    {
+        ms = aMS;
+        BriritorPresentationSessionServiceOptions sessionOptions = new BriritorPresentationSessionServiceOptions();
+        _pathManager = pathManager;
+    }
+
+    public override void CreateNewContent(Dictionary<string, string> inputParams)
+	{
+		
+		var searchButton = (ms.PresentationApp as TorlafenPresentationApp).MainToolBar.FindButtonByName("SearchItem");
+		string operand = inputParams["Operand"];
+		string bs = inputParams["SearchCategory1"];
+		TorlafenStrArray category = TorlafenStrArray.FromCommaString(bs);
+		if(string.IsNullOrWhiteSpace(bs))
+			foreach (TorlafenValue item in (System.Collections.ArrayList)ms.Solution.GetAllSearchableClasses())
+				category.Add(item.Datum.ToString());
+		// When no category is given and no class is searchable, an info message is set and
+		// listSource is left unchanged.
+		if(category.Count == 0)
+		{
+			Message = new EventMessage(Tr.Translate(TorlafenInfo.ДляПоискаНетДоступныхИсточниковДанных.GetDescription())) { MessageType = MessageType.Info };
+			return;	
+		}
+
+        List<string> UnionSQLs = new List<string>();
+        foreach (string classWithStereotype in category)
+        {
+            string Sql = "";
+
+            string stereotype = "";
+            string className = TorlafenClass.ParseClassName(classWithStereotype, ref stereotype);
+
+            TorlafenClass torlafenClass = ms.FindClassByName(className);
+            // The stereotype filter applies only to classes that have stereotypes; otherwise it is
+            // set to null so CreateCondition adds no STEREOTYPE clause.
+            stereotype = torlafenClass.HasStereotypes ? stereotype : null;
+            TorlafenPropertyArray searchableProps = ms.Solution.GetSearchableProperties(torlafenClass);
+            if (searchableProps.Count == 0)
+                continue;
+
+            TorlafenClassSettings classSettings = ms.Solution.GetClassSettings(classWithStereotype, false);
+
+            TorlafenClassInfo torlafenClassInfo = new TorlafenClassInfo()
+            {
+                TorlafenClass = torlafenClass,
+                ClassSettings = classSettings,
+                ClassWithStereotype = classWithStereotype,
+                ClassName = className,
+                Stereotype = stereotype,
+                SearchableProps = searchableProps
+            };
+            // This narrows searchableProps in place to the class settings' search list and to
+            // string, multi-string and reference types, and fills ImageProperties before the
+            // condition is built.
+            ConsolidateProperties(torlafenClassInfo, searchableProps);
+            List<string> imageProperties = torlafenClassInfo.ImageProperties;
+
+            string conditionPart = CreateCondition(torlafenClass.TechName, searchableProps, operand, imageProperties, stereotype);
+
+            if (!string.IsNullOrWhiteSpace(conditionPart))
+            {
+                // Each branch carries its own class key as a literal column so a row's class is
+                // known after the union; quotes are doubled so the key stays a valid string
+                // literal.
+                Sql = " SELECT TOP 9 REFSTR,'" + classWithStereotype.Replace("'", "''") + "' CLASSNAME "
+                + $" FROM {torlafenClass.TechName}" 
+                + $" WHERE {conditionPart} ";
+                UnionSQLs.Add(Sql);
+            }
+        }
+
+		// The outer TOP 9 caps the union, since each branch may return up to nine rows and only
+		// nine suggestions are shown in total.
+		var searchResultSql = "SELECT TOP 9 REFSTR,CLASSNAME FROM (" + string.Join(" UNION All ", UnionSQLs) + ") AS RESULT";
+
+		TorlafenDataSet resultSet = ms.GetDataSetSql(searchResultSql);
+		resultSet.SetRowReferenceFromColumn("REFSTR");
+
+		AutocompleteItem[] arItems = null;
+		if (!TorlafenDataSet.IsNullOrEmpty(resultSet))
+		{
+			// The result never holds more than nine rows, but the bound is kept so the array size
+			// and loop match whatever the query returns.
+			int maxCount = Math.Min(resultSet.Count, 9);
+			arItems = new AutocompleteItem[maxCount];
+
+			TorlafenInstRefArray instSet = new TorlafenInstRefArray();
+            Dictionary<string, string> classPicMap = new Dictionary<string, string>();
+
+			// создаем кэш для информации о картинках классов
+			instSet.Add(resultSet.GetRowsReferences());
+			// Instances are fetched once for all rows, and row i of the dataset is assumed to line
+			// up with entry i of instSet.
+			ms.GetInstances(instSet);
+
+			for (int i = 0; i < maxCount; i++)
+			{
+				var imageURI = "";
+				TorlafenInstance ai = instSet[i].Instance;
+				if (ai != null)
+					imageURI = ms.GetRefImage(ai).Image;
+				
+				string className = resultSet.GetString(i, "CLASSNAME");
+				
+				string classPic = null;
+				// Class pictures are looked up once per class name and reused for later rows of
+				// the same class.
+				if (!classPicMap.TryGetValue(className, out classPic))
+				{
+					classPic = ms.Solution.GetClassPic(className);
+					classPicMap.Add(className, classPic);
+				}
+				string iconPath = null;
+				if (!string.IsNullOrWhiteSpace(classPic))
+				{
+					
+					iconPath = _pathManager.GetGalleryIconVirtualPath(classPic, ms.IconManager.GetIconType(classPic));
+				}
+
+                AutocompleteItem autocompleteItem = new AutocompleteItem()
+				{
+					Key = resultSet[i].Reference.ToString(),
+					Value = imageURI,
+					Id = searchButton.Id,
+					Icon = iconPath,
+					Category = string.IsNullOrWhiteSpace(ai.StereotypeName) ? ai.Class.Name : ai.StereotypeName };
+
+                arItems[i] = autocompleteItem;
+			}
+		}
+		this.listSource = arItems;
+		
+	}
+
+    /// <summary>
+    /// Builds one OR of LIKE tests, one per property, plus one over the image properties joined
+    /// with spaces. For operand "ab" and props A, B the result is "A LIKE N'%ab%' OR B LIKE
+    /// N'%ab%'".
+    /// </summary>
+    private static string CreateCondition(string className, TorlafenPropertyArray props, string operand, List<string> imageProperties, string aStereotype)
+    {
+        List<string> equations = new List<string>();
+        foreach (TorlafenProperty p in props)
+        {
+            equations.Add($"{p.TechName} LIKE N'%{TorlafenSql.GetSqlString(operand)}%'");
+        }
+        // The combined image test is added only when every image property is also a searched
+        // property; one missing name drops it.
+        bool allImagePropsSearchable = true;
+        foreach (var iProp in imageProperties)
+        {
+            if (!props.Any(p => p.TechName.Equals(iProp)))
+            {
+                allImagePropsSearchable = false;
+                break;
+            }
+        }
+
+        if (imageProperties.Count > 0 & allImagePropsSearchable)
+        {
+            equations.Add($"({string.Join("+' '+", imageProperties)}) LIKE N'%{TorlafenSql.GetSqlString(operand)}%'");
+        }
+        string expression = string.Join(" OR ", equations);
+        // The stereotype and PROJECT filters wrap the whole OR in parentheses so they apply to
+        // every alternative.
+        if (!string.IsNullOrWhiteSpace(aStereotype))
+            expression = $" STEREOTYPE='{aStereotype.Replace("'", "''")}' AND ({expression})";
+
+        if (className.Equals("PROJECT"))
+            expression = $" A_TYPE='Project' AND ({expression})";
+        return expression;
+
+    }
+
+    /// <summary>
+    /// Builds the full result table: the preview columns most used across the searched classes, one
+    /// column per property, with NULL where a class lacks it so every union branch has the same
+    /// column list.
+    /// </summary>
+    public static TorlafenDataSet BuildSearchAllQueryDS(TorlafenModelSource ms, string operand, string category)
+	{
+		TorlafenStrArray arClassesWithStereotypes = TorlafenStrArray.FromCommaString(category);
+		if(string.IsNullOrWhiteSpace(category))
+			foreach (TorlafenValue item in (System.Collections.ArrayList)ms.Solution.GetAllSearchableClasses())
+                arClassesWithStereotypes.Add(item.Datum.ToString());
+
+        List<TorlafenClassInfo> torlafenClassInfos = new List<TorlafenClassInfo>();
+        Dictionary<string, int> PropertyFrequency = new Dictionary<string, int>();
+        foreach (string classWithStereotype in arClassesWithStereotypes)
+        {
+            string stereotype = "";
+            string className = TorlafenClass.ParseClassName(classWithStereotype, ref stereotype);
+
+            TorlafenClass torlafenClass = ms.FindClassByName(className);
+			
+			TorlafenClassSettings classSettings = ms.Solution.GetClassSettings(classWithStereotype, false);
+            // Classes without settings are skipped here, unlike the suggestion list, because their
+            // preview properties are needed to pick the columns.
+            if (classSettings is null)
+                continue;
+            
+            TorlafenPropertyArray searchableProps = ms.Solution.GetSearchableProperties(torlafenClass);
+            if (searchableProps.Count == 0)
+                continue;
+
+            TorlafenClassInfo torlafenClassInfo = new TorlafenClassInfo();
+            torlafenClassInfo.ClassWithStereotype = classWithStereotype;
+            torlafenClassInfo.ClassName = className;
+            torlafenClassInfo.Stereotype = stereotype;
+            torlafenClassInfo.SearchableProps = searchableProps;
+            torlafenClassInfo.TorlafenClass = torlafenClass;
+            torlafenClassInfo.ClassSettings = classSettings;
+            torlafenClassInfos.Add(torlafenClassInfo);
+
+            IEnumerable<string> classPropertiesToModify = TorlafenStrArray.FromCommaString(classSettings.PreviewProperties);
+            foreach (string previewProperty in classPropertiesToModify)
+            {
+                if (!PropertyFrequency.TryAdd(previewProperty, 1))
+                {
+                    PropertyFrequency[previewProperty] += 1;
+                }
+            }
+        }
+
+        // Keeps the ten preview properties named by the most classes; ties keep dictionary order.
+        var mostFrequentProperties = PropertyFrequency.OrderByDescending(x => x.Value).ToDictionary(x => x.Key, x => x.Value).Keys.Take(10).ToList();
+        // An ID column, matched without regard to case, is moved to the front of the table.
+        string id = mostFrequentProperties.FirstOrDefault(x => x.Equals("ID", StringComparison.OrdinalIgnoreCase));
+        if (id is not null)
+        {
+            mostFrequentProperties.Remove(id);
+            mostFrequentProperties.Insert(0, id);
+        }
+
+        List<string> unionSQLsOfAllClasses = new List<string>();
+
+        Dictionary<string, string> propNameToCaption = new Dictionary<string, string>();
+        List<string> imagePropsInSearchResults = new List<string>();
+
+
+        foreach (TorlafenClassInfo classInfo in torlafenClassInfos)
+        {
+            string SqlOfAnTorlafenClass = "";
+            string classWithStereotype = classInfo.ClassWithStereotype;
+            string stereotype = classInfo.Stereotype;
+            string className = classInfo.ClassName;
+            TorlafenClass torlafenClass = classInfo.TorlafenClass;
+            TorlafenPropertyArray searchableProps = classInfo.SearchableProps;
+            TorlafenClassSettings classSettings = classInfo.ClassSettings;
+            ConsolidateProperties(classInfo, searchableProps);
+            var list = new List<string>();
+
+            foreach (string prop in mostFrequentProperties)
+            {
+                TorlafenProperty propertyDef = torlafenClass.GetProperty(prop);
+                if (propertyDef is null)
+                { 
+                    // property doesn't exist for the class being checked for.
+                    list.Add("NULL '" + prop + "'");
+                    continue;
+                }
+                if (propertyDef.Type == TorlafenValueType.tRef)
+                {
+                    // Reference-typed columns are remembered so their values can be swapped for
+                    // image text after the query.
+                    imagePropsInSearchResults.Add(propertyDef.Name);
+                }
+                list.Add($"{propertyDef.TechName} '{propertyDef.Name}'");
+                propNameToCaption.TryAdd(propertyDef.Name, Tr.TranslateMM(propertyDef.Caption));
+            }
+            string propDefs = string.Join(",", list);
+
+            string conditionPart = CreateCondition(torlafenClass.TechName, searchableProps, operand, classInfo.ImageProperties, stereotype);
+
+            if (!string.IsNullOrWhiteSpace(conditionPart))
+            {
+                // Column order here must match mostFrequentProperties in every branch, since UNION
+                // matches columns by position.
+                SqlOfAnTorlafenClass = " SELECT REFSTR" + "," + propDefs + $" FROM {torlafenClass.TechName}" + $" WHERE {conditionPart}";
+                unionSQLsOfAllClasses.Add(SqlOfAnTorlafenClass);
+            }
+		}
+
+		string fullSearchSql = "SELECT * FROM (" + string.Join(" UNION All ", unionSQLsOfAllClasses) + ") AS RESULT";
+
+		TorlafenDataSet resultSet = ms.GetDataSetSql(fullSearchSql);
+		// Row references are taken from REFSTR before the column is dropped, so rows still point
+		// at their objects.
+		resultSet.SetRowReferenceFromColumn("REFSTR");
+		// remove REFSTR column
+		resultSet.RemoveColumn("REFSTR");
+
+		if (imagePropsInSearchResults.Count > 0)
+			foreach (TorlafenDataSetRow row in resultSet.Rows)
+				foreach (string p in imagePropsInSearchResults)
+				{
+					int iProp = resultSet.GetColIndex(p);
+					TorlafenReference r = row.GetReference(iProp);
+					if (!TorlafenReference.IsNullOrEmpty(r))
+						row[iProp].Set(ms.GetRefImage(r).Image);
+				}
+
+		// Instance reference columns are shown as text, matching the image text written into
+		// reference cells above.
+		for (int i = 0; i < resultSet.ValueTypes.Length; i++)
+			if (resultSet.ValueTypes[i] == TorlafenValueType.tInstRef)
+				resultSet.ValueTypes[i] = TorlafenValueType.tText;
+
+        resultSet.Info = new TorlafenDataSetInfo();
+
+        foreach (string propName in resultSet.Columns)
+        {
+            // Every remaining column needs a caption; a column named by a property that was NULL
+            // in every class has no entry and the lookup throws.
+            resultSet.Info.CreateColInfo(propNameToCaption[propName], resultSet.GetColIndex(propName));
+        }
+
+        return resultSet;
+	}
+
+    /// <summary>
+    /// Changes searchProperties in place. A non-empty SearchProperties setting replaces the
+    /// searchable set, adding named properties that were not searchable; the type filter then keeps
+    /// only string, multi-string and reference properties.
+    /// </summary>
+    private static void ConsolidateProperties(TorlafenClassInfo classInfo, TorlafenPropertyArray searchProperties)
+    {
+        TorlafenClass torlafenClass = classInfo.TorlafenClass;
+        TorlafenClassSettings classSettings = classInfo.ClassSettings;
+
+        //*get the search set of properties from class settings
+        //*if there's none, then search all searchable properties
+        if (classSettings is not null && !string.IsNullOrWhiteSpace(classSettings.SearchProperties))
+        {
+            TorlafenStrArray searchableCSProps = TorlafenStrArray.FromCommaString(classSettings.SearchProperties);
+
+            searchProperties.RemoveAll(p => !searchableCSProps.Contains(p.Name));
+
+            // Counts differ only when the settings name properties not in the searchable set;
+            // those are looked up on the class and added.
+            if (searchableCSProps.Count != searchProperties.Count)
+            {
+                searchableCSProps.RemoveAll(pName => searchProperties.Exists(p => p.Name.Equals(pName)));
+                foreach (string pName in searchableCSProps)
+                {
+                    TorlafenProperty iProp = torlafenClass.GetProperty(pName);
+                    searchProperties.Add(iProp);
+                }
+            }
+        }
+        if (classSettings is not null)
+        {
+            TorlafenStrArray imageProperties = TorlafenStrArray.FromCommaString(classSettings.ImageProperties);
+            foreach (string p in imageProperties)
+            {
+                TorlafenProperty ip = torlafenClass.GlobalProperties.Find(p);
+                if (ip is not null)
+                    if (_searchablePropTypes.Contains(ip.Type))
+                        classInfo.ImageProperties.Add(ip.TechName);
+            }
+        }
+
+        //*filter by property type
+        searchProperties?.RemoveAll(p => !_searchablePropTypes.Contains(p.Type));
+    }
+
+    public static TorlafenDataSetCellInfo CreateRefImageCellInfo(TorlafenModelSource ms, List<TorlafenClassInfo> torlafenClassInfos, TorlafenDataSetRow aRow, TorlafenReference aRef, int iCol)
+    {
+        TorlafenDataSetCellInfo cellInfo = null;
+        // A reference whose class is not among torlafenClassInfos makes FirstOrDefault return null
+        // and this line throws.
+        TorlafenClassSettings classSettings = torlafenClassInfos.Where(c => c.TorlafenClass.Id == aRef.ClassId).FirstOrDefault().ClassSettings;
+        if (classSettings is not null)
+        {
+            cellInfo = aRow.GetCellInfo(iCol);
+            if (cellInfo is null)
+                cellInfo = aRow.CreateCellInfo(iCol, true);
+
+            if (!string.IsNullOrEmpty(classSettings.Picture))
+            {
+                cellInfo.SubType = TorlafenDataSetColSubType.Image;
+                cellInfo.Data = classSettings.Picture;
+            }
+
+            (TorlafenViewType viewType, string viewName) = ms.Solution.GetClassNavigationView(classSettings);
+            cellInfo.LinkFilter = new TorlafenDsFilter("link");
+            cellInfo.LinkFilter.LinkType = viewType;
+            cellInfo.Reference = aRef;
+            cellInfo.LinkFilter.Arg = TorlafenObjectDef.CreateViewLink(viewType, viewName);
+        }
+        return cellInfo;
+    }
+
+    #region SearchInAllObjects
+    private static readonly List<TorlafenValueType> _searchablePropTypes = new List<TorlafenValueType> { TorlafenValueType.tStr, TorlafenValueType.tMStr, TorlafenValueType.tRef };
+
+	public class TorlafenClassInfo
+	{
+		public TorlafenClass TorlafenClass;
+        public string ClassWithStereotype;
+        public string ClassName;
+        public string Stereotype;
+		public TorlafenPropertyArray SearchableProps;
+        public TorlafenClassSettings ClassSettings;
+        public List<string> ImageProperties = new List<string>();
+
+        internal TorlafenClassInfo()
+        {
+        }
+	}
+	#endregion
+}

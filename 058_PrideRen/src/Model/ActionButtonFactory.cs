@@ -1,0 +1,27 @@
+using QuanoLix;
+using TorlafenCore;
+
+namespace PrideRen.Model
+{
+    /// <summary>
+    /// Custom, non-standard button that stays usable in show mode and carries the operation's
+    /// transaction. ApplyTo stays as Create resolved it.
+    /// </summary>
+    public class ActionButtonFactory : ClassOperationButtonFactory
+    {
+        public ActionButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
+                                   TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+            base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
+
+        protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
+        {
+            buttonConfig.Type = TorlafenButtonType.CustomButton;
+            buttonConfig.Picture = "torlafen torlafen-icon-edit";
+            buttonConfig.IsStandard = false;
+            buttonConfig.DisableInShowMode = false;
+            buttonConfig.Transaction = classOperation.Transaction;
+            buttonConfig.EditAfterCreate = false;
+            buttonConfig.Location = ButtonLocation.RightUnderTable;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using QuanoLix;
+using TorlafenCore;
+
+namespace PrideRen.Model
+{
+    /// <summary>
+    /// Interface button that adds a single object to the clipboard. It stays usable in show mode
+    /// and always applies to Single, whatever Create resolved.
+    /// </summary>
+    public class AddToClipboardButtonFactory : ClassOperationButtonFactory
+    {
+        public AddToClipboardButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
+                                           TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+            base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
+
+        protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
+        {
+            buttonConfig.Type = TorlafenButtonType.InterfaceButton;
+            buttonConfig.Picture = "torlafen torlafen-icon-add-to-clipboard";
+            buttonConfig.IsStandard = false;
+            buttonConfig.DisableInShowMode = false;
+            buttonConfig.Transaction = classOperation.Transaction;
+            buttonConfig.EditAfterCreate = false;
+            buttonConfig.ApplyTo = ClassOperSources.Single.ToString();
+            buttonConfig.Location = ButtonLocation.RightUnderTable;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using QuanoLix;
+using QuanoLix.Utilities;
+using TorlafenCore;
+
+namespace PrideRen.Model
+{
+    /// <summary>
+    /// Standard create button that always applies to Both. It becomes a workflow-create button when
+    /// the target class has a workflow configured.
+    /// </summary>
+    public class CreateButtonFactory : ClassOperationButtonFactory
+    {
+        public CreateButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
+                                   TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+            base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
+
+        protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
+        {
+            buttonConfig.IsStandard = true;
+            buttonConfig.EditAfterCreate = true;
+            buttonConfig.ApplyTo = ClassOperSources.Both.ToString();
+            buttonConfig.ApplyToClass = null;
+
+            // Looks up settings for the class name that Create resolved. That name can be empty on
+            // paths where no apply properties matched.
+            TorlafenClassSettings settings = _ms.Solution.GetClassSettings(buttonConfig.ClassName);
+            if (!string.IsNullOrWhiteSpace(settings.Workflow))
+            {
+                TorlafenWorkflowTemplate workflow = _ms.WorkflowManager.GetWorkflowTemplate(settings.Workflow);
+                buttonConfig.Operation = ButtonOperation.WorkflowCreate;
+                // The tag is replaced with the workflow info, so handlers receive that object
+                // instead of the ClassOperation.
+                buttonConfig.Tag = new TorlafenWorkflowInfo(workflow, workflow.CanStartForNewObject);
+            }
+        }
+    }
+}

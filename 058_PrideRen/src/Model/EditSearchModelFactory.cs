@@ -1,0 +1,35 @@
+using QuanoLix;
+using TorlafenCore;
+using TorlafenCore.Infrastructure;
+using PrideRen.Infrastructure;
+using MibeNor.Model.Response;
+
+namespace PrideRen.Model
+{
+    internal class EditSearchModelFactory : TorlafenControlModelFactoryBase
+    {
+        private readonly IRuntimePathManager _runtimePathManager;
+
+        public EditSearchModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager) : base(aPmAccessor)
+        {
+            _runtimePathManager = runtimePathManager;
+        }
+
+        public override ResponseModelPart Create(TorlafenControl aControl)
+        {
+            // The lens icon and the empty-result text are fixed per model, not taken from the
+            // control.
+            var model = new EditSearchModel()
+            {
+                SearchIconRelativePath = _runtimePathManager.GetGalleryIconVirtualPath("DlLensDarkGrey", TorlafenIconType.Md32),
+                NoDataText = Tr.Translate("No data to display"),
+            };
+            SetBaseControlProps(model, aControl);
+            // Data carries the referenced image's reference as text, replacing whatever
+            // SetBaseControlProps may have set.
+            model.Data = aControl.RefImage.Reference.ToString();
+            
+            return model;
+        }
+    }
+}

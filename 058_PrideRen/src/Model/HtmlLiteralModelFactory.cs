@@ -1,0 +1,33 @@
+using ObdaLix.UIModel.Interfaces;
+using QuanoLix.Utilities;
+using TorlafenCore.Infrastructure;
+using TorlafenCore.Structures;
+using TorlafenCore;
+using PrideRen.Infrastructure;
+using MibeNor.Model.Response;
+
+namespace PrideRen.Model
+{
+    /// <summary>Модель данных для создания представления контролов типа <see cref="T:TorlafenControl.ControlTypes.HtmlLiteral"/></summary>
+    /// <remarks><b>Дата создания:</b> 06/11/2023</remarks>
+    internal class HtmlLiteralModelFactory : TorlafenControlModelFactoryBase
+    {
+        public HtmlLiteralModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
+        {
+        }
+
+        /// <summary>
+        /// Rich text is used as is when present; otherwise the plain Data text is converted to rich
+        /// text.
+        /// </summary>
+        public override ResponseModelPart Create(TorlafenControl aControl)
+        {
+            TorlafenControlModelBase rsp = new HtmlLiteralControlModel { 
+                HtmlContent = !string.IsNullOrEmpty(aControl.RichTextData) ? aControl.RichTextData :
+                aControl.Data.ConvertPlainTextToRichText(true)
+            };
+            SetBaseControlProps(rsp, aControl);
+            return rsp;
+        }
+    }
+}

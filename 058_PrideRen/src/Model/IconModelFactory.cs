@@ -1,0 +1,71 @@
+using ObdaLix.UIModel.Interfaces;
+using QuanoLix;
+using QuanoLix.Utilities;
+using TorlafenCore.Infrastructure;
+using TorlafenCore.Structures;
+using TorlafenCore;
+using PrideRen.Infrastructure;
+using System.Drawing;
+using MibeNor.Model.Response;
+
+namespace PrideRen.Model
+{
+    internal class IconModelFactory : AppLinkControlModelFactory
+    {
+        private readonly IRuntimePathManager _runtimePathManager;
+
+        public IconModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager) : 
+            base(aPmAccessor)
+        {
+            _runtimePathManager = runtimePathManager;
+        }
+
+        /// <summary>
+        /// Maps the control subtype to a gallery icon type; unknown subtypes let the path manager
+        /// pick with Auto.
+        /// </summary>
+        public override ResponseModelPart Create(TorlafenControl aControl)
+        {
+            IconModel rtn = new IconModel();
+            SetLinkControlProps(rtn, aControl);
+            var iconType = TorlafenIconType.Auto;
+            switch(aControl.SubType)
+            {
+                case TorlafenControl.SubTypes.IconLarge:
+                    iconType = TorlafenIconType.Large32;
+                    break;
+                case TorlafenControl.SubTypes.IconFree:
+                    iconType = TorlafenIconType.Free;
+                    break;
+
+                // This subtype is matched by a literal string rather than a SubTypes constant.
+                case "SVGImage":
+                    iconType = TorlafenIconType.SVG;
+                    break;
+
+                default:
+                    iconType = TorlafenIconType.Auto;
+                    break;
+            }
+
+            // An empty colour leaves BgColor unset so the front end keeps its default; otherwise
+            // it is sent as an HTML colour such as "#FF0000".
+            if (!aControl.BgColor.IsEmpty)
+            {
+                rtn.BgColor = ColorTranslator.ToHtml(aControl.BgColor);
+            }
+            rtn.IconSource = _runtimePathManager.GetGalleryIconVirtualPath(aControl.Picture, iconType);
+
+            // Animation settings are applied only for the animated behaviour; a null ControlDef
+            // skips them, but a null IconBehaviour would throw.
+            if (aControl.ControlDef?.IconBehaviour.BehaviourType == IconControlBehaviour.Type.Animated)
+            {
+                rtn.Behaviour = IconModel.BehaviourType.Animated;
+                rtn.MainDimention = aControl.ControlDef.IconBehaviour.MainDimention == IconControlBehaviour.Dimention.Width ? IconModel.Dimention.Width : IconModel.Dimention.Height;
+                rtn.PercentOfContainer = aControl.ControlDef.IconBehaviour.PercentOfContainer;
+            }
+
+            return rtn;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using QuanoLix;
+using TorlafenCore.ModelSource.ModelSourceServices;
+
+using MibeNor;
+
+namespace PrideRen;
+public class NavigateToDynamicWebLinkCOButtonPermissionStrategy : ButtonPermissionStrategy
+{
+	public NavigateToDynamicWebLinkCOButtonPermissionStrategy(IUserSessionModelSourceAccessor ma)
+	: base(ma)
+	{ }
+
+	public NavigateToDynamicWebLinkCOButtonPermissionStrategy(ButtonStrategyDependencies deps)
+	: base(deps)
+	{ }
+	
+	/// <summary>
+	/// No extra rule here, so visibility rests on the base strategy's checks alone.
+	/// </summary>
+	public override bool CheckAdditionalRules(ButtonFactoryContext context) => true;
+
+	public override ButtonOperation OperationType => ButtonOperation.NavigateToDynamicWebLink;
+}

@@ -1,0 +1,28 @@
+using QuanoLix;
+using TorlafenCore.ModelSource.ModelSourceServices;
+
+using MibeNor;
+using ObdaLix;
+
+namespace PrideRen;
+/// <summary>
+/// Builds a link-type button for the operation's view. Undefined placement falls back to the action
+/// toolbar.
+/// </summary>
+public class NavigateToReportUrlButtonFactory : ClassOperationButtonFactory
+{
+	public NavigateToReportUrlButtonFactory(
+		IUserSessionModelSourceAccessor ma) : base(ma)
+	{ }
+
+	protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
+	{
+		buttonConfig.Type = TorlafenButtonType.Link;
+		buttonConfig.Picture = "torlafen torlafen-icon-navigate-arrow";
+		buttonConfig.IsStandard = true;
+		buttonConfig.Location = buttonConfig.Location == ButtonLocation.Undefined ? ButtonLocation.ActionToolbar : buttonConfig.Location;
+		buttonConfig.View = context.ClassOperation.View;
+	}
+
+	public override ButtonOperation OperationType => ButtonOperation.NavigateToReportUrl;
+}

@@ -1,0 +1,38 @@
+using System;
+using TorlafenCore;
+using PrideRen.Infrastructure;
+using PrideRen.Model;
+using MibeNor.Model.Response;
+using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.TorlafenControlModels.Chart;
+
+namespace PrideRen.NextGen.PresentationModelFactories;
+
+internal class BusinessGraphicsFusionChartsChartModelFactory : TorlafenPresObjectModelFactory
+{
+    public BusinessGraphicsFusionChartsChartModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor,
+        PresentationObjectToolbarModelFactory toolbarFactory,
+        PresentationObjectCaptionbarModelFactory captionbarFactory) : base(aPmAccessor, toolbarFactory, captionbarFactory)
+    { }
+
+    public override ResponseModelPart Create(TorlafenControl aControl)
+    {
+        var chart = (aControl.PresentationObject as TorlafenPresentationBusinessGraphics)?.GraphicObject as TorlafenFusionChartsBusinessGraphicBase;
+        // A null chart means either the presentation object is not business graphics or its
+        // graphic is not a FusionCharts type; either case, or another web client vendor, throws.
+        if (chart == null || chart.WebClientVendor != SolutionOptions.ChartWebClientVendor.FusionCharts) throw new InvalidOperationException("BusinessGraphicsFusionChartsChartModelFactory called with incorrect graphic object.");
+
+        FusionChartsChartModel model = new()
+        {
+            Size = new ControlSize() { Width = chart.Width, Height = chart.Height },
+        };
+
+		SetCommonPresentationObjectProperties(model, aControl);
+
+        // Must follow SetCommonPresentationObjectProperties, so the container id passed here is
+        // the one that call left on the model.
+        model.Options = chart.CreateFusionChartsOptionsModel(model.PresentationObjectContainerId, chart.Width, chart.Height, true);
+
+        return model;
+    }
+}

@@ -1,0 +1,43 @@
+namespace PrideRen.NextGen.PresentationModelFactories
+{
+#nullable enable
+    using System.Linq.Expressions;
+    using QuanoLix.Context;
+    using TorlafenCore;
+    using TorlafenCore.ApplicationLevelGlobalMessage;
+    using TorlafenCore.Context;
+    using TorlafenCore.CoreComponents;
+    using PrideRen.Infrastructure;
+    using PrideRen.Interface;
+    using PrideRen.Model;
+    using PrideRen.Model.LocalInMemoryCachedDataProvider;
+    using PrideRen.Model.PresentationObjectActions;
+    using MibeNor.Model;
+    using MibeNor.Model.Response;
+    using MibeNor.Util;
+    using PrideRen.Resource;
+
+    public class NoDataPresentationObjectFactory : TorlafenPresObjectModelFactory
+    {
+        public NoDataPresentationObjectFactory(ITorlafenPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory)
+        : base(aPmAccessor, toolbarFactory, captionbarFactory)
+        {
+        }
+
+        public override ResponseModelPart Create(TorlafenControl aControl)
+        {
+            // The model carries only the view's no-data message and no content, so the interface
+            // shows an empty-state notice for this control.
+            var presObjModel = new NoDataPresentationControlModel()
+            {
+                NoDataText = TorlafenView.GetNoDataToDisplayText(aControl.View),
+            };
+            // Applies the display settings shared by every presentation object, so the empty
+            // element keeps the control's common look.
+            this.SetCommonPresentationObjectProperties(presObjModel, aControl);
+
+            return presObjModel;
+        }
+    }
+}
+#nullable restore

@@ -1,0 +1,15 @@
+using QuanoLix;
+
+namespace PrideRen.PortfolioElements
+{
+    /// <summary>
+    /// Square is the rectangle with equal half sides derived from the circumradius.
+    /// </summary>
+    internal class PortfolioItemSquare : PortfolioItemRectangle
+    {
+        public PortfolioItemSquare(TorlafenDPoint aCenter, double aCircumference)
+            : base(aCenter, aCircumference)
+        {
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using QuanoLix;
+using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using Newtonsoft.Json;
+
+namespace PrideRen.PresentationEventHandlers;
+
+/// <summary>
+/// Records a new text-attribute value for the diagram; undo and redo change no model state here and
+/// only complete the step through the base class.
+/// </summary>
+public class TorlafenDiagramCommandTextAttributes : TorlafenDiagramCommandDiagram
+{
+    private readonly DTextAttributes ov;
+    private readonly DTextAttributes nv;
+
+    public TorlafenDiagramCommandTextAttributes(TorlafenDiagram aDiagram, DTextAttributes aNewVal)
+        : base(aDiagram, TorlafenDiagramCommandType.DiagramAttributes)
+    {
+        nv = aNewVal;
+    }
+
+    public override bool Undo()
+    {
+        return FinishUndo();
+    }
+
+    public override bool Redo()
+    {
+        return FinishRedo();
+    }
+
+    public override DCommand CreateDCommand()
+    {
+        DCommand dCmd = new()
+        {
+            type = "text_attr"
+        };
+        JsonSerializerSettings jsonSettings = DiagramDesignerObjectConverter.GetJsonSettings();
+        // The value goes to the designer as indented JSON using the shared converter settings, so
+        // it matches other serialized diagram values.
+        dCmd.nv = JsonConvert.SerializeObject(nv, Formatting.Indented, jsonSettings);
+        return dCmd;
+    }
+}

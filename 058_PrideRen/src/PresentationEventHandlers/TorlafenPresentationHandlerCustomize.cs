@@ -1,0 +1,56 @@
+using QuanoLix;
+using TorlafenCore;
+
+namespace PrideRen.PresentationEventHandlers
+{
+	/// <summary>
+	/// Opens the customization dialog on a temporary CntxCustomization instance.
+	/// </summary>
+	public class TorlafenPresentationHandlerCustomize : TorlafenPresentationHandlerEdit
+	{
+		public const string ButtonName = "Customize";
+
+		public TorlafenPresentationHandlerCustomize(TorlafenPresentationManager aMngr)
+			: base(aMngr)
+		{
+			ms = aMngr.ModelSource;
+		}
+
+		public override void HandleEvent(PresentationEvent e)
+		{
+			curEvent = e;
+			if (e.Type == PresentationEventType.Start)
+			{
+				e.SubType = ButtonOperation.Edit;
+				// A new ActionInfo is built only outside the customize editors. This keeps an
+				// existing customize action from being replaced when the editor re-enters.
+				if (e.TestMode != TorlafenViewTestMode.CustomizeEditor && e.TestMode != TorlafenViewTestMode.CustomizeCustomEditor &&
+					!IsCustomizeEditor(e))
+				{
+					// Prepare ActionInfo
+					TorlafenButton btn = new TorlafenButton();
+					btn.Name = ButtonName;
+					btn.Operation = ButtonOperation.Edit;
+					btn.Transaction = false;
+					e.ActionInfo = new TorlafenActionInfo(btn);
+					TorlafenClass? CustomizationClass = ms.FindClassByName("CntxCustomization");
+					e.ActionInfo.Instance = ms.CreateTmpInstance(CustomizationClass!);
+					e.ActionInfo.View = "CustomizationDialog";
+				}
+
+				base.HandleEvent(e);
+				return;
+			}
+
+			base.HandleEvent(e);
+			// Later events are tracked against the modal event opened by the base handler.
+			curEvent = modalEvent;
+		}
+
+		public static bool IsCustomizeEditor(PresentationEvent ev)
+		{
+			// Customize actions are recognised only by the button name set above.
+			return ev.ActionInfo != null && ev.ActionInfo.Button != null && ev.ActionInfo.Button.Name == ButtonName;
+		}
+	}
+}

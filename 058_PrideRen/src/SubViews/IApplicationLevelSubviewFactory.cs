@@ -1,0 +1,10 @@
+namespace PrideRen.SubViews
+{
+    public interface IApplicationLevelSubviewFactory
+    {
+        /// <summary>
+        /// Creates a subview used at application level.
+        /// </summary>
+        SubView Create();
+    }
+}

@@ -1,0 +1,97 @@
+using QuanoLix;
+using System;
+using PrideRen.ContentArea;
+using TorlafenCore;
+using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response;
+using System.Linq;
+
+namespace PrideRen.SubViews.PresObjButtonOpSubviews
+{
+    public class ContentAreaShowHidePageSubView : SubView
+    {
+        public static string AreaShowHidePageItem = "ca_show_hide_page_view";
+        public static string ListControlName = "list_control";
+        public static string CboControlName = "cbo_control";
+        public static string Instance = "structure_ds_columns_instance";
+        public static string POObjectDef = "POObjectDef";
+        public static string PM = "_presentation_manager_";
+        public static string UserSpecific = "UserSpecific";
+        public static string IgnoreRefProperties = "IgnoreRefProperties";
+        public static string ObjConfInst = "ObjConfInst";
+
+        public override bool SplitOffViewFilters { get; protected set; }
+        public override bool StackedViewLayout { get; protected set; }
+
+        private readonly ContentAreaPresentationHelper _presentationHelper;
+        private readonly TorlafenPresentationObject _masterPresentationObject;
+
+        internal ContentAreaShowHidePageSubView(TorlafenView aView, 
+            TorlafenPresentationObject masterPresentationObject, ContentAreaPresentationHelper presentationHelper) 
+            : base(aView)
+        {
+            SplitOffViewFilters = false;
+            _masterPresentationObject = masterPresentationObject;
+            _presentationHelper = presentationHelper;
+        }
+
+        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        {
+            TorlafenControl c = View.FindControlById(e.ButtonId);
+            if(c != null && c.Type == "ComboBox")
+            {
+                // When filtering by content type, we do not want to do what we do here
+                // (below). Because our ContainerView does not need to update its "Add content" button state.
+                return;
+            }
+
+            // Any failure while rebuilding is only written to the debug log and the submit still
+            // completes, possibly without some response parts.
+            try
+            {
+                // Without a master presentation object nothing is refreshed.
+                if (_masterPresentationObject != null)
+                {
+                    TorlafenView masterPresentationView = _masterPresentationObject.View;
+                    TorlafenObjectView masterObjectView = masterPresentationView.ObjectViewForContenArea;
+
+                    // The object view is rebuilt first, so the menu read below reflects the shown
+                    // and hidden pages.
+                    masterObjectView.View.RecreateObjectView();
+
+                    //Menu selects the first item if user have not selected already.
+                    TorlafenButtonArray buttons = masterObjectView.TabRoot.MenuItems;
+                    // If no menu item is selected after the rebuild, the first one is opened; an
+                    // empty menu is left as it is.
+                    bool hasSelectedItem = buttons.Where(b => b.Selected).Any();
+                    if (!hasSelectedItem && buttons.Count > 0)
+                        masterObjectView.OpenItem(buttons[0].Id);
+
+                    bool isExplorerView = masterPresentationView.Explorer != null;
+                    // A view with an explorer is refreshed as the explorer content area; any other
+                    // view as a container view content area.
+                    ViewHostingLocation hostLoc = isExplorerView ? ViewHostingLocation.ExplorerContentArea : ViewHostingLocation.ContainerViewContentArea;
+
+                    ResponseModelPart magicInitModel = _presentationHelper.RefreshContentArea(masterPresentationView, hostLoc);
+
+                    e.ResponseParts.Add(magicInitModel);
+
+                    // The toolbar is refreshed after the area, so its state matches the rebuilt
+                    // content.
+                    ConenteAreaToolbarStateModel toolbarState = _presentationHelper.UpdateContentAreaToolbar(masterPresentationView, true);
+                    e.ResponseParts.Add(toolbarState);
+                    
+
+                    // Breadcrumbs are updated last, after the content area and toolbar parts have
+                    // been added to the response.
+                    pm.UpdateBreadcrumbs(e);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteDebug(LogSubjects.Default_Subject, ex.Message, ex);
+            }
+
+        }
+    }
+}

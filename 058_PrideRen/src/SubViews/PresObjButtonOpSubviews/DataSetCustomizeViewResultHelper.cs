@@ -1,0 +1,72 @@
+using System.Diagnostics.CodeAnalysis;
+using TorlafenCore;
+
+namespace PrideRen.SubViews.PresObjButtonOpSubviews;
+
+/// <summary>
+/// Decides whether the user's column choice differs from the configured one, caching a choice per
+/// qualified class name.
+/// </summary>
+internal class DataSetCustomizeViewResultHelper
+{
+    /// <summary>
+    /// Two properties count as equal only when type, name, class name and class alias all match
+    /// ordinally, so the same column reached through another alias is a different column.
+    /// </summary>
+    private class QueryPropertyComparerByTypeNameClassNameAndAlias : IEqualityComparer<TorlafenQueryProperty>
+    {
+        public bool Equals(TorlafenQueryProperty? x, TorlafenQueryProperty? y)
+        {
+            if (x is null && y is null)
+            {
+                return true;
+            }
+            else if (x is null || y is null)
+            {
+                return false;
+            }
+            else
+            {
+                return 
+                    x.Type.Equals(y.Type, StringComparison.Ordinal)
+                    && x.Name.Equals(y.Name, StringComparison.Ordinal)
+                    && x.ClassName.Equals(y.ClassName, StringComparison.Ordinal)
+                    && x.ClassAlias.Equals(y.ClassAlias, StringComparison.Ordinal);
+            }
+        }
+
+        /// <summary>
+        /// Hashes the same four fields used by Equals, keeping the comparer consistent for hashing
+        /// collections.
+        /// </summary>
+        public int GetHashCode([DisallowNull] TorlafenQueryProperty obj)
+        {
+            return HashCode.Combine(obj.Type, obj.Name, obj.ClassName, obj.ClassAlias);
+        }
+    }
+
+
+    private readonly Dictionary<string, TorlafenQueryProperty[]> customizedVisibleColumnsByClass = new();
+    private readonly IEqualityComparer<TorlafenQueryProperty> comparer = new QueryPropertyComparerByTypeNameClassNameAndAlias();
+
+    internal (bool isModified, TorlafenQueryProperty[] newVisibleProperties) GetCustomizationResult(string qualifiedClassName, IEnumerable<TorlafenQueryProperty> originalConfiguredVisibleColumns, TorlafenDataSet propertiesDataSet)
+    {
+        // A cached list for the class takes precedence; otherwise the selection is read from the
+        // dataset rows.
+        if (!this.customizedVisibleColumnsByClass.TryGetValue(qualifiedClassName, out var newList))
+        {
+            var selectedColIndex = propertiesDataSet.GetColIndex("Selected");
+            // Row order is kept, so order is significant: the same columns in a new order count as
+            // modified. No selected rows gives an empty array.
+            newList = propertiesDataSet.Rows
+                .Where(row => row.GetBool(selectedColIndex))
+                .Select(row => (TorlafenQueryProperty)row.Tag)
+                .ToArray();
+        }
+
+        // SequenceEqual compares order and count, e.g. [A,B] against [B,A] reports modified.
+        return (
+            originalConfiguredVisibleColumns.SequenceEqual(newList, comparer) != true,
+            newList);
+    }
+}

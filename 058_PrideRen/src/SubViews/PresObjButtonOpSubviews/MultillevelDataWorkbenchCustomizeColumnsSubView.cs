@@ -1,0 +1,38 @@
+using TorlafenCore;
+using PrideRen.Infrastructure;
+using MibeNor.Model.Response;
+using ServicesCore;
+
+namespace PrideRen.SubViews.PresObjButtonOpSubviews
+{
+    /// <summary>
+    /// Refreshes the workbench only for the update button, not for asset type selector submits.
+    /// </summary>
+    internal class MultillevelDataWorkbenchCustomizeColumnsSubView : GenericSettingsSubview
+    {
+        private readonly string _buttonNameToRefreshDataWorkbench;
+
+        public MultillevelDataWorkbenchCustomizeColumnsSubView(TorlafenView aView, TorlafenPresentationObject dataWorkbenchPresentationObject, IViewModelFactory viewModelFactory, string buttonNameToRefreshDataWorkbench)
+            : base(aView, dataWorkbenchPresentationObject, viewModelFactory)
+        {
+            _buttonNameToRefreshDataWorkbench = buttonNameToRefreshDataWorkbench;
+        }
+
+        public override bool SplitOffViewFilters { get; protected set; }
+
+        public override bool StackedViewLayout { get; protected set; }
+
+        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        {
+            // If the button cannot be found, the refresh still runs.
+            TorlafenControl button = view.FindControlById(e.ButtonId);
+            // Selector submits only reload the column list, so the workbench refresh is skipped.
+            if (button != null && button.Name != _buttonNameToRefreshDataWorkbench)
+            {
+                return;
+            }
+
+            base.OnAfterSubmitView(e, pm);
+        }
+    }
+}

@@ -1,0 +1,589 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using QuanoLix ;
+using TorlafenCore ;
+
+namespace PrideRen
+{
+  //=====================================================================================
+  public class ActionEnableException: System.Exception
+  {
+    public ActionEnableException ( string aMsg): base( aMsg){}
+  }
+
+  #region TorlafenActionDropInfo class
+  //====================================================================
+  public class TorlafenActionDropInfo
+  {
+    private int iRow = -1;
+    private int iCol = -1;
+    private int itemIndex = -1;
+    private bool bCopy;
+    private TorlafenReference reference = TorlafenReference.Empty;
+
+    /// <summary>
+    /// Holds the id of a row that should be moved into another row.
+    /// </summary>
+    public int RowIDToMove { get; set; } = -1;
+    /// <summary>
+    /// Holds the row id to insert after / before into after / before
+    /// if dropped somewhere within a Control Diagram.
+    /// </summary>
+    public int RowIDToInsertAfter { get; set; } = -1;
+
+    public bool IsDroppedInside { get; set; } = false;
+
+    /// <summary>
+    /// Copies every field, so the two instances share the same Reference value.
+    /// </summary>
+    public TorlafenActionDropInfo ( TorlafenActionDropInfo anInfo)
+    {
+      iRow = anInfo.iRow;
+      iCol = anInfo.iCol;
+      itemIndex = anInfo.itemIndex;
+      bCopy = anInfo.bCopy;
+      reference = anInfo.reference;
+      this.RowIDToMove = anInfo.RowIDToMove;
+      this.RowIDToInsertAfter = anInfo.RowIDToInsertAfter;
+      this.IsDroppedInside = anInfo.IsDroppedInside;
+    }
+
+    public TorlafenActionDropInfo ( int aRow, int aCol, int anIndex, bool aCopy)
+    {
+      iRow = aRow;
+      iCol = aCol;
+      itemIndex = anIndex;
+      bCopy = aCopy;
+    }
+
+    public int Row
+    {
+      get { return iRow; }
+      set { iRow = value; }
+    }
+    public int Column
+    {
+      get { return iCol; }
+      set { iCol = value; }
+    }
+    public int ItemIndex
+    {
+      get { return itemIndex; }
+      set { itemIndex = value; }
+    }
+    public bool Copy
+    {
+      get { return bCopy; }
+      set { bCopy = value; }
+    }
+    public TorlafenReference Reference
+    {
+      get { return reference; }
+      set { reference = value; }
+    }
+  }
+  #endregion
+
+  //====================================================================
+  public class TorlafenActionInfo
+  {
+    public AreaToRescanType AreaToRescan { get; set; } = AreaToRescanType.WholeContentArea;
+    public TorlafenRefArray RescanIndicatorsForObjects { get; set; } = new TorlafenRefArray();
+    private string name = "";
+    private string className = "";
+    private ButtonOperation operation;
+    private ButtonOperation nextOperation;
+    private string view = "";
+    private string viewCaption = "";
+    private string parameters = "";
+    private TorlafenReference reference = TorlafenReference.Empty;
+    private TorlafenButton button;
+    private int iRow = -1;
+    private int iCol = -1;
+    private int itemIndex = -1;
+    private string itemImage = "";
+    private object tag;
+    private string message = "";
+    private object argument;
+    private TorlafenInstance instance;
+    private AppViewMode viewMode;
+    private bool bShowSelector;
+    private bool bAfterEdit;
+    private bool bShowConfirmation;
+    private bool bPostNavigation;
+    /// <summary>
+    /// Fields created here are never null unless a setter replaces them; SelectorInfo and
+    /// RefImageBlock setters can assign null.
+    /// </summary>
+    private TorlafenSelectorInfo selectorInfo = new TorlafenSelectorInfo();
+    private string resultFile = "";
+    public TorlafenStrArray ResultFiles { get; set; } = new TorlafenStrArray();
+    private bool bSaveSettings;
+    private TorlafenRefArray refBlock = new TorlafenRefArray();
+    private TorlafenRefImageArray refImageBlock = new TorlafenRefImageArray();
+    private string javaScript = "";
+    private string jsResult = "";
+    private string exportString = "";
+    private TorlafenWorkflowInfo wfInfo;
+    private TorlafenLocalVars localVars = new TorlafenLocalVars();
+    private bool bRescanAfterExecution = true;
+    public bool DisableInteraction { get; set; }
+    private bool bRescanGUIAfterExecution;
+    private TorlafenNameValueCollection values;
+    private TorlafenDataSet dataSet;
+    private int leadLanguage = Int32.MinValue;
+    internal TorlafenViewDef ViewDef;
+
+    public bool ExecuteOnAfterEdit { get; set; } = true;
+
+    /// <summary>
+    /// Holds forced result that should be returned instead of directly executinn instance-method.
+    /// This is a use-case for UML-Wizards.
+    /// </summary>
+    public object ForcedResult { get; set; } = null;
+
+    /// <summary>
+    /// Holds additional row ids in a DataSource that get to be changed to a change to 'Changed' in a 'ValuesChanged'
+    /// Event after having executed an instance-Method and this actioninfo as a called parameter.
+    /// </summary>
+    public System.Collections.Generic.ICollection<int> AdditionalRowIdsToApplyTo { get; set; }
+    public bool RescanIndicators { get; set; }
+    private bool bOnBeforeEdit = true;
+    public TorlafenReference SelectedBookmark { get; set; } = null;
+
+    public TorlafenActionInfo ()
+    {
+    }
+
+    public TorlafenActionInfo ( string aName, ButtonOperation anOperation)
+    {
+      operation = anOperation;
+      name = aName;
+    }
+
+    /// <summary>
+    /// A button without a View never opens an edit afterwards, whatever its EditAfterCreate says.
+    /// </summary>
+    public TorlafenActionInfo ( TorlafenButton aBtn)
+    {
+      button = aBtn;
+      name = aBtn.Name;
+      className = aBtn.ClassName;
+      operation = aBtn.Operation;
+      parameters = aBtn.Parameters;
+      viewMode = aBtn.ViewMode;
+      view = aBtn.View;
+      javaScript = aBtn.JavaScript;
+      bAfterEdit = aBtn.EditAfterCreate;
+      if (view == "")
+        bAfterEdit = false;
+
+      bRescanAfterExecution = aBtn.RescanAfterExecution;
+    }
+
+    /// <summary>
+    /// Unlike the constructor, an empty View does not clear AfterEdit here. Other action state such
+    /// as Reference and Row is kept.
+    /// </summary>
+    public void SetButton ( TorlafenButton aBtn)
+    {
+      button = aBtn;
+      name = aBtn.Name;
+      className = aBtn.ClassName;
+      operation = aBtn.Operation;
+      parameters = aBtn.Parameters;
+      viewMode = aBtn.ViewMode;
+      view = aBtn.View;
+      javaScript = aBtn.JavaScript;
+      bAfterEdit = aBtn.EditAfterCreate;
+
+      bRescanAfterExecution = aBtn.RescanAfterExecution;
+    }
+
+    /// <summary>
+    /// ResultFiles, refBlock, refImageBlock and localVars keep this object's own containers and
+    /// take the contents through Set. selectorInfo, values, dataSet, instance and button are shared
+    /// with the source, and workflow info is copied with its own constructor.
+    /// </summary>
+    public TorlafenActionInfo ( TorlafenActionInfo anInfo)
+    {
+      name = anInfo.Name;
+      className = anInfo.className;
+      operation = anInfo.operation;
+      view = anInfo.view;
+      viewCaption = anInfo.viewCaption;
+      parameters = anInfo.parameters;
+      reference = anInfo.reference;
+      button = anInfo.button;
+      iRow = anInfo.iRow;
+      iCol = anInfo.iCol;
+      itemIndex = anInfo.itemIndex;
+      itemImage = anInfo.itemImage;
+      tag = anInfo.tag;
+      message = anInfo.message;
+      argument = anInfo.argument;
+      instance = anInfo.instance;
+      viewMode = anInfo.viewMode;
+      selectorInfo = anInfo.selectorInfo;
+      resultFile = anInfo.resultFile;
+      ResultFiles.Set( anInfo.ResultFiles);
+      bSaveSettings = anInfo.bSaveSettings;
+      refBlock.Set( anInfo.refBlock);
+      refImageBlock.Set( anInfo.refImageBlock);
+      javaScript = anInfo.javaScript;
+      jsResult = anInfo.jsResult;
+      exportString = anInfo.exportString;
+      bPostNavigation = anInfo.bPostNavigation;
+      if ( anInfo.wfInfo != null)
+      {
+        this.wfInfo = new TorlafenWorkflowInfo( anInfo.wfInfo);
+      }
+      this.localVars.Set( anInfo.localVars);
+      this.bRescanAfterExecution = anInfo.bRescanAfterExecution;
+      this.bRescanGUIAfterExecution = anInfo.RescanGUIAfterExecution;
+      this.values = anInfo.values;
+      this.dataSet = anInfo.dataSet;
+      this.leadLanguage = anInfo.leadLanguage;
+      this.bOnBeforeEdit = anInfo.bOnBeforeEdit;
+      this.ExecuteOnAfterEdit = anInfo.ExecuteOnAfterEdit;
+      this.ForcedResult = anInfo.ForcedResult;
+    }
+
+    /// <summary>
+    /// Holds additional ModuleFileExt from M-Models, this is needed to ackonwlede a correct instance-creation of an instance-method that calls an instance method of another instance of the same class
+    /// respecting M-Models
+    /// </summary>
+    public string ModuleFileExt { get; set; }
+
+    public TorlafenNameValueCollection Values {
+      get { return values; }
+      set { values = value; }
+    }
+
+    public int LeadLanguage {
+      get { return leadLanguage; }
+      set { leadLanguage = value; }
+    }
+
+    public TorlafenDataSet DataSet {
+      get { return dataSet; }
+      set { dataSet = value; }
+    }
+
+    public TorlafenWorkflowInfo WorkflowInfo
+    {
+      get { return wfInfo; }
+      set { wfInfo= value; }
+    }
+
+    public string ClassName {
+      get { return className; }
+      set { className= value; }
+    }
+
+    public TorlafenButton Button
+    {
+      get{ return button;}
+      set{ button = value;}
+    }
+
+    public string JavaScript
+    {
+      get{ return javaScript;}
+      set{ javaScript = value;}
+    }
+
+    public string ExportString
+    {
+      get{ return exportString;}
+      set{ exportString = value;}
+    }
+
+    public string JavaScriptResult
+    {
+      get{ return jsResult;}
+      set{ jsResult = value;}
+    }
+
+    bool bEnableAction;
+    public bool EnableAction
+    {
+      get{ return bEnableAction;}
+      set{ bEnableAction = value;}
+    }
+
+    public bool RescanAfterExecution
+    {
+      get{ return bRescanAfterExecution;}
+      set{ bRescanAfterExecution = value;}
+    }
+
+    public bool RescanGUIAfterExecution
+    {
+      get { return bRescanGUIAfterExecution; }
+      set { bRescanGUIAfterExecution = value; }
+    }
+
+    public bool ShowConfirmation
+    {
+      get{ return bShowConfirmation;}
+      set{ bShowConfirmation = value;}
+    }
+
+    public bool ShowSelector
+    {
+      get{ return bShowSelector;}
+      set{ bShowSelector = value;}
+    }
+
+    public bool AfterEdit
+    {
+      get{ return bAfterEdit;}
+      set{ bAfterEdit = value;}
+    }
+
+    public AppViewMode ViewMode
+    {
+      get{ return viewMode;}
+      set{ viewMode = value;}
+    }
+
+    public TorlafenSelectorInfo SelectorInfo
+    {
+      get{ return selectorInfo;}
+      set{ selectorInfo = value;}
+    }
+
+    public bool PostNavigation
+    {
+      get{ return bPostNavigation;}
+      set{ bPostNavigation = value;}
+    }
+
+    public string Name 
+    {
+      get{ return name;}
+      set{ name = value;}
+    }
+
+    public record ResultFileInformation(string TargetName, string PhysicalFilePath, bool bInFileSystem = true);
+
+    public ResultFileInformation ResultFileInfo { get; set; } = null;
+
+    public string ResultFile 
+    {
+      get{ return resultFile;}
+      set{ resultFile = value;}
+    }
+
+    public object Argument 
+    {
+      get{ return argument;}
+      set{ argument = value;}
+    }
+
+    /// <summary>
+    /// Read-only so that a change of operation goes through SetOperation.
+    /// </summary>
+    public ButtonOperation Operation 
+    {
+      get{ return operation;}
+    }
+
+    public void SetOperation( ButtonOperation anOper)
+    {
+      operation = anOper;
+    }
+
+    public ButtonOperation NextOperation
+    {
+      get { return nextOperation; }
+      set { nextOperation = value; }
+    }
+
+    public string View 
+    {
+      get{ return view;}
+      set{ view = value;}
+    }
+
+    public string ViewCaption
+    {
+      get { return viewCaption; }
+      set { viewCaption = value; }
+    }
+
+    public string Parameters 
+    {
+      get{ return parameters;}
+      set{ parameters = value;}
+    }
+
+    /// <summary>
+    /// Setting a reference drops any cached instance, so a later Instance read cannot return an
+    /// object for the previous reference.
+    /// </summary>
+    public TorlafenReference Reference 
+    {
+      get{ return reference;}
+      set
+      {
+        reference = value;
+        instance = null;
+      }
+    }
+
+    /// <summary>
+    /// Takes the contents of the given array, and clears both the single reference and the
+    /// instance, so a block and a single target are never held together.
+    /// </summary>
+    public TorlafenRefArray RefBlock
+    {
+      get { return refBlock; }
+      set
+      {
+        refBlock.Set( value);
+        this.reference = TorlafenReference.Empty;
+        instance = null;
+      }
+    }
+
+    public TorlafenRefImageArray RefImageBlock
+    {
+      get { return refImageBlock; }
+      set { refImageBlock = value; }
+    }
+
+    public object Tag
+    {
+      get{ return tag;}
+      set{ tag = value;}
+    }
+
+    /// <summary>Override to use the edit after create of the button</summary>
+    /// <remarks>You will use this only for mass methods, and only called from a button</remarks>
+    public bool EditAfterCreate => this.button == null || this.button.EditAfterCreate;
+
+    public int Row 
+    {
+      get{ return iRow;}
+      set{ iRow = value;}
+    }
+
+    public int Column 
+    {
+      get{ return iCol;}
+      set{ iCol = value;}
+    }
+
+    public int ItemIndex
+    {
+      get{ return itemIndex;}
+      set{ itemIndex = value;}
+    }
+
+    public string ItemImage
+    {
+      get { return itemImage; }
+      set { itemImage = value; }
+    }
+
+    public string Message
+    {
+      get{ return message;}
+      set{ message = value;}
+    }
+
+    /// <summary>
+    /// Keeps Reference in step with the instance: null gives TorlafenReference.Empty, otherwise the
+    /// instance's own reference.
+    /// </summary>
+    public TorlafenInstance Instance
+    {
+      get { return instance; }
+      set
+      {
+        instance = value;
+        if (instance == null)
+          reference = TorlafenReference.Empty;
+        else
+          reference = instance.Reference;
+      }
+    }
+
+    public bool SaveSettings
+    {
+      get{ return bSaveSettings;}
+      set{ bSaveSettings = value;}
+    }
+
+    public TorlafenLocalVars LocalVars
+    {
+      get { return localVars; }
+    }
+
+    public bool IsWizardOperation
+    {
+      get { return operation == ButtonOperation.InstanceWizard
+        || operation == ButtonOperation.ClassWizard || operation == ButtonOperation.MassWizard;
+      }
+    }
+
+    /// <summary>
+    /// Both Edit and ClassWizard count as an edit step.
+    /// </summary>
+    public bool IsNextOperationEdit()
+    {
+      if(nextOperation == ButtonOperation.Edit ||
+          nextOperation == ButtonOperation.ClassWizard)
+        return true;
+
+      return false;
+    }
+
+    public bool ExecuteOnBeforeEdit { get => this.bOnBeforeEdit; set => this.bOnBeforeEdit = value; }
+
+    /// <summary>
+    /// Example: ("Task", "Risk") gives "Task:Risk"; a null or empty stereotype gives just "Task".
+    /// </summary>
+    public static string  CreateClassNameString(string aClassName, string aStereotypeName)
+    {
+      return aClassName + (!string.IsNullOrEmpty(aStereotypeName) ? ":" + aStereotypeName : "");
+    }
+
+    public ClassOperation ClassOperation
+    {
+      // Null when there is no button or its Tag is not a ClassOperation.
+      get { return (button != null) ? button.Tag as ClassOperation : null; }
+    }
+
+    public TorlafenClass ClassOperationOwner
+    {
+      // Null when there is no button or its Tag1 is not a TorlafenClass.
+      get { return (button != null) ? button.Tag1 as TorlafenClass : null; }
+    }
+
+
+    /// <summary>
+    /// Values are distinct bits so areas can be combined, for example CurrentContentItem |
+    /// NavigationMenu = 6.
+    /// </summary>
+    [Flags]
+    public enum AreaToRescanType
+    {
+      WholeContentArea = 1,
+
+      CurrentContentItem = 2,
+
+      NavigationMenu = 4,
+
+      GlobalInformationArea = 8
+    }
+
+    public ClassOperationEndInfo ClassOperationEndInfo { get; set; }
+
+    public string MessageCaption { get; internal set; }
+  }
+
+}

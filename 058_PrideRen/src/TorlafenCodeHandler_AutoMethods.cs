@@ -1,0 +1,77 @@
+using QuanoLix;
+using TorlafenCore;
+using System.Reflection;
+
+namespace PrideRen;
+
+/// <summary>
+/// Registers methods of the configured assembly class whose attribute matches the class category,
+/// for later calls by method type.
+/// </summary>
+public class TorlafenCodeHandler_AutoMethods : TorlafenCodeHandler
+{
+    protected string classCategory = "";
+
+    protected TorlafenStrArray methodTypes = new TorlafenStrArray();
+
+    protected TorlafenMethodArray methods = new TorlafenMethodArray();
+
+    public TorlafenCodeHandler_AutoMethods(string aClassCategory, string aMethodTypes)
+    {
+        classCategory = aClassCategory;
+        // aMethodTypes is a comma-separated list.
+        methodTypes.Set(aMethodTypes, ',');
+    }
+
+    public override void InitCodeExecutor(TorlafenAssemblyManager anAsmManager)
+    {
+        MethodInfo[] methodInfo = anAsmManager.GetClass(this.assemblyName, this.assemblyClass).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (MethodInfo methodInfo1 in methodInfo)
+        {
+            // break keeps a method from being added twice when it carries several matching
+            // attributes.
+            foreach (TorlafenMethodAttribute customAttribute in methodInfo1.GetCustomAttributes(typeof (TorlafenMethodAttribute), true))
+            {
+                if (customAttribute.ClassType == classCategory)
+                {
+                    TorlafenMethod torlafenMethod = new TorlafenMethod()
+                    {
+                        Name = methodInfo1.Name,
+                        Type = customAttribute.MethodType
+                    };
+                    methods.Add(torlafenMethod);
+                    break;
+                }
+            }
+        }
+
+        // The base init runs after methods are collected.
+        base.InitCodeExecutor(anAsmManager);
+    }
+
+    public override TorlafenMethodArray GetExecutableMethods()
+    {
+        return methods;
+    }
+
+    public T Execute<T>(ITorlafenContext aCntx, string aMethodType, object[] args)
+    {
+        ErrorState errorState = new ErrorState();
+        TorlafenMethod methodByType = methods.FindByType(aMethodType);
+        // The generic version returns default(T) when the method is missing or the result has
+        // another type; the void version throws instead.
+        if (methodByType == null || methodByType.MethodInfo == (MethodInfo) null)
+            return default (T);
+        object obj = codeExecutor.Execute(aCntx, methodByType.MethodInfo, args, typeof (T));
+        return obj is T ? (T) obj : default (T);
+    }
+
+    public void Execute(ITorlafenContext aCntx, string aMethodType, object[] args)
+    {
+        ErrorState errorState = new ErrorState();
+        TorlafenMethod methodByType = methods.FindByType(aMethodType);
+        if (methodByType == null || methodByType.MethodInfo == (MethodInfo) null)
+            throw new TorlafenSystemException(string.Format(Tr.Translate("Method {0} not found"), (object) aMethodType));
+        codeExecutor.Execute(aCntx, methodByType.MethodInfo, args);
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections;
+using QuanoLix;
+
+namespace PrideRen;
+
+/// <summary>
+/// The indexer casts each element, so any non-row entry throws InvalidCastException when read.
+/// </summary>
+public class TorlafenGanttDiagramRowArray : ArrayList
+{
+    public TorlafenGanttDiagramRowArray()
+    {
+    }
+    public new TorlafenGanttDiagramRow this[int index]
+    {
+        get { return ((TorlafenGanttDiagramRow)(base[index])); }
+        set { base[index] = value; }
+    }
+    /// <summary>
+    /// Returns the first match by reference, or -1. Every row checked needs a ref image.
+    /// </summary>
+    public int GetRowIndexByReference(TorlafenReference aRef)
+    {
+        for (int i = 0; i < Count; i++)
+        {
+            if (this[i].RefImage.Reference.Equals(aRef))
+                return i;
+        }
+        return -1;
+    }
+   
+}

@@ -1,0 +1,11 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// Picks the Gantt chart layout.
+	/// </summary>
+	public enum TorlafenGanttStyle
+	{
+		DetailedGantt = 0, //group items with their subordinate objects in lines
+		StackedFlowGantt = 1 //stack items (group of the same objects)
+	}
+}

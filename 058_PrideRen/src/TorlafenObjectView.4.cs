@@ -1,0 +1,735 @@
+using QuanoLix;
+using TorlafenCore;
+using TorlafenCore.DataWorkbench;
+using PrideRen.DataWorkbench;
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Linq;
+
+namespace PrideRen
+{
+public partial class TorlafenObjectView : TorlafenCodeHandler
+{
+#region Creating Cockpit Buttons
+
+    /// <summary>
+    /// Builds one top-level "Page" button per cockpit that passes its visibility conditions and is
+    /// not excluded by the object view customization. Each button's items come from that cockpit's
+    /// view definition.
+    /// </summary>
+    void CreateCockpitButtons()
+    {
+        // This is fetched once before the loop. The result is cached in currentRTInfo, so later
+        // calls return the same customization object.
+        TorlafenObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);    
+
+        ms.Solution.GetClassSettings(FullClassName, false);
+
+        TorlafenObjectCockpitDefArray aCockpits = new TorlafenObjectCockpitDefArray();
+        // Visibility and customization filtering happen first, in their own pass. The ids assigned
+        // below then stay contiguous over the buttons that actually appear.
+        for (int i = 0; i < objViewDef.Cockpits.Count; i++)
+        {
+            TorlafenObjectCockpitDef cockpit = objViewDef.Cockpits[i];
+
+            // The formatted text names the object view and cockpit. It is passed along with the
+            // conditions, so whatever ExecutionConditions reports can be traced to this cockpit.
+            if (ExecutionConditions(cockpit.VisibilityConditions,
+                String.Format(Tr.Translate(@"Object View {0} Cockpit {1}"), objViewDef.Name, cockpit.Name)))
+            {
+                // A missing customization means nothing is excluded.
+                if (ovCstm == null || !ovCstm.ExcludedCockpits.Contains(cockpit.Name))
+                    aCockpits.Add(cockpit);
+            }
+        }
+
+        for (int i = 0; i < aCockpits.Count; i++)
+        {
+            TorlafenObjectCockpitDef cockpit = aCockpits[i];
+            TorlafenButton cockpitBtn = contentRoot.CreateChildButton();
+            cockpitBtn.View = "Page";
+            cockpitBtn.Name = cockpit.Name;
+            cockpitBtn.Caption = Tr.TranslateMM(cockpit.Caption);
+            // Ids are indexed over the filtered list, not over objViewDef.Cockpits. With three
+            // cockpits where the second is hidden, the ids are CP_0 and CP_1.
+            cockpitBtn.Id = @"CP_" + i;
+            cockpitBtn.OvRuntimeOptions().Cockpit = cockpit;
+            CreateCockpitItems(cockpitBtn, cockpit);
+        }
+    }
+
+    /// <summary>
+    /// Turns every "Presentation/View" control of a cockpit's view into a child button. A
+    /// StaticText "Anchor" control with the same Source supplies the caption in place of the view
+    /// control's own caption.
+    /// </summary>
+    void CreateCockpitItems(TorlafenButton aCockpitButton, TorlafenObjectCockpitDef aCockpit)
+    {
+        Dictionary<string, TorlafenControlDef> anchorCtrlDefs = new Dictionary<string, TorlafenControlDef>();
+        // Anchors are collected first so the view loop can look them up by Source. When several
+        // anchors share a Source, the last one found wins. Anchors with an empty Source are
+        // skipped and never match.
+        foreach (TorlafenControlDef ctrlDef in aCockpit.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(c => c.Type == "StaticText" && c.SubType == "Anchor").ToArray())
+        {
+            if (string.IsNullOrEmpty(ctrlDef.Source) == false)
+            {
+                anchorCtrlDefs[ctrlDef.Source] = ctrlDef;
+            }
+        }
+
+        foreach (TorlafenControlDef ctrlDef in aCockpit.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(c => c.Type == "Presentation" && c.SubType == "View").ToArray())
+        {
+            string viewName = ctrlDef.Source;
+            string viewCaption;
+            var cd = anchorCtrlDefs.ContainsKey(ctrlDef.Source) ? anchorCtrlDefs[ctrlDef.Source] : null;
+            viewCaption = cd != null ? cd.Caption : ctrlDef.Caption;
+            TorlafenViewDef viewDef = null;
+            object viewObject = null;
+            // ParseViewLink takes viewName by ref. After the call, viewName holds the bare name
+            // used for the manager lookups below, not the raw control Source.
+            TorlafenViewType vt = TorlafenObjectDef.ParseViewLink(ref viewName);
+            switch (vt)
+            {
+                case TorlafenViewType.Graphic:
+                    viewDef = ms.ViewManager.GetGraphicViewDef(viewName);
+                    viewObject = viewDef;
+                    break;
+                case TorlafenViewType.Widget:
+                    QuanoLix.Widgets.TorlafenWidget wDef = ms.ViewManager.GetWidgetDef(viewName);
+                    if (wDef != null && wDef.ViewDef != null)
+                        viewObject = viewDef;
+                    break;
+                case TorlafenViewType.Report:
+                    TorlafenReport report = ms.ReportManager.GetReport(viewName);
+                    // A report that is missing, not initialized or marked for offline execution
+                    // still gets a button. That button shows a one-control error view, so the
+                    // cockpit keeps a visible entry rather than dropping the item silently.
+                    if (report == null || report.State != TorlafenReport.States.Initialized || report.ExecuteOffline)
+                    {
+                        // Only an empty caption is replaced. The report's own caption is
+                        // preferred; the generic error text is used only when the report is
+                        // missing or has no caption.
+                        if (string.IsNullOrEmpty(viewCaption))
+                            viewCaption = (report != null && !string.IsNullOrEmpty(report.Caption)) ? report.Caption : Tr.Translate(@"Report Error");
+                        viewDef = new TorlafenViewDef();
+                        viewDef.Name = @"error_view_def";
+                        viewDef.Caption = Tr.Translate(@"Report Error");
+                        TorlafenControlDef cDef = new TorlafenControlDef();
+                        viewDef.Controls.Add(cDef);
+                        cDef.Type = @"StaticText";
+                        cDef.Left = 20;
+                        cDef.Top = 20;
+                        // This error text is built with report possibly null. The null case is
+                        // handled by that same branch.
+                        cDef.Caption = TorlafenReport.GetReportErrorText(report, false);
+                    }
+                    else
+                    {
+                        viewDef = report.CreateTmpView(ms);
+                        viewObject = report;
+                    }
+                    break;
+                case TorlafenViewType.DataWorkbench:
+                    DataWorkbenchDef wb = ms.DataWorkbenchManager.GetDataWorkbench(viewName);
+                    viewDef = new TorlafenDataWorkbench(ms, wb, true, "").CreateViewDef();
+                    viewObject = wb;
+                    break;
+                // These link types get no button, because viewDef stays null and the check below
+                // skips them.
+                case TorlafenViewType.ODataSource:
+                case TorlafenViewType.SqlQuery:
+                        break;
+            }
+
+            // Any case that leaves viewDef null produces no button for this control.
+            if (viewDef != null)
+            {
+                var btn = CreateViewButton(aCockpitButton, viewDef, viewCaption);
+                btn.OvRuntimeOptions().ViewObject = viewObject;
+                btn.OvRuntimeOptions().CockpitItemControldef = ctrlDef;
+                // The button keeps the control definition and the runtime info. Later processing
+                // of the cockpit item can then reach back to its source control.
+                btn.OvRuntimeOptions().CAInfo = currentRTInfo;
+            }
+        }
+    }
+
+    /// <summary>
+    /// aTypesStr is a comma-separated list of button View values. Tabs are added type by type, in
+    /// list order, and within a type in contentRoot order. A View listed twice yields duplicate
+    /// tabs.
+    /// </summary>
+    void CreateTabs(string aTypesStr)
+    {
+        TorlafenStrArray aTypes = new TorlafenStrArray(aTypesStr, ',');
+
+        for (int i = 0; i < aTypes.Count; i++)
+        {
+            for (int j = 0; j < contentRoot.MenuItems.Count; j++)
+            {
+                TorlafenButton cockpitBtn = contentRoot.MenuItems[j];
+                if (cockpitBtn.View == aTypes[i])
+                    tabRoot.CreateChildButton(cockpitBtn).MenuItems.Clear();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Returns the first selected tab, or null when none is selected.
+    /// </summary>
+    public TorlafenButton GetSelectedTabButton()
+    {
+        for (int i = 0; i < tabRoot.MenuItems.Count; i++)
+        {
+            if(tabRoot.MenuItems[i].Selected)
+                return tabRoot.MenuItems[i];
+        }
+        return null;
+    }
+#endregion Creating Cockpit Buttons
+    /// <summary>
+    /// Returns null when the entry, or the object it resolves to, does not match the current
+    /// workspaces. It also returns null when the resolved object cannot be found. Callers must
+    /// handle a null button.
+    /// </summary>
+    TorlafenButton CreateViewButton(TorlafenButton aParentBtn, TorlafenViewEntry aViewEntry, TorlafenViewEntryCstm aViewEntryCstm)
+    {
+        if (ms.Solution.IsMatchWorkspaces(aViewEntry) == false)
+            return null;
+
+        TorlafenButton result = null;
+
+        // Captions from class content settings for this page override the entry's own caption
+        // before any per-type fallback is applied.
+        var (buttonCaption, buttonHint, buttonPicture, viewUserObject) = GetForButtonDataFromViewEntry(aViewEntry, aParentBtn.Name);
+
+        if (viewUserObject != null)
+        {
+            if (viewUserObject is IIxviDexInfo && ms.Solution.IsMatchWorkspaces(viewUserObject as IIxviDexInfo) == false)
+                return null;
+            result = aParentBtn.CreateChildButton();
+            result.Name = aViewEntry.Name;
+            result.Caption = Tr.TranslateMM(buttonCaption);
+            result.Hint = Tr.TranslateMM(buttonHint);
+            result.Picture = buttonPicture;
+            result.View = @"GraphicView";
+            // The customization's expand flag wins over the definition's flag whenever a
+            // customization is given, even if the two differ.
+            if (aViewEntryCstm != null)
+                result.IsExpanded = aViewEntryCstm.ExpandInProfile;
+            else
+                result.IsExpanded = aViewEntry.ExpandInProfile;
+            TorlafenViewDef vd = null;
+            if (viewUserObject is TorlafenViewDef)
+                vd = viewUserObject as TorlafenViewDef;
+
+            TorlafenReport rep = viewUserObject as TorlafenReport;
+            if (rep != null)
+            {
+                // For reports and workbenches the button name becomes the object reference string,
+                // not the entry name. Lookups by entry name will not find these buttons.
+                result.Name = rep.Reference.ToString();
+                vd = rep.CreateTmpView(ms);
+                if (string.IsNullOrEmpty(aViewEntry.ConfigName) == false)
+                {
+                    // The config name is prefixed with "Report:" so the content repository keeps
+                    // report configurations apart from other kinds.
+                    vd.ContentRepositoryConfigName = @"Report:" + aViewEntry.ConfigName;
+                }
+            }
+            else
+            {
+                DataWorkbenchDef wb = viewUserObject as DataWorkbenchDef;
+                if (wb != null)
+                {
+                    result.Name = wb.Reference.ToString();
+                    vd = new TorlafenDataWorkbench(ms, wb, true, "").CreateViewDef();
+                }
+                else if (viewUserObject is TorlafenObjectViewDef)
+                {
+                    // Object views and business functions have no graphic view of their own. A
+                    // placeholder view definition is attached so the button still has one.
+                    vd = CreateDummyViewDef();
+                }
+                else if (viewUserObject is TorlafenBFunction)
+                {
+                    vd = CreateDummyViewDefForBusinessFunction();
+                }
+            }
+            result.OvRuntimeOptions().ViewDef = vd;
+            result.OvRuntimeOptions().ViewObject = viewUserObject;
+            result.OvRuntimeOptions().CAInfo = currentRTInfo;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Like CreateViewButton, but the button's ViewObject is the drill-down target of the
+    /// categorized visual item, not the item itself. The item is kept separately in CVIObject.
+    /// </summary>
+    TorlafenButton CreateCategorizedVisualItemButton(TorlafenButton aParentBtn, TorlafenViewEntry aViewEntry)
+    {
+        if (ms.Solution.IsMatchWorkspaces(aViewEntry) == false)
+            return null;
+
+        TorlafenButton result = null;
+
+        var (buttonCaption, buttonHint, buttonPicture, viewUserObject) = GetForButtonDataFromViewEntry(aViewEntry, aParentBtn.Name);
+
+        if (viewUserObject != null)
+        {
+            if (viewUserObject is IIxviDexInfo && ms.Solution.IsMatchWorkspaces(viewUserObject as IIxviDexInfo) == false)
+                return null;
+            result = aParentBtn.CreateChildButton();
+            result.Name = aViewEntry.Name;
+            result.Caption = Tr.TranslateMM(buttonCaption);
+            result.Hint = Tr.TranslateMM(buttonHint);
+            result.Picture = buttonPicture;
+            result.View = @"CategorizedVisualItem";
+
+            CategorizedVisualItem cvi = viewUserObject as CategorizedVisualItem;
+            // The drill-down type is mapped to a view entry type by enum name. This requires both
+            // enums to use the same member names; Enum.Parse throws on a name that has no match.
+            TorlafenViewEntry.Types viewEntryType = (TorlafenViewEntry.Types)Enum.Parse(typeof(TorlafenViewEntry.Types), cvi.DrillDownType.ToString());
+            // The target can be null when its type is not handled by GetViewObject or when the
+            // named object does not exist.
+            object targetObject = GetViewObject(viewEntryType, cvi.DrillDownTarget);
+
+            result.OvRuntimeOptions().ViewObject = targetObject;
+            result.OvRuntimeOptions().CVIObject = cvi;
+            result.OvRuntimeOptions().ViewDef = CreateDummyViewDef();
+            result.OvRuntimeOptions().CAInfo = currentRTInfo;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Runs after all buttons exist. It walks the whole content tree and gives every preview or
+    /// categorized item a placeholder presentation object for its runtime toolbar.
+    /// </summary>
+    void FinalizePreviewItemsCreation()
+    {
+        static bool isPreviewOrCategorizedView(TorlafenButton btn)
+        {
+            ObjectViewRuntimeTagOptions rtOptions = btn.OvRuntimeOptions();
+            // Buttons without runtime options are neither preview nor categorized items.
+            if (rtOptions == null)
+                return false;
+            return rtOptions.PreviewView != null || rtOptions.CVIObject != null;
+        }
+
+        var previewButtons = contentRoot.TraverseButtons().Where(isPreviewOrCategorizedView);
+        foreach (var btn in previewButtons)
+        {
+            CreatePresentationObjectForRuntimeToolbar(btn);
+        }
+    }
+
+    void CreatePresentationObjectForRuntimeToolbar(TorlafenButton aBtn)
+    {
+        TorlafenPresentationObject po = CreateDummyPresentatioObject(this, aBtn);
+        TorlafenPresentationObject.AdjustPresentationButtonsObjectForRenderingInCAItem(this, po.View, aBtn);
+        po.View.HostingContentArea = this;
+        aBtn.OvRuntimeOptions().DummyPO = po;
+    }
+
+    /// <summary>
+    /// Maps a button back to the view type and name stored in its runtime options. Buttons without
+    /// a Tag, or with an unhandled ViewObject, yield type 0 and an empty name.
+    /// </summary>
+    public static (TorlafenViewType AvType, string viewName) GetItemButtonViewTypeAndName(TorlafenButton aBtn)
+    {
+        string viewName = @"";
+        TorlafenViewType viewType = (TorlafenViewType)0;
+        if (aBtn.Tag != null)
+        {
+            ObjectViewRuntimeTagOptions options = aBtn.OvRuntimeOptions();
+            switch (options.ViewObject)
+            {
+                case TorlafenViewDef:
+                    viewType = TorlafenViewType.Graphic;
+                    viewName = AdjustViewNameToConfiguration((options.ViewObject as TorlafenViewDef).Name, aBtn, TorlafenViewType.Graphic);
+                    break;
+                case TorlafenObjectViewDef:
+                    viewType = TorlafenViewType.ObjectView;
+                    viewName = (options.ViewObject as TorlafenObjectViewDef).Name;
+                    break;
+                case TorlafenBFunction:
+                    viewType = TorlafenViewType.BusinessFunction;
+                    viewName = (options.ViewObject as TorlafenBFunction).Name;
+                    break;
+                case TorlafenReport:
+                    viewType = TorlafenViewType.Report;
+                    // Reports are adjusted as Graphic, so the workbench form of the configuration
+                    // suffix is never applied to them.
+                    viewName = AdjustViewNameToConfiguration((options.ViewObject as TorlafenReport).Name, aBtn, TorlafenViewType.Graphic);
+                    break;
+                case DataWorkbenchDef:
+                    viewType = TorlafenViewType.DataWorkbench;
+                    viewName = (options.ViewObject as DataWorkbenchDef).Name;
+                    // A workbench name is adjusted only when its entry carries a config name.
+                    // Otherwise the plain workbench name is returned.
+                    if(options.ViewEntry != null && string.IsNullOrEmpty(options.ViewEntry.ConfigName) == false)
+                    {
+                        viewName = AdjustViewNameToConfiguration((options.ViewObject as DataWorkbenchDef).Name, aBtn, viewType);
+                    }
+                    break;
+            }
+        }
+        return (viewType, viewName);
+    }
+
+    /// <summary>
+    /// Without a view entry on the button there is no config name, so the name is returned
+    /// unchanged. Only DataWorkbench switches the underlying call to its workbench form.
+    /// </summary>
+    public static string AdjustViewNameToConfiguration(string viewName, TorlafenButton aBtn, TorlafenViewType aViewType = TorlafenViewType.Graphic)
+    {
+        if (aBtn.OvRuntimeOptions().ViewEntry == null)
+            return viewName;
+        return TorlafenViewDef.AdjustViewNameToConfiguration(viewName, aBtn.OvRuntimeOptions().ViewEntry.ConfigName, aViewType == TorlafenViewType.DataWorkbench);
+    }
+
+    public static string AdjustViewNameToConfiguration(string viewName, TorlafenButton aBtn, TorlafenViewEntry.Types aViewEntryType)
+    {
+        if (aBtn.OvRuntimeOptions().ViewEntry == null)
+            return viewName;
+        return TorlafenViewDef.AdjustViewNameToConfiguration(viewName, aBtn.OvRuntimeOptions().ViewEntry.ConfigName, aViewEntryType == TorlafenViewEntry.Types.DataWorkbench);
+    }
+
+    /// <summary>
+    /// Splits a view name on the "_vcdlmtr" delimiter. For a workbench,
+    /// "Sales_vcdlmtrV1_vcdlmtrCfg_vcdlmtrtrue" gives name "Sales", variant "V1", config "Cfg" and
+    /// caseOf true. For other types, "Sales_vcdlmtrCfg" gives name "Sales" and config "Cfg".
+    /// Missing parts come back as empty strings.
+    /// </summary>
+    public static (string name, string configName, string variantName, bool caseOf) ParseViewNameForConfiguration(string aViewName, TorlafenViewType aViewType)
+    {
+        TorlafenStrArray names = new TorlafenStrArray(aViewName, "_vcdlmtr");
+        string name = names[0];
+        string configName = "";
+        string variantName = "";
+        bool caseOf = false;
+        if (aViewType == TorlafenViewType.DataWorkbench)
+        {
+            variantName = names.Count > 1 ? names[1] : "";
+            configName = names.Count > 2 ? names[2] : "";
+            if(names.Count > 3)
+            {
+                // A fourth part that is not a boolean leaves caseOf false.
+                bool.TryParse(names[3], out caseOf);
+            }
+        }
+        else
+        {
+            configName = names.Count > 1 ? names[1] : "";
+        }
+        return (name, configName, variantName, caseOf);
+    }
+
+    /// <summary>
+    /// Resolves caption, hint, picture and target object for a view entry. Caption priority is
+    /// class content settings for the page, then the entry's caption, then type-specific sources.
+    /// The object is null when the named target does not exist.
+    /// </summary>
+    private (string Caption, string Hint, string Picture, object userObject) GetForButtonDataFromViewEntry(TorlafenViewEntry aViewEntry, string pageName)
+    {
+        string buttonCaption = aViewEntry.Caption;
+        if (string.IsNullOrEmpty(pageName) == false)
+        {
+            // Page names may be stored with this view's Name and an underscore as a prefix. Class
+            // settings are keyed without that prefix.
+            if (pageName.StartsWith(Name + "_"))
+                pageName = pageName.Substring((Name + "_").Length);
+            ClassContentItemSettings itemSettings = this?.ClassSettings?.GetCAItemSettings(pageName, aViewEntry.Name);
+
+            if (itemSettings != null && string.IsNullOrEmpty(itemSettings.Caption) == false)
+            {
+                buttonCaption = itemSettings.Caption;
+            }
+        }
+
+        string buttonHint = @"";
+        string buttonPicture = @"";
+        object viewUserObject = null;
+        switch (aViewEntry.Type)
+        {
+            case TorlafenViewEntry.Types.Report:
+                viewUserObject = ms.ReportManager.GetReport(aViewEntry.Name);
+                if (viewUserObject != null)
+                {
+                    if (string.IsNullOrEmpty(buttonCaption))
+                        buttonCaption = (viewUserObject as TorlafenReport).Caption;
+                    buttonHint = (viewUserObject as TorlafenReport).Description;
+                }
+                break;
+            case TorlafenViewEntry.Types.DataWorkbench:
+                viewUserObject = ms.DataWorkbenchManager.GetDataWorkbench(aViewEntry.Name);
+                if(viewUserObject != null)
+                {
+                    if (string.IsNullOrEmpty(buttonCaption))
+                        buttonCaption = (viewUserObject as DataWorkbenchDef).Caption;
+                    buttonHint = (viewUserObject as DataWorkbenchDef).Description;
+
+                    if(string.IsNullOrEmpty(aViewEntry.ConfigName) == false)
+                    {
+                        // With a config name, a separate workbench copy is built so the shared
+                        // definition from the manager is not altered. The reference is restored
+                        // after the copy.
+                        TorlafenReference wbRef = (viewUserObject as DataWorkbenchDef).Reference;
+                        DataWorkbenchDef wb = new DataWorkbenchDef();
+                        wb.ConfigName = aViewEntry.ConfigName;
+                        ((viewUserObject as DataWorkbenchDef)).CopyTo(wb);
+                        wb.Reference = wbRef;
+                        // The config name is set again after CopyTo, so the copy carries the
+                        // entry's config name whatever CopyTo writes.
+                        wb.ConfigName = aViewEntry.ConfigName;
+                        viewUserObject = wb;
+                    }
+                }
+                break;
+            case TorlafenViewEntry.Types.GraphicView:
+                viewUserObject = ms.ViewManager.GetGraphicViewDef(aViewEntry.Name);
+                if(viewUserObject != null)
+                {
+                    // A copy is checked instead of the manager's instance.
+                    TorlafenViewDef viewDef = new TorlafenViewDef();
+                    viewDef.Set(viewUserObject as TorlafenViewDef);
+                    // In expert mode, only views allowed in expert mode get caption, hint and
+                    // picture. Others keep the object, but their caption may stay empty and their
+                    // hint and picture stay empty.
+                    if (ms.User.IsExpert == false || viewDef.HasAccessFor(FunctionUsageType.ShowInExpertMode))
+                    {
+                        if (LocalViewScheme != null)
+                        {
+                            TorlafenViewCstm viewCstm = LocalViewScheme.GetViewCustomization(aViewEntry.Name, TorlafenViewDef.Types.GraphicView, true);
+                            if (viewCstm != null)
+                            {
+                                if (string.IsNullOrEmpty(buttonCaption))
+                                    buttonCaption = viewCstm.Caption;
+                                buttonHint = viewCstm.Comment;
+                            }
+                        }
+                        if(string.IsNullOrEmpty(buttonCaption))
+                            buttonCaption = ms.Solution.GetClassViewCaptionSettings(FullClassName, aViewEntry.Name);
+                        if(string.IsNullOrEmpty(buttonCaption))
+                            buttonCaption = viewDef.Caption;
+
+                        // These fallbacks test for exactly "". A hint set from the view
+                        // customization is therefore kept even when a later source has one.
+                        if(buttonHint == "")
+                            buttonHint = ms.Solution.GetClassViewDescriptionSettings(FullClassName, aViewEntry.Name);
+                        if(buttonHint == "")
+                            buttonHint = viewDef.Comment;
+
+                        buttonPicture = viewDef.Picture;
+                    }
+                }
+                break;
+            case TorlafenViewEntry.Types.ObjectView:
+                viewUserObject = ms.ViewManager.GetObjectViewDef(aViewEntry.Name);
+                if (viewUserObject != null)
+                {
+                    TorlafenObjectViewDef ovDef = new TorlafenObjectViewDef(viewUserObject as TorlafenObjectViewDef);
+                    if (string.IsNullOrEmpty(buttonCaption))
+                        buttonCaption = string.IsNullOrEmpty(ovDef.Caption) ? ovDef.Name : ovDef.Caption;
+                    if (buttonHint == "")
+                        buttonHint = ovDef.Comment;
+                }
+                break;
+            case TorlafenViewEntry.Types.BusinessFunction:
+                viewUserObject = ms.ViewManager.GetBusinessFunctionDef(aViewEntry.Name);
+                if (viewUserObject != null)
+                {
+                    TorlafenBFunction bfDef = new TorlafenBFunction(viewUserObject as TorlafenBFunction);
+                    if (string.IsNullOrEmpty(buttonCaption))
+                        buttonCaption = string.IsNullOrEmpty(bfDef.Caption) ? bfDef.Name : bfDef.Caption;
+                    if (buttonHint == "")
+                        buttonHint = bfDef.Comment;
+                }
+                break;
+            case TorlafenViewEntry.Types.CategorizedVisualItem:
+                viewUserObject = ms.ViewManager.GetCateorizedVisualItem(aViewEntry.Name);
+                if (viewUserObject != null)
+                {
+                    if (string.IsNullOrEmpty(buttonCaption))
+                        buttonCaption = (viewUserObject as CategorizedVisualItem).Caption;
+                    buttonHint = (viewUserObject as CategorizedVisualItem).Comment;
+                }
+                break;
+        }
+        return (buttonCaption, buttonHint, buttonPicture, viewUserObject);
+    }
+
+    /// <summary>
+    /// Only these five types resolve to an object. Any other type returns null.
+    /// </summary>
+    private object GetViewObject(TorlafenViewEntry.Types viewEntryType, string viewName)
+    {
+        object result = null;
+        switch (viewEntryType)
+        {
+            case TorlafenViewEntry.Types.Report:
+                result = ms.ReportManager.GetReport(viewName);
+                break;
+            case TorlafenViewEntry.Types.DataWorkbench:
+                result = ms.DataWorkbenchManager.GetDataWorkbench(viewName);
+                break;
+            case TorlafenViewEntry.Types.GraphicView:
+                result = ms.ViewManager.GetGraphicViewDef(viewName);
+                break;
+            case TorlafenViewEntry.Types.ObjectView:
+                result = ms.ViewManager.GetObjectViewDef(viewName);
+                break;
+            case TorlafenViewEntry.Types.BusinessFunction:
+                result = ms.ViewManager.GetBusinessFunctionDef(viewName);
+                break;
+        }
+        return result;
+    }
+
+    TorlafenButton CreateViewButton(TorlafenButton aParentBtn, TorlafenViewDef aViewDef, string aCaption)
+    {
+        TorlafenButton btn = aParentBtn.CreateChildButton();
+        btn.Name = aViewDef.Name;
+        btn.Caption = aCaption;
+        btn.Hint = aViewDef.Comment;
+        btn.Picture = aViewDef.Picture;
+        btn.OvRuntimeOptions().ViewDef = aViewDef;
+        btn.View = @"GraphicView";
+        return btn;
+    }
+
+    #region Loading the associated Torlafen Instance
+
+    /// <summary>
+    /// Resets the class name and rights before the lookup, so an empty reference leaves them at
+    /// their defaults. A non-empty reference that no longer resolves throws, because the profile
+    /// cannot be shown.
+    /// </summary>
+    void ReadBaseReferenceInfo()
+    {
+        FullClassName = "";
+        Rights = AccessRights.test;
+        if (BaseReference.IsEmpty == false)
+        {
+            TorlafenInstance i = ms.GetActualInstance(BaseReference);
+            if (i != null)
+            {
+                FullClassName = i.ClassAndStereotypeName;
+                Rights = ms.RightsManager.GetInstanceRights(BaseReference);
+                CreateProfileCaption(i);
+            }
+            else
+                throw new TorlafenSolutionException(Tr.Translate(@"Object does not exist. It might possibly be deleted."));
+        }
+    }
+
+    #endregion Loading the associated Torlafen Instance
+    /// <summary>
+    /// The result is cached in currentRTInfo, and the first call decides it for the rest of the
+    /// run. Even a null result is stored, but it is looked up again on the next call.
+    /// </summary>
+    public TorlafenObjectViewCstm GetObjectViewCustomization(string ovName)
+    { 
+        if(currentRTInfo.Customization != null)
+            return currentRTInfo.Customization;
+        string ovBaseName = ovName;
+        // The "ObjectView:" prefix is removed only for the scheme lookup. The customization built
+        // from class settings keeps the full name.
+        if (ovBaseName.StartsWith("ObjectView" + ":"))
+            ovBaseName = ovBaseName.Replace("ObjectView" + ":", "");
+        TorlafenObjectViewCstm Cstm = null;
+        if (LocalViewScheme != null)
+        {
+            Cstm = LocalViewScheme.GetObjectViewCustomization(ovBaseName, true);
+        }
+        else if (ClassSettings != null)
+        {
+            TorlafenObjectViewCstm result = new TorlafenObjectViewCstm();
+            result.Name = ovName;
+            Cstm = result;
+            foreach(ClassObjectViewWorkspaceSettings wsSetting in ClassSettings.Workspaces)
+            {
+                TorlafenWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(wsSetting.Name);
+                if (wsDef != null)
+                {
+                    TorlafenViewEntryCstm wsEntryCstm = new TorlafenViewEntryCstm(TorlafenViewEntry.Types.WorkSpace, wsSetting.Name);
+                    wsEntryCstm.IsExcluded = wsSetting.AccessRight == ViewAccessRight.fortbidden;
+                    result.Entries.Add(wsEntryCstm);
+                    foreach (ClassContentItemSettings item in wsSetting.Items)
+                    {
+                        TorlafenViewEntry wsEntry = wsDef.Entries.Find(item.Name);
+                        if(wsEntry != null)
+                        {
+                            TorlafenViewEntryCstm wsEntryItemCstm = new TorlafenViewEntryCstm(wsEntry.Type, wsEntry.Name);
+                            wsEntryItemCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
+                            wsEntryCstm.Entries.Add(wsEntryItemCstm);
+                        }
+                    }
+                }
+            }
+            foreach (ClassContentPageSettings pageSet in ClassSettings.Pages)
+            {
+                // Only entries marked as pages match. A non-page entry with the same name is
+                // ignored.
+                TorlafenViewEntry pageEntry = objViewDef.Entries.Find(p => p.IsPage && p.Name == pageSet.Name);
+                if (pageEntry != null)
+                {
+                    TorlafenViewEntryCstm viewEntryCstm = new TorlafenViewEntryCstm(TorlafenViewEntry.Types.Page, pageSet.Name);
+                    viewEntryCstm.Caption = pageSet.Caption;
+                    viewEntryCstm.IsExcluded = pageSet.AccessRight == ViewAccessRight.fortbidden;
+                    result.Entries.Add(viewEntryCstm);
+                    foreach (ClassContentItemSettings item in pageSet.Items)
+                    {
+                        TorlafenViewEntry itemEntry = pageEntry.SubEntries.Find(item.Name);
+                        if(itemEntry != null)
+                        {
+                            TorlafenViewEntryCstm viewEntryItemCstm = new TorlafenViewEntryCstm(itemEntry.Type, itemEntry.Name);
+                            viewEntryItemCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
+                            viewEntryCstm.Entries.Add(viewEntryItemCstm);
+                        }
+                    }
+                }
+            }
+        }
+
+        currentRTInfo.Customization = Cstm;
+        return Cstm;
+    }
+
+    /// <summary>
+    /// A local scheme takes precedence. Otherwise the customization is built from class workspace
+    /// settings, and null is returned when the class has none for this name.
+    /// </summary>
+    protected TorlafenWorkspaceCstm GetWorkspaceCustomization(string aName)
+    {
+        string wsName = aName;
+        TorlafenWorkspaceCstm wsCstm = null;
+        if (LocalViewScheme != null)
+        {
+            wsCstm = LocalViewScheme.GetWorkspaceCustomization(wsName, true);
+        }
+        else
+        {
+            ClassObjectViewWorkspaceSettings workspace = ms.Solution.GetClassWorkspaceSettings(FullClassName, aName);
+            if (workspace != null)
+            {
+                TorlafenWorkspaceCstm result = new TorlafenWorkspaceCstm();
+                result.Name = workspace.Name;
+                result.IsExcluded = workspace.AccessRight == ViewAccessRight.fortbidden;
+                wsCstm = result;
+                workspace.Items.ForEach(item =>
+                {
+                    TorlafenViewEntryCstm viewEntityCstm = new TorlafenViewEntryCstm();
+                    viewEntityCstm.Name = item.Name;
+                    viewEntityCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
+                    result.Entries.Add(viewEntityCstm);
+                });
+            }
+        }
+        return wsCstm;
+    }
+}
+}

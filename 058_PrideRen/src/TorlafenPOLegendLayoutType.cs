@@ -1,0 +1,11 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// Specifies layout type for legend
+	/// </summary>
+	public enum TorlafenPOLegendLayoutType
+	{
+		Vertical = 0,	// Use vertical orientation
+		Horizontal = 1	// Use horizontal orientation
+	}
+}

@@ -1,0 +1,11 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// Тип селектора списка значений
+	/// </summary>
+	public enum TorlafenSelectorType
+	{
+		DataSet = 1,	// селектор таблицы данных
+		DataTree = 2	// селектор дерева данных
+	}
+}

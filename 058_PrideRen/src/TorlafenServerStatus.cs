@@ -1,0 +1,16 @@
+namespace PrideRen
+{
+	using QuanoLix;
+
+	/// <summary>
+	/// Server state, numbered from 1.
+	/// </summary>
+	public enum TorlafenServerStatus
+	{
+		Running = 1,
+		Shutdown = 2,
+		Pending = 3,
+		Stopped = 4,
+		Restarted = 5
+	}; 
+}

@@ -1,0 +1,12 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// Why a view could not be built.
+	/// </summary>
+	public enum TorlafenViewError
+	{
+		None = 0,
+		InstanceNotFound = 1,
+		SolutionException = 2
+	}
+}

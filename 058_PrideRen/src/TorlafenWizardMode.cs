@@ -1,0 +1,11 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// Runs as a step-by-step wizard or as free navigation.
+	/// </summary>
+	public enum TorlafenWizardMode
+	{
+		Wizard = 0,
+		Navigation = 1
+	}
+}

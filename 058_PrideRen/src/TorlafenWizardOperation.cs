@@ -1,0 +1,16 @@
+namespace PrideRen
+{
+	/// <summary>
+	/// No values given, so numbers follow declaration order starting at Next = 0, and inserting
+	/// entries shifts them.
+	/// </summary>
+	public enum TorlafenWizardOperation
+	{
+		Next,
+		Back,
+		Cancel,
+		Finish,
+		Repeat,
+		Start
+	}
+}

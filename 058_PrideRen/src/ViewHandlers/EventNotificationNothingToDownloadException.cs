@@ -1,0 +1,24 @@
+using System;
+using System.Runtime.Serialization;
+
+using QuanoLix;
+
+namespace PrideRen.ViewHandlers;
+
+/// <summary>
+/// Thrown when a batch download finds no file to bundle; the message is translated because it
+/// reaches the user.
+/// </summary>
+[Serializable]
+public class EventNotificationNothingToDownloadException : TorlafenSolutionException
+{
+    public EventNotificationNothingToDownloadException(string aMessage)
+        : base(aMessage)
+    {
+    }
+
+    protected EventNotificationNothingToDownloadException(SerializationInfo info, StreamingContext context)
+        : base(info, context)
+    {
+    }
+}

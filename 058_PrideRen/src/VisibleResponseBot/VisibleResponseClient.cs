@@ -1,0 +1,478 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+using System.Linq;
+using System.Text;
+
+using QuanoLix;
+using TorlafenCore;
+using TorlafenCore.Events;
+
+
+namespace PrideRen.VisibleResponseBot
+{
+    /// <summary>
+    /// Tracks the current user's event notifications. eventsHash accumulates new events across
+    /// polls, and todaysEventsHash is rebuilt on each check. Keys are event reference strings and
+    /// values are event bus reference strings.
+    /// </summary>
+    public class VisibleResponseClient : TorlafenPresentationObject
+    {
+        public const string CtrlId = "_vr_bot_popup";
+        public const string ActionButtonName = "_vr_bot_popup";
+
+        protected TorlafenWebAppMode webMode = TorlafenWebAppMode.Edit;
+        protected VisibleResponseBotManager bot = null;
+
+        protected Hashtable eventsHash = new Hashtable();
+        protected Hashtable eventObjectsHash = new Hashtable();
+        protected Hashtable eventResultsHash = new Hashtable();
+
+        protected Hashtable todaysEventsHash = new Hashtable();
+        protected Hashtable todaysEventObjectsHash = new Hashtable();
+        protected Hashtable todaysEventResultsHash = new Hashtable();
+
+        protected bool debugMode = false;
+        private bool todayEventsChecked = false;
+
+        protected bool bHasBeenInitialized = false;
+
+        private int pollingInterval = 5000;
+        bool bPollingEnabled = false;
+
+        private bool bEventsButtonShown = false;
+        private bool bEventsShown = false;
+        private bool bTodaysEventsButtonShown = false;
+
+        public VisibleResponseClient(TorlafenView aView, TorlafenControl aControl, TorlafenWebAppMode mode, bool debugMode) : base(aView, aControl)
+        {
+            this.Id = CtrlId;
+            this.webMode = mode;
+            this.debugMode = debugMode;
+        }
+
+        public VisibleResponseBotManager Bot { get { return this.bot; } }
+
+        public Hashtable EventsHash { get { return eventsHash; } set { eventsHash = value; } }
+        public Hashtable EventObjectsHash { get { return eventObjectsHash; } set { eventObjectsHash = value; } }
+        public Hashtable EventResultsHash { get { return eventResultsHash; } set { eventResultsHash = value; } }
+        public Hashtable TodaysEventsHash { get { return todaysEventsHash; } set { todaysEventsHash = value; } }
+        public Hashtable TodaysEventObjectsHash { get { return todaysEventObjectsHash; } set { todaysEventObjectsHash = value; } }
+        public Hashtable TodaysEventResultsHash { get { return todaysEventResultsHash; } set { todaysEventResultsHash = value; } }
+
+        /// <summary>
+        /// Depends on the bot, not on bHasBeenInitialized. After a failed Init this stays false,
+        /// and Init will not try again.
+        /// </summary>
+        public bool IsInitialized { get { return bot != null; } }
+
+        public bool TodayEventsChecked { get { return todayEventsChecked; } }
+
+        public int PollingInterval { get { return pollingInterval; } }
+        public bool PollingEnabled { get { return bPollingEnabled; } }
+
+        public bool EventsButtonShown
+        {
+            set { bEventsButtonShown = value; }
+            get { return bEventsButtonShown; }
+        }
+
+        public bool TodaysEventsButtonShown
+        {
+            set { bTodaysEventsButtonShown = value; }
+            get { return bTodaysEventsButtonShown; }
+        }
+
+        public bool EventsShown
+        {
+            set { bEventsShown = value; }
+            get { return bEventsShown; }
+        }
+
+        /// <summary>
+        /// Clears only eventsHash; the object and result tables are kept.
+        /// </summary>
+        public void ResetBusHash()
+        {
+            eventsHash.Clear();
+        }
+
+        public bool HasEvents()
+        {
+            return eventsHash.Count > 0;
+        }
+
+        public bool HasTodayEvents()
+        {
+            return todaysEventsHash.Count > 0;
+        }
+
+        /// <summary>
+        /// Replaces the object and result tables but adds to eventsHash. dsEvData receives the raw
+        /// stored-procedure result (null if the read failed), so ChechForTodaysEvents can reuse it
+        /// without a second database call.
+        /// </summary>
+        public virtual bool CheckForNewEvents(out TorlafenDataSet dsEvData )
+        {
+            eventObjectsHash = new Hashtable();
+            eventResultsHash = new Hashtable();
+
+            int oldCount = eventsHash.Count;
+            TorlafenDataSet dsNewEvents = ReadVisibleResponseEvents(out dsEvData);
+
+            if (dsNewEvents.Count > 0)
+            {
+                int iRefstrColIndex = dsNewEvents.GetColIndex("REFSTR");
+                // Dereferenced without a check, so the model must define TORLAFEN_EVENT_BUS;
+                // otherwise this method throws.
+                TorlafenClass eventBusClass = ms.FindClassByName("TORLAFEN_EVENT_BUS");
+                List<TorlafenReference> eventsToDelete = new List<TorlafenReference>();
+                for (int i = 0; i < dsNewEvents.Count; i++)
+                {
+                    // Datasets built by ReadVisibleResponseEventsFromDataSet always have REFSTR,
+                    // so the row Reference is only a fallback.
+                    TorlafenReference eventBusRef = (iRefstrColIndex >= 0) ? dsNewEvents[i].GetReference(iRefstrColIndex) : dsNewEvents[i].Reference;
+                    if (!TorlafenReference.IsNullOrEmpty(eventBusRef))
+                    {
+                        string eventName;
+                        // Rows of another class skip every filter below and are kept, so they
+                        // still reach eventsHash.
+                        if (eventBusClass.Id == eventBusRef.ClassId)
+                        {
+                            eventName = ms.Context.GetStrValue(eventBusRef, "NAME");
+                        }
+                        else
+                        {
+                            continue;
+                        }
+
+                        AEMF_EventTemplate template = ms.EventManager.EventTemplates.Find(t => t.Name == eventName);
+                        // Only in Runtime or Preview mode and outside debug mode: events whose
+                        // template is read-only or invisible are dropped. Events with no matching
+                        // template skip this check.
+                        if (template != null && !debugMode)
+                        {
+                            if (webMode == TorlafenWebAppMode.Runtime || webMode == TorlafenWebAppMode.Preview)
+                            {
+                                if (template.Accessibility == TorlafenAccessibility.Read || template.Visibility == Visibility.Invisible)
+                                {
+                                    eventsToDelete.Add(eventBusRef);
+                                    continue;
+                                }
+                            }
+                        }
+                        // Events without a message are dropped in every mode.
+                        if (string.IsNullOrEmpty(ms.Context.GetStrValue(eventBusRef, "MESSAGE")))
+                        {
+                            eventsToDelete.Add(eventBusRef);
+                            continue;
+                        }
+                    }
+                }
+
+                // Rows are removed only after the scan, so the indices used in the loop above stay
+                // valid.
+                for (int i = 0; i < eventsToDelete.Count; i++)
+                {
+                    dsNewEvents.RemoveRow(eventsToDelete[i]);
+                }
+                if (dsNewEvents.Count > 0)
+                {
+                    for (int i = 0; i < dsNewEvents.Count; i++)
+                    {
+                        TorlafenDataSetRow dataSetRow = dsNewEvents[i];
+                        string evRefStr = ((iRefstrColIndex >= 0) ? dataSetRow.GetReference(iRefstrColIndex) : dataSetRow.Reference).ToString();
+                        int iEventBusRefstrColIndex = dsNewEvents.GetColIndex("EVENT_BUS_REFSTR");
+                        string evBusRefStr = TorlafenReference.Empty.ToString();
+                        if (iEventBusRefstrColIndex >= 0)
+                        {
+                            evBusRefStr = dataSetRow.GetReference(iEventBusRefstrColIndex).ToString();
+                        }
+                        else
+                        {
+                            // Without an EVENT_BUS_REFSTR column, the event reference serves as
+                            // the bus reference only when it starts with the event bus class id
+                            // and "-". Otherwise the Empty reference string is used.
+                            if (evRefStr.StartsWith(eventBusClass.Id.ToString() + "-"))
+                            {
+                                evBusRefStr = evRefStr;
+                            }
+                        }
+                        if (!eventsHash.Contains(evBusRefStr))
+                        {
+                            this.eventsHash[evRefStr] = evBusRefStr;
+                        }
+                    }
+                }
+            }
+
+            // True only if the table grew; re-reading events already known returns false.
+            return (this.eventsHash.Count > oldCount);
+        }
+
+        /// <summary>
+        /// A database failure is logged and leaves dsResult null, which yields an empty two-column
+        /// dataset instead of an exception.
+        /// </summary>
+        private TorlafenDataSet ReadVisibleResponseEvents(out TorlafenDataSet dsResult, bool bOnlyNewEvents = true)
+        {
+            dsResult = null;
+            try
+            {
+                dsResult = ms.DB.RunSP_ReadVisibleResponseEvents(ms.User.Reference);
+            }
+            catch (Exception e)
+            {
+                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.None, "ReadVisibleResponseEvents " + e.Message, e);
+            }
+
+
+            return ReadVisibleResponseEventsFromDataSet(dsResult, bOnlyNewEvents);
+        }
+        /// <summary>
+        /// The output has REFSTR in column 0 and EVENT_BUS_REFSTR in column 1; the PutValue indices
+        /// below depend on this order. With bOnlyNewEvents, only rows whose ISNEW is "1" are kept.
+        /// </summary>
+        private TorlafenDataSet ReadVisibleResponseEventsFromDataSet(TorlafenDataSet dsInput, bool bOnlyNewEvents = true)
+        {
+            TorlafenDataSet dsResult = new TorlafenDataSet();
+            dsResult.AddColumn("REFSTR", QuanoLix.TorlafenValueType.Reference);
+            dsResult.AddColumn("EVENT_BUS_REFSTR", QuanoLix.TorlafenValueType.Reference);
+
+            try
+            {
+                if (dsInput != null)
+                {
+                    for (int i = 0; i < dsInput.Count; i++)
+                    {
+                        string resultStr = dsInput.GetString(i, "ISNEW");
+
+                        if (bOnlyNewEvents && resultStr != "1")
+                        {
+                            continue;
+                        }
+
+                        try
+                        {
+                            TorlafenReference evtRef = dsInput.GetReference(i, "REFSTR");
+                            // Rows without an event reference are skipped before a row is added.
+                            if (TorlafenReference.IsNullOrEmpty(evtRef))
+                            {
+                                continue;
+                            }
+                            dsResult.AddEmptyRow();
+                            dsResult[dsResult.Count - 1].Reference = evtRef;
+                            dsResult.PutValue(dsResult.Count - 1, 0, evtRef);
+                            // EVT_REFSTR in the input becomes the event bus column; it is left
+                            // unset when empty.
+                            TorlafenReference evtBusRef = dsInput.GetReference(i, "EVT_REFSTR");
+                            if (!TorlafenReference.IsNullOrEmpty(evtBusRef))
+                            {
+                                dsResult.PutValue(dsResult.Count - 1, 1, new TorlafenReference(evtBusRef));
+                            }
+                        }
+                        catch(Exception e)
+                        {
+                            QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.None, "ReadVisibleResponseEventsFromDataSet " + e.Message);
+                        }
+                    }
+                }
+            }
+            catch(Exception e)
+            {
+                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.None, "ReadVisibleResponseEventsFromDataSet " + e.Message);
+            }
+            return dsResult;
+        }
+
+        /// <summary>
+        /// Always rebuilds the three today tables and marks today's events as checked, even when
+        /// the model has no classes. With bReuseData, dsEvData from CheckForNewEvents is filtered
+        /// instead of querying again, and a null dsEvData gives no events. ISNEW is not filtered.
+        /// Errors are logged rather than thrown.
+        /// </summary>
+        public virtual bool ChechForTodaysEvents(TorlafenDataSet dsEvData = null, bool bReuseData = false)
+        {
+            bool bEventsExist = false;
+
+            todaysEventsHash = new Hashtable();
+            todaysEventObjectsHash = new Hashtable();
+            todaysEventResultsHash = new Hashtable();
+            this.todayEventsChecked = true;
+
+            if(this.ModelSource.Classes.Count == 0)
+            {
+                return bEventsExist;
+            }
+
+            try
+            {
+                TorlafenDataSet dsTodayEvents = null;
+                if (!bReuseData)
+                {
+                    dsTodayEvents = ReadVisibleResponseEvents(out dsEvData, false);
+                }
+                else
+                {
+                    dsTodayEvents = ReadVisibleResponseEventsFromDataSet(dsEvData, false);
+                }
+
+                // Same filtering as in CheckForNewEvents.
+                if (dsTodayEvents.Count > 0)
+                {
+                    int iRefstrColIndex = dsTodayEvents.GetColIndex("REFSTR");
+                    TorlafenClass eventBusClass = ms.FindClassByName("TORLAFEN_EVENT_BUS");
+                    List<TorlafenReference> eventsToDelete = new List<TorlafenReference>();
+
+                    for (int i = 0; i < dsTodayEvents.Count; i++)
+                    {
+                        TorlafenReference evtBusRef = (iRefstrColIndex >= 0) ? dsTodayEvents[i].GetReference(iRefstrColIndex) : dsTodayEvents[i].Reference;
+                        if (!TorlafenReference.IsNullOrEmpty(evtBusRef))
+                        {
+                            string eventName;
+                            if (eventBusClass.Id == evtBusRef.ClassId)
+                            {
+                                eventName = ms.Context.GetStrValue(evtBusRef, "NAME");
+                            }
+                            else
+                            {
+                                continue;
+                            }
+
+                            AEMF_EventTemplate template = ms.EventManager.EventTemplates.Find(t => t.Name == eventName);
+                            if (template != null && !debugMode)
+                            {
+                                if (webMode == TorlafenWebAppMode.Runtime || webMode == TorlafenWebAppMode.Preview)
+                                {
+                                    if (template.Accessibility == TorlafenAccessibility.Read || template.Visibility == Visibility.Invisible)
+                                    {
+                                        eventsToDelete.Add(evtBusRef);
+                                        continue;
+                                    }
+                                }
+                            }
+                            if (string.IsNullOrEmpty(ms.Context.GetStrValue(evtBusRef, "MESSAGE")))
+                            {
+                                eventsToDelete.Add(evtBusRef);
+                                continue;
+                            }
+                        }
+                    }
+
+                    for (int i = 0; i < eventsToDelete.Count; i++)
+                    {
+                        dsTodayEvents.RemoveRow(eventsToDelete[i]);
+                    }
+                    if (dsTodayEvents.Count > 0)
+                    {
+                        // The result reports whether any event survived filtering, not whether the
+                        // table changed.
+                        bEventsExist = true;
+                        for (int i = 0; i < dsTodayEvents.Count; i++)
+                        {
+                            TorlafenDataSetRow dataSetRow = dsTodayEvents[i];
+                            string evRefStr = ((iRefstrColIndex >= 0) ? dataSetRow.GetReference(iRefstrColIndex) : dataSetRow.Reference).ToString();
+                            int iEventBusRefstrColIndex = dsTodayEvents.GetColIndex("EVENT_BUS_REFSTR");
+                            string evBusRefStr = TorlafenReference.Empty.ToString();
+                            if(iEventBusRefstrColIndex >= 0)
+                            {
+                                evBusRefStr = dataSetRow.GetReference(iEventBusRefstrColIndex).ToString();
+                            }
+                            else
+                            {
+                                if (evRefStr.StartsWith(eventBusClass.Id.ToString() + "-"))
+                                {
+                                    evBusRefStr = evRefStr;
+                                }
+                            }
+                            // Overwrites unconditionally, since the table was recreated at the
+                            // start of this call.
+                            this.todaysEventsHash[evRefStr] = evBusRefStr;
+                        }
+                    }
+                }
+            }
+            catch(Exception e)
+            {
+                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.ExceptionHandling, Tr.Translate("My Last User Events Feedback Error"), e);
+            }
+
+            return bEventsExist;
+        }
+
+        /// <summary>
+        /// Builds a one-control view for this client and links control and client both ways; the
+        /// client Id and the control id both equal CtrlId.
+        /// </summary>
+        public static VisibleResponseClient Create(TorlafenModelSource ms, TorlafenWebAppMode mode, bool debugMode)
+        {
+            TorlafenViewDef viewDef = new TorlafenViewDef();
+            viewDef.Name = "VisibleResponseMechanismClient";
+            TorlafenControlDef aControlDef = new TorlafenControlDef();
+            aControlDef.Type = "Presentation";
+            aControlDef.SubType = "VisibleResponseBot";
+            viewDef.Controls.Add(aControlDef);
+            TorlafenView view = new TorlafenView(ms, viewDef, "visibleResponseBotClientRuntimeView");
+            TorlafenControl control = new TorlafenControl(view, aControlDef, CtrlId);
+            view.Controls.Add(control);
+            VisibleResponseClient client = new VisibleResponseClient(view, control, mode, debugMode);
+            control.PresentationObject = client;
+            return client;
+        }
+
+        /// <summary>
+        /// Returns 0, meaning no polling, whenever asynchronous publication is off.
+        /// </summary>
+        public static int GetPollingInterval(TorlafenModelSource ms)
+        {
+            int pollingInterval = 0;
+            SolutionOptions options = SolutionOptionsManager.GetOptions(ms.Context);
+            if (options.AsynchronousPublication)
+            {
+                pollingInterval = options.WebUIPollingInterval;
+            }
+            return pollingInterval;
+        }
+
+        /// <summary>
+        /// A presentation event is for this client when it carries a non-empty event_feedback
+        /// attribute.
+        /// </summary>
+        public static bool IsVisibleResponseBotEvent(PresentationEvent ev)
+        {
+            return !string.IsNullOrEmpty(ev.XmlAttributes["event_feedback"]);
+        }
+
+        public override void Init()
+        {
+            if (!bHasBeenInitialized)
+            {
+                // The flag is set before the work, so Init runs at most once, even if creating the
+                // bot throws.
+                this.bHasBeenInitialized = true;
+                try
+                {
+                    bot = CreateVisibleResponseBotManager();
+                    pollingInterval = GetPollingInterval(ms);
+                    // Polling needs both a positive interval from the solution options and the
+                    // user's own setting.
+                    bPollingEnabled = pollingInterval > 0 && ms.User.UserSettings.UseWebUIPolling;
+                }
+                catch (Exception e)
+                {
+                    QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.ExceptionHandling, "Unable to create event feedback bot object.", e);
+                }
+            }
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+        }
+
+        protected VisibleResponseBotManager CreateVisibleResponseBotManager()
+        {
+            return new VisibleResponseBotManager(ms);
+        }
+    }
+}

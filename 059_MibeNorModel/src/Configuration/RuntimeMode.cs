@@ -1,0 +1,17 @@
+namespace MibeNor.Model.Configuration
+{
+    /// <summary>
+    /// Mode of the Application Runtime Model
+    /// </summary>
+    public enum RuntimeMode
+    {
+        /// <summary>
+        /// Standard and Full share the value 1. They are the same value, so ToString or a switch
+        /// cannot tell them apart.
+        /// </summary>
+        View = 0,
+        Standard = 1,
+        Full = 1,
+        Design = 2
+    }
+}

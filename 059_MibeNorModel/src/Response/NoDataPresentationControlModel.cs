@@ -1,0 +1,7 @@
+namespace MibeNor.Model.Response
+{
+    public class NoDataPresentationControlModel : PresentationObjectModel
+    {
+        public string NoDataText { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace MibeNor.Model.Response
+{
+    public class TextInputDropDownControlModel : AlfaControlModelBase
+    {
+        public TextInputDropDownControlModel()
+        {
+            // Tag set explicitly to "TextInputDropDown".
+            controlModelType = "TextInputDropDown";
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace MibeNor.Model.Response
+{
+    public class TextInputMultilineControlModel : AlfaControlModelBase
+    {
+        public TextInputMultilineControlModel()
+        {
+            // Tag set explicitly to "TextInputMultiline".
+            controlModelType = "TextInputMultiline";
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+{
+    /// <summary>
+    /// Minor grid visibility; null leaves the client's default.
+    /// </summary>
+    public class MinorGrid
+    {
+        public bool? Visible { get; set; }
+    }
+}

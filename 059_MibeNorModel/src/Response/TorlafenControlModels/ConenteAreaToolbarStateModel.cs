@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace MibeNor.Model.Response.TorlafenControlModels
+{
+    /// <summary>
+    /// Menu item states for the toolbar of the view named by ParentViewId.
+    /// </summary>
+    public class ConenteAreaToolbarStateModel : ResponseModelPart
+    {
+        public IList<MenuItemStateModel> MenuState { get; set; }
+
+        public string ParentViewId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MibeNor.Model.Response.TorlafenControlModels
+{
+    /// <summary>
+    /// Abstract with no members, so it is usable only through derived types.
+    /// </summary>
+    public abstract class ContextMenuModel
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.Dataset
+{
+    /// <summary>
+    /// Response carrying one dataset level for multi-level loading.
+    /// </summary>
+    public class DatasetLevelResponseModel : ResponseModelPart
+    {
+        public PresentationDatasetModel DatasetModel { get; set; }
+    }
+}

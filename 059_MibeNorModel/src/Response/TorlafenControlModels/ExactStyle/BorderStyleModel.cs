@@ -1,0 +1,7 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+{
+  /// <summary>
+  /// Immutable record. The width is a float in pixels, so fractional widths are allowed.
+  /// </summary>
+  public record BorderStyleModel(float BorderWidthPixels, string Color);
+}

@@ -1,0 +1,7 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+{
+  /// <summary>
+  /// Parameter order is top, bottom, left, right, which is not the clockwise CSS order.
+  /// </summary>
+  public record BoxPaddingStyleModel(float TopPixels, float BottomPixels, float LeftPixels, float RightPixels);
+}

@@ -1,0 +1,7 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+{
+  /// <summary>
+  /// Parameters follow the CSS box-shadow order: x offset, y offset, blur, spread, then colour.
+  /// </summary>
+  public record BoxShadowStyleModel(float XOffsetPixels, float YOffsetPixels, float BlurRadiusPixels, float SpreadPixels, string Color);
+}

@@ -1,0 +1,13 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+{
+	public enum VerticalAlignmentStyle
+	{
+		/// <summary>
+		/// None comes first, so it is the default value meaning no alignment was given.
+		/// </summary>
+		None,
+		Top,
+		Middle,
+		Bottom
+	}
+}

@@ -1,0 +1,13 @@
+using MibeNor.Model.Response;
+
+namespace MibeNor.Model.Response.TorlafenControlModels.InplaceEditing
+{
+    public class InplaceEditFieldEditorCommandResponseModel : ResponseModelPart
+    {
+        public string ID { get; set; }
+        /// <summary>
+        /// Typed as the abstract base, so any concrete editor can be returned.
+        /// </summary>
+        public InplaceEditFieldEditorModel Editor { get; set; }
+    }
+}

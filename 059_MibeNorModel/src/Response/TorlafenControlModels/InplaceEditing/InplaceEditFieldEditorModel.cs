@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.InplaceEditing
+{
+    /// <summary>
+    /// Each concrete editor supplies its own fixed EditorType string.
+    /// </summary>
+    public abstract class InplaceEditFieldEditorModel
+    {
+        public abstract string EditorType { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels
+{
+    /// <summary>
+    /// Caption bar item that adds a stack trace to its text.
+    /// </summary>
+    public class PresentationObjectCaptionbarItemExceptionModel : PresentationObjectCaptionbarItemBaseModel
+    {
+        public string StackTrace { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels
+{
+    /// <summary>
+    /// Adds no members; the type alone marks a plain text item.
+    /// </summary>
+    public class PresentationObjectCaptionbarItemTextModel : PresentationObjectCaptionbarItemBaseModel
+    {
+
+    }
+}

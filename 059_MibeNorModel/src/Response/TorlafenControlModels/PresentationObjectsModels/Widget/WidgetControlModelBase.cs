@@ -1,0 +1,21 @@
+using MibeNor.Model.Response.TorlafenControlModels.ExactStyle;
+
+namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Widget;
+
+/// <summary>
+/// This base class sets no ControlModelType. Each derived widget sets its own in its constructor.
+/// </summary>
+public abstract class WidgetControlModelBase : TorlafenControlModelBase
+{
+  #region properties
+
+  public ExactControlStyleModel Style { get; set; }
+
+  /// <summary>
+  /// Specifies whether or not this widget reacts to user input. By default it is false but may be changed by
+  /// the server after deserialization.
+  /// </summary>
+  public bool IsInteractive { get; set; }
+
+  #endregion
+}

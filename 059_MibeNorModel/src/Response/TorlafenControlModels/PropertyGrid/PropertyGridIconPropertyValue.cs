@@ -1,0 +1,7 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.PropertyGrid
+{
+    /// <summary>
+    /// Positional record, so two values with equal fields compare equal.
+    /// </summary>
+    public record PropertyGridIconPropertyValue(string IconName, string IconRelativePath, string Id);
+}

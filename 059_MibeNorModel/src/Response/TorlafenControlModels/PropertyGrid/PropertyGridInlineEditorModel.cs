@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.PropertyGrid
+{
+    /// <summary>
+    /// Each concrete editor returns its own fixed type string.
+    /// </summary>
+    public abstract class PropertyGridInlineEditorModel
+    {
+        public abstract string EditorType { get; }
+    }
+}

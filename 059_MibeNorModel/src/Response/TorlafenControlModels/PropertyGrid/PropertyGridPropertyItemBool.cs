@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.PropertyGrid
+{
+    public class PropertyGridPropertyItemBool : PropertyGridPropertyItemBase
+    {
+        /// <summary>
+        /// Nullable, so a property can be sent with no value.
+        /// </summary>
+        public bool? Value { get; set; }
+    }
+}

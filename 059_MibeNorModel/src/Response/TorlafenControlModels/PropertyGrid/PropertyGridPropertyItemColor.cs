@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.PropertyGrid
+{
+    public class PropertyGridPropertyItemColor : PropertyGridPropertyItemBase
+    {
+        /// <summary>
+        /// Colour value travels as a plain string, not a typed colour.
+        /// </summary>
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MibeNor.Model.Response.TorlafenControlModels.PropertyGrid
+{
+    public class PropertyGridPropertyItemIcon : PropertyGridPropertyItemBase
+    {
+        /// <summary>
+        /// Record holding the icon name, relative path and identifier.
+        /// </summary>
+        public PropertyGridIconPropertyValue Value { get; set; }
+    }
+}

@@ -1,0 +1,50 @@
+namespace BellaTra
+{
+    using TorlafenCore;
+    using System;
+    using System.Windows.Forms;
+    using QuanoLix;
+
+    /// <summary>
+    /// ОБРАБОТЧИК ВЫБОРА ИЗ МЕНЮ ПО ИМЕНИ. 
+    /// </summary>
+    public delegate void ActionHandler ( TorlafenUniEntry entry );
+
+    /// <summary>
+    /// ОБРАБОТЧИК УСТАНОВКИ ДОСТУПНОСТИ ПУНКТА МЕНЮ.
+    /// </summary>
+    public delegate void ItemEnabler(TorlafenUniEntry entry);
+
+    /// <summary>
+    /// ОБРАБОТЧИК ВЫБОРА ИЗ ИНСТРУМЕНТАЛЬНОЙ ПАНЕЛИ ПО ИМЕНИ. 
+    /// </summary>
+    public delegate void DesignToolStripItemEnabler(ToolStripItem aToolStripButton);
+
+    /// <summary>
+    /// Each button is a single bit so that sets of buttons can be combined.
+    /// </summary>
+    [Flags]
+    public enum DesignButtonType
+    {
+        None        = 0,
+        New         = 1,
+        Open        = 2,
+        Save        = 4,
+        Print       = 8,
+        Help        = 16,
+        Delete      = 32,
+        Cut         = 64,
+        Copy        = 128,
+        Paste       = 256,
+        Undo        = 512,
+        Redo        = 1024,
+        Preview     = 2048,
+        /// <summary>
+        /// All twelve bits, 0 through 11, are set here (2^12 - 1). A new button needs a new bit and
+        /// an updated value for this member.
+        /// </summary>
+        AllButtons  = 4095,
+        FileButtons = New | Open | Save | Print | Help | Preview,
+        EditButtons = Delete | Cut | Copy | Paste | Undo | Redo
+    }
+}

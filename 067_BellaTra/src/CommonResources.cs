@@ -1,0 +1,12 @@
+namespace BellaTra
+{
+  /// <summary>
+  /// Has no members; constructing it has no effect.
+  /// </summary>
+  public class CommonResources 
+  {
+    public CommonResources()
+    {
+    }
+  }
+}

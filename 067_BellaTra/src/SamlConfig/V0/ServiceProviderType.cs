@@ -1,0 +1,24 @@
+using System;
+using System.ComponentModel;
+using System.Xml.Serialization;
+
+namespace BellaTra.SamlConfig.V0 {
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+	[System.SerializableAttribute()]
+	[System.Diagnostics.DebuggerStepThroughAttribute()]
+	[System.ComponentModel.DesignerCategoryAttribute("code")]
+	[System.Xml.Serialization.XmlTypeAttribute(Namespace = "urn:componentspace:SAML:2.0:configuration")]
+	public partial class ServiceProviderType : LocalProviderType {
+		[System.Xml.Serialization.XmlAttributeAttribute()]
+		public string AssertionConsumerServiceUrl {
+			get {
+				return this.assertionConsumerServiceUrlField;
+			}
+			set {
+				this.assertionConsumerServiceUrlField = value;
+			}
+		}
+
+		private string assertionConsumerServiceUrlField;
+	}
+}

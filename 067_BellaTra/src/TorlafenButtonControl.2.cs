@@ -1,0 +1,31 @@
+namespace BellaTra
+{
+    using System.Drawing.Imaging;
+    using System.Drawing.Drawing2D;
+    using System.Windows.Forms;
+
+    using QuanoLix;
+    using TorlafenCore;
+    using PrideRen;
+    using MibeNor;
+
+    /// <summary>
+    /// Members after Simple take consecutive values.
+    /// </summary>
+    public enum TorlafenButtonControlType
+    {
+        Simple = 0,
+        DrowDown,
+        Expand,
+        Collapse,
+        Refresh,
+        Close,
+        Find,
+        FindNext
+    };
+
+    /// <summary>
+    /// The int identifies which drop-down entry was chosen.
+    /// </summary>
+    public delegate void TorlafenButtonEventHandler(object sender, int aDropDownIndex);
+}

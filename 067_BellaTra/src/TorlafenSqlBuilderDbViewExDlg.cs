@@ -1,0 +1,30 @@
+using System.Windows.Forms;
+using System.Xml.Serialization;
+
+using QuanoLix;
+using TorlafenCore;
+using TorlafenPresentation;
+using TorlafenPresentation.Forms;
+using TorlafenConfigTool.Utils;
+
+namespace BellaTra
+{
+  /// <summary>
+  /// Super step Sql Builder for creation of DbView
+  /// </summary>
+  public class TorlafenSqlBuilderDbViewExDlg : TorlafenSqlBuilderExDlg
+  {
+    /// <summary>
+    /// Order matters: the model source and view mode must be set before InitControls builds the
+    /// controls, and translation runs last so it reaches every created control.
+    /// </summary>
+    public TorlafenSqlBuilderDbViewExDlg(TorlafenModelSource aMS)
+    {
+      MS = aMS;
+      DbViewMode = true;
+      InitControls();
+      FormsTr.TranslateControl(this);
+    }
+
+  } // TorlafenSqlBuilderDbViewExDlg
+}

@@ -1,0 +1,10 @@
+namespace BellaTra;
+
+/// <summary>
+/// Carries the toolbar button that was clicked or pressed.
+/// </summary>
+public class TorlafenToolBarButtonEventArgs(TorlafenToolBarButton aButton) : System.EventArgs
+{
+    private TorlafenToolBarButton button = aButton;
+    public TorlafenToolBarButton Button => button;
+}

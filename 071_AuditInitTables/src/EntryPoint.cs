@@ -1,0 +1,87 @@
+using System;
+
+using QuanoLix;
+using AlfaInterfaceCommon;
+using AlfaCore;
+using AlfaCore.Actions;
+
+namespace AuditInitTables
+{
+	internal class EntryPoint
+	{
+		/// Sample entry point for an SPL job.
+		[STAThread]
+		static int Main(string[] args)
+		{
+			AuditManager job = new AuditManager();
+
+			return job.ExecuteMain(args);
+		}
+	}
+
+	/// <summary>
+	/// InitAuditTables main class
+	/// </summary>
+	internal class AuditManager : AlfaInterface
+	{		
+		private DateTime start = DateTime.MinValue;
+
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public AuditManager()
+		{
+			
+		}
+
+		public override void Init()
+		{
+			base.Init();
+		}
+
+		/// <summary>
+		/// Spl job
+		/// </summary>
+		public override int Execute()
+		{
+			// Checked before any work, so nothing is initialized remotely.
+			if (ms.IsRemote())
+				throw new Exception(Tr.Translate("This job cannot be performed in client/server mode."));
+
+			try
+			{
+				AlfaIntArray dataCultures = ms.MultiCultureManager.DataCultures;
+
+				for (int i = 0; i < ms.Classes.Count; i++)
+				{
+					AlfaClass aclass = ms.Classes[i];
+					// Only classes with both a table and auditing switched on get an audit table.
+					if (!aclass.HasTable || !aclass.Audit)
+						continue;
+
+					// Per-class try keeps one failing table from stopping the rest; the outer
+					// catch covers failures before the loop, such as reading data cultures.
+					try
+					{
+						// Logs only when the call reports true.
+						if (ms.DB.AuditManager.InitClassAuditTable(aclass, dataCultures))
+							logWriter.WriteInfo(String.Format("Audit table has been initialized for {0}", aclass.Name));
+					}
+					catch (Exception exablescan)
+					{
+						Console.WriteLine(exablescan.Message);
+						logWriter.WriteError(exablescan);
+					}
+				}
+			}
+			catch (Exception exablescan)
+			{
+				Console.WriteLine(exablescan.Message);
+				logWriter.WriteError(exablescan);
+			}
+			// Always returns 0, even when a class or the whole loop failed; errors show only in
+			// the console and the log.
+			return 0;
+		}
+	}
+}

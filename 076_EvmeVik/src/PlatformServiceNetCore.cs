@@ -1,0 +1,64 @@
+using System;
+using System.Web;
+using QuanoLix;
+using System.Text.Encodings.Web;
+
+namespace EvmeVik
+{
+    public class PlatformServiceNetCore: IRuntimePlatformService
+    {
+        public string UrlEncode(string aSource)
+        {
+            return HttpUtility.UrlEncode(aSource);
+        }
+        public string HtmlEncode(string aSource)
+        {
+            return HttpUtility.HtmlEncode(aSource);
+        }
+        public string JavaScriptStringEncode(string aSource)
+        {
+            return HttpUtility.JavaScriptStringEncode(aSource);
+        }
+        public string AntiXSSHtmlEncode(string aSource, bool useNamedEntities)
+        {
+            return _htmlEncoder.Encode(aSource);
+        }
+        public string AntiXSSUrlEncode(string aSource)
+        {
+            return _urlEncoder.Encode(aSource);
+        }
+
+        private UrlEncoder _urlEncoder = UrlEncoder.Default;
+        private HtmlEncoder _htmlEncoder = HtmlEncoder.Default;
+
+        public Func<double, int, double> GetCustomerFacedNumberRoundingMethod(TorlafenCustomerFacedMidPointRoundingRule aRule)
+        {
+            MidpointRounding roundingType;
+
+            switch (aRule)
+            {
+                case TorlafenCustomerFacedMidPointRoundingRule.ROUND_TO_EVEN:
+                    roundingType = MidpointRounding.ToEven;
+                    break;
+                case TorlafenCustomerFacedMidPointRoundingRule.ROUND_TO_ZERO:
+                    // MidpointRounding.ToZero is directed rounding, not a midpoint rule: every
+                    // value is truncated toward zero, so 2.7 with 0 decimals gives 2 and -2.7
+                    // gives -2.
+                    roundingType = MidpointRounding.ToZero;
+                    break;
+                case TorlafenCustomerFacedMidPointRoundingRule.ROUND_AWAY_FROM_ZERO:
+                    roundingType = MidpointRounding.AwayFromZero;
+                    break;
+                default:
+                    // Any enum value not listed here, including undefined casts, throws instead of
+                    // silently picking a rule.
+                    throw new NotImplementedException("Invalid mdipoint rounding rule value.");
+            }
+
+            // The chosen mode is captured once. With 0 decimals, 2.5 gives 2 under ToEven and 3
+            // under AwayFromZero. Math.Round throws if aDecimals is outside 0 to 15.
+            return (double aValue, int aDecimals) => Math.Round(aValue, aDecimals, roundingType);
+        }
+
+    }
+}

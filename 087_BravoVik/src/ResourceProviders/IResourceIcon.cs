@@ -1,0 +1,11 @@
+using QuanoLix;
+
+namespace BravoVik.ResourceProviders
+{
+    public interface IResourceIcon : IResourceManager
+    {
+        # region Methods
+        Stream GetIcon(string iconName, TorlafenIconType iconType); 
+        #endregion
+    }
+}

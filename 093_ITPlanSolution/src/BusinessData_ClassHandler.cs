@@ -1,0 +1,23 @@
+using QuanoLix;
+using AlfaCore;
+ 
+
+
+namespace ITPlanSolution
+{
+    /// <summary>
+    /// Uses the standard class handler behaviour unchanged, with no events of its own.
+    /// </summary>
+    [AlfaClass("ClassHandler")]
+    public class BusinessData_ClassHandler: ClassHandler_Standard 
+    {
+        public BusinessData_ClassHandler() : base()
+        {
+        }
+
+        #region Event and function
+
+        #endregion
+    }
+
+}

@@ -1,0 +1,22 @@
+using QuanoLix;
+using AlfaCore;
+
+
+namespace ITPlanSolution
+{
+    /// <summary>
+    /// Uses the standard class handler behaviour unchanged, with no events of its own.
+    /// </summary>
+    [AlfaClass("ClassHandler")]
+    public class BusinessObjectCategory_ClassHandler: ClassHandler_Standard 
+    {
+        public BusinessObjectCategory_ClassHandler() : base()
+        {
+        }
+
+        #region Event and function
+
+        #endregion
+    }
+
+}

@@ -1,0 +1,63 @@
+using System.Text;
+using TorlafenCore;
+using QuanoLix;
+using PrideRen;
+
+namespace ITPlanSolution
+{
+    /// <summary>
+    /// Flat list of class configurations whose class still exists in the model.
+    /// </summary>
+    [TorlafenClass("ExplorerHandler")]    
+    public class CONF_ClassConfigurationExplorerHandler : TorlafenExecutable
+    {
+        bool bInitialized;
+
+        public CONF_ClassConfigurationExplorerHandler()
+        {
+        }
+
+        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
+        public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        {
+            try
+            {
+                if (aNode.Level == 0)
+                {
+                    ClassConfigurationManager configMgr = new ClassConfigurationManager(Cntx);
+                    // The rescan runs only on the first root expansion for this handler; any
+                    // failure is ignored so the list still loads.
+                    if (!bInitialized)
+                    {
+                        try
+                        {
+                            configMgr.RescanClassConfigurations();
+                        }
+                        catch { }
+                        bInitialized = true;
+                    }
+                    
+                    TorlafenDataSet dataSet = ClassConfigurationManager.GetClassConfigurationDataSet(Cntx);
+
+                    for(int i=0;i<dataSet.Count;i++)
+                    {
+                        string className = dataSet.GetString(i, nameof(ClassConfig.ClassName));
+
+                        // Configurations whose class is missing from the model are skipped.
+                        if (Cntx.ModelSource.FindClassByName(className) == null)
+                        {
+                            continue;
+                        }
+
+                        TorlafenRefImage refImage = new TorlafenRefImage(dataSet[i].Reference, dataSet.GetString(i, nameof(ClassConfig.ShowName)));
+                        aNode.CreateNode(refImage, dataSet[i].Stereotype).CanHaveNodes = false;
+                    }
+                }
+            }
+            catch (System.Exception e)
+            {
+                anExplorer.ErrorState.Set(e, AppError.MajorError);
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+#nullable enable
+using QuanoLix;
+using QuanoLix.Data;
+using QuanoLix.Security;
+using AlfaCore;
+using AlfaCore.Model;
+using AlfaCore.ModelBuilder;
+using AlfaCore.Queries;
+using PrideRen;
+using ITPlanSolution;
+
+namespace ITPlanSolution;
+
+/// <summary>
+/// Options grid for an editable class view; the template string must stay "namespace.type,assembly"
+/// or the designer cannot resolve the template.
+/// </summary>
+public class EditableClassViewReportOptionsDescriptor : AlfaObjDescriptor
+{
+
+  public EditableClassViewReportOptionsDescriptor(IAlfaPropertyGrid aGrid, EditableClassViewReportDef aReportDef) : 
+    base(aGrid, aReportDef, "Editable class view options description", 
+      "ITPlanSolution.EditableClassViewReportOptionsDesignTemplate,ITPlan")
+  {
+  }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Xml.Serialization;
+using System.ComponentModel;
+
+using AlfaCore;
+using QuanoLix;
+using PrideRen;
+
+namespace ITPlanSolution
+{
+	/// <summary>
+	/// Design template for the default item settings, a subset of the item template without name,
+	/// indicators or layout.
+	/// </summary>
+	[AlfaClass("AlfaDesignTemplate")]
+	public class GridReportDefaultItemTemplate
+	{
+		[AlfaDMember(Name = "Class Name", Alias = "ClassName", Group = "Common", HasConverter = true)]
+		public string ClassName;
+		[AlfaDMember(Name = "Background Color", Alias = "BackColor", Group = "Common")]
+		public Int32 BackColor;
+		[AlfaDMember(Name = "Foreground Color", Alias = "ForeColor", Group = "Common")]
+		public Int32 ForeColor;
+		[AlfaDMember(Name = "Border Color", Alias = "BorderColor", Group = "Common")]
+		public Int32 BorderColor;
+		[AlfaDMember(Name = "Icon", Alias = "Picture", Group = "Common", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.DropDownList, Description = "Defines the name of the icon (22x22).")]
+		public string Picture;
+		[AlfaDMember(Name = "Item Size", Alias = "ItemSizeDesign", Group = "Common", DesignTemplate = "ITPlanSolution.SizeDesignTemplate,ITPlan")]
+		public string ItemSize;
+		[AlfaDMember(Name = "Text Attributes", Alias = "TextAttrDesign", Group = "Common", DesignTemplate = "ITPlanSolution.DiagramItemTextAttributesTemplate,ITPlan")]
+		public string textAttr;
+	}
+
+	/// <summary>
+	/// Property-grid descriptor for the default item settings; it edits a GridReportItemDef through
+	/// the reduced default template.
+	/// </summary>
+	public class GridReportDefaultItemDescriptor : AlfaObjDescriptor
+	{
+		public GridReportDefaultItemDescriptor(IAlfaPropertyGrid aGrid, GridReportItemDef anObject)
+			: base(aGrid, anObject, "Default Report Item Description", "ITPlanSolution.GridReportDefaultItemTemplate,ITPlan")
+		{
+		}
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
+		{
+			return base.ChangeMember(md, aVal);
+		}
+
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
+		{
+			// Only ClassName has a drop-down list here, since this template has no ShapeTemplate
+			// member.
+			if (md.Name == "ClassName")
+				return true;
+			return base.HasMemberCollection(md);
+		}
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
+		{
+			if (md.Name == "ClassName")
+				return true;
+			return base.IsMemberCollectionExclusive(md);
+		}
+		public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
+		{
+
+			// The model source is read from the runtime environment, the same as in the item
+			// descriptor.
+			AlfaModelSource anMs = AlfaRunTimeEnv.ModelSource;
+
+			if (md.Name == "ClassName")
+			{
+				AlfaStrArray names = GridReport.GetDescriptorClasses(anMs);
+				// When no descriptor classes are found, control falls through to the base
+				// collection.
+				if (names.Count > 0)
+					return new TypeConverter.StandardValuesCollection(names);
+
+			}
+
+			return base.GetMemberCollection(md);
+
+		}
+	}  // end of class GridReportDefaultItemDescriptor
+
+} // End of namespace ITPlanSolution

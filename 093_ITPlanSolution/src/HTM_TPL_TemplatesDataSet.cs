@@ -1,0 +1,21 @@
+using QuanoLix;
+using AlfaCore;
+using CyriZa;
+using ObdaLix;
+using PrideRen;
+
+namespace ITPlanSolution
+{
+    /// <summary>
+    /// Uses the base relation data set behaviour unchanged.
+    /// </summary>
+    [AlfaClass("PresentationObjectHandler")]
+    public class HTM_TPL_TemplatesDataSet : ObjectRelationDataSet
+    {
+        #region Constructor - Destructor
+        public HTM_TPL_TemplatesDataSet()
+        {
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Text;
+using QuanoLix;
+using TorlafenCore;
+using CyriZa;
+using ZendeLin;
+using PrideRen;
+using MibeNor;
+using ObdaLix;
+using System.Net.Http;
+using Newtonsoft.Json;
+
+namespace ITPlanSolution
+{
+	/// <summary>
+	/// Category tree: root categories, then subcategories followed by the ICT objects in each
+	/// category, then the related items of each object, then application variants.
+	/// </summary>
+	[TorlafenClass("ExplorerHandler")]
+	public class ICTOC_ExplorerHandler : TorlafenExecutable
+	{
+
+		public ICTOC_ExplorerHandler()
+		{
+
+		}
+
+		[TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
+		public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+		{
+			try
+			{
+				if (aNode.Level == 0)
+				{
+					string showProperties = "Name";
+
+					string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
+
+					TorlafenSql sql = new TorlafenSql("ICTObjectCategory", showPropsWithIcon, showProperties);
+					// Only top-level categories appear at the root; nested ones appear under their
+					// parent.
+					sql.Where = "BelongsTo IS NULL";
+
+					TorlafenDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
+					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, subNodes: true);
+
+					return;
+				}
+
+				string nodeClassName = Cntx.GetClassName(aNode.Reference);
+
+				switch (nodeClassName)
+				{
+					case ("ICTObjectCategory"):
+						string showProperties = "Name";
+
+						string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
+
+						TorlafenSql sql = new TorlafenSql("ICTObjectCategory", showPropsWithIcon, showProperties);
+						sql.Where = "BelongsTo Contains '" + aNode.Reference + "'";
+
+						TorlafenDataSet ds = Cntx.GetDataSet(sql);
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+
+						showProperties = "Name";
+
+						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
+
+						sql = new TorlafenSql("ICTObject", showPropsWithIcon, showProperties);
+						sql.Where = "Category Contains '" + aNode.Reference + "'";
+						// Only the object query is filtered by the user's mandates; the
+						// subcategory query above is not.
+						sql.Mandates = Cntx.UserMandateMask;
+
+						ds = Cntx.GetDataSet(sql);
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+
+						break;
+
+					case ("ICTObject"):
+						// Each class is looked up in the model and skipped if it does not exist
+						// there, so the list may name classes a model lacks.
+						TorlafenStrArray sa = new TorlafenStrArray("Application,Component,StandardPlatform,VendorProduct", ',');
+						for (int i = 0; i < sa.Count; i++)
+						{
+							TorlafenClass ac = Cntx.ModelSource.FindClassByName(sa[i]);
+							if (ac != null)
+							{
+								showProperties = "Name";
+
+								if (ac.HasProperty("Version")) showProperties += ",Version";
+
+								showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
+
+								// Here the icon-extended list is also passed as the sort argument,
+								// unlike the sibling handlers.
+								var query = new TorlafenSql(sa[i], showPropsWithIcon, showPropsWithIcon);
+								query.Where = "ICTObject CONTAINS '" + aNode.Reference + "'";
+
+								// Only base applications are listed under the object; variants
+								// appear under their base application.
+								if (sa[i] == "Application") query.Where = "(AND VariantOf IS NULL " + query.Where + ")";
+
+								TorlafenDataSet ds1 = Cntx.GetDataSet(query);
+								ds1.GetColIndexes(showProperties);
+								int imgIx = ExplorerManager.GetIconColIndex(ds1);
+
+								for (int j = 0; j < ds1.Count; j++)
+								{
+									TorlafenRefImage refImg = null;
+
+									if (ac.HasProperty("Version"))
+									{
+										// Version is appended after " v." only for classes that
+										// have it, e.g. "Editor v.2.1".
+										refImg = ds1.GetRefImage(j, "Name,Version", " v.");
+									}
+									else
+									{
+										refImg = ds1.GetRefImage(j, "Name", " v.");
+									}
+
+									ITorlafenExplNode nd = aNode.CreateNode(refImg, ds1[j].Stereotype);
+									if(imgIx != -1) nd.Picture = ds1[j].GetString(imgIx, false);
+
+									// Only applications can expand, to show their variants; the
+									// other classes are leaves.
+									if (sa[i] == "Application")
+									{
+										nd.CanHaveNodes = true;
+									}
+									else
+                                    {
+										nd.CanHaveNodes = false;
+									}
+								}
+							}
+						}
+
+
+
+						break;
+
+					case ("Application"):
+
+						showProperties = "Name,Version";
+
+						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
+
+						sql = new TorlafenSql("Application", showPropsWithIcon, showProperties);
+						sql.Where = "VariantOf CONTAINS '" + aNode.Reference + "'";
+
+						ds = Cntx.GetDataSet(sql);
+						// Variants are leaves, so variants of variants are not shown.
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: false, versionSeparator: " v.");
+
+						break;
+
+					default:
+
+						break;
+				}
+			}
+			catch (Exception exception)
+			{
+				anExplorer.ErrorState.Set(exception);
+			}
+		}
+	}
+}

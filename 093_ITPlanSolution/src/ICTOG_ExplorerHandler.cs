@@ -1,0 +1,174 @@
+using System;
+using System.Text;
+using QuanoLix;
+using TorlafenCore;
+using CyriZa;
+using ZendeLin;
+using PrideRen;
+using MibeNor;
+using ObdaLix;
+using System.Net.Http;
+using Newtonsoft.Json;
+
+namespace ITPlanSolution
+{
+	/// <summary>
+	/// Group tree: root groups filtered by mandate, then subgroups and member objects, then object
+	/// contents, then application variants.
+	/// </summary>
+	[TorlafenClass("ExplorerHandler")]
+	public class ICTOG_ExplorerHandler : TorlafenExecutable
+	{
+
+		public ICTOG_ExplorerHandler()
+		{
+
+		}
+
+		[TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
+		public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+		{
+			try
+			{
+				if (aNode.Level == 0)
+				{
+					string showProperties = "Name";
+
+					string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
+				
+					TorlafenSql sql = new TorlafenSql("ICTObjectGroup", showPropsWithIcon, showProperties);
+					sql.Where = "BelongsTo IS NULL";
+					sql.Mandates = Cntx.UserMandateMask;
+
+					TorlafenDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
+					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, subNodes: true);
+
+					return;
+				}
+
+				string nodeClassName = Cntx.GetClassName(aNode.Reference);
+
+				switch (nodeClassName)
+				{
+					case ("ICTObjectGroup"):
+
+						// Declared before the first case because C# gives the switch cases one
+						// shared scope and the later cases reuse these variables.
+						string showProperties;
+						string showPropsWithIcon;
+						TorlafenDataSet ds;
+
+						TorlafenRefArray ra = Cntx.GetRefArrayValue(aNode.Reference, "ConsistsOf");
+
+						// Subgroups from ConsistsOf are listed before member objects; both are
+						// marked expandable.
+						if(ra.Count > 0)
+                        {
+							showProperties = "Name";
+
+							ds = ExplorerManager.GetDataSetWithIcon(Cntx, ra, showProperties, showProperties);
+
+							ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+						}
+
+						ra = Cntx.GetRefArrayValue(aNode.Reference, "ICTObjects");
+
+						if (ra.Count > 0)
+						{
+							showProperties = "Name";
+
+							ds = ExplorerManager.GetDataSetWithIcon(Cntx, ra, showProperties, showProperties);
+
+							ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+						}
+
+						break;
+
+					case ("ICTObject"):
+						TorlafenStrArray sa = new TorlafenStrArray("Application,Component,StandardPlatform,VendorProduct", ',');
+						for (int i = 0; i < sa.Count; i++)
+						{
+							TorlafenClass ac = Cntx.ModelSource.FindClassByName(sa[i]);
+							// Classes missing from the model are skipped.
+							if (ac != null)
+							{
+								showProperties = "Name";
+
+								if (ac.HasProperty("Version")) showProperties += ",Version";
+
+								showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
+
+								var query = new TorlafenSql(sa[i], showPropsWithIcon, showProperties);
+								query.Where = "ICTObject CONTAINS '" + aNode.Reference + "'";
+
+								// Variants are excluded here and shown under their base
+								// application instead.
+								if (sa[i] == "Application") query.Where = "(AND VariantOf IS NULL " + query.Where + ")";
+
+								TorlafenDataSet ds1 = Cntx.GetDataSet(query);
+								ds1.GetColIndexes(showProperties);
+								int imgIx = ExplorerManager.GetIconColIndex(ds1);
+
+							for (int j = 0; j < ds1.Count; j++)
+								{
+									TorlafenRefImage refImg = null;
+
+									if (ac.HasProperty("Version"))
+									{
+										refImg = ds1.GetRefImage(j,"Name,Version", " v.");
+									}
+									else
+									{
+										refImg = ds1.GetRefImage(j, "Name", " v.");
+									}
+
+									ITorlafenExplNode nd = aNode.CreateNode(refImg, ds1[j].Stereotype);
+
+									if (imgIx != -1) nd.Picture = ds1[j].GetString(imgIx, false);
+
+									// Only applications are expandable, since only they have
+									// children in this tree.
+									if (sa[i] == "Application")
+									{
+										nd.CanHaveNodes = true;
+									}
+									else
+									{
+										nd.CanHaveNodes = false;
+									}
+								}
+							}
+						}
+
+
+
+						break;
+
+					case ("Application"):
+
+						showProperties = "Name,Version";
+
+						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
+
+						TorlafenSql sql = new TorlafenSql("Application", showPropsWithIcon, showProperties);
+						sql.Where = "VariantOf CONTAINS '" + aNode.Reference + "'";
+
+						ds = Cntx.GetDataSet(sql);
+
+						// Variant nodes are leaves with the version shown after " v.".
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: false, versionSeparator: " v.");
+
+						break;
+
+					default:
+
+						break;
+				}
+			}
+			catch (Exception exception)
+			{
+				anExplorer.ErrorState.Set(exception);
+			}
+		}
+	}
+}

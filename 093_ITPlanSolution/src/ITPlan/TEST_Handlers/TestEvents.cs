@@ -1,0 +1,23 @@
+using AlfaCore;
+using AlfaCore.Events;
+using AlfaCore.Search;
+using AlfaCore.TypeMetaModel;
+using ZendeLin;
+
+namespace ITPlan.TEST_Handlers
+{
+    [AlfaClass(AlfaClassConst.ScriptHandler)]
+	public class TestEvents : AlfaExecutable
+	{
+        [AlfaMethod(AlfaClassConst.ScriptHandler, AlfaScriptHandlerMethodConst.OnExecuteDesignScript)] 
+        public void RescanIndicators(AlfaMMDesignHelper aHelper)
+		{
+			// Runs as a design script. It builds a download import template for rescanning
+			// application indicators, without exclusive database access.
+			AEMF_AdifImportEventTemplate imp = new AEMF_AdifImportEventTemplate();
+			imp.Name = "RescanIndicators for Applications";
+			imp.ConnectionType = AEMF_EventTemplate.ConnectionTypes.download;
+			imp.ExclusiveDbAccess = false;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using QuanoLix;
+
+
+namespace LanriRel
+{
+    /// <summary>
+    /// Names shared by the listener handlers.
+    /// </summary>
+    internal class DEVEXDBD_ListenersCommonData
+    {
+        internal const string ListenersPropName = "Listeners";
+        internal const string ListenColName = "Listen";
+    }
+}

@@ -1,0 +1,16 @@
+using QuanoLix;
+using AlfaCore;
+
+namespace ITPlanSolution
+    {
+    /// <summary>
+    /// Relies entirely on the standard handler behaviour.
+    /// </summary>
+    [AlfaClass(CLH.ClassHandler)]
+    public class ProjectGroup_ClassHandler : ClassHandler_Standard
+        {
+        public ProjectGroup_ClassHandler()
+            {
+            }
+        }
+    }

@@ -1,0 +1,12 @@
+using QuanoLix;
+using AlfaCore;
+using PrideRen;
+using ZendeLin;
+
+namespace ITPlanSolution
+{
+    [AlfaClass("EditorHandler")]
+    public class RLSITM_EditorHandler : ArtifactEditorHandler
+    {
+    }
+}

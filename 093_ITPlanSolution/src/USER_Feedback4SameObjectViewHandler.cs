@@ -1,0 +1,21 @@
+using QuanoLix;
+using AlfaCore;
+using AlfaCore.Events;
+using PrideRen;
+using PrideRen.IMachine;
+using AlfaCore.Common;
+
+
+namespace ITPlanSolution
+{
+	/// <summary>
+	/// Registered as a view handler but declares no handler methods of its own.
+	/// </summary>
+	[AlfaClass("ViewHandler")]
+	public class USER_Feedback4SameObjectViewHandler : AlfaExecutable
+	{
+        public USER_Feedback4SameObjectViewHandler()
+        {
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using AlfaCore;
+using QuanoLix;
+using PrideRen;
+
+namespace ITPlanSolution  
+{
+  #region Class: WF_Events
+  [AlfaClass("ViewHandler")]
+  public class WF_EventsViewHandler : AlfaExecutable
+  {
+    AlfaWorkflow workflow = null;
+
+    #region Constructors
+
+    public WF_EventsViewHandler()
+    {
+    }
+   
+    #endregion
+
+    [AlfaMethod("ViewHandler","OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
+    {
+      // The workflow is cached in view globals so it is read once per view; OnGetSteps relies on
+      // it having been set here.
+      workflow = (AlfaWorkflow)aView.Globals["Workflow"];
+      if(workflow == null)
+      {
+        workflow = AlfaWorkflow.ReadWorkflow(Cntx, aView.BaseReference);
+        aView.Globals["Workflow"] = workflow;
+      }
+    }
+
+    [AlfaMethod("ViewHandler","OnGetControlData")]
+    public void OnGetEvents(IAlfaView aView, IAlfaControl aCtrl)
+    {
+      try 
+      {
+        // The context object's "Events" text holds the event names to preselect.
+        string strValue = Cntx.GetStrValue(aView.ContextReference, "Events");
+        AlfaStrArray eventsStr = new AlfaStrArray();
+        eventsStr.SetFromText(strValue);
+
+        // Event types shown in the list; any other enum member is left out.
+        AlfaStrArray eventTypes = new AlfaStrArray();
+        eventTypes.Add(AlfaWorkflowEvent.Types.Workflow.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnReject.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnConfirm.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnRedirect.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnSetToStand.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnStart.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnStop.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnPerform.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnSetToWork.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnComplete.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnTimer.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.Preparation.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnLoad.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnInitialize.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnT1Timer.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnT2Timer.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnT3Timer.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.OnT4Timer.ToString());        
+
+        AlfaDataSet dSet = new AlfaDataSet("", "");
+        dSet.AddColumn("Name", AlfaValueType.MMString, true);
+
+        int i=0;
+        // Rows follow enum order, not the order of the list above.
+        foreach(AlfaWorkflowEvent.Types eventType in Enum.GetValues(typeof(AlfaWorkflowEvent.Types))) 
+        {
+          if(eventTypes.Contains(eventType.ToString()) ) 
+          {
+            AlfaDataSetRow row = dSet.AddEmptyRow();
+            row.Values[0].Set(eventType.ToString());
+            row.Values[0].TranslatedDatum = WF_Events.TranslateEventType(eventType);
+            if(eventsStr.Contains(eventType.ToString()) )
+              dSet.Select(i,true);
+            i++;
+          }
+        }
+        
+        aCtrl.DataSet = dSet;
+      } 
+      catch (Exception anException) 
+      {
+        aView.ErrorState.Set(anException, AppError.Critical);
+      }
+    }
+
+    [AlfaMethod("ViewHandler","OnGetControlData")]
+    public void OnGetSteps(IAlfaView aView, IAlfaControl aCtrl)
+    {
+      try 
+      {
+        string strValue = Cntx.GetStrValue(aView.ContextReference, "Steps");
+        AlfaStrArray stepsStr = new AlfaStrArray();
+        stepsStr.SetFromText(strValue);
+       
+        AlfaDataSet dSet = new AlfaDataSet("", "");
+        dSet.AddColumn("Name", AlfaValueType.MMString, true);
+        for (int i = 0; i < workflow.Template.StepTemplates.Count; i++)
+        {
+          AlfaWorkflowStepTemplate stepTemplate = workflow.Template.StepTemplates[i];
+          AlfaDataSetRow row = dSet.AddEmptyRow();
+          row.Values[0].Set(stepTemplate.Name);
+          row.Values[0].TranslatedDatum = Tr.TranslateMM(stepTemplate.Caption);
+          // Here the loop index equals the row index, because every step template adds exactly one
+          // row.
+          if(stepsStr.Contains(stepTemplate.Name))
+            dSet.Select(i,true);
+        }
+        aCtrl.DataSet = dSet;
+      }
+      catch (Exception anException)
+      {
+        aView.ErrorState.Set(anException, AppError.Critical);
+      }
+    }
+  }
+  #endregion Class: WF_EventsViewHandler
+}

@@ -1,0 +1,47 @@
+using QuanoLix;
+using AlfaCore;
+using AlfaCore.World;
+using ZendeLin;
+using ZendeLin.DesignInterfaces;
+using ZendeLin.DesignInterfaces.Presentation;
+using ZendeLin.DesignInterfaces.Reports;
+using ZendeLin.DesignTimeGridView;
+using ZendeLin.Reports.DesignControls;
+using ZendeLin.Reports.DesignInterfaces;
+using PrideRen;
+using MibeNor;
+
+namespace ITPlanSolution
+{
+  /// <summary>
+  /// Designer template for WidgetFieldDef; each member's second argument names the property it
+  /// edits.
+  /// </summary>
+  [AlfaClass("AlfaDesignTemplate")]
+  public class WidgetFieldTemplate : ReportQueryBaseTemplate
+  {
+    private const string QueryGroupName = "Query";
+
+    /// <summary>
+    /// Switching the content type decides which of query or caption CompleteDesignTime clears.
+    /// </summary>
+    [AlfaDMember("Content Type", "ContentType", IsEditable = true)]
+    public int contentType;
+
+    [AlfaDMember("Numeric Format", "FormatType", Group = QueryGroupName, IsEditable = true)]
+    public int formatType;
+
+    [AlfaDMember("Decimals", "Decimals", Group = QueryGroupName)]
+    public int decimals;
+    
+    [AlfaDMember("Caption", "StaticTextContent")]
+    public int staticText;
+
+    /// <summary>
+    /// Edits a copy of the field style; SetFieldStyleIfChanged copies it back when the design ends.
+    /// </summary>
+    [AlfaDMember("Style", "DesignTimeFieldStyle",
+                                                    DesignTemplate = "ZendeLin.ControlStyleTemplate,ZendeLin")]
+    public int style;
+  }
+}

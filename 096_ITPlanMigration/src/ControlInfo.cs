@@ -1,0 +1,9 @@
+using System;
+
+namespace ITPlanMigration
+{
+    public class ControlInfo
+    {
+        public String Name;
+    }
+}
